@@ -1,0 +1,10 @@
+namespace TORVIMEX.Core.Helper
+{
+    /// <summary>
+    /// Receives notifications carrying text arguments and raw bytes.
+    /// </summary>
+    public interface IObserver
+    {
+        void Update(string[] args, byte[] bytes);
+    }
+}

@@ -1,0 +1,7 @@
+namespace TORVIMEX.Level2
+{
+    /// <summary>
+    /// Called with the service, the variable name and its new value.
+    /// </summary>
+    public delegate void IServiceCallback(IService service, string varName, object value);
+}
