@@ -1,5 +1,3 @@
-using CodeGeneratorNamespace;
-using Logic.Control.Service;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

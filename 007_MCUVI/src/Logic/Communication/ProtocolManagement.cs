@@ -1,13 +1,9 @@
 #region
 
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Helpers;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.log4net;
-using MCU5FlashUpdate.Sub.Data;
-using MCU5Treadmill.Sub.Communication;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

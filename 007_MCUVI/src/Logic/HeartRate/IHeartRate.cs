@@ -31,7 +31,7 @@ namespace MCU_VI.Logic.HeartRate
         /// <summary>
         /// updatePC6 is chosen per call; SetSourceAsString has no such flag.
         /// </summary>
-        void SetSource(HeartRateSender sender, bool updatePC6);
+        void SetSource(HeartRateSender sender, bool updatePC6 = false);
         void SetSourceAsString(string senderAddress);
         void SetHeartRateAvailable(bool available);
         HeartRateSender GetNearestSender();

@@ -18,7 +18,7 @@ namespace MCU_VI.Logic.HeartRate
         public UInt32 Value;
         public List<ushort> RRIntervalls;
 
-        public SingleHeartRate(UInt32 value, List<ushort> rrIntervalls, bool isFiveKHz, string blePeerAddress)
+        public SingleHeartRate(UInt32 value, List<ushort> rrIntervalls, bool isFiveKHz, string blePeerAddress = null)
         {
             Value = value;
             RRIntervalls = rrIntervalls;

@@ -74,17 +74,6 @@ namespace MCU_VI.Logic.Communication.NFC
             ClosedForGood = true;
         }
 
-        internal class RFIDChangedEventArgs : EventArgs
-        {
-            public string ID;
-            public CardTypeEnum CardType;
-
-            public RFIDChangedEventArgs(CardTypeEnum cardtype, string id)
-            {
-                CardType = cardtype;
-                ID = id;
-            }
-        }
         public event EventHandler<RFIDChangedEventArgs> NewRFID;
 
         public enum CardTypeEnum
@@ -119,9 +108,9 @@ namespace MCU_VI.Logic.Communication.NFC
 
         public void SetExtRFID(string id)
         {
-            // External IDs are only taken for the ElektroMech control type and are otherwise
+            // External IDs are only taken for the Window control type (IDs sent by a remote terminal) and are otherwise
             // ignored.
-            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.ElektroMech)
+            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Window)
             {
                 MyCurrentID = id;
                 NewRFID(this, new RFIDChangedEventArgs(CardTypeEnum.dd, id));
@@ -313,6 +302,18 @@ namespace MCU_VI.Logic.Communication.NFC
             if (!CheckMessageHeader(new byte[] { 0x00 }, myResponse))
                 return false;
             return true;
+        }
+    }
+
+    internal class RFIDChangedEventArgs : EventArgs
+    {
+        public string ID;
+        public NFC.CardTypeEnum CardType;
+
+        public RFIDChangedEventArgs(NFC.CardTypeEnum cardtype, string id)
+        {
+            CardType = cardtype;
+            ID = id;
         }
     }
 }

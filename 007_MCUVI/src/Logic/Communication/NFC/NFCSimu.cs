@@ -30,7 +30,7 @@ namespace MCU_VI.Logic.Communication.NFC
         }
 
         public event EventHandler IsOpenChanged;
-        public event EventHandler<NFC.RFIDChangedEventArgs> NewRFID;
+        public event EventHandler<RFIDChangedEventArgs> NewRFID;
 
         public void Close()
         {
@@ -47,7 +47,7 @@ namespace MCU_VI.Logic.Communication.NFC
         {
             MyCurrentID = id;
             if (NewRFID != null)
-                NewRFID(this, new NFC.RFIDChangedEventArgs(NFC.CardTypeEnum.dd, id));
+                NewRFID(this, new RFIDChangedEventArgs(NFC.CardTypeEnum.dd, id));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace MCU_VI.Logic.Communication.NFC
     /// Watches every smart card reader found by Open and reports card UIDs through NewRFID.
     /// CurrentID holds the last UID, or "" when no card is known.
     /// </summary>
-    class dNETNFC : NFC.INFC
+    class dNETNFC : INFC
     {
         
         #region Private Fields
@@ -81,7 +81,7 @@ namespace MCU_VI.Logic.Communication.NFC
                 if (CurrentID != "")
                 {
                     MyCurrentID = "";
-                    NewRFID?.Invoke(this, new RFIDChangedEventArgs(CardTypeEnum.dd, ""));
+                    NewRFID?.Invoke(this, new RFIDChangedEventArgs(NFC.CardTypeEnum.dd, ""));
                 }
             }
             catch (Exception)
@@ -118,7 +118,7 @@ namespace MCU_VI.Logic.Communication.NFC
                 {
                     Logic.Service.Logger.Instance.Log(Service.Logger.LogLevel.ShortTerm,$"New RFID read: {cardUid}");
                     this.MyCurrentID = cardUid;
-                    NewRFID?.Invoke(this, new RFIDChangedEventArgs(CardTypeEnum.dd, cardUid));
+                    NewRFID?.Invoke(this, new RFIDChangedEventArgs(NFC.CardTypeEnum.dd, cardUid));
                 }
        
             }
@@ -134,17 +134,17 @@ namespace MCU_VI.Logic.Communication.NFC
 
         public void SetExtRFID(string id)
         {
-            // An external ID is accepted only when ParaControlType is dd or the MSR interface is
+            // An external ID is accepted only when ParaControlType is Window (the IDs a remote terminal sends) or the MSR interface is
             // MSRSimulation; otherwise the call is ignored.
-            if (Service.OptionsManagement.GetInstance.ParaControlType == Service.OptionsManagement.ParaControlEnum.dd)
+            if (Service.OptionsManagement.GetInstance.ParaControlType == Service.OptionsManagement.ParaControlTypeEnum.Window)
             {
                 this.MyCurrentID = id;
-                this.NewRFID.Invoke(this, new RFIDChangedEventArgs(CardTypeEnum.dd, id));
+                this.NewRFID.Invoke(this, new RFIDChangedEventArgs(NFC.CardTypeEnum.dd, id));
             }
             else if (Control.MSRInterface.GetInstance is Control.MSR.Simulation.MSRSimulation)
             {
                 this.MyCurrentID = id;
-                this.NewRFID.Invoke(this, new RFIDChangedEventArgs(CardTypeEnum.dd, id));
+                this.NewRFID.Invoke(this, new RFIDChangedEventArgs(NFC.CardTypeEnum.dd, id));
             }
         }
     }

@@ -3,7 +3,6 @@ using XDOP;
 using XDOP.Core;
 using XDOP.Core.Exception;
 using XDOP.Core.Messages;
-using XDOP.Level0;
 using XDOP.Level1;
 using XDOP.Level2;
 

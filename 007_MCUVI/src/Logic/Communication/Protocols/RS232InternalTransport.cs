@@ -5,7 +5,7 @@ using MCU_VI.Logic.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 using XDOP.Transport;
 
 namespace MCU_VI.Logic.Communication.Protocols
@@ -300,10 +300,6 @@ namespace MCU_VI.Logic.Communication.Protocols
                 }
             }
 
-        }
-
-        void XDOP.ITransportObject.Open()
-        {
         }
 
         public bool IsDataAvailable()

@@ -212,8 +212,8 @@ namespace MCU_VI.Logic.Communication.Protocols
                 m_ServiceDescription += "0:=0\r\n";
                 // Every entry has the form "key:=value" and ends with "\r\n". Nesting is expressed
                 // only through leading spaces.
-                m_ServiceDescription += "1:=urn:schemas-coscom-org:service:MyRemoteKeyboard:1\r\n";
-                m_ServiceDescription += "2:=urn:schemas-coscom-org:serviceId:RemoteKeyboardId\r\n";
+                m_ServiceDescription += "1:=urn:schemas-galdevia-org:service:MyRemoteKeyboard:1\r\n";
+                m_ServiceDescription += "2:=urn:schemas-galdevia-org:serviceId:RemoteKeyboardId\r\n";
                 m_ServiceDescription += "3:=UDN:fcd28925-0ee9-46f8-91f3-13a1f7dbcca4\r\n";
                 m_ServiceDescription += "4:=1\r\n";
                 m_ServiceDescription += "5:=0\r\n";
@@ -254,7 +254,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             // The device entries are numbered 0 to 12. Unused keys are still emitted with empty
             // values so the numbering stays contiguous.
             m_DeviceDescription += "0:=" + "0" + "\r\n";
-            m_DeviceDescription += "1:=urn:schemas-coscom-org:device:RemoteKeyboard:1" + "\r\n";
+            m_DeviceDescription += "1:=urn:schemas-galdevia-org:device:RemoteKeyboard:1" + "\r\n";
             m_DeviceDescription += "2:=UDN:656e2f39-34ae-41b5-8f46-8d958a9ca327" + "\r\n";
             m_DeviceDescription += "3:=RemoteKeyboard" + "\r\n";
             m_DeviceDescription += "4:=Fitrun Systems" + "\r\n";
@@ -269,8 +269,8 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                 //ServiceDescription.ServiceDescription (0)
     m_DeviceDescription += " 0:=0\r\n";
-    m_DeviceDescription += " 1:=urn:schemas-coscom-org:service:MyRemoteKeyboard:1\r\n";
-    m_DeviceDescription += " 2:=urn:schemas-coscom-org:serviceId:RemoteKeyboardId\r\n";
+    m_DeviceDescription += " 1:=urn:schemas-galdevia-org:service:MyRemoteKeyboard:1\r\n";
+    m_DeviceDescription += " 2:=urn:schemas-galdevia-org:serviceId:RemoteKeyboardId\r\n";
     m_DeviceDescription += " 3:=fcd28925-0ee9-46f8-91f3-13a1f7dbcce4\r\n";
 
 
@@ -480,7 +480,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                 "3:=255\r\n" +
                 "4:=\r\n" +
                 " 0:=0\r\n" +
-                " 1:=urn:schemas-coscom-org:device:RemoteKeyboard:1\r\n" +
+                " 1:=urn:schemas-galdevia-org:device:RemoteKeyboard:1\r\n" +
                 " 2:=UDN:656e2f39-34ae-41b5-8f46-8d958a9ca327\r\n";
         }
 

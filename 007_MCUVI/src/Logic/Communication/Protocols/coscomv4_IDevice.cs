@@ -12,8 +12,6 @@ using MCU_VI.Logic.Communication.Protocols.Remote;
 using XDOP.Transport;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
-using System.Windows.Forms;
-using MCU_VI.Logic.Files;
 using MCU_VI.GUI.Common;
 using XDOP.Core.Exception;
 
@@ -1581,17 +1579,17 @@ namespace MCU_VI.Logic.Communication.Protocols
         #region Descriptions
         protected override string GetServiceDescriptionString(int Serviceindex)
         {
-            return ((ServiceDescription)DescriptionCache.GetInstance.GetDescription(Serviceindex, Description.DescriptionTypes.Service, "urn:schemas-coscom-org:device:MCU6Treadmill:1")).OriginalMessage;
+            return ((ServiceDescription)DescriptionCache.GetInstance.GetDescription(Serviceindex, Description.DescriptionTypes.Service, "urn:schemas-galdevia-org:device:MCU6Treadmill:1")).OriginalMessage;
         }
 
         protected override string GetDeviceDescriptionString()
         {
-            return ((DeviceDescription)DescriptionCache.GetInstance.GetDescription(0, Description.DescriptionTypes.Device, "urn:schemas-coscom-org:device:MCU6Treadmill:1")).OriginalMessage;
+            return ((DeviceDescription)DescriptionCache.GetInstance.GetDescription(0, Description.DescriptionTypes.Device, "urn:schemas-galdevia-org:device:MCU6Treadmill:1")).OriginalMessage;
         }
 
         protected override string GetRootDescription()
         {
-            return ((RootDescription)DescriptionCache.GetInstance.GetDescription(0, Description.DescriptionTypes.RootDescription, "urn:schemas-coscom-org:device:MCU6Treadmill:1")).OriginalMessage;
+            return ((RootDescription)DescriptionCache.GetInstance.GetDescription(0, Description.DescriptionTypes.RootDescription, "urn:schemas-galdevia-org:device:MCU6Treadmill:1")).OriginalMessage;
         }
 
         #endregion

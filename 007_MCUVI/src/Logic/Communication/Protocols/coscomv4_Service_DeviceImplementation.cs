@@ -6,13 +6,9 @@ using System.Threading.Tasks;
 using XDOP.Transport;
 using XDOP.Core;
 using System.Net.Sockets;
-using XDOP.Interface.Protocol.coscomv4_KERN;
 using XDOP.Level1;
-using XDOP.Core.Message;
 using XDOP.Core.Messages;
 using XDOP.Core.Exception;
-using XDOP.Core.Config;
-using XDOP.Core.Header;
 
 namespace MCU_VI.Logic.Communication.Protocols
 {
@@ -633,18 +629,18 @@ namespace MCU_VI.Logic.Communication.Protocols
         {
             if (Service.OptionsManagement.IsBicycleErgometer)
             {
-                DeviceType = "urn:schemas-coscom-org:device:MCU6coscomV4:1";
+                DeviceType = "urn:schemas-galdevia-org:device:MCU6coscomV4:1";
                 Variant = 4;
             }
             else
                 if (Service.OptionsManagement.IsLadderErgometer)
                 {
-                    DeviceType = "urn:schemas-coscom-org:device:MCU6coscomV4:1";
+                    DeviceType = "urn:schemas-galdevia-org:device:MCU6coscomV4:1";
                     Variant = 1;
                 }
                 else
                 {
-                    DeviceType = "urn:schemas-coscom-org:device:MCU6coscomV4:1";
+                    DeviceType = "urn:schemas-galdevia-org:device:MCU6coscomV4:1";
                     Variant = 0;
                 }
             SerialNumber = ((Service.OptionString)Service.OptionsManagement.GetInstance.GetOption(Service.OptionsManagement.AvailableOptions.Basic_SerialNumber_341, typeof(Service.OptionString))).Value;

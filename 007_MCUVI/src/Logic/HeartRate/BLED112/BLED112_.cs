@@ -1,5 +1,3 @@
-using MCU_VI.Logic.HeartRate.hbse2.TreadmillControl.Devices.BLED112;
-using MCU_VI.Logic.PLCcomm;
 using MCU_VI.Logic.Service;
 using System;
 using System.Collections.Generic;

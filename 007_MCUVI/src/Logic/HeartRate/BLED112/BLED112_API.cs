@@ -20,7 +20,6 @@ using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Basic;
-using MCU_VI.Logic.Service.WorkoutDefinition.Buildin;
 
 
 namespace MCU_VI.Logic.HeartRate.BLED112
@@ -1274,14 +1273,14 @@ namespace MCU_VI.Logic.HeartRate.BLED112
         {
             string devname = "Exfit";
 
-            // 21 fixed bytes plus the name, so 26 for "Exfit". The first byte is the total length
-            // including itself. It is followed by the flags structure 02 01 06, a type 0x08 name
+            // 21 fixed bytes plus the name, so 26 for "Exfit". The first byte is the length of the
+            // advertising data that follows it (the BGAPI array length). It is followed by the flags structure 02 01 06, a type 0x08 name
             // structure of length 1 + name length, a UUID list of length 7 (type plus three UUIDs)
             // and a service data structure of length 6. Any change to the name or structures must
             // keep this sum equal to the array size.
             byte[] packet = new byte[21 + devname.Length];
             int pos = 0;
-            packet[pos++] = (byte)(packet.Length);
+            packet[pos++] = (byte)(packet.Length - 1);
             packet[pos++] = 0x02;
             packet[pos++] = 0x01;
             packet[pos++] = 0x06;
@@ -2619,10 +2618,10 @@ namespace MCU_VI.Logic.HeartRate.BLED112
                 {
                     try
                     {
-                        // A connect request is sent from here only for the treadmill para control
-                        // type. Otherwise the sender becomes the source without a connect request
+                        // A connect request is sent from here only without para control (the
+                        // treadmill itself). Otherwise the sender becomes the source without a connect request
                         // from this method.
-                        if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Treadmill)
+                        if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Off)
                         {
                             sender.ConnectionState = HeartRateSender.ConnectionStateEnum.Pending;
                             sender.TestDisconnectSend = false;

@@ -10,7 +10,6 @@ using MCU_VI.GUI.Common;
 using MCU_VI.Logic.HeartRate;
 using System.Linq;
 using System.Management;
-using MCU_VI.Logic.Threading;
 using XDOP.Core;
 using System.Windows;
 
@@ -39,14 +38,14 @@ namespace MCU_VI.Logic.HeartRate.NRF
         }
         #endregion
 
-        XDOP.schemas_coscom_org.device.IDHPC_NRFBLE_1 MyDevice;
+        XDOP.schemas_galdevia_org.device.IDHPC_NRFBLE_1 MyDevice;
         
-        XDOP.schemas_coscom_org.service.ISConnection MyConnectionService;
-        XDOP.schemas_coscom_org.service.ISHeartrateCentral MyHRCentral;
-        XDOP.schemas_coscom_org.service.ISFirmwareUpdateNRF MyUpdate;
-        XDOP.schemas_coscom_org.service.ISBatteryCentral MyBattery;
-        XDOP.schemas_coscom_org.service.ISDeviceInformationCentral MyDevInfo;
-        XDOP.schemas_coscom_org.service.ISScan MyScan;
+        XDOP.schemas_galdevia_org.service.ISConnection MyConnectionService;
+        XDOP.schemas_galdevia_org.service.ISHeartrateCentral MyHRCentral;
+        XDOP.schemas_galdevia_org.service.ISFirmwareUpdateNRF MyUpdate;
+        XDOP.schemas_galdevia_org.service.ISBatteryCentral MyBattery;
+        XDOP.schemas_galdevia_org.service.ISDeviceInformationCentral MyDevInfo;
+        XDOP.schemas_galdevia_org.service.ISScan MyScan;
 
         uint NRFMajor = 0;
         uint NRFminor = 0;
@@ -1093,7 +1092,7 @@ namespace MCU_VI.Logic.HeartRate.NRF
                 try
                 {
                     // The connect is requested only without para control.
-                    if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypes.None)
+                    if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Off)
                     {
                         sender.TestDisconnectSend = false;
                         ConnectToSender(sender.Address);

@@ -8,7 +8,7 @@ using XDOP.Core;
 using XDOP.Core.Exception;
 using System.Windows.Media.Imaging;
 using System.IO;
-using static MCU_VI.Logic.Communication.Protocols.ProtocolManagement;
+using static MCU_VI.Logic.Communication.ProtocolManagement;
 using XDOP.Transport;
 using MCU_VI.Logic.Control;
 
@@ -80,7 +80,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
         }
 
         #region event handler
-        private void Instance_NewRFID(object sender, MCU_VI.Logic.Communication.NFC.NFC.RFIDChangedEventArgs e)
+        private void Instance_NewRFID(object sender, MCU_VI.Logic.Communication.NFC.RFIDChangedEventArgs e)
         {
             if ((CurrenEventMask & (uint)VariableIndices.iRFID) == (uint)VariableIndices.iRFID)
             {

@@ -1,6 +1,5 @@
 using MCU_VI.Logic.Communication.Protocols.ExtendedRemote;
 using MCU_VI.Logic.Communication.Protocols.Remote;
-using MCU_VI.Logic.Communication.XIFOInterface;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
 using System;

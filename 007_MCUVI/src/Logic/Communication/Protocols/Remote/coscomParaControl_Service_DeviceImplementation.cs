@@ -9,28 +9,23 @@ using XDOP.Core.Exception;
 using System.Threading;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Control;
-using XDOP.Core.Utils;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Update;
 using System.Xml.Serialization;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.GUI.Controls;
 using MCU_VI.Logic.Service.Hydraulic;
-using XDOP.Core.Utils.IsLiveElement;
 using MCU_VI.Logic.Control.Treadmill.PositionControl;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.Control.Bicycle;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Screens.Summary;
 using MCU_VI.Logic.Tests;
-using MCU_VI.Logic.Service.ProfileManagement.GoalSettings;
 using MCU_VI.Logic.Communication.NFC;
 using MCU_VI.Logic.Communication.Protocols.TrainingsServer;
-using XDOP_Server.Models.Login;
 using MCU_VI.Logic.Communication.Protocols;
 using MCU_VI.GUI;
 using MCU_VI.Logic.Communication.Protocols.Remote;
-using XDOPLib;
 using MCU_VI.Logic.Control.Basic;
 
 
@@ -223,12 +218,19 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
         }
 
 
+        /// <summary>
+        /// FilePrepare and GetFile number their files differently: the OWNER members are the
+        /// GetFile numbers of the personalisation files.
+        /// </summary>
         public enum FileTypeEnum
         {
             Logs = 0,
             Workouts = 1,
             AllTime = 2,
-            ServicePDFs = 6
+            ServicePDFs = 6,
+            OWNERLOGO = 1,
+            OWNERREPORTLOGO = 2,
+            OWNERSCREENSAVER = 3
         }
         private FileTypeEnum MyFileType;
 

@@ -2,27 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Control.MCU;
-using MCU_VI.Logic.Db;
-using MCU_VI.Logic.DialogManagement;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation;
-using MCU_VI.Logic.BLE.nrf;
-using MCU_VI.Logic.NovotechHBS;
-using MCU_VI.Logic.Control.Treadmill.Visualisation.View.UserInformation;
+using static MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation;
 using MCU_VI.Logic.HeartRate;
-using MCU_VI.Logic.Control.Flash;
 using System.Diagnostics;
 
 using System.Globalization;
-using XDOP.Base;
 using XDOP.Core.Exception;
 using XDOP.Core.Messages;
 using XDOP.Level1;
 using XDOP.Level2;
-using XDOP.Level5;
 using XDOP.Core;
-using XDOP.Core.Communication.Stream;
 
 namespace MCU_VI.Logic.Communication.Protocols.Remote
 {

@@ -32,7 +32,7 @@ namespace MCU_VI.Logic.Communication.Protocols.TrainingsServer
 
             NFC.NFC.Instance.IsOpenChanged += Instance_IsOpenChanged;
             Instance_IsOpenChanged(this, EventArgs.Empty);
-            Instance_NewRFID(this, new NFC.NFC.RFIDChangedEventArgs(NFC.NFC.CardTypeEnum.dd, NFC.NFC.Instance.CurrentID));
+            Instance_NewRFID(this, new NFC.RFIDChangedEventArgs(NFC.NFC.CardTypeEnum.dd, NFC.NFC.Instance.CurrentID));
 
             Mytimer = new System.Timers.Timer();
             Mytimer.Elapsed += Mytimer_Elapsed;
@@ -48,7 +48,7 @@ namespace MCU_VI.Logic.Communication.Protocols.TrainingsServer
         /// </summary>
         private void Mytimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (OptionsManagement.GetInstance.ParaControlType != OptionsManagement.ParaControlTypeEnum.TabletAndPult)
+            if (OptionsManagement.GetInstance.ParaControlType != OptionsManagement.ParaControlTypeEnum.Window)
                 return;
 
             if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Stopped)
@@ -86,10 +86,10 @@ namespace MCU_VI.Logic.Communication.Protocols.TrainingsServer
             LoggInChanged?.Invoke(this, new EventArgs());
         }
 
-        private void Instance_NewRFID(object sender, NFC.NFC.RFIDChangedEventArgs e)
+        private void Instance_NewRFID(object sender, NFC.RFIDChangedEventArgs e)
         {
-            // Taps count only in TabletAndPult, para control with UT, or option 997 set to 2.
-            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.TabletAndPult
+            // Taps count only in Window mode (IDs from a remote terminal), para control with UT, or option 997 set to 2.
+            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Window
                 || (OptionsManagement.GetInstance.IsParaControl() && OptionsManagement.GetInstance.IsUT)
                 || OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.Basic_Operation_Mode_997) == 2) // OP Mode from PLC
             {
