@@ -1,3 +1,4 @@
+using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.Service;
 using System;

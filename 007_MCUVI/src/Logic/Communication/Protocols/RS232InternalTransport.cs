@@ -59,7 +59,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                 e.OldInstance.ConnectionChanged -= NewInstance_ConnectionChanged;
             }
             if (!(e.NewInstance is MSRInterface) && 
-                !(e.NewInstance is MSR.MCU5.MSRMCU5) && 
+                !(e.NewInstance is Control.MSR.MCU5.MSRMCU5) && 
                 !MSRMini.GetInstance.IsOnline) return;
             e.NewInstance.ConnectionChanged += NewInstance_ConnectionChanged;
             NewInstance_ConnectionChanged(this, new ConnectionChangedEventArgs(false));

@@ -196,7 +196,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         }
         private void GetInstance_CurrentProfileStateChanged(object sender, Logic.Control.ProfileStateChangedEventArgs e)
         {
-            if (e.OldState != Logic.Control.ProfileState.Idle & e.NewState == Logic.Control.ProfileState.Idle)
+            if (e.OldState != Logic.Control.ProfileState.Stopped & e.NewState == Logic.Control.ProfileState.Stopped)
             {
                 ProtocolManagement.Instance.SetExternalControlAllowed(Id, RequestControlState.NotAllowed, false);
             }
@@ -615,8 +615,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     MinAcceleration = 0.01;
                     MaxAcceleration = Math.Round(Service.OptionsManagement.GetInstance.MaxAcceleration.GetValue(Logic.BaseUnits.AccelerationValue.AccelerationUnitEnum.Exact), 2);
                     break;
@@ -652,8 +651,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     MinimalElevation = Math.Round(Service.OptionsManagement.GetInstance.MinElevation.GetValue(Logic.BaseUnits.ElevationValue.ElevationUnitEnum.Percent), 2);
                     MaximalElevation = Math.Round(Service.OptionsManagement.GetInstance.MaxElevation.GetValue(Logic.BaseUnits.ElevationValue.ElevationUnitEnum.Percent), 2);
                     break;
@@ -667,8 +665,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     MinimalSpeed = Math.Round(Service.OptionsManagement.GetInstance.GetMinSpeedAnyDirection().GetValue(Logic.BaseUnits.SpeedValue.UnitType.ms), 3);
                     MaximalSpeed = Math.Round(Service.OptionsManagement.GetInstance.GetMaxSpeedAnyDirection(true).GetValue(Logic.BaseUnits.SpeedValue.UnitType.ms), 3);
                     break;
@@ -682,8 +679,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     ActualElevation = Math.Round(
                         Logic.Control.MSRInterface.GetInstance.ActualElevationGrade.GetValue(Logic.BaseUnits.ElevationValue.ElevationUnitEnum.Percent), 2);
                     break;
@@ -713,8 +709,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     // Prüfung ob SpeedSensor vorhanden und an externen Interfaces auswählbar
                     if (Service.OptionsManagement.GetInstance.GetOptionBoolValue(Service.OptionsManagement.AvailableOptions.RM_SpeedSensor_146) &&
                         Service.OptionsManagement.GetInstance.GetOptionSelectionValue(Service.OptionsManagement.AvailableOptions.RM_SpeedIndicationExternalInterfaces_171) == 1)
@@ -782,8 +777,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     Distance = Math.Round(Logic.Control.BasicControl.GetInstance.CurrentWorkoutDistance.GetValue(Logic.BaseUnits.DistanceValue.DistanceUnitEnum.m), 2);
                     break;
                 default:
@@ -886,8 +880,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     TargetSpeed = Math.Round(Logic.Control.MSRInterface.GetInstance.TargetSpeed.GetValue(Logic.BaseUnits.SpeedValue.UnitType.ms), 2);
                     break;
                 default:
@@ -917,8 +910,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     if (!ProtocolManagement.Instance.Get_ControlAllowed(Id))
                     {
                         throw new XDOPDeviceException(new XDOPErrorCode(133, "Control not allowed"));
@@ -937,8 +929,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     if (!ProtocolManagement.Instance.Get_ControlAllowed(Id))
                     {
                         throw new XDOPDeviceException(new XDOPErrorCode(133, "Control not allowed"));
@@ -1050,8 +1041,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     Logic.Control.BasicControl.GetInstance.ExternalControl(Id, Logic.Control.ExternalControlCommand.SetElevation, new object[] { 
                                                         new Logic.BaseUnits.ElevationValue(Elevation,Logic.BaseUnits.ElevationValue.ElevationUnitEnum.Percent),
                                                         null});
@@ -1067,8 +1057,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     Logic.Control.BasicControl.GetInstance.ExternalControl(Id, Logic.Control.ExternalControlCommand.SetElevationWithElevationSpeed, new object[] { 
                                                         new Logic.BaseUnits.ElevationValue(Elevation,Logic.BaseUnits.ElevationValue.ElevationUnitEnum.Percent),
                                                         new Logic.BaseUnits.ElevationSpeed(ElevationSpeed)
@@ -1267,7 +1256,9 @@ namespace MCU_VI.Logic.Communication.Protocols
             }
             if (UpdatedVariables.Count > 0)
             {
-                SendEventMessageToClient((byte)MessageLevel.Notification, (byte)NotificationCode.EventRequest, UpdatedVariables, true, true);
+                // Service 0 (BasicRemoteService), device 0, sent like the extended remote
+                // service's initial variables.
+                SendEventMessageToClient(0, 0, UpdatedVariables, true, true);
             }
         }
 
@@ -1331,8 +1322,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             Service.OptionsManagement.DeviceTypeEnum deviceType = Service.OptionsManagement.DeviceType;
             switch (deviceType)
             {
-                case Service.OptionsManagement.DeviceTypeEnum.Treadmill_FA:
-                case Service.OptionsManagement.DeviceTypeEnum.T250_Integra:
+                case Service.OptionsManagement.DeviceTypeEnum.Treadmill:
                     Logic.Control.BasicControl.GetInstance.ExternalControl(Id, Logic.Control.ExternalControlCommand.SetSpeed, new object[] { 
                                                         new Logic.BaseUnits.SpeedValue(Speed,Logic.BaseUnits.SpeedValue.UnitType.ms),
                                                         new Logic.BaseUnits.AccelerationValue(Acceleration,Logic.BaseUnits.AccelerationValue.AccelerationUnitEnum.Exact)});

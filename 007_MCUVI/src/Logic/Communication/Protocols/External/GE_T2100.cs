@@ -237,7 +237,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                             if (ProtocolManagement.Instance.Get_ControlAllowed(this.Id))
                             {
                                 // The step unit follows the last 'A' or 'K' command.
-                                RMControl.GetInstance.ExternalControl(Id, CurrentUnit == BaseUnits.SpeedValue.UnitType.kmh ? ExternalControlCommand.IncreaseSpeedBy0_1Kmh : ExternalControlCommand.IncreaseSpeedBy0_1Mph, null);
+                                RMControl.GetInstance.ExternalControl(Id, CurrentUnit == BaseUnits.SpeedValue.UnitType.kmh ? ExternalControlCommand.IncreaseSpeedBy0_1_kmh : ExternalControlCommand.IncreaseSpeedBy0_1_mph, null);
                             }
                             break;
                         case 'J':
@@ -253,7 +253,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                         case 'L':
                             if (ProtocolManagement.Instance.Get_ControlAllowed(this.Id))
                             {
-                                RMControl.GetInstance.ExternalControl(Id, CurrentUnit == BaseUnits.SpeedValue.UnitType.kmh ? ExternalControlCommand.DecreaseSpeedBy0_1Kmh : ExternalControlCommand.DecreaseSpeedBy0_1Mph, null);
+                                RMControl.GetInstance.ExternalControl(Id, CurrentUnit == BaseUnits.SpeedValue.UnitType.kmh ? ExternalControlCommand.DecreaseSpeedBy0_1_kmh : ExternalControlCommand.DecreaseSpeedBy0_1_mph, null);
                             }
                             break;
                         case 'N':

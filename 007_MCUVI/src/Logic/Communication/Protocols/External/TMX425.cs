@@ -388,7 +388,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                             {
                                 // The four digits are tenths of the unit chosen by IsKmH. For
                                 // example, "0125" is 12.5.
-                                SpeedValue speedValue = new SpeedValue(digits / 10.0, this.IsKmH ? SpeedValue.UnitType.kmh : SpeedValue.UnitType.imph);
+                                SpeedValue speedValue = new SpeedValue(digits / 10.0, this.IsKmH ? SpeedValue.UnitType.kmh : SpeedValue.UnitType.mph);
                                 if (speedValue > OptionsManagement.GetInstance.MaxSpeed
                                     || speedValue < OptionsManagement.GetInstance.MinSpeed
                                     || this.startAccel > OptionsManagement.GetInstance.MaxAcceleration
@@ -553,7 +553,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                         case 193:
                             // Sent as tenths in four ASCII digits, in the unit chosen by IsKmH.
                             // For example, 12.5 becomes "0125".
-                            string actualSpeed = (MSRInterface.GetInstance.ActualSpeed.GetValue(this.IsKmH ? SpeedValue.UnitType.kmh : SpeedValue.UnitType.imph) * 10.0).ToString("0000");
+                            string actualSpeed = (MSRInterface.GetInstance.ActualSpeed.GetValue(this.IsKmH ? SpeedValue.UnitType.kmh : SpeedValue.UnitType.mph) * 10.0).ToString("0000");
                             this.SendBytes(new byte[5] { 209, (byte)actualSpeed[0], (byte)actualSpeed[1], (byte)actualSpeed[2], (byte)actualSpeed[3] });
                             this.SendAcks(1);
                             continue;
@@ -566,7 +566,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                             this.SendAcks(1);
                             continue;
                         case 195:
-                            string targetSpeed = (MSRInterface.GetInstance.TargetSpeed.GetValue(this.IsKmH ? SpeedValue.UnitType.kmh : SpeedValue.UnitType.imph) * 10.0).ToString("0000");
+                            string targetSpeed = (MSRInterface.GetInstance.TargetSpeed.GetValue(this.IsKmH ? SpeedValue.UnitType.kmh : SpeedValue.UnitType.mph) * 10.0).ToString("0000");
                             this.SendBytes(new byte[5] { 211, (byte)targetSpeed[0], (byte)targetSpeed[1], (byte)targetSpeed[2], (byte)targetSpeed[3] });
                             this.SendAcks(1);
                             continue;

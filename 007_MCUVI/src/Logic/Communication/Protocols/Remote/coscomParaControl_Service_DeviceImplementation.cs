@@ -465,7 +465,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
         public override void coscomParaControl_Restart(bool restart)
         {
             CheckIsLegalized();
-            if (RMControl.GetInstance.CurrentProfileState != RMControl.ProfileState.Stop)
+            if (RMControl.GetInstance.CurrentProfileState != ProfileState.Stopped)
             {
                 throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)133, "Not in stopp mode"));
             }
@@ -600,7 +600,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
         public override void coscomParaControl_SetFiPassThrough(bool activatePassThrough)
         {
             CheckIsLegalized();
-            if (RMControl.GetInstance.CurrentProfileState != RMControl.ProfileState.Stop)
+            if (RMControl.GetInstance.CurrentProfileState != ProfileState.Stopped)
             {
                 throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)133, "Passthrough only when device is stopped"));
             }
@@ -676,7 +676,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
         public override void coscomParaControl_StartUpdateFI(string updateData)
         {
             CheckIsLegalized();
-            if (RMControl.GetInstance.CurrentProfileState != RMControl.ProfileState.Stop)
+            if (RMControl.GetInstance.CurrentProfileState != ProfileState.Stopped)
             {
                 throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)111, "Treadmill not in stopped mode"));
             }
@@ -1459,7 +1459,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
         public override void coscomParaControl_ChangeSpeed(bool increase, double accel)
         {
             CheckIsLegalized();            
-            BasicControl.GetInstance.ExternalControl(ID, increase == true ? ExternalControlCommand.IncreaseSpeedByValue : ExternalControlCommand.DecreaseSpeedByValue, new MCU_VI.Logic.BaseUnits.AccelerationValue(accel, MCU_VI.Logic.BaseUnits.AccelerationValue.AccelerationUnitEnum.Exact));
+            BasicControl.GetInstance.ExternalControl(ID, increase == true ? ExternalControlCommand.IncreaseSpeed : ExternalControlCommand.DecreaseSpeed, new MCU_VI.Logic.BaseUnits.AccelerationValue(accel, MCU_VI.Logic.BaseUnits.AccelerationValue.AccelerationUnitEnum.Exact));
         }
 
         /// <summary>
@@ -2407,7 +2407,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             else if (GuiState.TheInstance.CurrentState == State.TreadmillLocked)
             {
                 // here we actively want to unlock the treadmill
-                if (GuiState.TheInstance.OldState == State.Start)
+                if (GuiState.TheInstance.OldState == State.Unset)
                 {
                     // if treadmill was not initialized now go to safety messages
                     GuiState.TheInstance.CurrentState = State.InitialSafetyMessages;
