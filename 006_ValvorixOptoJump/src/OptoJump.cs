@@ -6,16 +6,6 @@ using System.Threading;
 
 namespace Valvorix.OptoJump
 {
-    public enum InterfaceHWVersion
-    {
-        HW1_0,
-        HW2_0
-    }
-
-    public delegate void RxBarStatusDel(OptoJump sender, TimeSpan time, OJFrameHeader header, List<RxBarStatus> statusList);
-
-    public delegate void ExternalEventDel(OptoJump sender, TimeSpan time, OJFrameHeader header, List<ExternalEvent> statusList);
-
     public class OptoJump
     {
         public const int HW1_0_PID = 0x6001;
@@ -417,7 +407,7 @@ namespace Valvorix.OptoJump
             bool wasLowBattery = _lastHeader != null && _lastHeader.LowBattery;
 
             // check for header change
-            bool headerChanged = parser.Header.Equals(_lastHeader);
+            bool headerChanged = !parser.Header.Equals(_lastHeader);
             _lastHeader = parser.Header;
                        
             // Add seconds passed

@@ -71,7 +71,7 @@ namespace Valvorix.OptoJump
 
 		internal OJBarInfo(bool isResolution32, ushort version)
 		{
-            Resolution = isResolution32 ? OJResolution.DPI32 : OJResolution.DPI96;
+            Resolution = isResolution32 ? OJResolution.RES_32 : OJResolution.RES_96;
 
 			// A value of 10000 or more marks the OPTOGAIT type, and the offset is removed before
 			// formatting. Example: 10123 gives "1.23".
