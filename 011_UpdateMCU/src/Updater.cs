@@ -62,6 +62,8 @@ namespace UpdateMCU
             FileStream fileStream = new FileStream(
                     hTerminal, FileAccess.Write);
 
+            // Code page 437 comes from the code-pages provider on this runtime.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Encoding encoding = Encoding.GetEncoding(MY_CODE_PAGE);
 
             StreamWriter standardOutput = new StreamWriter(
@@ -573,6 +575,9 @@ namespace UpdateMCU
                     proc.StartInfo = new ProcessStartInfo(progPath, "");
 
                     proc.StartInfo.WorkingDirectory = targetPath;
+
+                    // A shortcut starts only through the shell.
+                    proc.StartInfo.UseShellExecute = true;
 
                     proc.StartInfo.Arguments = "UT";
 
