@@ -191,7 +191,7 @@ namespace PLCcom
             // Logs only a real change to a defined quality; setting undefined is still applied
             // below but leaves no log entry.
             if (this.qua != quality && !quality.Equals(eQuality.undefined))
-                diagnosticLog.addEntry(new LogEntry(DateTime.Now, this.GetType().Name + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name, "new quality = " + quality.ToString(), (quality == eQuality.GOOD ? eLogLevel.Info : eLogLevel.Error)));
+                diagnosticLog.addEntry(new LogEntry(DateTime.Now, this.GetType().Name + "/" + System.Reflection.MethodBase.GetCurrentMethod().Name, "new quality = " + quality.ToString(), (quality == eQuality.GOOD ? eLogLevel.Information : eLogLevel.Error)));
             // Assigned even when equal or undefined, so the message below is always reloaded for
             // the current quality.
             this.qua = quality;
@@ -488,7 +488,7 @@ namespace PLCcom
                 // Runs even if the mapping throws, and logs only when the quality differs from its
                 // value at entry.
                 if (!this.qua.Equals(tmpQua))
-                    diagnosticLog.addEntry(new LogEntry(DateTime.Now, this.GetType().Name, "new quality = " + this.Quality.ToString(), (this.Quality == eQuality.GOOD ? eLogLevel.Info : eLogLevel.Error)));
+                    diagnosticLog.addEntry(new LogEntry(DateTime.Now, this.GetType().Name, "new quality = " + this.Quality.ToString(), (this.Quality == eQuality.GOOD ? eLogLevel.Information : eLogLevel.Error)));
             }
         }
 

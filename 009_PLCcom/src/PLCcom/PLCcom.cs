@@ -120,7 +120,10 @@ namespace PLCcom
     public enum eLogLevel
     {
         Information,
-        Error
+        Error,
+        Trace,
+        Debug,
+        Warn
     }
     public enum eBaudrate
     {

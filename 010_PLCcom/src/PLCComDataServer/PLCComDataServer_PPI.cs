@@ -24,13 +24,13 @@ namespace PLCcom.PLCComDataServer
         {
             // This replaces the random default name. The cycle delay is taken as given and is not
             // checked for a positive value.
-            this.ServerName = ServerName;
-            CycleDelayMilliseconds = CycleDelayMilliSeconds;
-            Device = new PPI_Device(SerialPort, BUS_ADDRESS_LOCAL, BUS_ADDRESS_PLC, Baudrate, PLCType);
+            serverName = ServerName;
+            cycleDelayMilliseconds = CycleDelayMilliSeconds;
+            device = new PPI_Device(SerialPort, BUS_ADDRESS_LOCAL, BUS_ADDRESS_PLC, Baudrate, PLCType);
             // The device's connection state changes are relayed as this server's event, with the
             // server as sender.
-            Device.OnConnectionStateChange += EventConnectionStateChange;
-            Description = ResourceStrings.GetString(411900104);
+            device.OnConnectionStateChange += EventConnectionStateChange;
+            displayName = ResourceStrings.GetString(411900104);
         }
         /// <summary>
         /// Constructor for PPI/MPI-Server in order to communicate with Siemens S7-200 PLCs.
@@ -41,23 +41,23 @@ namespace PLCcom.PLCComDataServer
         public PLCComDataServer_PPI(String ServerName, PPI_Device Device, int CycleDelayMilliSeconds)
             : base()
         {
-            this.ServerName = ServerName;
-            CycleDelayMilliseconds = CycleDelayMilliSeconds;
+            serverName = ServerName;
+            cycleDelayMilliseconds = CycleDelayMilliSeconds;
             // The device passed in is owned from here on: Dispose disconnects and disposes it.
-            this.Device = Device;
-            this.Device.OnConnectionStateChange += EventConnectionStateChange;
-            Description = ResourceStrings.GetString(411900104);
+            device = Device;
+            device.OnConnectionStateChange += EventConnectionStateChange;
+            displayName = ResourceStrings.GetString(411900104);
         }
         private void EventConnectionStateChange(object sender, eConnectionState state)
         {
-            RaiseConnectionStateChange(state);
+            SendConnectionStateChange(state);
         }
 
         public override string GetParameterString()
         {
             StringBuilder sb = new StringBuilder();
-            // Only the device's parameters appear here; ToString prefixes them with Description.
-            sb.Append(Device.GetDeviceParameterString());
+            // Only the device's parameters appear here; ToString prefixes them with displayName.
+            sb.Append(device.GetDeviceParameterString());
             return (sb.ToString());
         }
     }

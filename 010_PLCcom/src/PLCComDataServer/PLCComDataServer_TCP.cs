@@ -23,13 +23,13 @@ namespace PLCcom.PLCComDataServer
         {
             // This replaces the random default name. The cycle delay is taken as given and is not
             // checked for a positive value.
-            this.ServerName = ServerName;
-            CycleDelayMilliseconds = CycleDelayMilliSeconds;
-            Device = new TCP_ISO_Device(IpAddress, Rack, Slot, PLCType);
+            serverName = ServerName;
+            cycleDelayMilliseconds = CycleDelayMilliSeconds;
+            device = new TCP_ISO_Device(IpAddress, Rack, Slot, PLCType);
             // The device's connection state changes are relayed as this server's event, with the
             // server as sender.
-            Device.OnConnectionStateChange += EventConnectionStateChange;
-            Description = ResourceStrings.GetString(411900147);
+            device.OnConnectionStateChange += EventConnectionStateChange;
+            displayName = ResourceStrings.GetString(411900147);
         }
         /// <summary>
         /// Constructor for connecting a PLC via TCP with explicit ports.
@@ -45,13 +45,13 @@ namespace PLCcom.PLCComDataServer
         public PLCComDataServer_TCP(String ServerName, String IpAddress, int Rack, int Slot, ePLCType PLCType, int TCP_Port_PLC, int TCP_Port_Local, int CycleDelayMilliSeconds)
             : base()
         {
-            this.ServerName = ServerName;
-            CycleDelayMilliseconds = CycleDelayMilliSeconds;
+            serverName = ServerName;
+            cycleDelayMilliseconds = CycleDelayMilliSeconds;
             // Same as the constructor above, except that the PLC and local TCP ports are passed
             // explicitly to the device.
-            Device = new TCP_ISO_Device(IpAddress, Rack, Slot, PLCType, TCP_Port_PLC, TCP_Port_Local);
-            Device.OnConnectionStateChange += EventConnectionStateChange;
-            Description = ResourceStrings.GetString(411900147);
+            device = new TCP_ISO_Device(IpAddress, Rack, Slot, PLCType, TCP_Port_PLC, TCP_Port_Local);
+            device.OnConnectionStateChange += EventConnectionStateChange;
+            displayName = ResourceStrings.GetString(411900147);
         }
         /// <summary>
         /// Constructor for connection a PLC via TCP.
@@ -62,24 +62,24 @@ namespace PLCcom.PLCComDataServer
         public PLCComDataServer_TCP(String ServerName, TCP_ISO_Device Device, int CycleDelayMilliSeconds)
             : base()
         {
-            this.ServerName = ServerName;
-            CycleDelayMilliseconds = CycleDelayMilliSeconds;
+            serverName = ServerName;
+            cycleDelayMilliseconds = CycleDelayMilliSeconds;
             // The device passed in is owned from here on: Dispose disconnects and disposes it, so
             // it should not be shared with another server.
-            this.Device = Device;
-            this.Device.OnConnectionStateChange += EventConnectionStateChange;
-            Description = ResourceStrings.GetString(411900147);
+            device = Device;
+            device.OnConnectionStateChange += EventConnectionStateChange;
+            displayName = ResourceStrings.GetString(411900147);
         }
         private void EventConnectionStateChange(object sender, eConnectionState state)
         {
-            RaiseConnectionStateChange(state);
+            SendConnectionStateChange(state);
         }
 
         public override String GetParameterString()
         {
             StringBuilder sb = new StringBuilder();
-            // Only the device's parameters appear here; ToString prefixes them with Description.
-            sb.Append(Device.GetDeviceParameterString());
+            // Only the device's parameters appear here; ToString prefixes them with displayName.
+            sb.Append(device.GetDeviceParameterString());
             return (sb.ToString());
         }
     }

@@ -33,8 +33,8 @@ namespace PLCcom.ExternalLogging
         public DataBaseConnector(DbConnection DBConnection_LogArchive, DbConnection DBConnection_ImageArchive, string ConnectorName, bool isWriteLogActive, bool isWriteImageActive)
         {
             // Passing a null connection turns that kind of writing off, whatever flag was given.
-            isLogActive = DBConnection_LogArchive == null ? false : isWriteLogActive;
-            isImageActive = DBConnection_ImageArchive == null ? false : isWriteImageActive;
+            BatchingEnabled = DBConnection_LogArchive == null ? false : isWriteLogActive;
+            AutoSaveEnabled = DBConnection_ImageArchive == null ? false : isWriteImageActive;
             // An empty name is rejected, because the name is used in every error message this
             // class raises.
             if (String.IsNullOrEmpty(ConnectorName))
@@ -98,11 +98,7 @@ namespace PLCcom.ExternalLogging
             #endregion
 
 
-            // This connector writes log entries as well as image values, so it is not limited to
-            // image mode.
-            isOnlyImageMode = false;
-
-            Name = ConnectorName;//Constructor bir isim gerektiriyordu.
+            this.ConnectorName = ConnectorName;//Constructor bir isim gerektiriyordu.
 
             this.DBConnection_LogArchive = DBConnection_LogArchive;
 
@@ -113,19 +109,19 @@ namespace PLCcom.ExternalLogging
         /// <summary>
         /// Log ve image thread'lerini başlatır.
         /// </summary>
-        internal override void StartThreads()
+        internal override void Initialize()
         {
             // The flag prevents a second pair of threads from being started while the first pair
             // is still running.
-            if (!isThreadRunning)
+            if (!IsRunning)
             {
-                isThreadRunning = true;
+                IsRunning = true;
 
-                logManager_thread = new Thread(new ThreadStart(logInsertManager));
-                logManager_thread.Start();
+                FlushThread = new Thread(new ThreadStart(RunWorkerLoop));
+                FlushThread.Start();
 
-                imageManager_thread = new Thread(new ThreadStart(imageUpdateManager));
-                imageManager_thread.Start();
+                ProcessingThread = new Thread(new ThreadStart(ProcessPendingValues));
+                ProcessingThread.Start();
 
             }
         }
@@ -133,7 +129,7 @@ namespace PLCcom.ExternalLogging
         #endregion
 
         #region SPECIFIC LOG IMPLEMENTATION
-        internal override void WriteLogEntries(List<Value> logBuffer)
+        internal override void SendEntries(List<Value> logBuffer)
         {
             IDbDataParameter parm;
             int rowCount;
@@ -158,9 +154,9 @@ namespace PLCcom.ExternalLogging
                         {
 
                             // The loop stops early when the buffer holds fewer rows than the
-                            // index, or when StartThreads' running flag is cleared, which allows a
+                            // index, or when the running flag is cleared, which allows a
                             // prompt shutdown.
-                            if (innerlogBuffer.Count <= rowCount || isThreadRunning == false)
+                            if (PendingEntries.Count <= rowCount || IsRunning == false)
                             {
                                 break;
                             }
@@ -174,24 +170,24 @@ namespace PLCcom.ExternalLogging
                                 }
                                 catch (Exception exOfOperationsInLog)
                                 {
-                                    ThrowPLCComException(new LogEntry(DateTime.Now, Name, "ExternalDBLogger->[" + Name + "]: An error had occurred while trying to connect the log database: " + exOfOperationsInLog.Message, eLogLevel.Error));
+                                    RaiseLog(new LogEntry(DateTime.Now, ConnectorName, "ExternalDBLogger->[" + ConnectorName + "]: An error had occurred while trying to connect the log database: " + exOfOperationsInLog.Message, eLogLevel.Error));
 
                                     // The message text is searched case-insensitively for "FATAL".
                                     // Only that case leaves the batch loop at once.
                                     if (exOfOperationsInLog.Message.ToUpper().IndexOf("FATAL") > -1)// Fatal bir hata olursa bloktan çık
                                     {
-                                        // Two thirds of maxBufferSize, using integer division
+                                        // Two thirds of MaxBufferSize, using integer division
                                         // first. For example, 3000 / 3 * 2 gives 2000, so entries
                                         // are only reported as discarded once more than 2000 are
                                         // waiting.
-                                        if (innerlogBuffer.Count > (maxBufferSize / 3 * 2))
+                                        if (PendingEntries.Count > (MaxBufferSize / 3 * 2))
                                         {
                                             // The batch-sized count set here is what the finally
                                             // block removes from the buffer. For example, with
                                             // 10000 per batch and 4200 buffered, 4200 entries are
                                             // dropped.
-                                            counter_localInsertsExecTotal = (clusterMaxSize > innerlogBuffer.Count) ? innerlogBuffer.Count : clusterMaxSize;
-                                            ThrowPLCComException(new LogEntry(DateTime.Now, Name, Name + " has a buffer that reaching buffer limit and has to be discarded that has size of: " + counter_localInsertsExecTotal.ToString() + " with plc data being lost...", eLogLevel.Error));
+                                            counter_localInsertsExecTotal = (clusterMaxSize > PendingEntries.Count) ? PendingEntries.Count : clusterMaxSize;
+                                            RaiseLog(new LogEntry(DateTime.Now, ConnectorName, ConnectorName + " has a buffer that reaching buffer limit and has to be discarded that has size of: " + counter_localInsertsExecTotal.ToString() + " with plc data being lost...", eLogLevel.Error));
                                         }
                                         break;
                                     }
@@ -200,8 +196,8 @@ namespace PLCcom.ExternalLogging
                                         // On a connect failure that is not fatal, a whole batch is
                                         // marked for removal. The loop then continues, but the
                                         // connection stays closed, so no insert below runs.
-                                        counter_localInsertsExecTotal = (clusterMaxSize > innerlogBuffer.Count) ? innerlogBuffer.Count : clusterMaxSize;
-                                        ThrowPLCComException(new LogEntry(DateTime.Now, Name, Name + " has a buffer that reaching buffer limit and has to be discarded that has size of: " + counter_localInsertsExecTotal.ToString() + " with plc data being lost...", eLogLevel.Error));
+                                        counter_localInsertsExecTotal = (clusterMaxSize > PendingEntries.Count) ? PendingEntries.Count : clusterMaxSize;
+                                        RaiseLog(new LogEntry(DateTime.Now, ConnectorName, ConnectorName + " has a buffer that reaching buffer limit and has to be discarded that has size of: " + counter_localInsertsExecTotal.ToString() + " with plc data being lost...", eLogLevel.Error));
 
                                     }
                                 }
@@ -282,7 +278,7 @@ namespace PLCcom.ExternalLogging
                                     // A failed insert still counts, so the row is removed from the
                                     // buffer with the rest of the batch.
                                     counter_localInsertsExecTotal++;
-                                    ThrowPLCComException(new LogEntry(DateTime.Now, Name, "ExternalDBLogger->[" + Name + "]: An error had occurred while trying to write into log database: " + ex.Message, eLogLevel.Error));
+                                    RaiseLog(new LogEntry(DateTime.Now, ConnectorName, "ExternalDBLogger->[" + ConnectorName + "]: An error had occurred while trying to write into log database: " + ex.Message, eLogLevel.Error));
                                 }
                             }
                         }
@@ -306,20 +302,20 @@ namespace PLCcom.ExternalLogging
                 }
                 catch (Exception ex)
                 {
-                    ThrowPLCComException(new LogEntry(DateTime.Now, Name, "ExternalDBLogger->[" + Name + "]: An error for log database connection had occurred: " + ex.Message, eLogLevel.Error));
+                    RaiseLog(new LogEntry(DateTime.Now, ConnectorName, "ExternalDBLogger->[" + ConnectorName + "]: An error for log database connection had occurred: " + ex.Message, eLogLevel.Error));
                 }
                 finally
                 {
                     // Entries are removed from the front of the shared buffer only after the batch
                     // ends. The count removed is every row attempted, including failed ones, so a
                     // row that keeps failing is dropped rather than retried forever.
-                    lock (lockInnerLogBuffer)
+                    lock (BufferLock)
                     {
                         // A count of zero leaves the buffer untouched. This covers the lock
                         // timeout, an empty buffer and a fatal connect error while the buffer is
                         // under two thirds full.
                         if (counter_localInsertsExecTotal > 0)
-                            innerlogBuffer.RemoveRange(0, counter_localInsertsExecTotal);
+                            PendingEntries.RemoveRange(0, counter_localInsertsExecTotal);
                     }
                     Monitor.Exit(DBConnection_LogArchive);
                 }
@@ -332,7 +328,7 @@ namespace PLCcom.ExternalLogging
         #endregion
 
 
-        internal override void WriteImageValues(Dictionary<string, Value> kvList)
+        internal override void SendValues(Dictionary<string, Value> kvList)
         {
             IDbDataParameter parm;
             IDbCommand localCommand_image;
@@ -355,7 +351,7 @@ namespace PLCcom.ExternalLogging
                     }
                     catch (Exception ex)
                     {
-                        ThrowPLCComException(new LogEntry(DateTime.Now, Name, "ExternalDBLogger->[" + Name + "]: An error had occurred while trying to connect the image database: " + ex.Message, eLogLevel.Error));
+                        RaiseLog(new LogEntry(DateTime.Now, ConnectorName, "ExternalDBLogger->[" + ConnectorName + "]: An error had occurred while trying to connect the image database: " + ex.Message, eLogLevel.Error));
                         // If the connection cannot be opened or the transaction cannot begin,
                         // nothing is written. The finally block still runs, and it commits only
                         // when a transaction was actually created.
@@ -465,7 +461,7 @@ namespace PLCcom.ExternalLogging
                         }
                         catch (Exception ex)
                         {
-                            ThrowPLCComException(new LogEntry(DateTime.Now, Name, "ExternalDBLogger->[" + Name + "]: An error had occurred while trying to write into image database: " + ex.Message, eLogLevel.Error));
+                            RaiseLog(new LogEntry(DateTime.Now, ConnectorName, "ExternalDBLogger->[" + ConnectorName + "]: An error had occurred while trying to write into image database: " + ex.Message, eLogLevel.Error));
                         }
                     }
 
@@ -524,7 +520,7 @@ namespace PLCcom.ExternalLogging
         /// <summary>
         /// Nothing is kept outside the shared buffer, so there is nothing to flush here.
         /// </summary>
-        internal override void Flush()
+        internal override void SendPeriodic()
         {
         }
 

@@ -178,7 +178,7 @@ namespace PLCcom.PLCComDataServer
                 throw new Exception(PLCcomSystemText.GetString((int)TextIDs.ALREADY_RUNNING));
             }else  if (this.finished == null){
 				finished=new ConnectorRegistry();
-				this.finished.AddLogHandler(new ConnectorRegistry.LogHandler(SendLogEntries));
+				this.finished.AddLogHandler(new ConnectorRegistry.LogHandler(SendLogEntry));
 			}
             // set flag
             enableWork = true;
@@ -253,7 +253,7 @@ namespace PLCcom.PLCComDataServer
         {
             if (this.finished == null){
 				finished=new ConnectorRegistry();
-				this.finished.AddLogHandler(new ConnectorRegistry.LogHandler(SendLogEntries));
+				this.finished.AddLogHandler(new ConnectorRegistry.LogHandler(SendLogEntry));
 			}
             // Connectors are registered under serverName, which starts as a fresh GUID string for
             // each instance.

@@ -70,7 +70,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
 
         public bool GetData(int start, int count, ref byte[] data)
         {
-            ReadDataRequest req = new ReadDataRequest(PLCcom.eRegion.DataBlocks, 6, 0, PLCcom.eDataType.data, 88);
+            ReadDataRequest req = new ReadDataRequest(PLCcom.eRegion.DataBlock, 6, 0, PLCcom.eDataType.RAWDATA, 88);
 
             ReadDataResult res = null;
             lock (LockSendAndReceive)
@@ -90,7 +90,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     return false;
                 }
             }
-            return (res.Quality == OperationResult.eQuality.Good);
+            return (res.Quality == OperationResult.eQuality.GOOD);
         }
 
         public bool Open(string ip)
@@ -120,7 +120,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     try
                     {
                         Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Opening S7_1200 Hydraulic at " + ip);
-                        Device = new TCP_ISO_Device(ip, 0, 1, PLCcom.ePLCType.S7_1200);
+                        Device = new TCP_ISO_Device(ip, 0, 1, PLCcom.ePLCType.S7_1200_compatibel);
                     }
                     catch (Exception e)
                     {
@@ -135,7 +135,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     try
                     {
                         Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Opening S7_300_400 Hydraulic at " + ip);
-                        Device = new TCP_ISO_Device(ip, 0, 2, PLCcom.ePLCType.S7_300_400);
+                        Device = new TCP_ISO_Device(ip, 0, 2, PLCcom.ePLCType.S7_300_400_compatibel);
                     }
                     catch (Exception e)
                     {
@@ -146,7 +146,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 }
                 #region Connect both devices
                 var res = Device.Connect();
-                if (res.Quality != OperationResult.eQuality.Good)
+                if (res.Quality != OperationResult.eQuality.GOOD)
                 {
                     // make sure  device is closed before exiting method on failure
                     try
@@ -174,7 +174,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
         {
             try
             {
-                WriteDataRequest re = new WriteDataRequest(PLCcom.eRegion.DataBlocks, 6, startAddress);
+                WriteDataRequest re = new WriteDataRequest(PLCcom.eRegion.DataBlock, 6, startAddress);
                 re.addInt(data);
 
 
@@ -182,7 +182,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 {
                     if (Device == null) return false;
                     WriteDataResult res = Device.WriteData(re);
-                    if (res.Quality.Equals(OperationResult.eQuality.Good)) return true;
+                    if (res.Quality.Equals(OperationResult.eQuality.GOOD)) return true;
                     return false;
                 }
             }
@@ -197,14 +197,14 @@ namespace MCU_VI.Logic.Service.Hydraulic
         {
             try
             {
-                WriteDataRequest re = new WriteDataRequest(PLCcom.eRegion.DataBlocks, 6, startAddress);
+                WriteDataRequest re = new WriteDataRequest(PLCcom.eRegion.DataBlock, 6, startAddress);
                 re.addByte(data);
 
                 lock (this)
                 {
                     if (Device == null) return false;
                     WriteDataResult res = Device.WriteData(re);
-                    if (res.Quality.Equals(OperationResult.eQuality.Good)) return true;
+                    if (res.Quality.Equals(OperationResult.eQuality.GOOD)) return true;
                     return false;
                 }
             }
@@ -219,7 +219,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
         {
             try
             {
-                WriteDataRequest re = new WriteDataRequest(PLCcom.eRegion.DataBlocks, 6, address, bit);
+                WriteDataRequest re = new WriteDataRequest(PLCcom.eRegion.DataBlock, 6, address, bit);
                 re.addBit(val);
                 WriteDataResult res = null;
                 if (Device != null)
@@ -228,7 +228,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     {
                         res = Device.WriteData(re);
                     }
-                    if (res.Quality.Equals(OperationResult.eQuality.Good)) return true;
+                    if (res.Quality.Equals(OperationResult.eQuality.GOOD)) return true;
                     return false;
                 }
 
