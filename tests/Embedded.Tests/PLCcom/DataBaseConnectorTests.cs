@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Threading;
+using Microsoft.Data.Sqlite;
+using PLCcom.ExternalLogging;
+using Xunit;
+
+namespace Embedded.Tests.PLCcomLibrary
+{
+    public class DataBaseConnectorTests
+    {
+        [Fact]
+        public void RegisteredConnectorWritesLogAndImageRows()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            string connectionString = new SqliteConnectionStringBuilder { DataSource = file, Pooling = false }.ToString();
+            using (SqliteConnection check = new SqliteConnection(connectionString))
+            {
+                check.Open();
+                Execute(check, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PLCcomLogging.sql")));
+                using (ConnectorRegistry registry = new ConnectorRegistry())
+                {
+                    registry.Register("server", new DataBaseConnector(new SqliteConnection(connectionString), new SqliteConnection(connectionString), "database", true, true));
+                    registry.Broadcast(new Value(new DateTime(2024, 5, 6, 7, 8, 9), "server", "DB6.0", "1,2", "RAWDATA", "GOOD"));
+                    registry.Broadcast(new Value(new DateTime(2024, 5, 6, 7, 8, 10), "server", "DB6.0", "3,4", "RAWDATA", "GOOD"));
+
+                    for (int i = 0; i < 250 && (Count(check, "PLC_DATALOG") < 2 || !"3,4".Equals(Image(check))); i++)
+                        Thread.Sleep(20);
+                }
+
+                Assert.Equal(2L, Count(check, "PLC_DATALOG"));
+                Assert.Equal("3,4", Image(check));
+                Assert.Equal(1L, Count(check, "PLC_DATAIMAGE"));
+            }
+            File.Delete(file);
+        }
+
+        private static object Image(SqliteConnection connection)
+        {
+            return Execute(connection, "SELECT VALUE FROM PLC_DATAIMAGE WHERE SENDER = 'server' AND FULLNAME = 'DB6.0'");
+        }
+
+        private static long Count(SqliteConnection connection, string table)
+        {
+            return (long)Execute(connection, "SELECT COUNT(*) FROM " + table);
+        }
+
+        private static object Execute(SqliteConnection connection, string sql)
+        {
+            using (SqliteCommand command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                return command.ExecuteScalar();
+            }
+        }
+    }
+}
