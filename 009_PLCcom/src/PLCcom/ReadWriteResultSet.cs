@@ -11,6 +11,7 @@ namespace PLCcom
    {
 
       private eReadOptimizationMode m_readOptimizationMode;
+      private eWriteOptimizationMode m_writeOptimizationMode;
 
 
       private List<ReadDataRequest> m_readRequests = new List<ReadDataRequest>();
@@ -33,6 +34,7 @@ namespace PLCcom
       {
          // Takes the active mode, not the base mode, so results record the mode actually in force.
          this.m_readOptimizationMode = requestSet.GetActiveReadOptimizationMode();
+         this.m_writeOptimizationMode = requestSet.GetWriteOptimizationMode();
          //populate read
 
          //requests
@@ -69,6 +71,7 @@ namespace PLCcom
       internal ReadWriteResultSet(ReadWriteRequestSet requestSet, ReadWriteResultSet resultSet)
       {
          this.m_readOptimizationMode = requestSet.GetActiveReadOptimizationMode();
+         this.m_writeOptimizationMode = requestSet.GetWriteOptimizationMode();
          //populate read
 
          ReadDataResult readResult;
@@ -121,6 +124,11 @@ namespace PLCcom
          {
             return this.m_readOptimizationMode;
          }
+      }
+
+      public eWriteOptimizationMode GetWriteOptimizationMode()
+      {
+         return this.m_writeOptimizationMode;
       }
 
       private void SetReadOptimizationMode(eReadOptimizationMode request)
