@@ -37,7 +37,13 @@ namespace Embedded.Tests.PLCcomLibrary
 
         private static object Image(SqliteConnection connection)
         {
-            return Execute(connection, "SELECT VALUE FROM PLC_DATAIMAGE WHERE SENDER = 'server' AND FULLNAME = 'DB6.0'");
+            using (SqliteCommand command = connection.CreateCommand())
+            {
+                command.CommandText = "SELECT VALUE FROM PLC_DATAIMAGE WHERE SENDER = @sender AND FULLNAME = @name";
+                command.Parameters.AddWithValue("@sender", "server");
+                command.Parameters.AddWithValue("@name", "DB6.0");
+                return command.ExecuteScalar();
+            }
         }
 
         private static long Count(SqliteConnection connection, string table)
