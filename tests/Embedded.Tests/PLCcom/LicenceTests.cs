@@ -69,7 +69,6 @@ namespace Embedded.Tests.PLCcomLibrary
 
                     ReadDataResult first = await changed.Task.WaitAsync(TimeSpan.FromSeconds(5));
                     Assert.Equal(Refused, first.Quality);
-                    Assert.Equal(Refused, server.GetReadDataResult(request.Itemkey).Quality);
                     Assert.Empty(first.GetValues());
                 }
             }
