@@ -272,6 +272,14 @@ namespace XDOP.Level2
             get { return XDOP.Core.Core.GetInstance.GetTransportObject(MyTransportID); }
         }
 
+        /// <summary>
+        /// Sends a reset to the device.
+        /// </summary>
+        public void ResetConnection()
+        {
+            XDOP.Core.Core.GetInstance.ResetConnection(MyTransportID);
+        }
+
         public void LoadDevice()
         {
             foreach (Service S in MyServiceList)

@@ -1,7 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using XDOP.Core.Exception;
 using System.Threading;
 
@@ -74,7 +78,41 @@ namespace XDOP.Transport
         private IPAddress MyAdress = null; //only used if no tcp clients are given
         private TcpListener MyListener = null; //only used if no tcp clients are given
         private TcpClient MyClient = null;
-        private NetworkStream MyStream = null;
+        private Stream MyStream = null;
+
+        /// <summary>
+        /// Certificate shown to clients accepted from now on; with it they talk TLS 1.2.
+        /// </summary>
+        private static X509Certificate2 ServerCertificate = null;
+        /// <summary>
+        /// Root a client certificate has to chain up to.
+        /// </summary>
+        private static X509Certificate2 RootCertificate = null;
+
+        /// <summary>
+        /// Clients accepted from now on talk TLS 1.2 with the server certificate and must show a
+        /// certificate that chains up to the root certificate.
+        /// </summary>
+        public static void SetCertificate(X509Certificate2 serverCert, X509Certificate2 rootCert)
+        {
+            ServerCertificate = serverCert;
+            RootCertificate = rootCert;
+        }
+
+        /// <summary>
+        /// The stream of an accepted client, wrapped in TLS while a server certificate is set.
+        /// </summary>
+        private static Stream OpenStream(TcpClient client)
+        {
+            X509Certificate2 certificate = ServerCertificate;
+            X509Certificate2 root = RootCertificate;
+            if (certificate == null)
+                return client.GetStream();
+            SslStream ssl = new SslStream(client.GetStream(), false,
+                (sender, clientCertificate, chain, errors) => TCPTransport.ValidateCertificate(clientCertificate, errors, root));
+            ssl.AuthenticateAsServer(certificate, true, SslProtocols.Tls12, false);
+            return ssl;
+        }
         int MyPort;
 
         private bool isOpen = false;
@@ -90,7 +128,7 @@ namespace XDOP.Transport
         {
             MyListener = null;
             MyClient = client;
-            MyStream = client.GetStream();
+            MyStream = OpenStream(client);
             MyClient = client;
             isOpen = true;
         }
@@ -126,7 +164,8 @@ namespace XDOP.Transport
             {
                 MyStream.Write(UTF8_Message, 0, UTF8_Message.Length);
                 MyStream.Flush();
-                
+                if (NewMessage != null)
+                    NewMessage(this, new TransportMessageEventArgs(UTF8_Message, true));
             }
             catch(System.ObjectDisposedException)
             {
@@ -202,7 +241,7 @@ namespace XDOP.Transport
                         return new byte[0];
                     }
 
-                    return new byte[] { (byte)b };
+                    return Received(new byte[] { (byte)b });
                 }
                 data = new Byte[available];
                 numberOfReadBytes = MyStream.Read(data, 0, data.Length);
@@ -245,9 +284,19 @@ namespace XDOP.Transport
             {
                 byte[] tempData = new byte[numberOfReadBytes];
                 Array.Copy(data, 0, tempData, 0, numberOfReadBytes);
-                return tempData;
+                return Received(tempData);
             }
 
+            return Received(data);
+        }
+
+        /// <summary>
+        /// Reports received bytes through NewMessage, as the serial transport does.
+        /// </summary>
+        private byte[] Received(byte[] data)
+        {
+            if (NewMessage != null && data.Length > 0)
+                NewMessage(this, new TransportMessageEventArgs(data, false));
             return data;
         }
 
@@ -353,7 +402,7 @@ namespace XDOP.Transport
                          TcpClient c = MyListener.AcceptTcpClient();
                          // The stream is set before the client, so Send's null check passes only
                          // after both are assigned.
-                         MyStream = c.GetStream();
+                         MyStream = OpenStream(c);
                          MyClient = c;
                          System.Console.WriteLine("accepted!");
 

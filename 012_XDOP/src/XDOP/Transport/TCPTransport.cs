@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using XDOP.Core.Exception;
 
 namespace XDOP.Transport
@@ -16,6 +19,14 @@ namespace XDOP.Transport
 
         private TCPTransportParameter MyParameter;
         TcpClient MyClient = null;
+
+        private bool MyUseTLS = false;
+        private X509Certificate2 MyClientCertificate = null;
+        private X509Certificate2 MyRootCertificate = null;
+        /// <summary>
+        /// The TLS stream over the client while TLS is used, else null.
+        /// </summary>
+        private SslStream MySslStream = null;
 
         /// <summary>
         /// Constructor
@@ -34,6 +45,36 @@ namespace XDOP.Transport
         }
 
         /// <summary>
+        /// Makes the next Open talk TLS 1.2, showing the client certificate (if any) and trusting
+        /// a server certificate that chains up to the root certificate.
+        /// </summary>
+        public void SetTLS(X509Certificate2 clientCert, X509Certificate2 rootCert)
+        {
+            MyUseTLS = true;
+            MyClientCertificate = clientCert;
+            MyRootCertificate = rootCert;
+        }
+
+        /// <summary>
+        /// Accepts a certificate that chains up to the root certificate; without a root the system
+        /// store decides.
+        /// </summary>
+        internal static bool ValidateCertificate(X509Certificate certificate, SslPolicyErrors errors, X509Certificate2 root)
+        {
+            if (root == null)
+                return errors == SslPolicyErrors.None;
+            if (certificate == null)
+                return false;
+            using (X509Chain chain = new X509Chain())
+            {
+                chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                chain.ChainPolicy.CustomTrustStore.Add(root);
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                return chain.Build(new X509Certificate2(certificate));
+            }
+        }
+
+        /// <summary>
         /// Close the connection
         /// </summary>
         public void Close()
@@ -44,11 +85,14 @@ namespace XDOP.Transport
                 return;
             try
             {
+                if (MySslStream != null)
+                    MySslStream.Dispose();
                 MyClient.Close();
             }
             catch (Exception) { }
 
             MyClient = null;
+            MySslStream = null;
 
             if (TransportClosed != null)
                 TransportClosed(this, new EventArgs());
@@ -81,10 +125,22 @@ namespace XDOP.Transport
                 // The port string is parsed here; a non-numeric port or a failed connect both
                 // return false, with the exception discarded.
                 MyClient = new TcpClient(MyParameter.Address, int.Parse(MyParameter.Port));
+                if (MyUseTLS)
+                {
+                    MySslStream = new SslStream(MyClient.GetStream(), false,
+                        (sender, certificate, chain, errors) => ValidateCertificate(certificate, errors, MyRootCertificate));
+                    X509CertificateCollection certificates = new X509CertificateCollection();
+                    if (MyClientCertificate != null)
+                        certificates.Add(MyClientCertificate);
+                    MySslStream.AuthenticateAsClient(MyParameter.Address, certificates, SslProtocols.Tls12, false);
+                }
             }
             catch (Exception)
             {
+                if (MyClient != null)
+                    MyClient.Close();
                 MyClient = null;
+                MySslStream = null;
                 return false;
             }
             return true;
@@ -102,6 +158,16 @@ namespace XDOP.Transport
             if (MyClient == null)
                 return new byte[0];
 
+            if (MySslStream != null)
+            {
+                // Available counts encrypted bytes, so the TLS stream is read as it delivers.
+                byte[] buffer = new byte[4096];
+                int read = MySslStream.Read(buffer, 0, buffer.Length);
+                if (read <= 0)
+                    return new byte[0];
+                return Received(buffer.Take(read).ToArray());
+            }
+
             int available = MyClient.Available;
 
             // das ist notwendig da Available nicht in allen network interfaces sauber funktioniert!
@@ -113,7 +179,7 @@ namespace XDOP.Transport
                     return new byte[0];
                 }
                
-                return new byte[]{(byte)x};
+                return Received(new byte[]{(byte)x});
             }
 
             byte[] data = new byte[available];
@@ -127,9 +193,19 @@ namespace XDOP.Transport
             {
                 byte[] tempData = new byte[numberOfReadBytes];
                 Array.Copy(data, 0, tempData, 0, numberOfReadBytes);
-                return tempData;
+                return Received(tempData);
             }
 
+            return Received(data);
+        }
+
+        /// <summary>
+        /// Reports received bytes through NewMessage, as the serial transport does.
+        /// </summary>
+        private byte[] Received(byte[] data)
+        {
+            if (NewMessage != null && data.Length > 0)
+                NewMessage(this, new TransportMessageEventArgs(data, false));
             return data;
         }
 
@@ -147,12 +223,20 @@ namespace XDOP.Transport
 
             try
             {
-                MyClient.Client.Send(message);
+                if (MySslStream != null)
+                {
+                    MySslStream.Write(message);
+                    MySslStream.Flush();
+                }
+                else
+                    MyClient.Client.Send(message);
             }
             catch (Exception e)
             {
                 throw new XDOP.Core.Exception.ConnectionException("Send failed", e);
             }
+            if (NewMessage != null)
+                NewMessage(this, new TransportMessageEventArgs(message, true));
         }
 
         /// <summary>

@@ -30,6 +30,14 @@ namespace XDOP.Core.Exception
         }
 
         /// <summary>
+        /// Constructor with a device error code and its description
+        /// </summary>
+        public XDOPDeviceException(uint errorCode, string description)
+            : base(errorCode, description)
+        {
+        }
+
+        /// <summary>
         /// Default constructor
         /// </summary>
         public XDOPDeviceException() : base() { }

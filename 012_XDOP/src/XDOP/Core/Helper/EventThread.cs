@@ -26,7 +26,7 @@ namespace XDOP.Core.Helper
 
     private System.Threading.Tasks.Task t =null;
 
-    public EventThread(int transportId, Connection transportparams)
+    internal EventThread(int transportId, Connection transportparams)
     {
       myTransportIdentifier = transportId;
       transportParameter = transportparams;

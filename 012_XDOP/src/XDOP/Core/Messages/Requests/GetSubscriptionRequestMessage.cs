@@ -43,8 +43,7 @@ namespace XDOP.Core.Messages.Requests
         public override byte[] GetBytes(bool sendDefaultIndices)
         {
             List<byte> ret = new List<byte>() { 42 };
-            // Output is "*S2s<service>*Z", e.g. service 4 gives "*S2s4*Z". The unsubscribe request
-            // writes the same "S2s" prefix.
+            // Output is "*S2s<service>*Z", e.g. service 4 gives "*S2s4*Z".
             ret.AddRange(Encoding.UTF8.GetBytes("S2s" + MyServiceIndex));
             ret.Add(42);
             ret.Add(90);

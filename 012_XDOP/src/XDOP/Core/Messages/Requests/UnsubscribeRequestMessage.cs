@@ -45,10 +45,10 @@ namespace XDOP.Core.Messages.Requests
 
         public override byte[] GetBytes(bool sendDefaultIndices)
         {
-            // Uses the "S2s" prefix and adds each variable after a '*'. Service 1 with variable 4
-            // gives "*S2s1*4*Z".
+            // Uses the "S0s" prefix the device reads as unsubscribe, and adds each variable after
+            // a '*'. Service 1 with variable 4 gives "*S0s1*4*Z".
             List<byte> ret = new List<byte>() { 42 };
-            ret.AddRange(Encoding.UTF8.GetBytes("S2s" + MyServiceIndex));
+            ret.AddRange(Encoding.UTF8.GetBytes("S0s" + MyServiceIndex));
             foreach(int index in MyVariables)
             {
                 ret.Add(42); ret.AddRange(Encoding.UTF8.GetBytes(index.ToString()));
@@ -58,7 +58,7 @@ namespace XDOP.Core.Messages.Requests
 
             return ret.ToArray();
         }
-        //Request message ist: "*S2s#*...*Z"
+        //Request message ist: "*S0s#*...*Z"
 
         }
 }

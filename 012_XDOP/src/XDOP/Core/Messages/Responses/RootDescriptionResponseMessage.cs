@@ -31,11 +31,13 @@ namespace XDOP.Core.Messages.Responses
         }
 
         /// <summary>
-        /// The whole received message becomes the text without any checks, so a later GetBytes
-        /// frames it a second time.
+        /// A framed message "*D0:...*Z" loses its 4-byte prefix and its "*Z", as in the device
+        /// description response; anything else is taken as the bare text.
         /// </summary>
         internal static Message makeMessage(byte[] message)
         {
+            if (message[0] == '*')
+                return new RootDescriptionResponseMessage(Common.GetSubArray(message, 4, message.Length - 4 - 2));
             return new RootDescriptionResponseMessage(message);
         }
     }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using TORVIMEX.Core;
-using TORVIMEX.Transport;
+using XDOP.Core;
+using XDOP.Transport;
 
-namespace TORVIMEX.Level1
+namespace XDOP.Level1
 {
     /// <summary>
     /// Level-1 search over one or more transports.
@@ -10,6 +10,6 @@ namespace TORVIMEX.Level1
     public interface IFind
     {
         IDevicesInformation FindAllDevices(IEnumerable<ITransport> xdopcoms, ProtocolOptions protocolParameter);
-        int[] FindByType(IEnumerable<ITransport> xdopcoms, string torvimexType, ProtocolOptions protocolParameter);
+        int[] FindByType(IEnumerable<ITransport> xdopcoms, string xdopType, ProtocolOptions protocolParameter);
     }
 }

@@ -1,4 +1,4 @@
-namespace TORVIMEX.Core.Messages
+namespace XDOP.Core.Messages
 {
     /// <summary>
     /// A protocol message that can be turned into bytes for sending.

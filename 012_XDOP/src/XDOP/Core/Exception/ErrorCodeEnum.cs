@@ -1,7 +1,7 @@
-namespace TORVIMEX.Core.Exception
+namespace XDOP.Core.Exception
 {
     /// <summary>
-    /// Error codes carried by TORVIMEXException; values are fixed numbers, not ordinal.
+    /// Error codes carried by XDOPException; values are fixed numbers, not ordinal.
     /// </summary>
     public enum ErrorCodeEnum
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace TORVIMEX.Transport
+namespace XDOP.Transport
 {
     /// <summary>
     /// Byte channel to a device; incoming messages raise NewMessage and closing raises

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TORVIMEX.Core.Exception;
+using XDOP.Core.Exception;
 
-namespace TORVIMEX.Core.Description
+namespace XDOP.Core.Description
 {
     /// <summary>
     /// Immutable result of parsing one service's text description; the list getters return the live
@@ -94,15 +94,15 @@ namespace TORVIMEX.Core.Description
 
             //serviceindex
             if (line.Level != 0 || line.Index != 0)
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
             if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "X_ServiceIndex")
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                     "expected 'X_ServiceIndex' but was '" + line.Comment + "'");
-            // Int32.Parse throws FormatException on non-numeric text, not TORVIMEXException.
+            // Int32.Parse throws FormatException on non-numeric text, not XDOPException.
             tmpServiceIndex = Int32.Parse(line.Value);
             // Guards against a reply that belongs to a different service than the one requested.
             if (serviceIndex != tmpServiceIndex)
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, "Wrong service index, expected " + serviceIndex.ToString() + " but was '" + tmpServiceIndex.ToString() +"'");
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, "Wrong service index, expected " + serviceIndex.ToString() + " but was '" + tmpServiceIndex.ToString() +"'");
 
 
             line = new DescriptionLine(reader.ReadLine());
@@ -110,9 +110,9 @@ namespace TORVIMEX.Core.Description
 
             // service Type
             if (line.Level != 0 || line.Index != 1)
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
             if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "serviceType")
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                     "expected 'serviceType' but was '" + line.Comment + "'");
 
 
@@ -121,9 +121,9 @@ namespace TORVIMEX.Core.Description
 
             //serviceID
             if (line.Level != 0 || line.Index != 2)
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
             if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "serviceId")
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                     "expected 'serviceId' but was '" + line.Comment + "'");
             serviceID = line.Value;
 
@@ -133,7 +133,7 @@ namespace TORVIMEX.Core.Description
             if (line.Level == 0 && line.Index == 3)
             {
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "UTV")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'UTV' but was '" + line.Comment + "'");
                 utv = line.Value;
                 line = new DescriptionLine(reader.ReadLine());
@@ -142,18 +142,18 @@ namespace TORVIMEX.Core.Description
 
             //majorVersion
             if (line.Level != 0 || line.Index != 4)
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
             if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "majorVersion")
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                     "expected 'majorVersion' but was '" + line.Comment + "'");
             majorVersion = line.Value;
             line = new DescriptionLine(reader.ReadLine());
 
             //minorVersion
             if (line.Level != 0 || line.Index != 5)
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
             if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "minorVersion")
-                throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                     "expected 'minorVersion' but was '" + line.Comment + "'");
             minorVersion = line.Value;
 
@@ -164,10 +164,10 @@ namespace TORVIMEX.Core.Description
             if (line.Level == 0 && line.Index == 6)
             {
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "actionList")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'actionList' but was '" + line.Comment + "'");
                 if (!string.IsNullOrEmpty(line.Value))
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, "actionList must not have a value");
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, "actionList must not have a value");
                 line = ParseActions(reader, ref actionList);
             }
 
@@ -179,10 +179,10 @@ namespace TORVIMEX.Core.Description
                 if (line.Level == 0 && line.Index == 7)
                 {
                     if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "variableList")
-                        throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                        throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                             "expected 'variableList' but was '" + line.Comment + "'");
                     if (!string.IsNullOrEmpty(line.Value))
-                        throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                        throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                             "variableList must not have a value");
                     line = ParseVariables(reader, ref variableList);
                 }
@@ -194,7 +194,7 @@ namespace TORVIMEX.Core.Description
                 {
                     // callback list
                     if (line.Comment != "" && line.Comment != "callbackList")
-                        throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                        throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                             "Expected 'callbackList' but was '" + line.Comment + "'");
 
                     line = ParseCallbacks(reader, ref callbackList);
@@ -221,7 +221,7 @@ namespace TORVIMEX.Core.Description
                     // Each argument must end with a type, either explicit or through a matching
                     // variable.
                     if (argument.DataType == null)
-                        throw new TORVIMEXException("No data type found!");
+                        throw new XDOPException("No data type found!");
                 }
             }
 
@@ -238,7 +238,7 @@ namespace TORVIMEX.Core.Description
                         }
                     }
                     if (argument.DataType == null)
-                        throw new TORVIMEXException("No data type found!");
+                        throw new XDOPException("No data type found!");
                 }
             }
 
@@ -262,17 +262,17 @@ namespace TORVIMEX.Core.Description
                 arguments = new List<Argument>();
 
                 if (line.Level != 1 || line.Index != 0)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "X_CallbackIndex")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'X_CallbackIndex' but was '" + line.Comment + "'");
                 index = Int32.Parse(line.Value);
                 line = new DescriptionLine(reader.ReadLine());
 
                 if (line.Level != 1 || line.Index != 1)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "name")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'name' but was '" + line.Comment + "'");
                 name = line.Value;
 
@@ -287,10 +287,10 @@ namespace TORVIMEX.Core.Description
                     {
                         //argument list
                         if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "argumentList")
-                            throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                            throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                                 "expected 'argumentList' but was '" + line.Comment + "'");
                         if (!string.IsNullOrEmpty(line.Value))
-                            throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                            throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                                 "argumentList must not have a value");
                         line = ParseArguments(reader, ref arguments);
                     }
@@ -319,17 +319,17 @@ namespace TORVIMEX.Core.Description
                 arguments = new List<Argument>();
 
                 if (line.Level != 1 || line.Index != 0)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "X_ActionIndex")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'X_ActionIndex' but was '" + line.Comment + "'");
                 index = Int32.Parse(line.Value);
                 line = new DescriptionLine(reader.ReadLine());
 
                 if (line.Level != 1 || line.Index != 1)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "name")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'name' but was '" + line.Comment + "'");
                 name = line.Value;
 
@@ -342,10 +342,10 @@ namespace TORVIMEX.Core.Description
                     {
                         //argument list
                         if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "argumentList")
-                            throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                            throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                                 "expected 'argumentList' but was '" + line.Comment + "'");
                         if (!string.IsNullOrEmpty(line.Value))
-                            throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                            throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                                 "argumentList must not have a value");
                         line = ParseArguments(reader, ref arguments);
                     }
@@ -383,40 +383,40 @@ namespace TORVIMEX.Core.Description
                 relatedVariable = "";
 
                 if (line.Level != 2 || line.Index != 0)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "X_ArgumentIndex")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'X_ArgumentIndex' but was '" + line.Comment + "'");
                 index = Int32.Parse(line.Value);
                 line = new DescriptionLine(reader.ReadLine());
 
                 if (line.Level != 2 || line.Index != 1)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "name")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'name' but was '" + line.Comment + "'");
                 name = line.Value;
                 line = new DescriptionLine(reader.ReadLine());
 
                 if (line.Level != 2 || line.Index != 2)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "direction")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'direction' but was '" + line.Comment + "'");
                 // Any direction other than "in" (case-insensitive) is taken as out.
                 direction = line.Value.ToLower().Equals("in")
-                    ? Argument.DirectionEnum.directionIN
-                    : Argument.DirectionEnum.directionOUT;
+                    ? Argument.DirectionEnum.In
+                    : Argument.DirectionEnum.Out;
                 line = new DescriptionLine(reader.ReadLine());
 
 
                 if (line.Level == 2 && line.Index == 3)
                 {
                     if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "retval")
-                        throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                        throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                             "expected 'retval' but was '" + line.Comment + "'");
                     if (!string.IsNullOrEmpty(line.Value))
-                        throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, "retval must not have a value");
+                        throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, "retval must not have a value");
                     isRetVal = true;
                     line = new DescriptionLine(reader.ReadLine());
                 }
@@ -426,7 +426,7 @@ namespace TORVIMEX.Core.Description
                 if (line.Level == 2 && line.Index == 4)
                 {
                     if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "relatedVariable")
-                        throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                        throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                             "expected 'relatedVariable' but was '" + line.Comment + "'");
 
                     relatedVariable = line.Value;
@@ -444,7 +444,7 @@ namespace TORVIMEX.Core.Description
                 if (line.Level == 2 && line.Index == 5)
                 {
                     if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "dataType")
-                        throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                        throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                             "expected 'dataType' but was '" + line.Comment + "'");
                     datatype = new DataType(DataType.SimpleTypeFromString(line.Value));
 
@@ -478,25 +478,25 @@ namespace TORVIMEX.Core.Description
             while (line.Level >= 1)
             {
                 if (line.Level != 1 || line.Index != 0)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "X_VariableIndex")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'X_VariableIndex' but was '" + line.Comment + "'");
                 index = Int32.Parse(line.Value);
                 line = new DescriptionLine(reader.ReadLine());
 
                 if (line.Level != 1 || line.Index != 1)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "name")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'name' but was '" + line.Comment + "'");
                 name = line.Value;
                 line = new DescriptionLine(reader.ReadLine());
 
                 if (line.Level != 1 || line.Index != 2)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "dataType")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'dataType' but was '" + line.Comment + "'");
                 datatype = new DataType(DataType.SimpleTypeFromString(line.Value));
 
@@ -508,9 +508,9 @@ namespace TORVIMEX.Core.Description
                     line = new DescriptionLine(reader.ReadLine());
 
                 if (line.Level != 1 || line.Index != 4)
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError, line.RawLine);
                 if (!string.IsNullOrEmpty(line.Comment) && line.Comment != "flags")
-                    throw new TORVIMEXException(ErrorCodeEnum.DescriptionParsingError,
+                    throw new XDOPException(ErrorCodeEnum.DescriptionParsingError,
                         "expected 'flags' but was '" + line.Comment + "'");
                 flags = line.Value;
 

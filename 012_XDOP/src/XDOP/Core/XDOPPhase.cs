@@ -1,9 +1,9 @@
-namespace TORVIMEX.Core
+namespace XDOP.Core
 {
     /// <summary>
     /// Phases of a device session.
     /// </summary>
-    public enum TORVIMEXPhase
+    public enum XDOPPhase
     {
         Init,
         Communication

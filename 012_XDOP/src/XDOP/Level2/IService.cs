@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using TORVIMEX.Core.Description;
+using XDOP.Core.Description;
 
-namespace TORVIMEX.Level2
+namespace XDOP.Level2
 {
     /// <summary>
     /// Handles an incoming callback by name; arguments are keyed by argument name.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using TORVIMEX.Core;
-using TORVIMEX.Transport;
+using XDOP.Core;
+using XDOP.Transport;
 
-namespace TORVIMEX.Level2
+namespace XDOP.Level2
 {
     /// <summary>
     /// Level-2 search returning devices that match a type URI.

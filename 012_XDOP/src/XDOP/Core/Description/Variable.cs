@@ -1,4 +1,4 @@
-namespace TORVIMEX.Core.Description
+namespace XDOP.Core.Description
 {
     /// <summary>
     /// A state variable declared in a service description.

@@ -1,4 +1,4 @@
-namespace TORVIMEX.Core.Helper
+namespace XDOP.Core.Helper
 {
     /// <summary>
     /// Receives notifications carrying text arguments and raw bytes.

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace TORVIMEX.Level1
+namespace XDOP.Level1
 {
     /// <summary>
     /// The result of a device search.

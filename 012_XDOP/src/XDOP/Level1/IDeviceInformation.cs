@@ -1,4 +1,4 @@
-namespace TORVIMEX.Level1
+namespace XDOP.Level1
 {
     /// <summary>
     /// Identifies one device found on a transport.

@@ -1,6 +1,6 @@
 using System.Collections;
 
-namespace TORVIMEX.Level2
+namespace XDOP.Level2
 {
     /// <summary>
     /// Services of a device, looked up by service id.

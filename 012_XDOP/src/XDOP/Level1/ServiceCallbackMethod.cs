@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TORVIMEX.Level1
+namespace XDOP.Level1
 {
     /// <summary>
     /// Handles an incoming callback by index; results are returned through outArgs.

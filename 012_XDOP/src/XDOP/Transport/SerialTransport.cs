@@ -3,7 +3,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
-namespace TORVIMEX.Transport
+namespace XDOP.Transport
 {
     /// <summary>
     /// Serial port transport. Outgoing messages are queued and written by one background task per
@@ -148,7 +148,7 @@ namespace TORVIMEX.Transport
         }
         
 
-        public static List<ITransport> getIXDOPComs(SerialTransportParameter parameter,ushort pid,ushort vid,string expectedLocationInformation)
+        public static List<ITransport> getIXDOPComs(SerialTransportParameter parameter,ushort pid,ushort vid,string expectedLocationInformation = null)
         {
             List<ITransport> result = new List<ITransport>();
             var deviceCaption = new List<String>();
@@ -161,7 +161,7 @@ namespace TORVIMEX.Transport
             }
             catch (Exception e)
             {
-                throw new TORVIMEX.Core.Exception.InvalidArgumentException("Error listing comports",e);
+                throw new XDOP.Core.Exception.InvalidArgumentException("Error listing comports",e);
             }
             var deviceCaptionList = deviceCaption.ToArray();
 

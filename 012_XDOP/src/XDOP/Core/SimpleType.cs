@@ -1,4 +1,4 @@
-namespace TORVIMEX.Core
+namespace XDOP.Core
 {
     /// <summary>
     /// Data types a description may declare for variables and arguments.

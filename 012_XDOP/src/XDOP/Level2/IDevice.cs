@@ -1,7 +1,7 @@
-using TORVIMEX.Core;
-using TORVIMEX.Transport;
+using XDOP.Core;
+using XDOP.Transport;
 
-namespace TORVIMEX.Level2
+namespace XDOP.Level2
 {
     /// <summary>
     /// A device reached over a transport; its services are usable after LoadDevice.

@@ -1,4 +1,4 @@
-namespace TORVIMEX.Level2
+namespace XDOP.Level2
 {
     /// <summary>
     /// Called with the service, the variable name and its new value.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TORVIMEX.Level2
+namespace XDOP.Level2
 {
     /// <summary>
     /// Devices found, looked up by their UDN.
