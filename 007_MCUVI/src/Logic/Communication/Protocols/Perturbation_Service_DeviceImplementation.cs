@@ -156,7 +156,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             {
                 if (!Control.Treadmill.HighPerformance.Perturbation.Instance.StartProfile((Byte)(ProfileIndex + 20), ID))
                 {
-                    throw new XDOP.XDOPDeviceException(100, "Perturbation already running");
+                    throw new XDOP.Core.Exception.XDOPDeviceException(100, "Perturbation already running");
                 }
             }
             catch (Exception)

@@ -43,11 +43,11 @@ public abstract class Perturbation_Service_IDevice
             {
                 if (arg.Index == 0)
                 {
-                    ProfileIndex = (Byte)(DataType.ValueFromByteArray(new DataType(SimpleType.eBYTE), arg.Value.RawValue));
+                    ProfileIndex = (Byte)(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue));
                 }
                 if (arg.Index == 1)
                 {
-                    Profile = (String)(DataType.ValueFromByteArray(new DataType(SimpleType.eUTF8String), arg.Value.RawValue));
+                    Profile = (String)(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue));
                 }
             }
             this.PerturbationService_SetProfile(ProfileIndex, Profile);
@@ -62,7 +62,7 @@ public abstract class Perturbation_Service_IDevice
             {
                 if (arg.Index == 0)
                 {
-                    ProfileIndex = (Int16)(DataType.ValueFromByteArray(new DataType(SimpleType.eSHORT), arg.Value.RawValue));
+                    ProfileIndex = (Int16)(DataType.ValueFromByteArray(new DataType(SimpleType.dt_i2), arg.Value.RawValue));
                 }
             }
             this.PerturbationService_StartProfile(ProfileIndex);
@@ -85,7 +85,7 @@ public abstract class Perturbation_Service_IDevice
             {
                 if (arg.Index == 0)
                 {
-                    ProfileIndex = (Byte)(DataType.ValueFromByteArray(new DataType(SimpleType.eBYTE), arg.Value.RawValue));
+                    ProfileIndex = (Byte)(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue));
                 }
             }
             Profile = "";
@@ -125,11 +125,11 @@ public abstract class Perturbation_Service_IDevice
             {
                 if (arg.Index == 0)
                 {
-                    Speed = (Double)(DataType.ValueFromByteArray(new DataType(SimpleType.eDOUBLE), arg.Value.RawValue));
+                    Speed = (Double)(DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), arg.Value.RawValue));
                 }
                 if (arg.Index == 1)
                 {
-                    Acceleration = (Double)(DataType.ValueFromByteArray(new DataType(SimpleType.eDOUBLE), arg.Value.RawValue));
+                    Acceleration = (Double)(DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), arg.Value.RawValue));
                 }
             }
             this.PerturbationService_SetSpeed(Speed, Acceleration);
@@ -160,7 +160,7 @@ public abstract class Perturbation_Service_IDevice
         {
             Boolean isRunning = false;
             this.PerturbationService_Get_ProfileRunning(ref isRunning);
-            Level2Argument arg = new Level2Argument("",0,isRunning, new XDOP.Core.DataType(XDOP.Core.SimpleType.eBOOL));
+            Level2Argument arg = new Level2Argument("",0,isRunning, new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_boolean));
             result = arg.ValueToString(ifo);
             return;    
         }
@@ -169,7 +169,7 @@ public abstract class Perturbation_Service_IDevice
         {
             Byte perturbationState = 0;
             this.PerturbationService_Get_PerturbationState(ref perturbationState);
-            Level2Argument arg = new Level2Argument("",1, perturbationState, new XDOP.Core.DataType(XDOP.Core.SimpleType.eBYTE));
+            Level2Argument arg = new Level2Argument("",1, perturbationState, new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_ui1));
             result = arg.ValueToString(ifo);
             return;    
         }
@@ -178,7 +178,7 @@ public abstract class Perturbation_Service_IDevice
         {
             Byte perturbationState = 0;
             this.PerturbationService_Get_HighAccelerationState(ref perturbationState);
-            Level2Argument arg = new Level2Argument("", 2, perturbationState, new XDOP.Core.DataType(XDOP.Core.SimpleType.eBYTE));
+            Level2Argument arg = new Level2Argument("", 2, perturbationState, new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_ui1));
             result = arg.ValueToString(ifo);
             return;    
         }
@@ -203,7 +203,7 @@ public abstract class Perturbation_Service_IDevice
     public void Update_PerturbationService_PerturbationState(System.Byte newValue)
     {
 	
-	    Level1Argument arg = new Level1Argument(1,DataType.ByteArrayFromValue(new DataType(SimpleType.eBYTE), newValue));
+	    Level1Argument arg = new Level1Argument(1,DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newValue));
 	    UpdatedVariable var = new UpdatedVariable(arg);
 	    System.Collections.Generic.List<UpdatedVariable> Vars = new System.Collections.Generic.List<UpdatedVariable>();
 	    Vars.Add(var);
@@ -213,7 +213,7 @@ public abstract class Perturbation_Service_IDevice
     public void Update_PerturbationService_HighAccelerationState(System.Byte newValue)
     {
 	
-	    Level1Argument arg = new Level1Argument(2,DataType.ByteArrayFromValue(new DataType(SimpleType.eBYTE), newValue));
+	    Level1Argument arg = new Level1Argument(2,DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newValue));
 	    UpdatedVariable var = new UpdatedVariable(arg);
 	    System.Collections.Generic.List<UpdatedVariable> Vars = new System.Collections.Generic.List<UpdatedVariable>();
 	    Vars.Add(var);
@@ -223,7 +223,7 @@ public abstract class Perturbation_Service_IDevice
     public void Update_PerturbationService_ProfileRunning(System.Boolean newValue)
     {
 	
-	    Level1Argument arg = new Level1Argument(0,DataType.ByteArrayFromValue(new DataType(SimpleType.eBOOL), newValue));
+	    Level1Argument arg = new Level1Argument(0,DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
 	    UpdatedVariable var = new UpdatedVariable(arg);
 	    System.Collections.Generic.List<UpdatedVariable> Vars = new System.Collections.Generic.List<UpdatedVariable>();
 	    Vars.Add(var);

@@ -67,7 +67,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             // update of variable 'ActualSpeed'
 
             Level1Argument a = new Level1Argument(0,
-                DataType.ByteArrayFromValue(new DataType(SimpleType.STRING), newValue));
+                DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
             // The first Level1Argument value is the variable index: 0 ActualSpeed, 1 TargetSpeed,
             // 2 ActualElevation, 3 TargetElevation. Each index must stay unique across the four
             // helpers.
@@ -91,7 +91,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             // update of variable 'TargetSpeed'
 
             Level1Argument a = new Level1Argument(1,
-                DataType.ByteArrayFromValue(new DataType(SimpleType.STRING), newValue));
+                DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
             UpdatedVariable v = new UpdatedVariable(a);
             List<UpdatedVariable> lv = new List<UpdatedVariable>();
             lv.Add(v);
@@ -110,7 +110,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             // update of variable 'ActualElevation'
 
             Level1Argument a = new Level1Argument(2,
-                DataType.ByteArrayFromValue(new DataType(SimpleType.STRING), newValue));
+                DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
             UpdatedVariable v = new UpdatedVariable(a);
             List<UpdatedVariable> lv = new List<UpdatedVariable>();
             lv.Add(v);
@@ -129,7 +129,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             // update of variable 'TargetElevation'
 
             Level1Argument a = new Level1Argument(3,
-                DataType.ByteArrayFromValue(new DataType(SimpleType.STRING), newValue));
+                DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
             UpdatedVariable v = new UpdatedVariable(a);
             List<UpdatedVariable> lv = new List<UpdatedVariable>();
             lv.Add(v);
@@ -173,7 +173,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                                 // KeyState by "5:=ui4" in the service description. Changing one
                                 // means changing the other.
                                 KeyState = (UInt32)
-                                    DataType.ValueFromByteArray(new DataType(SimpleType.UI4), i.Value.RawValue);
+                                    DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), i.Value.RawValue);
                             }
 
                         }

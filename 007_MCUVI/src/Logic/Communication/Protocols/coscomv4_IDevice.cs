@@ -411,16 +411,16 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                         BasicRemoteService_GetDeviceInformation(ref arg0, ref arg1, ref arg2, ref arg3);
 
-                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.String));
+                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.dt_string));
                         outArgs.Add(new XDOP.Level1.Level1Argument(0, outarg0.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.UI4));
+                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.dt_ui4));
                         outArgs.Add(new XDOP.Level1.Level1Argument(1, outarg1.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg2 = new XDOP.Level2.Level2Argument(@"", 2, arg2, new DataType(SimpleType.String));
+                        XDOP.Level2.Level2Argument outarg2 = new XDOP.Level2.Level2Argument(@"", 2, arg2, new DataType(SimpleType.dt_string));
                         outArgs.Add(new XDOP.Level1.Level1Argument(2, outarg2.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg3 = new XDOP.Level2.Level2Argument(@"", 3, arg3, new DataType(SimpleType.String));
+                        XDOP.Level2.Level2Argument outarg3 = new XDOP.Level2.Level2Argument(@"", 3, arg3, new DataType(SimpleType.dt_string));
                         outArgs.Add(new XDOP.Level1.Level1Argument(3, outarg3.GetByteValue()));
 
                         return;
@@ -438,7 +438,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String), a.Value.RawValue);
+                                arg0 = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), a.Value.RawValue);
                             }
                         }
 
@@ -459,7 +459,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String), a.Value.RawValue);
+                                arg0 = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), a.Value.RawValue);
                             }
                         }
 
@@ -494,11 +494,11 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.Real8), a.Value.RawValue);
+                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), a.Value.RawValue);
                             }
                             if (a.Index == 1)
                             {
-                                arg1 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.Real8), a.Value.RawValue);
+                                arg1 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), a.Value.RawValue);
                             }
                         }
 
@@ -518,10 +518,10 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                         BasicRemoteService_GetSpeedRange(ref arg0, ref arg1);
 
-                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.dt_r8));
                         outArgs.Add(new XDOP.Level1.Level1Argument(0, outarg0.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.dt_r8));
                         outArgs.Add(new XDOP.Level1.Level1Argument(1, outarg1.GetByteValue()));
 
                         return;
@@ -538,10 +538,10 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                         BasicRemoteService_GetAccelDecelRange(ref arg0, ref arg1);
 
-                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.dt_r8));
                         outArgs.Add(new XDOP.Level1.Level1Argument(0, outarg0.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.dt_r8));
                         outArgs.Add(new XDOP.Level1.Level1Argument(1, outarg1.GetByteValue()));
 
                         return;
@@ -570,7 +570,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.Real8), a.Value.RawValue);
+                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), a.Value.RawValue);
                             }
                         }
 
@@ -590,10 +590,10 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                         BasicRemoteService_GetElevationRange(ref arg0, ref arg1);
 
-                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.dt_r8));
                         outArgs.Add(new XDOP.Level1.Level1Argument(0, outarg0.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.dt_r8));
                         outArgs.Add(new XDOP.Level1.Level1Argument(1, outarg1.GetByteValue()));
 
                         return;
@@ -622,8 +622,8 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                // UI2 on the wire, so power is limited to 0 to 65535.
-                                arg0 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.UI2), a.Value.RawValue);
+                                // UI2 on the wire, so power is limited to 0 to 65535; read as the int it is held in.
+                                arg0 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.dt_i4), a.Value.RawValue);
                             }
                         }
 
@@ -670,19 +670,19 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (char)DataType.ValueFromByteArray(new DataType(SimpleType.CHAR), a.Value.RawValue);
+                                arg0 = (char)DataType.ValueFromByteArray(new DataType(SimpleType.dt_char), a.Value.RawValue);
                             }
                             if (a.Index == 1)
                             {
-                                arg1 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.UI2), a.Value.RawValue);
+                                arg1 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.dt_i4), a.Value.RawValue);
                             }
                             if (a.Index == 2)
                             {
-                                arg2 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.UI2), a.Value.RawValue);
+                                arg2 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.dt_i4), a.Value.RawValue);
                             }
                             if (a.Index == 3)
                             {
-                                arg3 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.Real8), a.Value.RawValue);
+                                arg3 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), a.Value.RawValue);
                             }
 
                         }
@@ -715,7 +715,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.Real8), a.Value.RawValue);
+                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), a.Value.RawValue);
                             }
                         }
 
@@ -736,7 +736,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.UI2), a.Value.RawValue);
+                                arg0 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.dt_i4), a.Value.RawValue);
                             }
                         }
 
@@ -758,11 +758,11 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.Real8), a.Value.RawValue);
+                                arg0 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), a.Value.RawValue);
                             }
                             if (a.Index == 1)
                             {
-                                arg1 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.Real8), a.Value.RawValue);
+                                arg1 = (double)DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), a.Value.RawValue);
                             }
                         }
 
@@ -784,7 +784,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                             if (a.Index == 0)
                             {
                                 // UI1 on the wire, so the duration is limited to 0 to 255.
-                                arg0 = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.UI1), a.Value.RawValue);
+                                arg0 = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), a.Value.RawValue);
                             }
                         }
 
@@ -806,16 +806,16 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                         BasicRemoteService_GetPersonData(ref arg0, ref arg1, ref arg2, ref arg3);
 
-                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.CHAR));
+                        XDOP.Level2.Level2Argument outarg0 = new XDOP.Level2.Level2Argument(@"", 0, arg0, new DataType(SimpleType.dt_char));
                         outArgs.Add(new XDOP.Level1.Level1Argument(0, outarg0.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outarg1 = new XDOP.Level2.Level2Argument(@"", 1, arg1, new DataType(SimpleType.dt_i4));
                         outArgs.Add(new XDOP.Level1.Level1Argument(1, outarg1.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg2 = new XDOP.Level2.Level2Argument(@"", 2, arg2, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outarg2 = new XDOP.Level2.Level2Argument(@"", 2, arg2, new DataType(SimpleType.dt_i4));
                         outArgs.Add(new XDOP.Level1.Level1Argument(2, outarg2.GetByteValue()));
 
-                        XDOP.Level2.Level2Argument outarg3 = new XDOP.Level2.Level2Argument(@"", 3, arg3, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outarg3 = new XDOP.Level2.Level2Argument(@"", 3, arg3, new DataType(SimpleType.dt_r8));
                         outArgs.Add(new XDOP.Level1.Level1Argument(3, outarg3.GetByteValue()));
 
                         return;
@@ -882,7 +882,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_ControlStatus(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue0 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI1));
+                        XDOP.Level2.Level2Argument outvalue0 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_ui1));
                         // Formatted with the en-us culture, so the decimal separator is always
                         // '.', whatever the machine culture.
                         result = outvalue0.ValueToString(ifo);
@@ -896,7 +896,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_ControlAllowed(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue1 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI1));
+                        XDOP.Level2.Level2Argument outvalue1 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_ui1));
                         result = outvalue1.ValueToString(ifo);
 
                         return;
@@ -910,7 +910,7 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                         // Queries use the 4-digit format of ifo, while events round the value
                         // itself. Both give 4 decimals.
-                        XDOP.Level2.Level2Argument outvalue2 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue2 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue2.ValueToString(ifo);
 
                         return;
@@ -922,7 +922,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_TargetSpeed(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue3 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue3 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue3.ValueToString(ifo);
 
                         return;
@@ -934,7 +934,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_ActualElevation(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue4 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue4 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue4.ValueToString(ifo);
 
                         return;
@@ -946,7 +946,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_TargetElevation(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue5 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue5 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue5.ValueToString(ifo);
 
                         return;
@@ -958,7 +958,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_ActualPower(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue6 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outvalue6 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_i4));
                         result = outvalue6.ValueToString(ifo);
 
                         return;
@@ -970,7 +970,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_TargetPower(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue7 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outvalue7 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_i4));
                         result = outvalue7.ValueToString(ifo);
 
                         return;
@@ -982,7 +982,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_EnergyConsumption(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue8 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue8 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue8.ValueToString(ifo);
 
                         return;
@@ -994,7 +994,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_MET(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue9 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue9 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue9.ValueToString(ifo);
 
                         return;
@@ -1006,7 +1006,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_Time(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue10 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outvalue10 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_i4));
                         result = outvalue10.ValueToString(ifo);
 
                         return;
@@ -1018,7 +1018,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_Distance(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue11 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue11 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue11.ValueToString(ifo);
 
                         return;
@@ -1030,7 +1030,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_ActualCadence(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue12 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outvalue12 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_i4));
                         result = outvalue12.ValueToString(ifo);
 
                         return;
@@ -1042,7 +1042,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_Height(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue13 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue13 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue13.ValueToString(ifo);
 
                         return;
@@ -1054,7 +1054,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_HeartRate(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue14 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI4));
+                        XDOP.Level2.Level2Argument outvalue14 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_ui4));
                         result = outvalue14.ValueToString(ifo);
 
                         return;
@@ -1066,7 +1066,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_RRInterval(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue15 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI4));
+                        XDOP.Level2.Level2Argument outvalue15 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_ui4));
                         result = outvalue15.ValueToString(ifo);
 
                         return;
@@ -1078,7 +1078,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_Errors(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue16 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.String));
+                        XDOP.Level2.Level2Argument outvalue16 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_string));
                         result = outvalue16.ValueToString(ifo);
 
                         return;
@@ -1090,7 +1090,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_ActualTorque(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue17 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue17 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue17.ValueToString(ifo);
 
                         return;
@@ -1102,7 +1102,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_TargetTorque(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue18 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.Real8));
+                        XDOP.Level2.Level2Argument outvalue18 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_r8));
                         result = outvalue18.ValueToString(ifo);
 
                         return;
@@ -1114,7 +1114,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_StepHeight(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue19 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outvalue19 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_i4));
                         result = outvalue19.ValueToString(ifo);
 
                         return;
@@ -1126,7 +1126,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         BasicRemoteService_Get_TargetCadence(ref outValue);
 
 
-                        XDOP.Level2.Level2Argument outvalue20 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.UI2));
+                        XDOP.Level2.Level2Argument outvalue20 = new XDOP.Level2.Level2Argument(@"", 0, outValue, new DataType(SimpleType.dt_i4));
                         result = outvalue20.ValueToString(ifo);
 
                         return;
@@ -1154,7 +1154,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_ControlStatus(byte newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(0, DataType.ByteArrayFromValue(new DataType(SimpleType.UI1), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(0, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1165,7 +1165,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_ControlAllowed(byte newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(1, DataType.ByteArrayFromValue(new DataType(SimpleType.UI1), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(1, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1233,7 +1233,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                 }
             }
             //#112 Begin /
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(2, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(2, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1266,7 +1266,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_TargetSpeed(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(3, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(3, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1318,7 +1318,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                 }
             }
             //#112 Begin /
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(4, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(4, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1342,7 +1342,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_TargetElevation(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(5, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(5, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1356,7 +1356,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_ActualPower(int newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(6, DataType.ByteArrayFromValue(new DataType(SimpleType.UI2), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(6, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1367,7 +1367,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_TargetPower(int newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(7, DataType.ByteArrayFromValue(new DataType(SimpleType.UI2), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(7, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1378,7 +1378,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_EnergyConsumption(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(8, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(8, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1389,7 +1389,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_MET(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(9, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(9, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1400,7 +1400,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_Time(int newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(10, DataType.ByteArrayFromValue(new DataType(SimpleType.UI2), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(10, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1411,7 +1411,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_Distance(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(11, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(11, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1422,7 +1422,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_Cadence(int newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(12, DataType.ByteArrayFromValue(new DataType(SimpleType.UI2), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(12, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1433,7 +1433,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_Height(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(13, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(13, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1444,7 +1444,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_HeartRate(uint newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(14, DataType.ByteArrayFromValue(new DataType(SimpleType.UI4), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(14, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1455,7 +1455,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_RRInterval(uint newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(15, DataType.ByteArrayFromValue(new DataType(SimpleType.UI4), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(15, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1466,7 +1466,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_Errors(string newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(16, DataType.ByteArrayFromValue(new DataType(SimpleType.String), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(16, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1477,7 +1477,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_ActualTorque(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(18, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(18, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1488,7 +1488,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_TargetTorque(double newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(19, DataType.ByteArrayFromValue(new DataType(SimpleType.Real8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(19, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(newValue, ifo.NumberFormat.NumberDecimalDigits))));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1502,7 +1502,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_TargetCadence(int newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(21, DataType.ByteArrayFromValue(new DataType(SimpleType.UI2), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(21, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1513,7 +1513,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         public void Update_BasicRemoteService_StepHeight(int newValue)
         {
             //#112 Begin
-            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(20, DataType.ByteArrayFromValue(new DataType(SimpleType.UI2), newValue)));
+            XDOP.Core.Messages.UpdatedVariable up = new UpdatedVariable(new XDOP.Level1.Level1Argument(20, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), newValue)));
 
             List<XDOP.Core.Messages.UpdatedVariable> ups = new List<UpdatedVariable>();
             ups.Add(up);
@@ -1579,12 +1579,12 @@ namespace MCU_VI.Logic.Communication.Protocols
         #region Descriptions
         protected override string GetServiceDescriptionString(int Serviceindex)
         {
-            return ((ServiceDescription)DescriptionCache.GetInstance.GetDescription(Serviceindex, Description.DescriptionTypes.Service, "urn:schemas-galdevia-org:device:MCU6Treadmill:1")).OriginalMessage;
+            return ((ServiceDescription)DescriptionCache.GetInstance.GetDescription(Serviceindex, Description.DescriptionTypes.ServiceDescription, "urn:schemas-galdevia-org:device:MCU6Treadmill:1")).OriginalMessage;
         }
 
         protected override string GetDeviceDescriptionString()
         {
-            return ((DeviceDescription)DescriptionCache.GetInstance.GetDescription(0, Description.DescriptionTypes.Device, "urn:schemas-galdevia-org:device:MCU6Treadmill:1")).OriginalMessage;
+            return ((DeviceDescription)DescriptionCache.GetInstance.GetDescription(0, Description.DescriptionTypes.DeviceDescription, "urn:schemas-galdevia-org:device:MCU6Treadmill:1")).OriginalMessage;
         }
 
         protected override string GetRootDescription()

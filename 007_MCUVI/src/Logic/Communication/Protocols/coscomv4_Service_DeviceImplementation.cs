@@ -1098,14 +1098,14 @@ namespace MCU_VI.Logic.Communication.Protocols
             if ((CurrenEventMask & (UInt32)VariableIndices.iControlStatus) == (UInt32)VariableIndices.iControlStatus)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iControlStatus,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.UNSIGNED8), (byte)CurrentControlState))));
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), (byte)CurrentControlState))));
             }
             if (Service.OptionsManagement.IsTreadmill || Service.OptionsManagement.IsLadderErgometer)
             {
                 if ((CurrenEventMask & (UInt32)VariableIndices.iActualElevation) == (UInt32)VariableIndices.iActualElevation)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iActualElevation,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(Logic.Control.MSRInterface.GetInstance.ActualElevationGrade.
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(Logic.Control.MSRInterface.GetInstance.ActualElevationGrade.
                         GetValue(Logic.BaseUnits.ElevationValue.ElevationUnitEnum.Percent), coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
                 }
             }
@@ -1125,24 +1125,24 @@ namespace MCU_VI.Logic.Communication.Protocols
                         s = Math.Round(Logic.Control.MSRInterface.GetInstance.ActualSpeed.GetValue(Logic.BaseUnits.SpeedValue.UnitType.ms), coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits);
                     }
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iActualSpeed,
-                            DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), s))));
+                            DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), s))));
                 }
             }
             if ((CurrenEventMask & (UInt32)VariableIndices.iControlAllowed) == (UInt32)VariableIndices.iControlAllowed)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iControlAllowed,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.UNSIGNED8), (byte)ProtocolManagement.Instance.Get_ControlState(Id)))));
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), (byte)ProtocolManagement.Instance.Get_ControlState(Id)))));
             }
             if ((CurrenEventMask & (UInt32)VariableIndices.iDistance) == (UInt32)VariableIndices.iDistance)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iDistance,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(
                         Logic.Control.BasicControl.GetInstance.CurrentWorkoutDistance.GetValue(Logic.BaseUnits.DistanceValue.DistanceUnitEnum.m), coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
             }
             if ((CurrenEventMask & (UInt32)VariableIndices.iEnergyConsumption) == (UInt32)VariableIndices.iEnergyConsumption)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iEnergyConsumption,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(
                         Logic.Control.BasicControl.GetInstance.CurrentEnergyConsumption.GetValue(Logic.BaseUnits.EnergyValue.EnergyUnitEnum.kj), coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
             }
             if ((CurrenEventMask & (UInt32)VariableIndices.iErrors) == (UInt32)VariableIndices.iErrors)
@@ -1156,24 +1156,24 @@ namespace MCU_VI.Logic.Communication.Protocols
                     }
                 }
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iErrors,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.STRING), result))));
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), result))));
             }
             if ((CurrenEventMask & (UInt32)VariableIndices.iHeartRate) == (UInt32)VariableIndices.iHeartRate)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iHeartRate,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.UNSIGNED8), (byte)Logic.HeartRate.HeartRateManager.Instance.CurrentHeartRate.Value))));
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), (byte)Logic.HeartRate.HeartRateManager.Instance.CurrentHeartRate.Value))));
             }
             if ((CurrenEventMask & (UInt32)VariableIndices.iMET) == (UInt32)VariableIndices.iMET)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iMET,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(Logic.Control.BasicControl.GetInstance.CurrentMET, coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(Logic.Control.BasicControl.GetInstance.CurrentMET, coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
             }
             if (Service.OptionsManagement.IsTreadmill || Service.OptionsManagement.IsLadderErgometer)
             {
                 if ((CurrenEventMask & (UInt32)VariableIndices.iTargetElevation) == (UInt32)VariableIndices.iTargetElevation)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iTargetElevation,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(
                             Logic.Control.MSRInterface.GetInstance.TargetElevation.GetValue(Logic.BaseUnits.ElevationValue.ElevationUnitEnum.Percent), coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
                 }
             }
@@ -1182,7 +1182,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                 if ((CurrenEventMask & (UInt32)VariableIndices.iTargetSpeed) == (UInt32)VariableIndices.iTargetSpeed)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iTargetSpeed,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(
                             Logic.Control.MSRInterface.GetInstance.TargetSpeed.GetValue(Logic.BaseUnits.SpeedValue.UnitType.ms),
                             coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
                 }
@@ -1190,7 +1190,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             if ((CurrenEventMask & (UInt32)VariableIndices.iTime) == (UInt32)VariableIndices.iTime)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iTime,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.SIGNED32), (Int32)
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), (Int32)
                         (Logic.Control.BasicControl.GetInstance.CurrentProfileTimeInThisRun)))));
             }
             if (Service.OptionsManagement.IsTreadmill || Service.OptionsManagement.IsLadderErgometer)
@@ -1198,7 +1198,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                 if ((CurrenEventMask & (UInt32)VariableIndices.iHeight) == (UInt32)VariableIndices.iHeight)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iHeight,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(Logic.Control.BasicControl.GetInstance.CurrentWorkoutAltitudeDifference == null ?
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(Logic.Control.BasicControl.GetInstance.CurrentWorkoutAltitudeDifference == null ?
                             0 : Logic.Control.BasicControl.GetInstance.CurrentWorkoutAltitudeDifference.GetValue(Logic.BaseUnits.DistanceValue.DistanceUnitEnum.m),
                             coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
                 }
@@ -1208,14 +1208,14 @@ namespace MCU_VI.Logic.Communication.Protocols
                 if (Service.OptionsManagement.IsTreadmill)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iActualPower,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.SIGNED32), (Int32)Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), (Int32)Math.Round(
                             Logic.Control.RMControl.GetInstance.CurrentPower.GetValue(
                             Logic.BaseUnits.PowerValue.PowerUnitEnum.W),0)))));
                 }
                 else
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iActualPower,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.SIGNED32), (Int32)Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), (Int32)Math.Round(
                             Logic.Control.Bicycle.HBSInterface.Instance.ActualPower.GetValue(
                             Logic.BaseUnits.PowerValue.PowerUnitEnum.W),0)))));
                 }
@@ -1225,32 +1225,32 @@ namespace MCU_VI.Logic.Communication.Protocols
                 if ((CurrenEventMask & (UInt32)VariableIndices.iTargetPower) == (UInt32)VariableIndices.iTargetPower)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iTargetPower,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.SIGNED32), (Int32)Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), (Int32)Math.Round(
                             Logic.Control.Bicycle.HBSInterface.Instance.TargetPower.GetValue(
                             Logic.BaseUnits.PowerValue.PowerUnitEnum.W),0)))));
                 }
                 if ((CurrenEventMask & (UInt32)VariableIndices.iTargetTorque) == (UInt32)VariableIndices.iTargetTorque)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iTargetTorque,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(
                             Logic.Control.Bicycle.HBSInterface.Instance.TargetTorque,coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
                 }
                 if ((CurrenEventMask & (UInt32)VariableIndices.iActualTorque) == (UInt32)VariableIndices.iActualTorque)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iActualTorque,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.FLOAT), Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), Math.Round(
                             Logic.Control.Bicycle.HBSInterface.Instance.ActualTorque,coscomv4_IDevice.ifo.NumberFormat.NumberDecimalDigits)))));
                 }
                 if ((CurrenEventMask & (UInt32)VariableIndices.iActualCadence) == (UInt32)VariableIndices.iActualCadence)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iActualCadence,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.SIGNED32), (Int32)Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), (Int32)Math.Round(
                             Logic.Control.Bicycle.HBSInterface.Instance.ActualRPM,0)))));
                 }
                 if ((CurrenEventMask & (UInt32)VariableIndices.iTargetCadence) == (UInt32)VariableIndices.iTargetCadence)
                 {
                     UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iTargetCadene,
-                        DataType.ByteArrayFromValue(new DataType(SimpleType.SIGNED32), (Int32)Math.Round(
+                        DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), (Int32)Math.Round(
                             Logic.Control.Bicycle.HBSInterface.Instance.TargetRPM,0)))));
                 }
             }

@@ -261,7 +261,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
         {
             if (!ProtocolManagement.Instance.ExtendedRemoteServiceTrustedIPs.ContainsKey(GetRemoteIP()) || (ProtocolManagement.Instance.ExtendedRemoteServiceTrustedIPs[GetRemoteIP()].Count == 0))
             {
-                throw new XDOP.XDOPDeviceException(100, "Not allowed");
+                throw new XDOP.Core.Exception.XDOPDeviceException(100, "Not allowed");
             }
 
             if (ExtendedRemote_Service_DeviceImplementation.LastExternalContent.Count > 5)
@@ -282,14 +282,14 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
             }
             if (!access)
             {
-                throw new XDOP.XDOPDeviceException(100, "Not allowed");
+                throw new XDOP.Core.Exception.XDOPDeviceException(100, "Not allowed");
             }
 
             if (displayTime != 0)
             {
                 if (displayTime < 5 || displayTime > 120)
                 {
-                    throw new XDOP.XDOPDeviceException(100, "displaytime must be 0 or between 5 - 120 s");
+                    throw new XDOP.Core.Exception.XDOPDeviceException(100, "displaytime must be 0 or between 5 - 120 s");
                 }
             }
 
@@ -322,17 +322,17 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
             List<XDOP.Core.Messages.UpdatedVariable> UpdatedVariables = new List<XDOP.Core.Messages.UpdatedVariable>();
             if ((CurrenEventMask & (uint)VariableIndices.iRFID) == (uint)VariableIndices.iRFID)
             {
-                XDOP.Level1.Level1Argument arg = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iRFID, DataType.ByteArrayFromValue(new DataType(SimpleType.String), MCU_VI.Logic.Communication.NFC.NFC.Instance.CurrentID));
+                XDOP.Level1.Level1Argument arg = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iRFID, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), MCU_VI.Logic.Communication.NFC.NFC.Instance.CurrentID));
                 UpdatedVariables.Add(new XDOP.Core.Messages.UpdatedVariable(arg));
             }
             if ((CurrenEventMask & (uint)VariableIndices.iTerminalLanguage) == (uint)VariableIndices.iTerminalLanguage)
             {
-                XDOP.Level1.Level1Argument arg = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iTerminalLanguage, DataType.ByteArrayFromValue(new DataType(SimpleType.String), DisplayOptionsManagement.GetInstance.CurrentLanguage.ToString()));
+                XDOP.Level1.Level1Argument arg = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iTerminalLanguage, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), DisplayOptionsManagement.GetInstance.CurrentLanguage.ToString()));
                 UpdatedVariables.Add(new XDOP.Core.Messages.UpdatedVariable(arg));
             }
             if ((CurrenEventMask & (uint)VariableIndices.iRequestedProfileResult) == (uint)VariableIndices.iRequestedProfileResult)
             {
-                XDOP.Level1.Level1Argument arg = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iRequestedProfileResult, DataType.ByteArrayFromValue(new DataType(SimpleType.Byte), (byte)CurrentRequestedProfileResult));
+                XDOP.Level1.Level1Argument arg = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iRequestedProfileResult, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), (byte)CurrentRequestedProfileResult));
                 UpdatedVariables.Add(new XDOP.Core.Messages.UpdatedVariable(arg));
             }
             if ((CurrenEventMask & (uint)VariableIndices.iPermissions) == (uint)VariableIndices.iPermissions)
@@ -344,7 +344,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                     {
                         permissions += "0";
                     }
-                    XDOP.Level1.Level1Argument arg3 = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iPermissions, DataType.ByteArrayFromValue(new DataType(SimpleType.String), permissions));
+                    XDOP.Level1.Level1Argument arg3 = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iPermissions, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), permissions));
                     UpdatedVariables.Add(new XDOP.Core.Messages.UpdatedVariable(arg3));
                 }
                 else { 
@@ -354,7 +354,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                     permissions += ((permission.FlagValue == ProtocolManagement.ExtendedRemoteServicePermissionsFlagValue.Allowed) ? "2" :
                                    ((permission.FlagValue == ProtocolManagement.ExtendedRemoteServicePermissionsFlagValue.Pending) ? "1" : "0"));
                 }
-                    XDOP.Level1.Level1Argument arg3 = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iPermissions, DataType.ByteArrayFromValue(new DataType(SimpleType.String), permissions));
+                    XDOP.Level1.Level1Argument arg3 = new XDOP.Level1.Level1Argument((byte)CoscomVariableIndices.iPermissions, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), permissions));
                     UpdatedVariables.Add(new XDOP.Core.Messages.UpdatedVariable(arg3));
                 }
             }
@@ -385,7 +385,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
             message = MCU_VI.Logic.Service.CommonFunctions.SanitizeInput(message); 
             if (!ProtocolManagement.Instance.ExtendedRemoteServiceTrustedIPs.ContainsKey(GetRemoteIP()) || (ProtocolManagement.Instance.ExtendedRemoteServiceTrustedIPs[GetRemoteIP()].Count == 0))
             {
-                throw new XDOP.XDOPDeviceException(100, "Not allowed");
+                throw new XDOP.Core.Exception.XDOPDeviceException(100, "Not allowed");
             }
             if (ExtendedRemote_Service_DeviceImplementation.LastExternalContent.Count > 5)
             {
@@ -405,14 +405,14 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
             }
             if(!access)
             {
-                throw new XDOP.XDOPDeviceException(100, "Not allowed");
+                throw new XDOP.Core.Exception.XDOPDeviceException(100, "Not allowed");
             }
 
             if(displayTime!=0)
             {
                 if (displayTime < 5 || displayTime > 120)
                 {
-                    throw new XDOP.XDOPDeviceException(100, "displaytime must be between 5 - 120 s");
+                    throw new XDOP.Core.Exception.XDOPDeviceException(100, "displaytime must be between 5 - 120 s");
                 }
             }
 
@@ -529,14 +529,14 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                 {
                     AddStartProfileDecline();
                     CurrentRequestedProfileResult = RequestedProfileResultEnum.NOTACCECPTED;
-                    throw new XDOP.XDOPDeviceException(103, "invalid profile xml");
+                    throw new XDOP.Core.Exception.XDOPDeviceException(103, "invalid profile xml");
                 }
             }
             catch (Exception) 
             {
                 AddStartProfileDecline();
                 CurrentRequestedProfileResult = RequestedProfileResultEnum.NOTACCECPTED;
-                throw new XDOP.XDOPDeviceException(103, "invalid profile xml");
+                throw new XDOP.Core.Exception.XDOPDeviceException(103, "invalid profile xml");
             }
         }
 

@@ -131,7 +131,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
         /// </summary>
         public void Update_ExtendedRemoteService_RFID(string newValue)
         {
-            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.String_FIXED);
+            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_string);
 
             XDOP.Level1.Level1Argument args = new XDOP.Level1.Level1Argument(0, XDOP.Core.DataType.ByteArrayFromValue(type, newValue));
 
@@ -145,7 +145,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
         }
         public void Update_ExtendedRemoteService_TerminalLanguage(string newValue)
         {
-            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.String_FIXED);
+            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_string);
 
             XDOP.Level1.Level1Argument args = new XDOP.Level1.Level1Argument(1, XDOP.Core.DataType.ByteArrayFromValue(type, newValue));
 
@@ -157,7 +157,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
         }
         public void Update_ExtendedRemoteService_Permissions(string newValue)
         {
-            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.String_FIXED);
+            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_string);
 
             XDOP.Level1.Level1Argument args = new XDOP.Level1.Level1Argument(2, XDOP.Core.DataType.ByteArrayFromValue(type, newValue));
 
@@ -169,7 +169,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
         }
         public void Update_ExtendedRemoteService_RequestedProfileResult(byte newValue)
         {
-            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.Unsigned_8);
+            XDOP.Core.DataType type = new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_ui1);
 
             XDOP.Level1.Level1Argument args = new XDOP.Level1.Level1Argument(3, XDOP.Core.DataType.ByteArrayFromValue(type, newValue));
 
@@ -216,7 +216,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                 {
                     string RFID = "";
                     this.ExtendedRemoteService_Get_RFID(ref RFID);
-                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, RFID, new DataType(SimpleType.String_FIXED));
+                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, RFID, new DataType(SimpleType.dt_string));
                     // The value is serialised with coscomv4_IDevice.ifo. Its type has to match the
                     // type the Update_ method uses for the same index.
                     result = arg.ValueToString(coscomv4_IDevice.ifo);
@@ -226,7 +226,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                 {
                     string TerminalLanguage = "";
                     this.ExtendedRemoteService_Get_TerminalLanguage(ref TerminalLanguage);
-                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, TerminalLanguage, new DataType(SimpleType.String_FIXED));
+                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, TerminalLanguage, new DataType(SimpleType.dt_string));
                     result = arg.ValueToString(coscomv4_IDevice.ifo);
                     return;
                 }
@@ -234,7 +234,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                 {
                     string Permissions = "";
                     this.ExtendedRemoteService_Get_Permissions(ref Permissions);
-                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, Permissions, new DataType(SimpleType.String_FIXED));
+                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, Permissions, new DataType(SimpleType.dt_string));
                     result = arg.ValueToString(coscomv4_IDevice.ifo);
                     return;
                 }
@@ -244,7 +244,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                 {
                     byte RequestedProfileResult = 0;
                     this.ExtendedRemoteService_Get_RequestedProfileResult(ref RequestedProfileResult);
-                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, RequestedProfileResult, new DataType(SimpleType.Unsigned_8));
+                    XDOP.Level2.Level2Argument arg = new XDOP.Level2.Level2Argument("", 0, RequestedProfileResult, new DataType(SimpleType.dt_ui1));
                     result = arg.ValueToString(coscomv4_IDevice.ifo);
                     return;
                 }
@@ -283,7 +283,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                         {
                             if (arg.Index == 0)
                             {
-                                EventMask = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String_FIXED), arg.Value.RawValue);
+                                EventMask = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue);
                             }
                         }
 
@@ -305,14 +305,14 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                         {
                             if (arg.Index == 0)
                             {
-                                Message = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String_FIXED), arg.Value.RawValue);
+                                Message = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue);
                             }
                             if (arg.Index == 1)
                             {
                                 // The cast expects ValueFromByteArray to return a boxed byte for
                                 // Unsigned_8. Any other boxed type throws InvalidCastException,
                                 // which the final catch reports as code 111.
-                                DisplayTime = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.Unsigned_8), arg.Value.RawValue);
+                                DisplayTime = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue);
                             }
                         }
 
@@ -335,11 +335,11 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                         {
                             if (arg.Index == 0)
                             {
-                                ImageToShow = (byte[])DataType.ValueFromByteArray(new DataType(SimpleType.Binary), arg.Value.RawValue);
+                                ImageToShow = (byte[])DataType.ValueFromByteArray(new DataType(SimpleType.dt_binbase64), arg.Value.RawValue);
                             }
                             if (arg.Index == 1)
                             {
-                                DisplayTime = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.Unsigned_8), arg.Value.RawValue);
+                                DisplayTime = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue);
                             }
                         }
 
@@ -359,7 +359,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                         {
                             if (arg.Index == 0)
                             {
-                                ProfileXML = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String_FIXED), arg.Value.RawValue);
+                                ProfileXML = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue);
                             }
                         }
 
@@ -384,11 +384,11 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                         {
                             if (arg.Index == 0)
                             {
-                                ExtSoftwareName = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String_FIXED), arg.Value.RawValue);
+                                ExtSoftwareName = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue);
                             }
                             if (arg.Index == 1)
                             {
-                                RequestedPermissions = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String_FIXED), arg.Value.RawValue);
+                                RequestedPermissions = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue);
                             }
                         }
 
@@ -407,11 +407,11 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                         {
                             if (arg.Index == 0)
                             {
-                                Name = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String_FIXED), arg.Value.RawValue);
+                                Name = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue);
                             }
                             if (arg.Index == 1)
                             {
-                                PatientID = (string)DataType.ValueFromByteArray(new DataType(SimpleType.String_FIXED), arg.Value.RawValue);
+                                PatientID = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue);
                             }
                         }
 
@@ -425,7 +425,7 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                         {
                             if (arg.Index == 0)
                             {
-                                Type = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.Unsigned_8), arg.Value.RawValue);
+                                Type = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue);
                             }
                         }
 
@@ -440,13 +440,6 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
                 // turned into code 111.
                 throw;
             }
-            catch (XDOP.XDOPDeviceException ex)
-            {
-                // Maps XDOP.XDOPDeviceException to the XDOP.Core type and keeps its code and
-                // description, so callers only ever see the core exception type.
-                throw new XDOP.Core.Exception.XDOPDeviceException(new XDOP.Core.Exception.XDOPErrorCode((uint)ex.ErrorCode, ex.ErrorDescription));
-            }
-
             catch (Exception ex)
             {
                 // Any other failure reaches the client as code 111 with an empty description. Its

@@ -539,7 +539,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                     throw new ConnectionException("Couldn't get reply");
                 }
                 if (this.CurrentResponseMessage == null)
-                    throw new ConnectionException(ConnectionException.ErrorCodes.RX_TIMEOUT, "No response received!");
+                    throw new ConnectionException(ConnectionException.ErrorCodes.ConnectionTimeoutOccured, "No response received!");
 
                 result = this.CurrentResponseMessage;
             }
@@ -556,15 +556,15 @@ namespace MCU_VI.Logic.Communication.Protocols.External
             //Check Error Response
             if (result.GetType().Name == "ErrorResponseMessage")
             {
-                Core.GetInstance.FireLogMessage(LogEventArgs.eLevel.error, "Device send error response: " + ((ErrorResponseMessage)result).ErrorCode + ", " + ((ErrorResponseMessage)result).ErrorText);
-                throw new DeviceErrorException(int.Parse(((ErrorResponseMessage)result).ErrorCode), ErrorCodeEnum.DEVICE_ERROR, "Device send error response: " + ((ErrorResponseMessage)result).ErrorCode + ", " + ((ErrorResponseMessage)result).ErrorText);
+                Core.GetInstance.FireLogMessage(LogEventArgs.eLevel.Error, "Device send error response: " + ((ErrorResponseMessage)result).ErrorCode + ", " + ((ErrorResponseMessage)result).ErrorText);
+                throw new DeviceErrorException(int.Parse(((ErrorResponseMessage)result).ErrorCode), ErrorCodeEnum.DeviceError, "Device send error response: " + ((ErrorResponseMessage)result).ErrorCode + ", " + ((ErrorResponseMessage)result).ErrorText);
             }
             //Check Message Type
             switch (message.GetType().Name)
             {
                 case "ActionRequestMessage":
                     if (!(result is ActionResponseMessage))
-                        throw new XDOPException(ErrorCodeEnum.UNEXPECTED_MESSAGE, "reply was: " + result.GetType().ToString());
+                        throw new XDOPException(ErrorCodeEnum.WrongMessageType, "reply was: " + result.GetType().ToString());
                     // A reply for a different action index is rejected, so it cannot be mistaken
                     // for this request's answer.
                     if (((ActionResponseMessage)result).ActionIndex != ((ActionRequestMessage)message).ActionIndex)
@@ -572,16 +572,16 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                     break;
                 case "QueryRequestMessage":
                     if (!(result is QueryResponseMessage))
-                        throw new XDOPException(ErrorCodeEnum.UNEXPECTED_MESSAGE, "reply was: " + result.GetType().ToString());
+                        throw new XDOPException(ErrorCodeEnum.WrongMessageType, "reply was: " + result.GetType().ToString());
                     if (((QueryResponseMessage)result).VariableIndex != ((QueryRequestMessage)message).VariableIndex)
-                        throw new XDOPException(ErrorCodeEnum.NOT_RECOGNISED);
+                        throw new XDOPException(ErrorCodeEnum.WrongIndex);
                     break;
                 case "RootDescriptionRequestMessage":
                     if (!(result is RootDescriptionRequestMessage))
-                        throw new XDOPException(ErrorCodeEnum.UNEXPECTED_MESSAGE, "reply was: " + result.GetType().ToString());
+                        throw new XDOPException(ErrorCodeEnum.WrongMessageType, "reply was: " + result.GetType().ToString());
                     break;
                 default:
-                    throw new XDOPException(ErrorCodeEnum.IS_COMMAND, "");
+                    throw new XDOPException(ErrorCodeEnum.WrongMessageType, "");
             }
 
             return result;

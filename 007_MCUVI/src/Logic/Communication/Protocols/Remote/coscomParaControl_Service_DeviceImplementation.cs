@@ -133,7 +133,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 
             if (kalc != key1)
             {
-                throw new XDOPDeviceException(new XDOPErrorCode(ErrorCodeEnum.ERROR_DOP_INVALID_PROFILE_123, "Invalid keys"));
+                throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)123, "Invalid keys"));
             }
 
             if (CurrentChallengeIsTerminal)
@@ -512,12 +512,12 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             }
             catch (Exception)
             {
-                throw new XDOPDeviceException(new XDOPErrorCode(ErrorCodeEnum.ERROR_DOP_INVALID_PROFILE_123, "Invalid profile"));
+                throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)123, "Invalid profile"));
             }
 
             if (b == null)
             {
-                throw new XDOPDeviceException(new XDOPErrorCode(ErrorCodeEnum.ERROR_DOP_INVALID_PROFILE_123, "Invalid profile"));
+                throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)123, "Invalid profile"));
             }
         }
 
@@ -946,7 +946,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             }
             catch (Exception)
             {
-                throw new XDOP.XDOPDeviceException("Error setting perturbation state: " + state);
+                throw new XDOP.Core.Exception.XDOPDeviceException("Error setting perturbation state: " + state);
             }
         }
 
@@ -1447,7 +1447,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             }
             catch (Exception)
             {
-                throw new XDOP.XDOPDeviceException("Error setting position control setting: " + setting);
+                throw new XDOP.Core.Exception.XDOPDeviceException("Error setting position control setting: " + setting);
             }
         }
 

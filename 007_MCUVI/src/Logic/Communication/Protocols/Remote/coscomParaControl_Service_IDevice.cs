@@ -186,7 +186,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_WorkoutInfo(string newValue)
 		{
                          
-			Level1Argument arg1 = new Level1Argument(0, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(0, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -198,7 +198,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		/// </summary>
 		public void Update_coscomParaControl_EAndQuickStops(string newValue)
 		{
-			Level1Argument arg1 = new Level1Argument(6, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(6, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -211,7 +211,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_ProfileAdded(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(44, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(44, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -223,7 +223,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		/// </summary>
 		public void Update_coscomParaControl_HydraulicOptions(byte[] newValue)
 		{
-			Level1Argument arg1 = new Level1Argument(15, DataType.ByteArrayFromValue(new DataType(SimpleType.stRawByte), newValue));
+			Level1Argument arg1 = new Level1Argument(15, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_binbase64), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -235,7 +235,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_CountdownInfo(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(3, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(3, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -248,7 +248,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_Options(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(2, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(2, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -261,7 +261,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_NFCAvailable(bool available)
 		{
                         
-			Level1Argument arg1 = new Level1Argument(28, DataType.ByteArrayFromValue(new DataType(SimpleType.stBool), available));
+			Level1Argument arg1 = new Level1Argument(28, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), available));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -275,7 +275,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_CurrentRFID(string rfid)
 		{
 
-			Level1Argument arg1 = new Level1Argument(29, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), rfid));
+			Level1Argument arg1 = new Level1Argument(29, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), rfid));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -289,7 +289,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_Beep(UInt32 newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(25, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedLong), newValue));
+			Level1Argument arg1 = new Level1Argument(25, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui4), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -301,7 +301,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_FactoryOptions(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(20, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(20, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -314,7 +314,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_DeviceLocked(bool newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(21, DataType.ByteArrayFromValue(new DataType(SimpleType.stBool), newValue));
+			Level1Argument arg1 = new Level1Argument(21, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -327,7 +327,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_SummaryTimeoutRunning(bool newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(18, DataType.ByteArrayFromValue(new DataType(SimpleType.stBool), newValue));
+			Level1Argument arg1 = new Level1Argument(18, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -339,7 +339,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_MotorBrake(UInt32 newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(31, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedLong), newValue));
+			Level1Argument arg1 = new Level1Argument(31, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui4), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -351,7 +351,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_MeasuredSpeed1(double newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(30, DataType.ByteArrayFromValue(new DataType(SimpleType.stDouble), newValue));
+			Level1Argument arg1 = new Level1Argument(30, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -363,7 +363,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_DisplayMeasuredSpeed(double newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(32, DataType.ByteArrayFromValue(new DataType(SimpleType.stDouble), newValue));
+			Level1Argument arg1 = new Level1Argument(32, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -375,7 +375,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_NewHeartRateValue(string newValue)
 		{
                         
-			Level1Argument arg1 = new Level1Argument(9, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(9, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -387,7 +387,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HeartRateSenders(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(7, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(7, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -399,7 +399,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HeartRateAvailable(bool newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(8, DataType.ByteArrayFromValue(new DataType(SimpleType.stBool), newValue));
+			Level1Argument arg1 = new Level1Argument(8, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -411,7 +411,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_Errors(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(4, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(4, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -424,7 +424,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_CurrentHRSenderAddress(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(10, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(10, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -437,7 +437,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_PositionControlPosition(double newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(34, DataType.ByteArrayFromValue(new DataType(SimpleType.stDouble), newValue));
+			Level1Argument arg1 = new Level1Argument(34, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -451,7 +451,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_PositionControlSettings(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(35, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(35, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -464,7 +464,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_IncompatibleHBSVersion(bool newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(36, DataType.ByteArrayFromValue(new DataType(SimpleType.stBool), newValue));
+			Level1Argument arg1 = new Level1Argument(36, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -474,7 +474,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HRSearchActive(bool newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(46, DataType.ByteArrayFromValue(new DataType(SimpleType.stBool), newValue));
+			Level1Argument arg1 = new Level1Argument(46, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -489,7 +489,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_CurrentControlMode(byte newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(37, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedChar), newValue));
+			Level1Argument arg1 = new Level1Argument(37, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -499,7 +499,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_ActualPower(double newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(38, DataType.ByteArrayFromValue(new DataType(SimpleType.stDouble), newValue));
+			Level1Argument arg1 = new Level1Argument(38, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -509,7 +509,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_ActualRPM(UInt16 newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(39, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedShort), newValue));
+			Level1Argument arg1 = new Level1Argument(39, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui2), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -519,7 +519,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_ActualTorque(double newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(40, DataType.ByteArrayFromValue(new DataType(SimpleType.stDouble), newValue));
+			Level1Argument arg1 = new Level1Argument(40, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -529,7 +529,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_TargetPower(double newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(41, DataType.ByteArrayFromValue(new DataType(SimpleType.stDouble), newValue));
+			Level1Argument arg1 = new Level1Argument(41, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -539,7 +539,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_TargetRPM(UInt16 newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(42, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedShort), newValue));
+			Level1Argument arg1 = new Level1Argument(42, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui2), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -549,7 +549,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HBS_TargetTorque(double newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(43, DataType.ByteArrayFromValue(new DataType(SimpleType.stDouble), newValue));
+			Level1Argument arg1 = new Level1Argument(43, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_r8), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -562,7 +562,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_CurrentSystemState(string newState)
 		{
 
-			Level1Argument arg1 = new Level1Argument(11, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newState));
+			Level1Argument arg1 = new Level1Argument(11, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -575,7 +575,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_CurrentElevationState(string newState)
 		{
 
-			Level1Argument arg1 = new Level1Argument(12, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newState));
+			Level1Argument arg1 = new Level1Argument(12, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -588,7 +588,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_ElevationSystemState(byte newState)
 		{
 
-			Level1Argument arg1 = new Level1Argument(13, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedChar), newState));
+			Level1Argument arg1 = new Level1Argument(13, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -600,7 +600,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_ElevatorState(byte newState)
 		{
 
-			Level1Argument arg1 = new Level1Argument(45, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedChar), newState));
+			Level1Argument arg1 = new Level1Argument(45, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -612,7 +612,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_PowerState(byte newState)
 		{
                         
-			Level1Argument arg1 = new Level1Argument(14, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedChar), newState));
+			Level1Argument arg1 = new Level1Argument(14, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -624,7 +624,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_FiState(byte newState)
 		{
 
-			Level1Argument arg1 = new Level1Argument(24, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedChar), newState));
+			Level1Argument arg1 = new Level1Argument(24, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -636,7 +636,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_UserData(string newData)
 		{
 
-			Level1Argument arg1 = new Level1Argument(19, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newData));
+			Level1Argument arg1 = new Level1Argument(19, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newData));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -648,7 +648,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_UpdateProgress(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(5, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(5, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -660,7 +660,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_WorkoutRecord(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(1, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(1, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -672,7 +672,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_RatingScaleValue(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(33, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(33, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -684,7 +684,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_ChangeableDisplay(string newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(16, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), newValue));
+			Level1Argument arg1 = new Level1Argument(16, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -696,7 +696,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_UKKResult(string ukkResult)
 		{
 
-			Level1Argument arg1 = new Level1Argument(22, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), ukkResult));
+			Level1Argument arg1 = new Level1Argument(22, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), ukkResult));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -708,7 +708,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_Shutdown(bool restart)
 		{
 
-			Level1Argument arg1 = new Level1Argument(17, DataType.ByteArrayFromValue(new DataType(SimpleType.stBool), restart));
+			Level1Argument arg1 = new Level1Argument(17, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), restart));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -721,7 +721,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_PDFCreated(string created)
 		{
 
-			Level1Argument arg1 = new Level1Argument(26, DataType.ByteArrayFromValue(new DataType(SimpleType.stString), created));
+			Level1Argument arg1 = new Level1Argument(26, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_string), created));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -734,7 +734,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_PerturbationState(PerturbationStateEnum newState)
 		{
 
-			Level1Argument arg1 = new Level1Argument(27, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedChar), (byte)newState));
+			Level1Argument arg1 = new Level1Argument(27, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), (byte)newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -747,7 +747,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HighAccelerationState(PerturbationStateEnum newState)
 		{
 
-			Level1Argument arg1 = new Level1Argument(46, DataType.ByteArrayFromValue(new DataType(SimpleType.stUnsignedChar), (byte)newState));
+			Level1Argument arg1 = new Level1Argument(46, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_ui1), (byte)newState));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
@@ -787,11 +787,11 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						foreach (Level1Argument arg in inargs){
 							if (arg.Index == 0)
 							{
-								ProfileIndex = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								ProfileIndex = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 							if (arg.Index == 1)
 							{
-								Profile = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								Profile = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 						}
 						coscomParaControl_SetProfile(ProfileIndex, Profile);
@@ -814,19 +814,19 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								ProfileIndex = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								ProfileIndex = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 							if (arg.Index == 1)
 							{
-								countdownSecs = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								countdownSecs = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 							if (arg.Index == 2)
 							{
-								mode = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								mode = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 							if (arg.Index == 3)
 							{
-								doAutomaticPositionControl = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								doAutomaticPositionControl = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_StartProfile(ProfileIndex, countdownSecs, mode, doAutomaticPositionControl);
@@ -877,7 +877,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								stopBelt = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								stopBelt = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_FreezeProfile(stopBelt);
@@ -893,7 +893,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								continueWithLastSpeed = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								continueWithLastSpeed = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_UnFreezeProfile(continueWithLastSpeed);
@@ -935,15 +935,15 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								type = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								type = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 							if (arg.Index == 1)
 							{
-								value = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								value = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 							if (arg.Index == 2)
 							{
-								seconds = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								seconds = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 						}
 						coscomParaControl_SetNewTarget(type, value, seconds);
@@ -961,11 +961,11 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								id = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								id = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 							if (arg.Index == 1)
 							{
-								button = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								button = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 						}
 						coscomParaControl_CountdownButtonPressed(id, button);
@@ -983,7 +983,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								key1 = (int)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stSignedLong), arg.Value.RawValue), typeof(int));
+								key1 = (int)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_i4), arg.Value.RawValue), typeof(int));
 							}
 						}
 						coscomParaControl_LegalizeParaControl(key1);
@@ -1000,7 +1000,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								fileType = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								fileType = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 						}
 						coscomParaControl_FilePrepare(fileType);
@@ -1019,16 +1019,16 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								Len = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								Len = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 						}
 						coscomParaControl_FileGet(Len, out byte State, out byte[] Data, out uint RemainingData);
 						{
-							var lvl2arg = new Level2Argument("", 0, State, new DataType(SimpleType.stUnsignedChar));
+							var lvl2arg = new Level2Argument("", 0, State, new DataType(SimpleType.dt_ui1));
 							outArgs.Add(new Level1Argument(0, lvl2arg.GetByteValue()));
-							lvl2arg = new Level2Argument("", 1, Data, new DataType(SimpleType.stRawByte));
+							lvl2arg = new Level2Argument("", 1, Data, new DataType(SimpleType.dt_binbase64));
 							outArgs.Add(new Level1Argument(1, lvl2arg.GetByteValue()));
-							lvl2arg = new Level2Argument("", 2, RemainingData, new DataType(SimpleType.stUnsignedLong));
+							lvl2arg = new Level2Argument("", 2, RemainingData, new DataType(SimpleType.dt_ui4));
 							outArgs.Add(new Level1Argument(2, lvl2arg.GetByteValue()));
 						}
 					}
@@ -1044,16 +1044,16 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								flags = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								flags = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 							if (arg.Index == 1)
 							{
-								iserror = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								iserror = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
                                                 coscomParaControl_TryResetSystemErrors(flags, iserror, out bool success);
                                                 {
-                                                    var lvl2arg = new Level2Argument("", 0, success, new DataType(SimpleType.stBool));
+                                                    var lvl2arg = new Level2Argument("", 0, success, new DataType(SimpleType.dt_boolean));
                                                     outArgs.Add(new Level1Argument(0, lvl2arg.GetByteValue()));
                                                 }
 					}
@@ -1074,15 +1074,15 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								rawbyte = (byte[])Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stRawByte), arg.Value.RawValue), typeof(byte[]));
+								rawbyte = (byte[])Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_binbase64), arg.Value.RawValue), typeof(byte[]));
 							}
 							if (arg.Index == 1)
 							{
-								UpdateState = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								UpdateState = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 							if (arg.Index == 2)
 							{
-								UpdateFileType = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								UpdateFileType = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 						}
 						coscomParaControl_Update_TransferUpdateFile(rawbyte, UpdateState, UpdateFileType);
@@ -1118,7 +1118,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								valueToReset = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								valueToReset = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 						}
 						coscomParaControl_ResetValue(valueToReset);
@@ -1136,11 +1136,11 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								oil = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								oil = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 							if (arg.Index == 1)
 							{
-								time = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								time = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_ResetServiceIntervalls(oil, time);
@@ -1165,7 +1165,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								address = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								address = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 						}
 						coscomParaControl_ConnectDisconnectToBLESender(address);
@@ -1180,7 +1180,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								restart = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								restart = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_Restart(restart);
@@ -1199,13 +1199,13 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 							throw new XDOPDeviceException(new XDOPErrorCode(0x7b, "invalid parameter count"));
 						}
                                                 coscomParaControl_GetTotalTimes(ref drivenDistance, ref elevatedTime, ref runTime, ref upTime);
-                                                Level2Argument lvl2Arg = new Level2Argument("", 0, drivenDistance, new DataType(SimpleType.stUnsignedLong));
+                                                Level2Argument lvl2Arg = new Level2Argument("", 0, drivenDistance, new DataType(SimpleType.dt_ui4));
 	        				outArgs.Add(new Level1Argument(0, lvl2Arg.GetByteValue()));
-	        				lvl2Arg = new Level2Argument("", 1, elevatedTime, new DataType(SimpleType.stUnsignedLong));
+	        				lvl2Arg = new Level2Argument("", 1, elevatedTime, new DataType(SimpleType.dt_ui4));
 	        				outArgs.Add(new Level1Argument(1, lvl2Arg.GetByteValue()));
-	        				lvl2Arg = new Level2Argument("", 2, runTime, new DataType(SimpleType.stUnsignedLong));
+	        				lvl2Arg = new Level2Argument("", 2, runTime, new DataType(SimpleType.dt_ui4));
 	        				outArgs.Add(new Level1Argument(2, lvl2Arg.GetByteValue()));
-	        				lvl2Arg = new Level2Argument("", 3, upTime, new DataType(SimpleType.stUnsignedLong));
+	        				lvl2Arg = new Level2Argument("", 3, upTime, new DataType(SimpleType.dt_ui4));
 	        				outArgs.Add(new Level1Argument(3, lvl2Arg.GetByteValue()));
 					}
 					if (actionindex == 25) {
@@ -1217,7 +1217,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								totalUpTime = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								totalUpTime = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 						}
 						coscomParaControl_SetTotalUpTime(totalUpTime);
@@ -1233,7 +1233,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								totalRunTime = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								totalRunTime = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 						}
 						coscomParaControl_SetTotalRunTime(totalRunTime);
@@ -1249,7 +1249,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								totalDistance = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								totalDistance = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 						}
 						coscomParaControl_SetTotalDistance(totalDistance);
@@ -1265,7 +1265,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								totalElevatorTime = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								totalElevatorTime = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 						}
 						coscomParaControl_SetTotalElevationTime(totalElevatorTime);
@@ -1308,11 +1308,11 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								No = (ushort)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedShort), arg.Value.RawValue), typeof(ushort));
+								No = (ushort)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui2), arg.Value.RawValue), typeof(ushort));
 							}
 							if (arg.Index == 1)
 							{
-								Value = (int)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stSignedLong), arg.Value.RawValue), typeof(int));
+								Value = (int)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_i4), arg.Value.RawValue), typeof(int));
 							}
 						}
 						coscomParaControl_SetHydraulicOption(No, Value);
@@ -1330,12 +1330,12 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								mode = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								mode = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 						}
 						coscomParaControl_ConvertProfile(mode, out string profile);
 						{
-							var lvl2arg = new Level2Argument("", 0, profile, new DataType(SimpleType.stString));
+							var lvl2arg = new Level2Argument("", 0, profile, new DataType(SimpleType.dt_string));
 							outArgs.Add(new Level1Argument(0, lvl2arg.GetByteValue()));
 						}
 					}
@@ -1353,12 +1353,12 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								isTerminal = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								isTerminal = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_GetChallenge(isTerminal, out int challenge);
 						{
-							var lvl2arg = new Level2Argument("", 0, challenge, new DataType(SimpleType.stSignedLong));
+							var lvl2arg = new Level2Argument("", 0, challenge, new DataType(SimpleType.dt_i4));
 							outArgs.Add(new Level1Argument(0, lvl2arg.GetByteValue()));
 						}
 					}
@@ -1374,7 +1374,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								goalSetting = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								goalSetting = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 						}
 						coscomParaControl_SetRMGoal(goalSetting);
@@ -1390,9 +1390,9 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						string param = "";
 						string version = "";
 						version = MCU_VI.Logic.Control.MSRInterface.GetInstance.GetFirmwareVersion(out param);
-						Level2Argument lvl2Arg = new Level2Argument("", 0, param, new DataType(SimpleType.stString));
+						Level2Argument lvl2Arg = new Level2Argument("", 0, param, new DataType(SimpleType.dt_string));
                                                 outArgs.Add(new Level1Argument(0, lvl2Arg.GetByteValue()));
-                                                lvl2Arg = new Level2Argument("", 1, version, new DataType(SimpleType.stString));
+                                                lvl2Arg = new Level2Argument("", 1, version, new DataType(SimpleType.dt_string));
                                                 outArgs.Add(new Level1Argument(1, lvl2Arg.GetByteValue()));
 					}
 					// Action 37: the update data arrives as a string.
@@ -1407,7 +1407,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								update = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								update = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 						}
 						coscomParaControl_StartUpdateFI(update);
@@ -1449,14 +1449,14 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
                             if (arg.Index == 0)
                             {
-                                fileEnum = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+                                fileEnum = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
                             }
                         }
 						coscomParaControl_GetFile(fileEnum, out rawbyte, out state);
                         {
-                            var lvl2arg = new Level2Argument("", 1, rawbyte, new DataType(SimpleType.stRawByte));
+                            var lvl2arg = new Level2Argument("", 1, rawbyte, new DataType(SimpleType.dt_binbase64));
                             outArgs.Add(new Level1Argument(1, lvl2arg.GetByteValue()));
-                            lvl2arg = new Level2Argument("", 2, state, new DataType(SimpleType.stUnsignedChar));
+                            lvl2arg = new Level2Argument("", 2, state, new DataType(SimpleType.dt_ui1));
                             outArgs.Add(new Level1Argument(1, lvl2arg.GetByteValue()));
 						}
 					}
@@ -1468,7 +1468,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 							throw new XDOPDeviceException(new XDOPErrorCode(0x7b, "invalid parameter count"));
 						}
 						coscomParaControl_GetAllRecords(out string records);
-						Level2Argument lvl2Arg = new Level2Argument("", 0, records, new DataType(SimpleType.stString));
+						Level2Argument lvl2Arg = new Level2Argument("", 0, records, new DataType(SimpleType.dt_string));
                                                 outArgs.Add(new Level1Argument(0, lvl2Arg.GetByteValue()));
 					}
 					// Action 43 forwards readiness to the abstract member only;
@@ -1485,7 +1485,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								ready = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								ready = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_ParaControlReady(ready);
@@ -1515,7 +1515,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 							throw new XDOPDeviceException(new XDOPErrorCode(0x7b, "invalid parameter count"));
 						}
 						coscomParaControl_GetErrorLogs(out string logs);
-						Level2Argument lvl2Arg = new Level2Argument("", 0, logs, new DataType(SimpleType.stString));
+						Level2Argument lvl2Arg = new Level2Argument("", 0, logs, new DataType(SimpleType.dt_string));
                                                 outArgs.Add(new Level1Argument(0, lvl2Arg.GetByteValue()));
 					}
 					// Action 47: one bool, defaulting to true when index 0 is absent.
@@ -1530,7 +1530,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								activatePassThrough = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								activatePassThrough = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
 						coscomParaControl_SetFiPassThrough(activatePassThrough);
@@ -1550,13 +1550,13 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								FiDataIn = (byte[])Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stByteArray), arg.Value.RawValue), typeof(byte[]));
+								FiDataIn = (byte[])Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_binbase64), arg.Value.RawValue), typeof(byte[]));
 							}
 						}
 						byte [] FiDataOut = new byte[0];
 						coscomParaControl_SendAndReceiveFiData(FiDataIn, ref FiDataOut);
 						{
-							var lvl2arg = new Level2Argument("", 0, FiDataOut, new DataType(SimpleType.stByteArray));
+							var lvl2arg = new Level2Argument("", 0, FiDataOut, new DataType(SimpleType.dt_binbase64));
 							outArgs.Add(new Level1Argument(0, lvl2arg.GetByteValue()));
 						}
 					}
@@ -1572,7 +1572,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								newRFID = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+								newRFID = (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
 							}
 						}
 						coscomParaControl_RFIDChanged(newRFID);
@@ -1592,11 +1592,11 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								increase = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								increase = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 							if (arg.Index == 1)
 							{
-								accel = (double)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stDouble), arg.Value.RawValue), typeof(double));
+								accel = (double)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), arg.Value.RawValue), typeof(double));
 							}
 						}
 						coscomParaControl_ChangeSpeed(increase, accel);
@@ -1613,12 +1613,12 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								profileIsRunning = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stBool), arg.Value.RawValue), typeof(bool));
+								profileIsRunning = (bool)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), arg.Value.RawValue), typeof(bool));
 							}
 						}
                                                 SetPerturbationRunState(profileIsRunning, out bool ok);
                                                 {
-                                                    var lvl2arg = new Level2Argument("", 0, ok, new DataType(SimpleType.stBool));
+                                                    var lvl2arg = new Level2Argument("", 0, ok, new DataType(SimpleType.dt_boolean));
                                                     outArgs.Add(new Level1Argument(0, lvl2arg.GetByteValue()));
                                                 }
 					}
@@ -1634,7 +1634,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                                                 // OptionString. Any other type throws
                                                 // InvalidCastException, which reaches the client as
                                                 // 0x6f.
-                                                var SWVersion = new Level2Argument("version", 0, ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SoftwareVersion_001, typeof(OptionString))).Value, new DataType(SimpleType.stString));
+                                                var SWVersion = new Level2Argument("version", 0, ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SoftwareVersion_001, typeof(OptionString))).Value, new DataType(SimpleType.dt_string));
 	        				outArgs.Add(new Level1Argument(0, SWVersion.GetByteValue()));
 					}
 					// Actions 53 and 54 take no arguments.
@@ -1668,15 +1668,15 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								time = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+								time = (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
 							}
 							if (arg.Index == 1)
 							{
-								scale = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								scale = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 							if (arg.Index == 2)
 							{
-								value = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+								value = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
 							}
 						}
 						coscomParaControl_AddRatingScaleValue(time, scale, value);
@@ -1689,7 +1689,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							throw new XDOPDeviceException(new XDOPErrorCode(0x7b, "invalid parameter count"));
 						}
-                                                var SWVersion = new Level2Argument("version", 0, HBS_GetFirmwareVersion(), new DataType(SimpleType.stString));
+                                                var SWVersion = new Level2Argument("version", 0, HBS_GetFirmwareVersion(), new DataType(SimpleType.dt_string));
 	        				outArgs.Add(new Level1Argument(0, SWVersion.GetByteValue()));
 
 					}
@@ -1704,9 +1704,9 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 							throw new XDOPDeviceException(new XDOPErrorCode(0x7b, "invalid parameter count"));
 						}
                                                 HBS_GetCurrentHBSMode(out currentMode, out param);
-                                                var l2arg = new Level2Argument("currentMode", 0, currentMode, new DataType(SimpleType.stUnsignedChar));
+                                                var l2arg = new Level2Argument("currentMode", 0, currentMode, new DataType(SimpleType.dt_ui1));
 	        				outArgs.Add(new Level1Argument(0, l2arg.GetByteValue()));
-                                                l2arg = new Level2Argument("param", 1, param, new DataType(SimpleType.stUnsignedShort));
+                                                l2arg = new Level2Argument("param", 1, param, new DataType(SimpleType.dt_ui2));
 	        				outArgs.Add(new Level1Argument(1, l2arg.GetByteValue()));
 
 					}
@@ -1731,7 +1731,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
                             if (arg.Index == 0)
                             {
-                                update = (byte[])Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stByteArray), arg.Value.RawValue), typeof(byte[]));
+                                update = (byte[])Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_binbase64), arg.Value.RawValue), typeof(byte[]));
                             }
                         }
 						HBS_UpdateData(update);
@@ -1777,7 +1777,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								target = (double)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stDouble), arg.Value.RawValue), typeof(double));
+								target = (double)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), arg.Value.RawValue), typeof(double));
 							}
 						}
 						HBS_SetPower(target);
@@ -1792,7 +1792,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 						{
 							if (arg.Index == 0)
 							{
-								torque = (double)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stDouble), arg.Value.RawValue), typeof(double));
+								torque = (double)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_r8), arg.Value.RawValue), typeof(double));
 							}
 						}
 						HBS_SetTorque(torque);
@@ -1809,7 +1809,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 							{
 								// The value travels as a signed 16-bit number, -32768 to 32767,
 								// and is widened to int for HBS_SetRev.
-								rev = (short)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stSignedShort), arg.Value.RawValue), typeof(short));
+								rev = (short)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_i2), arg.Value.RawValue), typeof(short));
 							}
 						}
 						HBS_SetRev(rev);
@@ -1850,7 +1850,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                         {
                             if (arg.Index == 0)
                             {
-                                gear = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+                                gear = (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
                             }
                         }
                         HBS_SetGear(gear);
@@ -1867,12 +1867,12 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                         uint parameterValue = 0;
                         foreach (Level1Argument arg in inargs){
                             if (arg.Index == 0){
-                                parameterToGet =  (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+                                parameterToGet =  (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
                             }
                         }
                         coscomParaControl_GetOneTotalTime(parameterToGet, ref parameterValue);
                         {
-                            Level2Argument lvl2Arg = new Level2Argument("parameterValue", 0, parameterValue, new DataType(SimpleType.stUnsignedLong));
+                            Level2Argument lvl2Arg = new Level2Argument("parameterValue", 0, parameterValue, new DataType(SimpleType.dt_ui4));
                             outArgs.Add(new Level1Argument(0, lvl2Arg.GetByteValue()));
                         }
                     }
@@ -1886,12 +1886,12 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                         bool success = false;
                         foreach (Level1Argument arg in inargs){
                             if (arg.Index == 0){
-                                profile =  (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stString), arg.Value.RawValue), typeof(string));
+                                profile =  (string)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), arg.Value.RawValue), typeof(string));
                             }
                         }
                         coscomParaControl_AddUserProfile(profile, ref success);
                         {
-                            Level2Argument lvl2Arg = new Level2Argument("success", 0, success, new DataType(SimpleType.stBool));
+                            Level2Argument lvl2Arg = new Level2Argument("success", 0, success, new DataType(SimpleType.dt_boolean));
                             outArgs.Add(new Level1Argument(0, lvl2Arg.GetByteValue()));
                         }
                     }
@@ -1905,7 +1905,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                         string profile = "";
                         coscomParaControl_GetUserProfile(ref profile);
                         {
-                            Level2Argument lvl2Arg = new Level2Argument("profile", 0, profile, new DataType(SimpleType.stString));
+                            Level2Argument lvl2Arg = new Level2Argument("profile", 0, profile, new DataType(SimpleType.dt_string));
                             outArgs.Add(new Level1Argument(0, lvl2Arg.GetByteValue()));
                         }
                     }
@@ -1918,7 +1918,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                         uint ID = 0;
                         foreach (Level1Argument arg in inargs){
                             if (arg.Index == 0){
-                                ID =  (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedLong), arg.Value.RawValue), typeof(uint));
+                                ID =  (uint)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui4), arg.Value.RawValue), typeof(uint));
                             }
                         }
                         coscomParaControl_DeleteUserProfile(ID);
@@ -1933,10 +1933,10 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                         byte valueToSet = 0;
                         foreach (Level1Argument arg in inargs){
                             if (arg.Index == 0){
-                                setting =  (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+                                setting =  (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
                             }
                             if (arg.Index == 1){
-                                valueToSet =  (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), arg.Value.RawValue), typeof(byte));
+                                valueToSet =  (byte)Convert.ChangeType(DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), arg.Value.RawValue), typeof(byte));
                             }
                         }
                         SetPositionControl(setting, valueToSet);
@@ -1986,7 +1986,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 				try
 				{
 						    bool affectsOutsideDbOptions;
-						    OptionsManagement.GetInstance.ImportOptions((string)DataType.ValueFromByteArray(new DataType(SimpleType.stString), newValue.RawValue), true, true, false, false, false, false, out affectsOutsideDbOptions);
+						    OptionsManagement.GetInstance.ImportOptions((string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), newValue.RawValue), true, true, false, false, false, false, out affectsOutsideDbOptions);
 						    // Saving comes before the change notification, so handlers that reload
 						    // options see the stored set.
 						    OptionsManagement.GetInstance.Save(false);
@@ -2007,7 +2007,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                         Task.Run(async () => {
 				try
 				{
-					HeartRateManager.Instance.SetSourceAsString((string)DataType.ValueFromByteArray(new DataType(SimpleType.stString), newValue.RawValue));
+					HeartRateManager.Instance.SetSourceAsString((string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), newValue.RawValue));
 				}
 				catch (Exception)
 				{
@@ -2021,7 +2021,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{ 
 			try
 			{
-				bool summaryTimeoutRunning = (bool)DataType.ValueFromByteArray(new DataType(SimpleType.stBool), newValue.RawValue);
+				bool summaryTimeoutRunning = (bool)DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), newValue.RawValue);
                 // The device state is set first, then local subscribers are told, then the value
                 // is echoed to clients as variable 18. Both therefore see a value the device
                 // already holds. If the setter throws, neither notification happens.
@@ -2038,7 +2038,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{ 
 			try
 			{
-					bool deviceLocked = (bool)DataType.ValueFromByteArray(new DataType(SimpleType.stBool), newValue.RawValue);
+					bool deviceLocked = (bool)DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), newValue.RawValue);
                     // Set first, then echoed to clients as variable 21. No local event is raised
                     // for the lock.
                     coscomParaControl_Set_DeviceLocked(deviceLocked);
@@ -2053,7 +2053,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{ 
 			try
 			{
-					string quickstops = (string)DataType.ValueFromByteArray(new DataType(SimpleType.stString), newValue.RawValue);
+					string quickstops = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), newValue.RawValue);
 					// Quick stops are written through variable 23 but read back through variable 6
 					// (EAndQuickStops). Nothing is echoed from here.
 					coscomParaControl_Set_QuickStops(quickstops);
@@ -2067,7 +2067,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{ 
 			try
 			{
-					byte state = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.stUnsignedChar), newValue.RawValue);
+					byte state = (byte)DataType.ValueFromByteArray(new DataType(SimpleType.dt_ui1), newValue.RawValue);
                     // The raw byte is passed on as received; no check against
                     // PerturbationStateEnum is made at this point.
                     coscomParaControl_Set_PerturbationState(state);
@@ -2081,7 +2081,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{ 
 			try
 			{
-					string setting = (string)DataType.ValueFromByteArray(new DataType(SimpleType.stString), newValue.RawValue);
+					string setting = (string)DataType.ValueFromByteArray(new DataType(SimpleType.dt_string), newValue.RawValue);
 					// Written and read under the same index, 35. Nothing is echoed from here.
 					coscomParaControl_Set_PositionControlSetting(setting);
 			}
@@ -2094,7 +2094,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{ 
 			try
 			{
-					bool active = (bool)DataType.ValueFromByteArray(new DataType(SimpleType.stBool), newValue.RawValue);
+					bool active = (bool)DataType.ValueFromByteArray(new DataType(SimpleType.dt_boolean), newValue.RawValue);
 					coscomParaControl_Set_HRSearchActive(active);
 			}
 			catch (Exception)
@@ -2118,7 +2118,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 				// unchanged, that preset is what the client receives.
 				string WorkoutInfo = "";
 				coscomParaControl__Get_WorkoutInfo(ref WorkoutInfo);
-				Level2Argument l2arg = new Level2Argument("", 0, WorkoutInfo, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 0, WorkoutInfo, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2126,7 +2126,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string options = "";
 				coscomParaControl_Get_Options(ref options);
-				Level2Argument l2arg = new Level2Argument("", 2, options, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 2, options, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2134,7 +2134,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string errors = "";
 				coscomParaControl_Get_Errors(ref errors);
-				Level2Argument l2arg = new Level2Argument("", 4, errors, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 4, errors, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2142,7 +2142,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string eAndQuickStops = "";
 				coscomParaControl_Get_EAndQuickStops(ref eAndQuickStops);
-				Level2Argument l2arg = new Level2Argument("", 6, eAndQuickStops, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 6, eAndQuickStops, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2150,7 +2150,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string sender = "";
 				coscomParaControl_Get_HeartRateSenders(ref sender);
-				Level2Argument l2arg = new Level2Argument("", 7, sender, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 7, sender, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2158,7 +2158,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				bool available = false;
 				coscomParaControl_Get_HeartRateAvailable(ref available);
-				Level2Argument l2arg = new Level2Argument("", 8, available, new DataType(SimpleType.stBool));
+				Level2Argument l2arg = new Level2Argument("", 8, available, new DataType(SimpleType.dt_boolean));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2166,7 +2166,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string newHR = "";
 				coscomParaControl_Get_NewHeartRateValue(ref newHR);
-				Level2Argument l2arg = new Level2Argument("", 9, newHR, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 9, newHR, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2174,7 +2174,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string address = "";
 				coscomParaControl_Get_CurrentHRSenderAddress(ref address);
-				Level2Argument l2arg = new Level2Argument("", 10, address, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 10, address, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2184,7 +2184,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 				// Update_coscomParaControl_CurrentSystemState.
 				string state = "";
 				coscomParaControl_Get_CurrentDriveState(ref state);
-				Level2Argument l2arg = new Level2Argument("", 11, state, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 11, state, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2192,7 +2192,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string state = "";
 				coscomParaControl_Get_CurrentElevationState(ref state);
-				Level2Argument l2arg = new Level2Argument("", 12, state, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 12, state, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2200,7 +2200,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				byte state = 0;
 				coscomParaControl_Get_ElevationSystemState(ref state);
-				Level2Argument l2arg = new Level2Argument("", 13, state, new DataType(SimpleType.stUnsignedChar));
+				Level2Argument l2arg = new Level2Argument("", 13, state, new DataType(SimpleType.dt_ui1));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2208,7 +2208,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				byte state = 0;
 				coscomParaControl_Get_PowerState(ref state);
-				Level2Argument l2arg = new Level2Argument("", 14, state, new DataType(SimpleType.stUnsignedChar));
+				Level2Argument l2arg = new Level2Argument("", 14, state, new DataType(SimpleType.dt_ui1));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2218,7 +2218,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 				// running.
 				bool isRunning = true;
 				coscomParaControl_Get_SummaryTimeoutRunning(ref isRunning);
-				Level2Argument l2arg = new Level2Argument("", 18, isRunning, new DataType(SimpleType.stBool));
+				Level2Argument l2arg = new Level2Argument("", 18, isRunning, new DataType(SimpleType.dt_boolean));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2226,7 +2226,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string options = "";
 				coscomParaControl_Get_FactoryOptions(ref options);
-				Level2Argument l2arg = new Level2Argument("", 20, options, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 20, options, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2234,7 +2234,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				bool locked = false;
 				coscomParaControl_Get_DeviceLocked(ref locked);
-				Level2Argument l2arg = new Level2Argument("", 21, locked, new DataType(SimpleType.stBool));
+				Level2Argument l2arg = new Level2Argument("", 21, locked, new DataType(SimpleType.dt_boolean));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2242,7 +2242,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string result1 = "";
 				coscomParaControl_Get_UKKResult(ref result1);
-				Level2Argument l2arg = new Level2Argument("", 22, result1, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 22, result1, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2250,7 +2250,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				byte state = 0;
 				coscomParaControl_Get_FiState(ref state);
-				Level2Argument l2arg = new Level2Argument("", 24, state, new DataType(SimpleType.stUnsignedChar));
+				Level2Argument l2arg = new Level2Argument("", 24, state, new DataType(SimpleType.dt_ui1));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2258,7 +2258,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string pdfCreated = "";
 				coscomParaControl_Get_PDFCreated(ref pdfCreated);
-				Level2Argument l2arg = new Level2Argument("", 26, pdfCreated, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 26, pdfCreated, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2266,7 +2266,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				byte state = 0;
 				coscomParaControl_Get_PerturbationState(ref state);
-				Level2Argument l2arg = new Level2Argument("", 27, state, new DataType(SimpleType.stUnsignedChar));
+				Level2Argument l2arg = new Level2Argument("", 27, state, new DataType(SimpleType.dt_ui1));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2274,7 +2274,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				bool available = false;
 				coscomParaControl_Get_NFCAvailable(ref available);
-				Level2Argument l2arg = new Level2Argument("", 28, available, new DataType(SimpleType.stBool));
+				Level2Argument l2arg = new Level2Argument("", 28, available, new DataType(SimpleType.dt_boolean));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2282,7 +2282,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string rfid = "";
 				coscomParaControl_Get_CurrentRFID(ref rfid);
-				Level2Argument l2arg = new Level2Argument("", 29, rfid, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 29, rfid, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2290,7 +2290,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				double speed = 0;
 				coscomParaControl_Get_MeasuredSpeed1(ref speed);
-				Level2Argument l2arg = new Level2Argument("", 30, speed, new DataType(SimpleType.stDouble));
+				Level2Argument l2arg = new Level2Argument("", 30, speed, new DataType(SimpleType.dt_r8));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2298,7 +2298,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				uint brake = 0;
 				coscomParaControl_Get_MotorBrake(ref brake);
-				Level2Argument l2arg = new Level2Argument("", 31, brake, new DataType(SimpleType.stUnsignedLong));
+				Level2Argument l2arg = new Level2Argument("", 31, brake, new DataType(SimpleType.dt_ui4));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2306,7 +2306,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				double speed = 0;
 				coscomParaControl_Get_DisplayMeasuredSpeed(ref speed);
-				Level2Argument l2arg = new Level2Argument("", 32, speed, new DataType(SimpleType.stDouble));
+				Level2Argument l2arg = new Level2Argument("", 32, speed, new DataType(SimpleType.dt_r8));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2314,7 +2314,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				double position = 0;
 				coscomParaControl_Get_PositionControlPosition(ref position);
-				Level2Argument l2arg = new Level2Argument("", 34, position, new DataType(SimpleType.stDouble));
+				Level2Argument l2arg = new Level2Argument("", 34, position, new DataType(SimpleType.dt_r8));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2322,7 +2322,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				string setting = "";
 				coscomParaControl_Get_PositionControlSetting(ref setting);
-				Level2Argument l2arg = new Level2Argument("", 35, setting, new DataType(SimpleType.stString));
+				Level2Argument l2arg = new Level2Argument("", 35, setting, new DataType(SimpleType.dt_string));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2330,7 +2330,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				bool incompatible = false;
 				coscomParaControl_Get_HBS_IncompatibleHBSVersion(ref incompatible);
-				Level2Argument l2arg = new Level2Argument("", 36, incompatible, new DataType(SimpleType.stBool));
+				Level2Argument l2arg = new Level2Argument("", 36, incompatible, new DataType(SimpleType.dt_boolean));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2338,7 +2338,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				byte mode = 0;
 				coscomParaControl_Get_HBS_CurrentControlMode(ref mode);
-				Level2Argument l2arg = new Level2Argument("", 37, mode, new DataType(SimpleType.stUnsignedChar));
+				Level2Argument l2arg = new Level2Argument("", 37, mode, new DataType(SimpleType.dt_ui1));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2346,7 +2346,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				double power = 0;
 				coscomParaControl_Get_HBS_ActualPower(ref power);
-				Level2Argument l2arg = new Level2Argument("", 38, power, new DataType(SimpleType.stDouble));
+				Level2Argument l2arg = new Level2Argument("", 38, power, new DataType(SimpleType.dt_r8));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2354,7 +2354,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				ushort rpm = 0;
 				coscomParaControl_Get_HBS_ActualRPM(ref rpm);
-				Level2Argument l2arg = new Level2Argument("", 39, rpm, new DataType(SimpleType.stUnsignedShort));
+				Level2Argument l2arg = new Level2Argument("", 39, rpm, new DataType(SimpleType.dt_ui2));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2362,7 +2362,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				double torque = 0;
 				coscomParaControl_Get_HBS_ActualTorque(ref torque);
-				Level2Argument l2arg = new Level2Argument("", 40, torque, new DataType(SimpleType.stDouble));
+				Level2Argument l2arg = new Level2Argument("", 40, torque, new DataType(SimpleType.dt_r8));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2370,7 +2370,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				double power = 0;
 				coscomParaControl_Get_HBS_TargetPower(ref power);
-				Level2Argument l2arg = new Level2Argument("", 41, power, new DataType(SimpleType.stDouble));
+				Level2Argument l2arg = new Level2Argument("", 41, power, new DataType(SimpleType.dt_r8));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2378,7 +2378,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				ushort rpm = 0;
 				coscomParaControl_Get_HBS_TargetRPM(ref rpm);
-				Level2Argument l2arg = new Level2Argument("", 42, rpm, new DataType(SimpleType.stUnsignedShort));
+				Level2Argument l2arg = new Level2Argument("", 42, rpm, new DataType(SimpleType.dt_ui2));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2386,7 +2386,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				double torque = 0;
 				coscomParaControl_Get_HBS_TargetTorque(ref torque);
-				Level2Argument l2arg = new Level2Argument("", 43, torque, new DataType(SimpleType.stDouble));
+				Level2Argument l2arg = new Level2Argument("", 43, torque, new DataType(SimpleType.dt_r8));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2394,7 +2394,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				byte state = 0;
 				coscomParaControl_Get_ElevatorState(ref state);
-				Level2Argument l2arg = new Level2Argument("", 45, state, new DataType(SimpleType.stUnsignedChar));
+				Level2Argument l2arg = new Level2Argument("", 45, state, new DataType(SimpleType.dt_ui1));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
@@ -2402,7 +2402,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 			{
 				bool active = false;
 				coscomParaControl_Get_HRSearchActive(ref active);
-				Level2Argument l2arg = new Level2Argument("", 46, active, new DataType(SimpleType.stBool));
+				Level2Argument l2arg = new Level2Argument("", 46, active, new DataType(SimpleType.dt_boolean));
 				result = l2arg.ValueToString(ifo);
 				return;
 			}
