@@ -1085,7 +1085,7 @@ public class BEControl : BasicControl, IBEControl, IDControl
 		MyCurrentWorkoutInfo.CalcTimeLeftInProfile();
 		if (CurrentProfileState == ProfileState.Running)
 		{
-			this.CurrentProfileStateChanged?.Invoke(this, new ProfileStateChangedEventArgs(MyCurrentWorkoutInfo.CurrentProfileState, MyCurrentWorkoutInfo.CurrentProfileState, forceEvent: true));
+			this.CurrentProfileStateChanged?.Invoke(this, new ProfileStateChangedEventArgs(MyCurrentWorkoutInfo.CurrentProfileState, MyCurrentWorkoutInfo.CurrentProfileState, profileChanged: true));
 		}
 		else
 		{

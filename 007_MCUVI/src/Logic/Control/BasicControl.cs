@@ -283,12 +283,12 @@ namespace MCU_VI.Logic.Control
         }
 
         /// <summary>
-        /// Only a transition to Finished on an active control clears the tag. Pausing, freezing or
-        /// stopping into another state keeps it.
+        /// Only the pause that ends a finished profile, on an active control, clears the tag.
+        /// Other pauses, freezing or stopping keep it.
         /// </summary>
         private void BasicControl_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
-            if (IsActive && e.NewState == ProfileState.Finished)
+            if (IsActive && e.NewState == ProfileState.Paused && CurrentProfileIsFinished)
             {
                 // Clears the external RFID tag so a finished profile leaves no tag behind.
                 NFC.Instance.SetExtRFID("");

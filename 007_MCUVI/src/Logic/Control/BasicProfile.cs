@@ -694,7 +694,7 @@ namespace MCU_VI.Logic.Control
         /// last so a new profile starts saved. No one can be subscribed to SaveStateChanged yet, so
         /// nothing is raised.
         /// </summary>
-        public BasicProfile(Dictionary<string, string> name, Dictionary<string, string> description, ObservableCollection<BasicProfileStep> steps, string creator, string creationDate, BasicProfile.SpecialProfile specialProfile, int perturbationIndex = -1, Key? perturbationShortCut = null, bool isOriginalForwardDirection = true, bool isFavorite = false) : this()
+        public BasicProfile(Dictionary<string, string> name, Dictionary<string, string> description, ObservableCollection<BasicProfileStep> steps, string creator, string creationDate, BasicProfile.SpecialProfile specialProfile = BasicProfile.SpecialProfile.None, int perturbationIndex = -1, Key? perturbationShortCut = null, bool isOriginalForwardDirection = true, bool isFavorite = false) : this()
         {
             this.CurrentRunningDirectionIsForward = isOriginalForwardDirection;
             this.PerturbationShortCut = perturbationShortCut;
@@ -1329,7 +1329,7 @@ namespace MCU_VI.Logic.Control
             }
         }
 
-        public bool Save(string path, bool intern, bool overwrite)
+        public bool Save(string path, bool intern, bool overwrite = false)
         {
             string content = GetProfileAsString(false);
             if (content == "")
@@ -1416,7 +1416,7 @@ namespace MCU_VI.Logic.Control
                 }
             }
         }
-        internal string GetProfileAsString(bool addID)
+        internal string GetProfileAsString(bool addID = true)
         {
             CultureInfo curLang = System.Threading.Thread.CurrentThread.CurrentUICulture;
             CultureInfo curCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
@@ -1784,7 +1784,7 @@ namespace MCU_VI.Logic.Control
             retVal.FileLocation = path;
             return retVal;
         }
-        public static BasicProfile LoadFromText(string text, bool allowOnlyStepFragments, bool loadID, bool takeNextID)
+        public static BasicProfile LoadFromText(string text, bool allowOnlyStepFragments, bool loadID, bool takeNextID = false)
         {
             ObservableCollection<BasicProfileStep> steps = new ObservableCollection<BasicProfileStep>();
             string creator = "";

@@ -93,7 +93,7 @@ namespace MCU_VI.Logic.Control
         /// Invalid if CurrentMode != ProfileMode.Profile
         /// </summary>
         public MCU_VI.Logic.BaseUnits.DistanceValue CurrentDistance = new MCU_VI.Logic.BaseUnits.DistanceValue(0);
-        private ProfileState MyCurrentProfileState = ProfileState.None;
+        private ProfileState MyCurrentProfileState = ProfileState.Stopped;
         
         public double MET = 0;
         public MCU_VI.Logic.BaseUnits.EnergyValue EnergyConsumption = new EnergyValue(0);

@@ -340,7 +340,7 @@ namespace MCU_VI.Logic.Control
         /// <returns>
         /// true if the command was accpted and changed the state/value
         /// </returns>
-        bool ExternalControl(int id, ExternalControlCommand command, object[] parameter);
+        bool ExternalControl(int id, ExternalControlCommand command, params object[] parameter);
 
         /// <summary>
         /// Freezes the profile.
@@ -359,7 +359,7 @@ namespace MCU_VI.Logic.Control
         /// <summary>
         /// Pauses the profile.
         /// </summary>
-        void PauseProfile(bool stopLoad);
+        void PauseProfile(bool stopLoad = false);
         /// <summary>
         /// Starts the reference elevation.
         /// </summary>
@@ -445,7 +445,7 @@ namespace MCU_VI.Logic.Control
         /// <summary>
         /// Stops the profile.
         /// </summary>
-        void StopProfile(bool doSetNullPercent, float? accel_ms, bool forceNullPercent = false);
+        void StopProfile(bool doSetNullPercent = false, float? accel_ms = null, bool forceNullPercent = false);
 
         /// <summary>
         /// Uns the freeze profile.

@@ -139,7 +139,7 @@ namespace MCU_VI.Logic.Control
         /// </summary>
         byte DisplayBrightness { get; set; }
 
-        void Restart(bool restart);
+        void Restart(bool restart = true);
 
         QuickStopsAndEStop CurrentQuickStopAndEStop { get; }
 
@@ -208,7 +208,7 @@ namespace MCU_VI.Logic.Control
         /// </summary>
         /// <param name="target">The target position in grad.</param>
         /// <param name="speed">The rise grad per second.</param>
-        void SetElevation(ElevationValue target, ElevationSpeed speed);
+        void SetElevation(ElevationValue target, ElevationSpeed speed = null);
         /// <summary>
         /// Sets the speed.
         /// </summary>
@@ -240,7 +240,7 @@ namespace MCU_VI.Logic.Control
         /// accel_ms is nullable, as in StopProfile, so a caller can stop the belt without giving a
         /// value.
         /// </summary>
-        void StopBelt(float? accel_ms);
+        void StopBelt(float? accel_ms = null);
 
         void Beep(int s_1_100, bool force);
         bool FiIsInPassThrough { get; }
@@ -248,7 +248,7 @@ namespace MCU_VI.Logic.Control
         /// <summary>
         /// checkDevicelocked is chosen per call, while DeviceWakeUpCheckLock is a stored setting.
         /// </summary>
-        void WakeUp(bool checkDevicelocked);
+        void WakeUp(bool checkDevicelocked = true);
         bool DeviceWakeUpCheckLock { get; set; }
 
         void ContinueSession();
@@ -276,7 +276,7 @@ namespace MCU_VI.Logic.Control
         /// <param name="port">The port.</param>
         /// <param name="error">The error.</param>
         /// <returns></returns>
-        bool TryConnect(string ip, string port, out string error, bool useTLS);
+        bool TryConnect(string ip, string port, out string error, bool useTLS = false);
 
         /// <summary>
         /// Resets the system errors.
@@ -294,10 +294,7 @@ namespace MCU_VI.Logic.Control
 
         void HoldElevation();
 
-        /// <summary>
-        /// Both flags are required, since there is no overload with defaults.
-        /// </summary>
-        void DisposeDevice(bool freeDevice, bool addE160);
+        void DisposeDevice(bool freeDevice, bool addE160 = false);
 
         void StartElevationReference();
 

@@ -345,7 +345,7 @@ namespace MCU_VI.Logic.Control
             Elevation = null;
             OpTargetUnit = null;
         }
-        public LogicCountdown(CountdownType type, bool isRemote, byte prio, string header1, string header2, int countdownSecs, string countdownUnit, SpeedValue speed, AccelerationValue accel, ElevationValue elevation, PowerValue powerValue, double? torqueValue, int? GearRevValue, string opTargetUnit, bool showOk, bool showAbort, bool showFreeze, bool showSeconds, HoldHandRailsEnum holdHandRails = HoldHandRailsEnum.None)
+        public LogicCountdown(CountdownType type, bool isRemote, byte prio, string header1, string header2, int countdownSecs, string countdownUnit, SpeedValue speed = null, AccelerationValue accel = null, ElevationValue elevation = null, PowerValue powerValue = null, double? torqueValue = null, int? GearRevValue = null, string opTargetUnit = "", bool showOk = true, bool showAbort = true, bool showFreeze = false, bool showSeconds = true, HoldHandRailsEnum holdHandRails = HoldHandRailsEnum.None)
         {
             HoldHandRails = holdHandRails;
             // StartIn always requests the start handrail hint, overriding the argument.

@@ -39,7 +39,7 @@ namespace MCU_VI.Logic.Control
 
             #region Constructors
 
-            public XDOPAction(XDOPActionEnum action, object[] parameter)
+            public XDOPAction(XDOPActionEnum action, object[] parameter = null)
             { Action = action; Parameter = parameter;  }
 
             #endregion Constructors

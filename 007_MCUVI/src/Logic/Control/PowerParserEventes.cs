@@ -237,7 +237,7 @@ namespace MCU_VI.Logic.Control
         public bool Restart;
         public bool Emergency;
 
-        public ShutdownEventArgs(bool restart, bool emergency)
+        public ShutdownEventArgs(bool restart, bool emergency = false)
         {
             Restart = restart;
             Emergency = emergency;

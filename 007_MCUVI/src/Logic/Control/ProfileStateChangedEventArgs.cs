@@ -14,7 +14,7 @@ namespace MCU_VI.Logic.Control
         /// The constructor takes the old state first, while the field declaration lists NewState
         /// first. Keep callers in the constructor's order.
         /// </summary>
-        public ProfileStateChangedEventArgs(ProfileState oldState, ProfileState newState, bool profileChanged)
+        public ProfileStateChangedEventArgs(ProfileState oldState, ProfileState newState, bool profileChanged = false)
         {
             ProfileChanged = profileChanged;
             NewState = newState;

@@ -153,7 +153,7 @@ namespace MCU_VI.Logic.Control {
             set { MyAccelerationElevationValue = value; }
         }
 
-        public RMProfileStepStandard(IntervalType interval, PhaseEnum phase, bool startManual, BaseUnits.SpeedValue speedValue, BaseUnits.ElevationValue elevationValue, BaseUnits.AccelerationValue accelerationSpeedValue, BaseUnits.ElevationSpeed accelerationElevationValue, bool usePositionControl = false) {
+        public RMProfileStepStandard(IntervalType interval, PhaseEnum phase, bool startManual, BaseUnits.SpeedValue speedValue, BaseUnits.ElevationValue elevationValue, BaseUnits.AccelerationValue accelerationSpeedValue, BaseUnits.ElevationSpeed accelerationElevationValue = null, bool usePositionControl = false) {
             ElevationSpeed = accelerationElevationValue;
             Interval = interval;
             StepTypeEnum = StepType.Standard;

@@ -220,7 +220,7 @@ namespace MCU_VI.Logic.Control.Basic
             }
         }
 
-        public bool SaveUserProfile(BasicProfile bp, out bool limitReached, bool overwrite)
+        public bool SaveUserProfile(BasicProfile bp, out bool limitReached, bool overwrite = false)
         {
             limitReached = false;
             try

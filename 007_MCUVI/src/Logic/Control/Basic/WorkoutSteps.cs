@@ -111,7 +111,7 @@ namespace MCU_VI.Logic.Control.Basic
 
         private void GetInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
-            if (e.NewState == ProfileState.Standby)
+            if (e.NewState == ProfileState.Stopped)
                 Reset();
         }
 

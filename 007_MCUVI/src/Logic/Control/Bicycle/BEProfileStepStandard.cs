@@ -35,7 +35,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             QuickStart
 
         }
-        public BEProfileStepStandard(IntervalType interval, PhaseEnum phase, PowerValue power, double? torque, int? level, int? isoRev, bool startManual, StepControlMode mode, byte? gear)
+        public BEProfileStepStandard(IntervalType interval, PhaseEnum phase, PowerValue power, double? torque = null, int? level = null, int? isoRev = null, bool startManual = false, StepControlMode mode = StepControlMode.Power, byte? gear = null)
         {
             this.StepMode = mode;
             this.Interval = interval;

@@ -306,7 +306,7 @@ namespace MCU_VI.Logic.Control.MSR
             
         }
 
-        public bool TryConnect(string ip, string port, out string errorMessage, bool useTLS)
+        public bool TryConnect(string ip, string port, out string errorMessage, bool useTLS = false)
         {
             errorMessage = "";
 

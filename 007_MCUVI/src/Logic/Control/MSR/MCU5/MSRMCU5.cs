@@ -205,7 +205,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
         #region Lock
 
         public event EventHandler LockRemoved;
-        public void SetMCU5LockState(bool locked, bool temporary)
+        public void SetMCU5LockState(bool locked, bool temporary = false)
         {
             // Runs on a background task so the 4 s key hold never blocks the caller. Exceptions
             // are dropped, so the caller learns of success only through LockRemoved.
@@ -1730,7 +1730,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
 
         private float PerturbationAcceleration_mss = 0.1f;
 
-        internal void GetMCU5Options(int recursiveCount)
+        internal void GetMCU5Options(int recursiveCount = 0)
         {
             // Each NOT_IN_SELECT_MODE error stops the user control and retries. Counts 0 to 4 run,
             // so there are at most five attempts in total. Any other device error code ends the
@@ -2127,7 +2127,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             {
                 if (LastControlStatus == 0 || LastControlStatus == 9)
                 {
-                    if (RMControl.GetInstance.CurrentProfileState == ProfileState.NoProfile || RMControl.GetInstance.CurrentProfileState == ProfileState.Paused)
+                    if (RMControl.GetInstance.CurrentProfileState == ProfileState.Stopped || RMControl.GetInstance.CurrentProfileState == ProfileState.Paused)
                     {
                         RMControl.GetInstance.StartProfile(OptionsManagement.IsBicycleErgometer ? BasicProfile.QuickStartProfileBicycle : BasicProfile.QuickStartProfileTreadmillWithoutSpeed, ProfileMode.Quickstart, 0, false);
                     }

@@ -3793,7 +3793,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             {
                 enumState = MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation.PerturbationStateEnum.NotAllowed;
             }
-            Perturbation.Instance.SetHighAccelerationState(enumState, -99);
+            Perturbation.Instance.SetHighAccelerationState(enumState, -99, true);
         }
 
         private void MyParaControl_ElevatorStateChanged(byte newvalue)
@@ -3973,7 +3973,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             {
                 enumState = Perturbation.PerturbationStateEnum.NotAllowed;
             }
-            Perturbation.Instance.SetPerturbationState(enumState, -99);
+            Perturbation.Instance.SetPerturbationState(enumState, -99, true);
         }
 
         /// <summary>

@@ -564,9 +564,9 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
 
         private void GetInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
-            // When the main profile finishes or pauses, the device option is turned off and every
+            // When the main profile stops or pauses (a finished profile pauses), the device option is turned off and every
             // permission is withdrawn. Through id -1, that also stops any running perturbation.
-            if (e.NewState == ProfileState.Finished || e.NewState == ProfileState.Paused)
+            if (e.NewState == ProfileState.Stopped || e.NewState == ProfileState.Paused)
             {
                 SetFIPerturbation(false);
                 Instance.SetPerturbationState(PerturbationStateEnum.NotAllowed, -1, false);
@@ -678,7 +678,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
             }
         }
 
-        public PerturbationStateEnum GetPerturbationState(int id)
+        public PerturbationStateEnum GetPerturbationState(int id = InternalPerturbationIndex)
         {
             if (MyPerturbationState.ContainsKey(id))
             {
@@ -687,7 +687,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
             return PerturbationStateEnum.NotAllowed;
         }
 
-        public PerturbationStateEnum GetHighAccelerationState(int id)
+        public PerturbationStateEnum GetHighAccelerationState(int id = InternalPerturbationIndex)
         {
             if (MyHighAccelerationState.ContainsKey(id))
             {
@@ -696,7 +696,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
             return PerturbationStateEnum.NotAllowed;
         }
 
-        public void SetHighAccelerationState(PerturbationStateEnum newState, int id, bool fromPC6)
+        public void SetHighAccelerationState(PerturbationStateEnum newState, int id = InternalPerturbationIndex, bool fromPC6 = false)
         {
             if (OptionsManagement.GetInstance.IsParaControl(false) && MSRInterface.GetInstance is MSRRemote && !fromPC6)
             {
@@ -777,7 +777,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
             }
         }
 
-        public void SetPerturbationState(PerturbationStateEnum newState, int id, bool fromPC6)
+        public void SetPerturbationState(PerturbationStateEnum newState, int id = InternalPerturbationIndex, bool fromPC6 = false)
         {
             // When this unit is a para-control front end for a remote device, the request is
             // forwarded and no local state changes. Only calls marked as coming from the remote

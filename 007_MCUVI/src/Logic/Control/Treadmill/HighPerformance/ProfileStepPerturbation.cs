@@ -19,8 +19,8 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance {
         /// Min and max are assigned first, and every setter raises StepChanged, but no handler can
         /// be attached yet, so construction raises no observed event.
         /// </summary>
-        public ProfileStepPerturbation(IntervalType interval, BasicProfileStep.PhaseEnum phase, bool startManual,
-            SpeedValue speedValue, AccelerationValue accelerationSpeedValue, SpeedValue minSpeed = null, SpeedValue maxSpeed = null) {
+        public ProfileStepPerturbation(IntervalType interval, BasicProfileStep.PhaseEnum phase, bool startManual = false,
+            SpeedValue speedValue = null, AccelerationValue accelerationSpeedValue = null, SpeedValue minSpeed = null, SpeedValue maxSpeed = null) {
             MaxSpeedValue = maxSpeed;
 
             MinSpeedValue = minSpeed;

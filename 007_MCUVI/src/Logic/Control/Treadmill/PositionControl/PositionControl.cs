@@ -28,7 +28,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
         /// <summary>
         /// UpdateCoscom fires on every change. IsBicycleChanged fires only when fireEvent is true.
         /// </summary>
-        public void SetIsBicycle(bool isBicycle, bool fireEvent)
+        public void SetIsBicycle(bool isBicycle, bool fireEvent = true)
         {
             if (MySettings.IsBicycle != isBicycle)
             {
@@ -166,7 +166,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
         /// Does nothing on a bicycle ergometer or when the state is unchanged. forceOffsetMode
         /// switches the mode before the enable logic reads it.
         /// </summary>
-        public void SetState(State state, bool forceEnabledAndSetAccordingToProfileStep, bool forceOffsetMode = false, bool DoHoldSpeedIfDisabled = true)
+        public void SetState(State state, bool forceEnabledAndSetAccordingToProfileStep = false, bool forceOffsetMode = false, bool DoHoldSpeedIfDisabled = true)
         {
             if (OptionsManagement.IsBicycleErgometer)
                 return;
@@ -1029,7 +1029,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
         /// <summary>
         /// No event is raised when the value is unchanged.
         /// </summary>
-        public void SetInitWarning(bool warning, bool sendEvent) 
+        public void SetInitWarning(bool warning, bool sendEvent = true) 
         {
             if (warning == MyInitWarningDone)
                 return;
@@ -1041,7 +1041,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
         private void NewInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
             // This runs before the para control return, so the warning is cleared on every setup.
-            if (e.NewState == ProfileState.Idle)
+            if (e.NewState == ProfileState.Stopped)
             {
                 SetInitWarning(false, false);
             }
@@ -1051,7 +1051,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
                 return;
             }
 
-            if (e.NewState == ProfileState.Running && e.OldState == ProfileState.Idle)
+            if (e.NewState == ProfileState.Running && e.OldState == ProfileState.Stopped)
                 SetInitWarning(RMControl.GetInstance.CurrentWorkoutInfo.DoAutomaticPositionControl, false);
 
             if (e.NewState == ProfileState.Running && RMControl.GetInstance.CurrentWorkoutInfo.DoAutomaticPositionControl)
@@ -1065,9 +1065,9 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
             if (e.NewState != ProfileState.Running)
                 SetState(State.Disabled, false, false, false);
 
-            // Returning to Idle resets a non-zero offset, and the remote console is updated unless
+            // Returning to Stopped resets a non-zero offset, and the remote console is updated unless
             // this is para control.
-            if(e.NewState == ProfileState.Idle && SettingsModeFixed.Offset.Value != 0d)
+            if(e.NewState == ProfileState.Stopped && SettingsModeFixed.Offset.Value != 0d)
             {
                 SettingsModeFixed.Offset = new SpeedValue(0, SpeedValue.UnitType.kmh);
                 OffsetOrBaseSpeedChanged?.Invoke(this, new EventArgsSpeed(SettingsModeFixed.BaseSpeed));
