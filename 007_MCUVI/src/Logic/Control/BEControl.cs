@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using MCU_VI.GUI;
 using MCU_VI.GUI.Screens;
-using MCU_VI.GUI.Widgets;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.BaseUnits.Communication;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.TreadmillBase;
 using MCU_VI.Logic.HeartRate;
-using MCU_VI.Logic.Network;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.V24;
-using PLCcomForS7.PLC;
 using XDOP.Core.Exception;
 
 namespace MCU_VI.Logic.Control;

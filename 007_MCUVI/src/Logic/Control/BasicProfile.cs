@@ -10,17 +10,12 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Xml;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.TerminalWiamo.Controls;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.Basic;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.Cardio;
-using MCU_VI.Logic.Control.Cardio.Calibration;
-using MCU_VI.Logic.Control.MSR.Local;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.Treadmill;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
-using MCU_VI.Logic.Control.Treadmill.Walkway;
 using MCU_VI.Logic.Service;
 
 namespace MCU_VI.Logic.Control

@@ -1,8 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Equipment;
-using MCU_VI.Logic.SWEvents;
-using MCU_VI.WpfEmbedding;
 using System;
 using System.Linq;
 

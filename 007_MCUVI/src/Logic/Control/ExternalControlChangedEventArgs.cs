@@ -1,4 +1,3 @@
-using MCU_VI.Logic.Control.Profile;
 using System;
 
 namespace MCU_VI.Logic.Control

@@ -1,6 +1,4 @@
-using MCU_VI.Logic.Control.Profile;
 using MCU_VI.Logic.Service;
-using MCU_VI.ValueClasses;
 using System;
 
 namespace MCU_VI.Logic.Control

@@ -3,9 +3,9 @@ namespace MCU_VI.Logic.Control
     using System;
 
     using MCU_VI.Logic.BaseUnits;
-    using MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
+    using static MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
 
-    using XDOP.schemas_coscom_org.service;
+    using XDOP.schemas_galdevia_org.service;
 
     /// <summary>
     /// Contract for the drive and lift controller. Most change events have a matching getter, so a

@@ -1,10 +1,7 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control.MSR.Remote;
-using MCU_VI.Logic.Control.Profile;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Misc;
 using MCU_VI.Logic.Service;
-using MCU_VI.ValueClasses;
 using System;
 using System.Collections.Generic;
 using System.Linq;

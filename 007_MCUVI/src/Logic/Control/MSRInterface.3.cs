@@ -12,11 +12,8 @@ using System.Linq;
 using System.Threading;
 using XDOP;
 using XDOP.Core;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 using XDOP.Transport;
-using XDOP.Values;
-using XDOP.XhrFunction;
-using XDOP.XhrTree;
 
 namespace MCU_VI.Logic.Control
 {

@@ -1,5 +1,4 @@
 using log4net;
-using Syncfusion.Pdf.Parsing;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -7,18 +6,12 @@ using System.Threading.Tasks;
 using MCU_VI.GUI;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Communication.Protocols.Base;
-using MCU_VI.Logic.Communication.Protocols.coscomv4_IDevice;
-using MCU_VI.Logic.Device.Hardware;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Settings;
-using MCU_VI.Logic.Settings.Phone;
 using XDOP.Core.Exception;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 using static MCU_VI.Logic.Service.OptionsManagement;
-using MCU_VI.Logic.OperationDurations;
 using MCU_VI.Logic.Service.Update;
 using MCU_VI.GUI.Common;
 using System.IO;

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using static CodeGenerator.IDeviceObjectMSR;
 using static MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast.UDPDevice;
-using static XDOP.schemas_coscom_org.service.ISInternalControl;
+using static XDOP.schemas_galdevia_org.service.ISInternalControl;
 
 namespace MCU_VI.Logic.Control {
     public partial class MSRInterface : IMSRInterface {

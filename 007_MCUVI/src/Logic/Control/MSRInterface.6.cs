@@ -2,8 +2,7 @@ using System;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Service;
 using XDOP.Core.Exception;
-using XDOP.Core.Types;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 namespace MCU_VI.Logic.Control
 {

@@ -4,12 +4,12 @@ using System.Threading;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Service;
 using XDOP.quasano_com.device;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
+using static MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
 using CodeGenerator;
 using XDOP.Core.Exception;
 namespace MCU_VI.Logic.Control

@@ -2,13 +2,11 @@ using CodeGenerator;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication.Protocols.External;
-using MCU_VI.Logic.Control.DirectControl;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
-using MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
+using static MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.Control.Options;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Hydraulic;
 using Microsoft.Win32;
@@ -26,8 +24,7 @@ using XDOP.Core;
 using XDOP.Core.Description;
 using XDOP.Core.Messages;
 using XDOP.quasano_com.device;
-using XDOP.quasano_com.model;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 using XDOP.Transport;
 
 namespace MCU_VI.Logic.Control

@@ -1,5 +1,3 @@
-using MCU_VI.Logic.Control.Profile;
-using MCU_VI.ValueClasses;
 
 namespace MCU_VI.Logic.Control
 {

@@ -1,4 +1,3 @@
-using MCU_VI.Logic.Control.Profile;
 
 namespace MCU_VI.Logic.Control
 {

@@ -3,7 +3,7 @@ using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Basic;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.DisplayOptionsManagement;
+using static MCU_VI.Logic.Service.DisplayOptionsManagement;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

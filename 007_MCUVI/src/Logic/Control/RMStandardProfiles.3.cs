@@ -1,6 +1,3 @@
-using MCU_VI.Logic.Enumerations;
-using MCU_VI.Logic.Storage;
-using MCU_VI.Logic.TreadmillInfos;
 
 namespace MCU_VI.Logic.Control
 {

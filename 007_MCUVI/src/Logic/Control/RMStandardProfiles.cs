@@ -11,7 +11,7 @@ namespace MCU_VI.Logic.Control
     /// <summary>
     /// Static factory for the built-in profiles. The private constructor prevents instances.
     /// </summary>
-    public class RMStandardProfiles
+    public partial class RMStandardProfiles
     {
 		private static BasicProfile MyRampDummyProfile;
 

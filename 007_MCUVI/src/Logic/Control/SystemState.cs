@@ -2,7 +2,6 @@ using log4net;
 using MCU_VI.GUI.Common;
 using System;
 using System.Timers;
-using XDOPLib;
 
 namespace MCU_VI.Logic.Control
 {

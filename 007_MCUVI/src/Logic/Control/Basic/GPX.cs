@@ -1,8 +1,6 @@
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.Rowing;
 using MCU_VI.Logic.Service;
-using MCU_VI.Model.Logic.MCU;
 using System;
 using System.Collections.Generic;
 using System.Xml;

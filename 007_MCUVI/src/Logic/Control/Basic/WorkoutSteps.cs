@@ -1,9 +1,4 @@
-using Common.Enums;
-using Common.Resources;
-using Common.Status;
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Communication.Protocols.PSCP.Messages.PSCP3x;
-using MCU_VI.Logic.Control.Actions;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Service;

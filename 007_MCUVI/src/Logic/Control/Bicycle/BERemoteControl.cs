@@ -1,13 +1,7 @@
-using BT;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Control.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Storage;
-using MCU_VI.Logic.Storage.Profile;
-using MCU_VI.Logic.Storage.WorkoutEntries;
-using MSRInterface;
 using System;
 using System.Linq;
 using System.Windows;

@@ -15,7 +15,6 @@ using CodeGenerator;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Control.Bicycle.Simulation;
-using MCU_VI.Logic.Simulation.Bicycle.State;
 
 
 

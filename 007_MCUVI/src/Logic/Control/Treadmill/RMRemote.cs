@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Control.MCU_5_serial;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
 using static MCU_VI.Logic.Service.ErrorManagement;
-using MCU_VI.Logic.Utility;
-using MSRInterface;
-using TreadmillUserControl;
 
 namespace MCU_VI.Logic.Control.Treadmill
 {

@@ -1,4 +1,4 @@
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 namespace MCU_VI.Logic.Control.MSR.Remote
 {

@@ -1,6 +1,4 @@
-using HpcCoscomTlsProtocol;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Controls.ControlCenter.Info;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Service;
 using System;

@@ -1,14 +1,9 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Codes;
 using MCU_VI.Logic.Communication.NFC;
 using MCU_VI.Logic.Communication.Protocols;
-using MCU_VI.Logic.Control.Position;
 using MCU_VI.Logic.Control.Treadmill.PositionControl;
-using MCU_VI.Logic.EolLog;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.HeartRate;
 using MCU_VI.Logic.Service.Hydraulic;
-using MCU_VI.Logic.Tools;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

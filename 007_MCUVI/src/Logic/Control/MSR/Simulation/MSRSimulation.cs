@@ -1,10 +1,9 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
+using static MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
 using MCU_VI.Logic.Communication.Protocols.External;
 using MCU_VI.Logic.Control.Basic;
-using MCU_VI.Logic.Control.MSR.RS232;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
@@ -20,7 +19,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using XDOP.Core.Exception;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 namespace MCU_VI.Logic.Control.MSR.Simulation
 {

@@ -1,7 +1,6 @@
 using CodeGenerator;
 using System;
-using XDOP.schemas_coscom_org.ChangeProperties;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 namespace MCU_VI.Logic.Control.MSR.Simulation
 {

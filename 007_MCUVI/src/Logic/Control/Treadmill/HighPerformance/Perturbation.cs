@@ -9,12 +9,7 @@ using System.Windows.Input;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Control.MSR.Remote;
-using MCU_VI.Logic.Control.PowerMeter.Remote;
-using MCU_VI.Logic.DataLogger;
-using MCU_VI.Logic.Messages;
-using MCU_VI.Logic.Messages.Default;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.Protocol_V2;
 using XDOP;
 using Logger = MCU_VI.Logic.Service.Logger;
 

@@ -1,7 +1,6 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.Xmpp;
 using Valvorix.OptoJump;
 using Valvorix.OptoJump.Transport;
 using System;
