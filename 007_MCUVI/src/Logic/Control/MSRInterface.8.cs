@@ -429,7 +429,7 @@ namespace MCU_VI.Logic.Control
                 {
                     MyInternalControlService.SetFiPassThrough(activatePassThrough);
                 }
-                catch (XDOP.XDOPDeviceException e)
+                catch (XDOP.Core.Exception.XDOPDeviceException e)
                 {
                     // Code 460 (not supported) is treated as success, so the flag and timeout
                     // below are still updated. Every other device error goes on to the outer

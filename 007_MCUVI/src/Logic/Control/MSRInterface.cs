@@ -600,10 +600,10 @@ namespace MCU_VI.Logic.Control
                     return ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Port + " " + ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Baudrate;
 
                 var TempTransObj = this.MyMSRDevice.GetTransportObject();
-                if (TempTransObj is TransportObjectCOM)
-                    return ((TransportObjectCOM)this.MyMSRDevice.GetTransportObject()).COMParameter.Port + " " + ((TransportObjectCOM)this.MyMSRDevice.GetTransportObject()).COMParameter.Baudrate;
-                if (TempTransObj is TransportObjectTCP)
-                    return ((TransportObjectTCP)this.MyMSRDevice.GetTransportObject()).TCPParameter.Address.ToString();
+                if (TempTransObj is SerialTransport)
+                    return ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Port + " " + ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Baudrate;
+                if (TempTransObj is TCPTransport)
+                    return ((TCPTransport)this.MyMSRDevice.GetTransportObject()).GetParameter.Address.ToString();
 
                 return "";
             }
@@ -811,10 +811,10 @@ namespace MCU_VI.Logic.Control
             // Preloads the root and the three service descriptions (indexes 0 to 2) for this
             // device type into the cache.
             DescriptionCache.GetInstance.UseCache = true;
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Root, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextBasicControlService);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 1, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextUpdateService);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 2, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextDiagService);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.RootDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextBasicControlService);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 1, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextUpdateService);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 2, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextDiagService);
         }
 
         #endregion

@@ -21,31 +21,31 @@ namespace MCU_VI.Logic.Control
         /// DeviceDescriptionText. Changing this field does not change those strings, so edit all
         /// three together.
         /// </summary>
-        public static string DeviceType = "urn:schemas-coscom-org:device:MCU6-MSR:1";
+        public static string DeviceType = "urn:schemas-galdevia-org:device:MCU6-MSR:1";
 
         /// <summary>
         /// The root description names device index 0 with the same deviceType and UDN as
         /// DeviceDescriptionText. The two must stay identical.
         /// </summary>
         public static string RootDescriptionText = "0:descriptionType=simple\r\n1:majorVersion=1\r\n2:minorVersion=0\r\n3:maxRequestLength=4095" +
-                                                    "\r\n4:rootDevice=\r\n 0:X_DeviceIndex=0\r\n 1:deviceType=urn:schemas-coscom-org:device:MCU6-MSR:1\r\n 2:UDN=uuid:2d71c8ef-f90e-4481-aa2d-e86049c0a84f\r\n";
+                                                    "\r\n4:rootDevice=\r\n 0:X_DeviceIndex=0\r\n 1:deviceType=urn:schemas-galdevia-org:device:MCU6-MSR:1\r\n 2:UDN=uuid:2d71c8ef-f90e-4481-aa2d-e86049c0a84f\r\n";
 
         /// <summary>
         /// The serviceList holds two entries, index 0 and index 1. Their serviceType and serviceId
         /// repeat the headers of ServiceDescriptionTextBasicControlService and
         /// ServiceDescriptionTextUpdateService.
         /// </summary>
-        public static string DeviceDescriptionText = "0:X_DeviceIndex=0\r\n1:deviceType=urn:schemas-coscom-org:device:MCU6-MSR:1\r\n2:UDN=uuid:2d71c8ef-f90e-4481-aa2d-e86049c0a84f\r\n3:friendlyName=MCU6-MSR" +
+        public static string DeviceDescriptionText = "0:X_DeviceIndex=0\r\n1:deviceType=urn:schemas-galdevia-org:device:MCU6-MSR:1\r\n2:UDN=uuid:2d71c8ef-f90e-4481-aa2d-e86049c0a84f\r\n3:friendlyName=MCU6-MSR" +
                                                     "\r\n4:manufacturer=galnera\r\n5:manufacturerURL=https://www.devicemaker.example/\r\n6:modelName=MCU6-MSR\r\n7:modelNumber=\r\n8:modelDescription=\r\n9:modelURL=https://www.devicemaker.example/\r\n10:serialNumber=123" +
-                                                    "\r\n11:EPC=\r\n12:serviceList=\r\n 0:X_ServiceIndex=0\r\n 1:serviceType=urn:schemas-coscom-org:service:InternalControl:1\r\n 2:serviceId=urn:schemas-coscom-org:serviceId:Control" +
-                                                    "\r\n 3:UTV=uuid:254ae94d-b3ba-417f-bcbe-b434df5a6975\r\n 0:X_ServiceIndex=1\r\n 1:serviceType=urn:schemas-coscom-org:service:FirmwareUpdate:2\r\n 2:serviceId=urn:schemas-coscom-org:serviceId:FirmwareUpdate" +
+                                                    "\r\n11:EPC=\r\n12:serviceList=\r\n 0:X_ServiceIndex=0\r\n 1:serviceType=urn:schemas-galdevia-org:service:InternalControl:1\r\n 2:serviceId=urn:schemas-galdevia-org:serviceId:Control" +
+                                                    "\r\n 3:UTV=uuid:254ae94d-b3ba-417f-bcbe-b434df5a6975\r\n 0:X_ServiceIndex=1\r\n 1:serviceType=urn:schemas-galdevia-org:service:FirmwareUpdate:2\r\n 2:serviceId=urn:schemas-galdevia-org:serviceId:FirmwareUpdate" +
                                                     "\r\n 3:UTV=uuid:25c977e7-ef58-4adc-97fa-133717316279\r\n";
 
         /// <summary>
         /// The service header (X_ServiceIndex, serviceType, serviceId, UTV) comes first, then the
         /// version, then the actions, then the variables.
         /// </summary>
-        public static string ServiceDescriptionTextDiagService = "0:X_ServiceIndex=2\r\n1:serviceType=urn:schemas-coscom-org:service:Diagnose:1\r\n2:serviceId=urn:schemas-coscom-org:serviceId:Diagnose\r\n3:UTV=uuid:63e33fc4-dc24-47cd-acc4-a7e421aaf73a" +
+        public static string ServiceDescriptionTextDiagService = "0:X_ServiceIndex=2\r\n1:serviceType=urn:schemas-galdevia-org:service:Diagnose:1\r\n2:serviceId=urn:schemas-galdevia-org:serviceId:Diagnose\r\n3:UTV=uuid:63e33fc4-dc24-47cd-acc4-a7e421aaf73a" +
                                               "\r\n4:majorVersion=1\r\n5:minorVersion=1\r\n6:actionList=\r\n 0:X_ActionIndex=0\r\n 1:name=Status\r\n 2:argumentList=\r\n  0:X_ArgumentIndex=0\r\n  1:name=Status\r\n  2:direction=out" +
                                               "\r\n  5:dataType=string\r\n 0:X_ActionIndex=1\r\n 1:name=SetEventMask\r\n 2:argumentList=\r\n  0:X_ArgumentIndex=0\r\n  1:name=EventMask\r\n  2:direction=in\r\n  5:dataType=string" +
                                               "\r\n7:variableList=\r\n 0:X_VariableIndex=0\r\n 1:name=PBconnected\r\n 2:dataType=ui1\r\n 4:flags=EQ\r\n 0:X_VariableIndex=1\r\n 1:name=PBvin\r\n 2:dataType=r4\r\n 4:flags=EQ" +
@@ -60,7 +60,7 @@ namespace MCU_VI.Logic.Control
         /// The header repeats the serviceType, serviceId and UTV of serviceList entry 1 in
         /// DeviceDescriptionText.
         /// </summary>
-        public static string ServiceDescriptionTextUpdateService = "0:X_ServiceIndex=1\r\n1:serviceType=urn:schemas-coscom-org:service:FirmwareUpdate:2\r\n2:serviceId=urn:schemas-coscom-org:serviceId:FirmwareUpdate\r\n3:UTV=uuid:25c977e7-ef58-4adc-97fa-133717316279" +
+        public static string ServiceDescriptionTextUpdateService = "0:X_ServiceIndex=1\r\n1:serviceType=urn:schemas-galdevia-org:service:FirmwareUpdate:2\r\n2:serviceId=urn:schemas-galdevia-org:serviceId:FirmwareUpdate\r\n3:UTV=uuid:25c977e7-ef58-4adc-97fa-133717316279" +
                                                    "\r\n4:majorVersion=1\r\n5:minorVersion=1\r\n6:actionList=\r\n 0:X_ActionIndex=0\r\n 1:name=GetFirmwareVersion\r\n 2:argumentList=\r\n  0:X_ArgumentIndex=0\r\n  1:name=FirmwareVersion" +
                                                    "\r\n  2:direction=out\r\n  5:dataType=string\r\n 0:X_ActionIndex=1\r\n 1:name=EnterFirmwareUpdateMode\r\n 0:X_ActionIndex=2\r\n 1:name=WriteFirmwareBytes\r\n 2:argumentList=\r\n  0:X_ArgumentIndex=0" +
                                                    "\r\n  1:name=Index\r\n  2:direction=in\r\n  5:dataType=ui4\r\n  0:X_ArgumentIndex=1\r\n  1:name=Bytes\r\n  2:direction=in\r\n  5:dataType=bin.base64\r\n 0:X_ActionIndex=3\r\n 1:name=StartUpdate" +
@@ -71,7 +71,7 @@ namespace MCU_VI.Logic.Control
         /// There are 37 actions (X_ActionIndex 0 to 36) and 36 variables (X_VariableIndex 0 to 35),
         /// each numbered in order.
         /// </summary>
-        public static string ServiceDescriptionTextBasicControlService = "0:X_ServiceIndex=0\r\n1:serviceType=urn:schemas-coscom-org:service:InternalControl:1\r\n2:serviceId=urn:schemas-coscom-org:serviceId:Control" +
+        public static string ServiceDescriptionTextBasicControlService = "0:X_ServiceIndex=0\r\n1:serviceType=urn:schemas-galdevia-org:service:InternalControl:1\r\n2:serviceId=urn:schemas-galdevia-org:serviceId:Control" +
                                                            "\r\n3:UTV=uuid:254ae94d-b3ba-417f-bcbe-b134df5a5975\r\n4:majorVersion=1\r\n5:minorVersion=1\r\n6:actionList=\r\n 0:X_ActionIndex=0" +
                                                            "\r\n 1:name=SetSpeed\r\n 2:argumentList=\r\n  0:X_ArgumentIndex=0\r\n  1:name=speed\r\n  2:direction=in\r\n  5:dataType=r4\r\n  0:X_ArgumentIndex=1" +
                                                            "\r\n  1:name=acceleration\r\n  2:direction=in\r\n  5:dataType=r4\r\n 0:X_ActionIndex=1\r\n 1:name=SetElevation\r\n 2:argumentList=" +

@@ -283,7 +283,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         {
         }
 
-        private XDOP.schemas_coscom_org.service.ISInternalControl MyInternalControlService;
+        private XDOP.schemas_galdevia_org.service.ISInternalControl MyInternalControlService;
 
         public double TargetTorque
         {
@@ -886,7 +886,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         private object LockChangeTimer = new object();
         public string EndCharacter = "\r";
         private bool InTryConnect = false;
-        public XDOP.schemas_coscom_org.service.ISInternalControl TryConnectService = null;
+        public XDOP.schemas_galdevia_org.service.ISInternalControl TryConnectService = null;
         private static ErgolineHBS MyInstance = null;
         private static IHBSInterface TheInterface = null;
         private static object LockMe = new object();

@@ -15,6 +15,7 @@ using CodeGenerator;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Control.Bicycle.Simulation;
+using XDOP.Level2;
 
 
 
@@ -53,8 +54,8 @@ namespace MCU_VI.Logic.Control.Bicycle
         static coscomv4HBS MyHBSCoscom = null;
         static ErgolineHBS myHBSErgoline = null;
         static IHBSInterface MyActiveInstance = null;
-        public XDOP.schemas_coscom_org.service.ISInternalControl TryConnectService;
-        XDOP.schemas_coscom_org.service.ISInternalControl MyInternalControlService;
+        public XDOP.schemas_galdevia_org.service.ISInternalControl TryConnectService;
+        XDOP.schemas_galdevia_org.service.ISInternalControl MyInternalControlService;
         private bool InTryConnect = false;
         private bool InvalidHBSVersionFound = false;
 
@@ -314,19 +315,19 @@ namespace MCU_VI.Logic.Control.Bicycle
             // service at index 3.
             DescriptionCache.GetInstance.UseCache = true;
             // add device description cache
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Device, 0, StaticHBSTexts.DeviceType, StaticHBSTexts.DeviceDescriptionText);
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Device, 0, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.DeviceDescriptionText);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.DeviceDescription, 0, StaticHBSTexts.DeviceType, StaticHBSTexts.DeviceDescriptionText);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.DeviceDescription, 0, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.DeviceDescriptionText);
 
             // add service description caches
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Service, 0, StaticHBSTexts.DeviceType, StaticHBSTexts.ServiceDescriptionTextHBSControlService);
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Service, 1, StaticHBSTexts.DeviceType, StaticHBSTexts.ServiceDescriptionTextDiagnosticService);
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Service, 2, StaticHBSTexts.DeviceType, StaticHBSTexts.ServiceDescriptionTextSetupService);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.ServiceDescription, 0, StaticHBSTexts.DeviceType, StaticHBSTexts.ServiceDescriptionTextHBSControlService);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.ServiceDescription, 1, StaticHBSTexts.DeviceType, StaticHBSTexts.ServiceDescriptionTextDiagnosticService);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.ServiceDescription, 2, StaticHBSTexts.DeviceType, StaticHBSTexts.ServiceDescriptionTextSetupService);
 
             // add service description caches
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Service, 0, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextHBSControlService);
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Service, 1, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextDiagnosticService);
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Service, 2, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextSetupService);
-            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.Service, 3, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextExtensionService);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.ServiceDescription, 0, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextHBSControlService);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.ServiceDescription, 1, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextDiagnosticService);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.ServiceDescription, 2, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextSetupService);
+            DescriptionCache.GetInstance.AddDescription(Description.DescriptionTypes.ServiceDescription, 3, StaticHBSE2Texts.DeviceType, StaticHBSE2Texts.ServiceDescriptionTextExtensionService);
         }
 
         #region TargetPower & ActualPower

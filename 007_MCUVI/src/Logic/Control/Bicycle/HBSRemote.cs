@@ -76,7 +76,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         /// values before the first change event. Each call subscribes again, so pair it with
         /// ClearService to avoid attaching any handler twice.
         /// </summary>
-        public void SetParaControlService(XDOP.schemas_coscom_org.service.IMCU6coscomV4ParaControlService service, string serial)
+        public void SetParaControlService(XDOP.schemas_galdevia_org.service.IMCU6coscomV4ParaControlService service, string serial)
         {
             MySerial = serial;
             MyTargetTorque = service.HBS_TargetTorque;

@@ -591,7 +591,7 @@ namespace MCU_VI.Logic.Control.Bicycle
                     MSRInterface.GetInstance.ConnectionChanged += GetInstance_ConnectionChanged;
                 }
             }
-            XDOP.XDOPCore.GetInstance().UseDescriptionCache = true;
+            XDOP.Core.Core.GetInstance.UseDescriptionCache = true;
             Logger.Instance.Log(Logger.LogLevel.ShortTerm, "TRY REAL HBS");
 
             lock (this)
@@ -691,7 +691,7 @@ namespace MCU_VI.Logic.Control.Bicycle
                 {
                     if (s.ServiceType == BasicControlService.CodeGeneratorServiceType)
                     {
-                        MyBasicControl = (XDOP.schemas_coscom_org.service.ISBasicControlService)s;
+                        MyBasicControl = (XDOP.schemas_galdevia_org.service.ISBasicControlService)s;
                     }
                 }
                 // Each handler is subscribed and then called once with the device's current value.
@@ -839,7 +839,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             transports.Add(SerialTransport.getIXDOPComs(new SerialTransportParameter(port, 115200u))[0]);
             try
             {
-                IDevices devices = DeviceFinder.GetInstance.FindByType(new System.Uri("urn:schemas-coscom-org:device:MCU6Treadmill:1"), transports, new ProtocolOptions());
+                IDevices devices = DeviceFinder.GetInstance.FindByType(new System.Uri("urn:schemas-galdevia-org:device:MCU6Treadmill:1"), transports, new ProtocolOptions());
                 // Cancellation is checked only before and after the blocking FindByType call.
                 // Devices found by then are disposed.
                 if (tk.IsCancellationRequested)

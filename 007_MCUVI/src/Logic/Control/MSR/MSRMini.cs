@@ -15,8 +15,8 @@ namespace MCU_VI.Logic.Control.MSR
     public class MSRMini : IMSRInterface
     {
         private XDOP.quasano_com.device.IDInternalMCU6_1 MyMSRDevice ;
-        public XDOP.schemas_coscom_org.service.ISInternalControl MyInternalControlService;
-        private XDOP.schemas_coscom_org.service.ISFirmwareUpdate MyFirmwareUpdateService;
+        public XDOP.schemas_galdevia_org.service.ISInternalControl MyInternalControlService;
+        private XDOP.schemas_galdevia_org.service.ISFirmwareUpdate MyFirmwareUpdateService;
 
 
         private BaseUnits.AccelerationValue MyLatestAccelerationValue;
@@ -275,10 +275,10 @@ namespace MCU_VI.Logic.Control.MSR
             XDOP.Core.Description.DescriptionCache.GetInstance.UseCache = true;
             // These register the device and the three service descriptions, indexed 0 to 2, in the
             // XDOP description cache.
-            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.DEVICE, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
-            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.SERVICE, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextBasicControlService);
-            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.SERVICE, 1, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextUpdateService);
-            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.SERVICE, 2, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextDiagService);
+            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.DeviceDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
+            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextBasicControlService);
+            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 1, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextUpdateService);
+            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 2, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextDiagService);
         }
 
 
@@ -443,16 +443,16 @@ namespace MCU_VI.Logic.Control.MSR
                 // throw, and the outer catch handles that as a failed connect.
                 foreach (var C in MyMSRDevice.Services)
                 {
-                    if (C.ServiceType == XDOP.schemas_coscom_org.service.InternalControl.CodeGeneratorServiceType)
-                        MyInternalControlService = C as XDOP.schemas_coscom_org.service.ISInternalControl;
+                    if (C.ServiceType == XDOP.schemas_galdevia_org.service.InternalControl.CodeGeneratorServiceType)
+                        MyInternalControlService = C as XDOP.schemas_galdevia_org.service.ISInternalControl;
                     var type_1 = C.ServiceType.Substring(0, C.ServiceType.Length - 1);
-                    var type_sw = XDOP.schemas_coscom_org.service.FirmwareUpdate.CodeGeneratorServiceType.Substring(0, XDOP.schemas_coscom_org.service.FirmwareUpdate.CodeGeneratorServiceType.Length - 1);
+                    var type_sw = XDOP.schemas_galdevia_org.service.FirmwareUpdate.CodeGeneratorServiceType.Substring(0, XDOP.schemas_galdevia_org.service.FirmwareUpdate.CodeGeneratorServiceType.Length - 1);
                     if (type_1 == type_sw)
                     {
-                        var service_version_working = Int32.Parse(XDOP.schemas_coscom_org.service.FirmwareUpdate.CodeGeneratorServiceType.Substring(XDOP.schemas_coscom_org.service.FirmwareUpdate.CodeGeneratorServiceType.Length - 1));
+                        var service_version_working = Int32.Parse(XDOP.schemas_galdevia_org.service.FirmwareUpdate.CodeGeneratorServiceType.Substring(XDOP.schemas_galdevia_org.service.FirmwareUpdate.CodeGeneratorServiceType.Length - 1));
                         var service_version_dev = Int32.Parse(C.ServiceType.Substring(C.ServiceType.Length - 1));
                         if (service_version_dev == 1 || service_version_dev == service_version_working)
-                            MyFirmwareUpdateService = C as XDOP.schemas_coscom_org.service.ISFirmwareUpdate;
+                            MyFirmwareUpdateService = C as XDOP.schemas_galdevia_org.service.ISFirmwareUpdate;
                     }
                 }
                 // Both services are required. Without them the device is disposed and the method
@@ -483,7 +483,7 @@ namespace MCU_VI.Logic.Control.MSR
                 }
                 // This handler is subscribed before the version checks, so it stays attached even
                 // when the method returns because of an invalid version.
-                MyInternalControlService.ShutdownChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlEmergencyOff(MyInternalControlService_ShutdownChanged);
+                MyInternalControlService.ShutdownChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlEmergencyOff(MyInternalControlService_ShutdownChanged);
 
                 
                 MyFirmwareUpdateService.GetFirmwareVersion(ref CurrentFirmwareVersion);
@@ -538,18 +538,18 @@ namespace MCU_VI.Logic.Control.MSR
                 // does not use the queue.
                 PrivateCurrentSessionState = SessionStateEnum.Unknown;
                 MyInternalControlService.StopSession();
-                MyInternalControlService.KeyStateChanged +=new XDOP.schemas_coscom_org.service.OnChangeInternalControlKeyState(MyInternalControlService_KeyStateChanged);
-                MyInternalControlService.EmergencyStopChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlEmergencyStop(MyInternalControlService_EmergencyStopChanged);
+                MyInternalControlService.KeyStateChanged +=new XDOP.schemas_galdevia_org.service.OnChangeInternalControlKeyState(MyInternalControlService_KeyStateChanged);
+                MyInternalControlService.EmergencyStopChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlEmergencyStop(MyInternalControlService_EmergencyStopChanged);
                 // Each handler is subscribed first and then called with the current value. A
                 // change that arrives in between may be handled twice, but it is not lost.
                 MyInternalControlService_EmergencyStopChanged(MyInternalControlService.EmergencyStop);
-                MyInternalControlService.QuickStopChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlQuickStop(MyInternalControlService_QuickStopChanged);
+                MyInternalControlService.QuickStopChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlQuickStop(MyInternalControlService_QuickStopChanged);
                 MyInternalControlService_QuickStopChanged(MyInternalControlService.QuickStop);
-                MyInternalControlService.DisplayBrightnessChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlDisplayBrightness(MyInternalControlService_DisplayBrightnessChanged);
+                MyInternalControlService.DisplayBrightnessChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlDisplayBrightness(MyInternalControlService_DisplayBrightnessChanged);
                 MyDisplayBrightness = MyInternalControlService.DisplayBrightness;
-                MyInternalControlService.PowerStateChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlPowerState(MyInternalControlService_PowerStateChanged);
-                MyInternalControlService.HeartRateBeatChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlHeartRateBeat(MyInternalControlService_HeartRateBeatChanged);
-                MyInternalControlService.SystemErrorsChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlSystemErrors(MyInternalControlService_SystemErrorsChanged);
+                MyInternalControlService.PowerStateChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlPowerState(MyInternalControlService_PowerStateChanged);
+                MyInternalControlService.HeartRateBeatChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlHeartRateBeat(MyInternalControlService_HeartRateBeatChanged);
+                MyInternalControlService.SystemErrorsChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlSystemErrors(MyInternalControlService_SystemErrorsChanged);
                 MyInternalControlService_SystemErrorsChanged(MyInternalControlService.SystemErrors);
 
                 try
@@ -559,7 +559,7 @@ namespace MCU_VI.Logic.Control.MSR
                     // cannot be parsed, the whole block is skipped silently.
                     if (Int32.Parse(this.CurrentFirmwareVersion.Substring(this.CurrentFirmwareVersion.LastIndexOf(".") + 1)) >= 44)
                    {
-                        MyInternalControlService.QuickStopFrozenChanged += new XDOP.schemas_coscom_org.service.OnChangeInternalControlQuickStopFrozen(MyInternalControlService_QuickStopFrozenChanged);
+                        MyInternalControlService.QuickStopFrozenChanged += new XDOP.schemas_galdevia_org.service.OnChangeInternalControlQuickStopFrozen(MyInternalControlService_QuickStopFrozenChanged);
                         MyInternalControlService.QuickStopFrozen = false;
                     }
                 }
@@ -1001,7 +1001,7 @@ namespace MCU_VI.Logic.Control.MSR
             }
         }
 
-        public XDOP.schemas_coscom_org.service.ISFirmwareUpdate FirmwareUpdateService
+        public XDOP.schemas_galdevia_org.service.ISFirmwareUpdate FirmwareUpdateService
         {
             get 
             {
@@ -1441,14 +1441,14 @@ namespace MCU_VI.Logic.Control.MSR
             {
                 if (MyMSRDevice == null)
                     return "";
-                XDOP.ITransportObject to = (XDOP.ITransportObject)MyMSRDevice.GetTransportObject();
-                if (to is XDOP.TransportObjectCOM)
+                XDOP.Transport.ITransport to = (XDOP.Transport.ITransport)MyMSRDevice.GetTransportObject();
+                if (to is XDOP.Transport.SerialTransport)
                 {
-                    return ((XDOP.TransportObjectCOM)MyMSRDevice.GetTransportObject()).COMParameter.Port + " " + ((XDOP.TransportObjectCOM)MyMSRDevice.GetTransportObject()).COMParameter.Baudrate.ToString();
+                    return ((XDOP.Transport.SerialTransport)MyMSRDevice.GetTransportObject()).Parameter.Port + " " + ((XDOP.Transport.SerialTransport)MyMSRDevice.GetTransportObject()).Parameter.Baudrate.ToString();
                 }
-                else if (to is XDOP.TransportObjectTCP)
+                else if (to is XDOP.Transport.TCPTransport)
                 {
-                    return ((XDOP.TransportObjectTCP)MyMSRDevice.GetTransportObject()).TCPParameter.Address.ToString();
+                    return ((XDOP.Transport.TCPTransport)MyMSRDevice.GetTransportObject()).GetParameter.Address.ToString();
                 }
                 return "";
             }

@@ -48,17 +48,17 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
         /// </summary>
         static MSRMCU5()
         {
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Device, 0, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.DeviceDescription);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 0, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S0);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 1, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S1);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 2, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S2);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 3, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S3);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 4, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S4);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 5, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S5);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 6, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S6);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 7, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S7);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 8, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S8);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 9, "urn:schemas-coscom-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S9);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.DeviceDescription, 0, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.DeviceDescription);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 0, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S0);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 1, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S1);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 2, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S2);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 3, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S3);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 4, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S4);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 5, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S5);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 6, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S6);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 7, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S7);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 8, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S8);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 9, "urn:schemas-galdevia-org:device:MCU5Treadmill:1", StaticMSRMCU5Texts.S9);
         }
 
         /// <summary>
@@ -976,7 +976,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             LatestMCU5HR = 0;
             CurrentSerialText = "";
             errorMessage = "";
-            XDOPCore.GetInstance().UseDescriptionCache = true;
+            XDOP.Core.Core.GetInstance.UseDescriptionCache = true;
             lock (this)
             {
                 // A connect already in progress makes this call return false at once. Every return
@@ -1055,7 +1055,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                     return false;
                 }
                 #endregion
-                ITransportObject CurrentTransport = null;
+                ITransport CurrentTransport = null;
 
                 lock (this)
                 {
@@ -1072,18 +1072,16 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                     baudrate = int.Parse(SplittedPort[1]);
                 }
 
-                List<ITransportObject> AvailableTransportObjects = new List<ITransportObject>();
+                List<ITransport> AvailableTransportObjects = new List<ITransport>();
 
                 if (cport.Equals(ProtocolManagement.InternalX900))
                 {
-                    ITransportObject internalTransportObject = new RS232InternalTransport(baudrate);
+                    ITransport internalTransportObject = new RS232InternalTransport(baudrate);
                     AvailableTransportObjects.Add(internalTransportObject);
                 }
                 else
                 {
-                    ConnectionParameterCOM cp = new ConnectionParameterCOM(cport, baudrate);
-                    TransportObjectCOM iop = new TransportObjectCOM();
-                    iop.COMParameter = cp;
+                    SerialTransport iop = new SerialTransport(new SerialTransportParameter(cport, (uint)baudrate));
                     AvailableTransportObjects.Add(iop);
                 }
 
@@ -1104,20 +1102,20 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                     return false;
                 }
                 #region Connect MCU5
-                foreach (ITransportObject obj in AvailableTransportObjects)
+                foreach (ITransport obj in AvailableTransportObjects)
                 {
                     try
                     {
                         CurrentTransport = obj;
-                        ProtocolParameter ProtocolParameter = new ProtocolParameter(false, true, 2000, 2000, 15000, 0, 0);
+                        ProtocolOptions ProtocolParameter = new ProtocolOptions { SendDefaultIndices = false, ChecksumIsMandatory = true, MessageTimeout = 2000, ServiceDescriptionMessageTimeout = 15000 };
                         // XDOP may still hold a transport for this object from an earlier attempt.
                         // It is disposed first, so the port can be opened again.
-                        int tid = XDOPCore.GetInstance().GetTransportId(CurrentTransport);
+                        int tid = XDOP.Core.Core.GetInstance.GetTransportId(CurrentTransport);
                         if (tid != -1)
                         {
                             try
                             {
-                                XDOPCore.GetInstance().DisposeTransportObject(tid);
+                                XDOP.Core.Core.GetInstance.DisposeTransportID(tid);
                             }
                             catch (Exception)
                             {
@@ -1154,31 +1152,31 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                 MyDevice.ConnectionStatus.ConnectionStatusFlagChanged += ConnectionStatus_ConnectionStatusFlagChanged;
                 foreach (CodeGenerator.IServiceObject sobj in MyDevice.Services)
                 {
-                    if (sobj.ServiceType == XDOP.schemas_coscom_org.service.TreadmillDirectControl.CodeGeneratorServiceType)
+                    if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.TreadmillDirectControl.CodeGeneratorServiceType)
                     {
                         MyDirectControl = (ISTreadmillDirectControl)sobj;
                     }
-                    else if (sobj.ServiceType == XDOP.schemas_coscom_org.service.TreadmillGeneralConfig.CodeGeneratorServiceType)
+                    else if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.TreadmillGeneralConfig.CodeGeneratorServiceType)
                     {
                         MyGeneralConfig = (ISTreadmillGeneralConfig)sobj;
                     }
-                    else if (sobj.ServiceType == XDOP.schemas_coscom_org.service.MCU5FlashUpdate.CodeGeneratorServiceType)
+                    else if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.MCU5FlashUpdate.CodeGeneratorServiceType)
                     {
                         MyUpdate = (ISMCU5FlashUpdate)sobj;
                     }
-                    else if (sobj.ServiceType == XDOP.schemas_coscom_org.service.TreadmillUserControl.CodeGeneratorServiceType)
+                    else if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.TreadmillUserControl.CodeGeneratorServiceType)
                     {
                         MyUserControl = (ISTreadmillUserControl)sobj;
                     }
-                    else if (sobj.ServiceType == XDOP.schemas_coscom_org.service.TreadmillMeasures.CodeGeneratorServiceType)
+                    else if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.TreadmillMeasures.CodeGeneratorServiceType)
                     {
                         MyMeasures = (ISTreadmillMeasures)sobj;
                     }
-                    else if (sobj.ServiceType == XDOP.schemas_coscom_org.service.TerminalLCD6x4Panel.CodeGeneratorServiceType)
+                    else if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.TerminalLCD6x4Panel.CodeGeneratorServiceType)
                     {
                         MyTerminal = (ISTerminalLCD6x4Panel)sobj;
                     }
-                    else if (sobj.ServiceType == XDOP.schemas_coscom_org.service.TreadmillOptions.CodeGeneratorServiceType)
+                    else if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.TreadmillOptions.CodeGeneratorServiceType)
                     {
                         MyOptions = (ISTreadmillOptions)sobj;
                     }
@@ -1718,7 +1716,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             {
                 try
                 {
-                    return ((TransportObjectCOM)MyDevice.GetTransportObject()).COMParameter.Baudrate == 9600;
+                    return ((SerialTransport)MyDevice.GetTransportObject()).Parameter.Baudrate == 9600;
                 }
                 catch (Exception)
                 {
@@ -2315,14 +2313,14 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                     return "";
                 }
                 CodeGenerator.IDeviceObject d = (CodeGenerator.IDeviceObject)MyDevice;
-                ITransportObject t = d.GetTransportObject();
-                if (t is TransportObjectCOM)
+                ITransport t = d.GetTransportObject();
+                if (t is SerialTransport)
                 {
-                    return ((TransportObjectCOM)t).COMParameter.Port + " " + ((TransportObjectCOM)t).COMParameter.Baudrate;
+                    return ((SerialTransport)t).Parameter.Port + " " + ((SerialTransport)t).Parameter.Baudrate;
                 }
-                if (t is TransportObjectTCP)
+                if (t is TCPTransport)
                 {
-                    return ((TransportObjectTCP)t).TCPParameter.Address.ToString();
+                    return ((TCPTransport)t).GetParameter.Address.ToString();
                 }
                 return "";
             }
@@ -4216,7 +4214,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             #region Search Device
             try
             {
-                XDOPCore.GetInstance().UseDescriptionCache = true;
+                XDOP.Core.Core.GetInstance.UseDescriptionCache = true;
                 string[] ports = System.IO.Ports.SerialPort.GetPortNames();
 
                 string twn4Port = TWN4Basic.GetTWNPortName();
@@ -4330,7 +4328,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                 }
                 try
                 {
-                    IDevices Device = DeviceFinder.GetInstance.FindByType(new Uri("urn:schemas-coscom-org:device:MCU5Treadmill:1"), transports, new ProtocolOptions());
+                    IDevices Device = DeviceFinder.GetInstance.FindByType(new Uri("urn:schemas-galdevia-org:device:MCU5Treadmill:1"), transports, new ProtocolOptions());
                     if (tk.IsCancellationRequested)
                     {
                         try
@@ -4359,7 +4357,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                                 IService service = null;
                                 foreach (XDOP.Level2.Service service2 in MyAvailableDevice.Services)
                                 {
-                                    if (service2.ServiceTypeIdentifier == XDOP.schemas_coscom_org.service.TreadmillGeneralConfig.CodeGeneratorServiceType)
+                                    if (service2.ServiceTypeIdentifier == XDOP.schemas_galdevia_org.service.TreadmillGeneralConfig.CodeGeneratorServiceType)
                                     {
                                         service = service2;
                                         break;

@@ -395,7 +395,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
 
 
 
-        public static string DeviceTypeV4 = "urn:schemas-coscom-org:device:MCU6Treadmill:1";
+        public static string DeviceTypeV4 = "urn:schemas-galdevia-org:device:MCU6Treadmill:1";
 
 
         #region static constructors
@@ -986,13 +986,13 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                     return "";
                 }
                 ITransport trans = MyDevice.GetTransportObject();
-                if (trans is TransportObjectCOM)
+                if (trans is SerialTransport)
                 {
-                    return ((TransportObjectCOM)MyDevice.GetTransportObject()).COMParameter.Port + " " + ((TransportObjectCOM)MyDevice.GetTransportObject()).COMParameter.Baudrate.ToString();
+                    return ((SerialTransport)MyDevice.GetTransportObject()).Parameter.Port + " " + ((SerialTransport)MyDevice.GetTransportObject()).Parameter.Baudrate.ToString();
                 }
-                if (trans is TransportObjectTCP)
+                if (trans is TCPTransport)
                 {
-                    return ((TransportObjectTCP)MyDevice.GetTransportObject()).TCPParameter.Address.ToString();
+                    return ((TCPTransport)MyDevice.GetTransportObject()).GetParameter.Address.ToString();
                 }
                 if (trans is TCPTransport)
                 {

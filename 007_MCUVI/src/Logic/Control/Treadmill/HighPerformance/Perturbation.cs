@@ -12,6 +12,7 @@ using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Service;
 using XDOP;
 using Logger = MCU_VI.Logic.Service.Logger;
+using XDOP.Core.Exception;
 
 namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
 {
