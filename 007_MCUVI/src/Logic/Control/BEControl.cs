@@ -1139,8 +1139,8 @@ public class BEControl : BasicControl, IBEControl, IDControl
 			DisplayOptionsManagement.GetInstance.CurrentUserData.Weight = new WeightValue(((OptionDouble)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultWeight_205, typeof(OptionDouble))).Value);
 			int selectedIndex = ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultSex_206, typeof(OptionSelection))).SelectedIndex;
 			// Default sex index 0 means men, 1 means women, and any other index means neutral.
-			DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = ((selectedIndex != 0) ? ((selectedIndex != 1) ? DisplayOptionsManagement.UserData.Sex.NeutralGenderNoAdjustment : DisplayOptionsManagement.UserData.Sex.Women) : DisplayOptionsManagement.UserData.Sex.Men);
-			if (!OptionsManagement.GetInstance.IsParaControl(showError: false))
+			DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = ((selectedIndex != 0) ? ((selectedIndex != 1) ? DisplayOptionsManagement.UserData.Sex.Diverse : DisplayOptionsManagement.UserData.Sex.Female) : DisplayOptionsManagement.UserData.Sex.Male);
+			if (!OptionsManagement.GetInstance.IsParaControl(false))
 			{
 				DisplayOptionsManagement.GetInstance.CurrentUserData.FireChanged();
 			}

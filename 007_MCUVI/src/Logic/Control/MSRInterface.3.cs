@@ -5,6 +5,7 @@ using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.Bicycle;
 using MCU_VI.Logic.Service;
+using static MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -623,11 +624,9 @@ namespace MCU_VI.Logic.Control
                 {
                 }
                 MyInternalControlService.ControlStatusChanged += MyInternalControlService_ControlStatusChanged;
-                byte controlStatus = MyInternalControlService.ControlStatus;
-                // A session already started on the board (StartA or StartB) marks the profile as
-                // running.
-                if (controlStatus == (byte)ControlStatus.ControlStatusEnum.StartA ||
-                    controlStatus == (byte)ControlStatus.ControlStatusEnum.StartB)
+                ControlStatus = (ControlStateEnum)MyInternalControlService.ControlStatus;
+                // A session already running on the board marks the profile as running.
+                if (ControlStatus == ControlStateEnum.Run)
                 {
                     RMControl.GetInstance.CurrentProfileState = ProfileState.Running;
                 }
@@ -853,14 +852,14 @@ namespace MCU_VI.Logic.Control
                 }
 
                 // Heart rate belt failure only adds E154, and the connection still succeeds. The
-                // instance type is chosen once: expert in mode 4, regular otherwise.
+                // instance type is chosen once: the simulation in debug mode 4, the internal brake otherwise.
                 if (OptionsManagement.DeviceType == OptionsManagement.DeviceTypeEnum.Bicycle)
                 {
                     //start connection to heart rate belt
                     if (!HBSInterface.InstanceCreated)
                     {
                         HBSInterface.SetActiveInstance((OptionsManagement.GetInstance.GetOptionSelectionValue(
-                              OptionsManagement.AvailableOptions.Basic_Operation_Mode_997) == 4) ? HBSInterface.InstanceType.EXPERT : HBSInterface.InstanceType.REGULAR);
+                              OptionsManagement.AvailableOptions.Basic_Operation_Mode_997) == 4) ? HBSInterface.InstanceType.Simulation : HBSInterface.InstanceType.Internal);
                     }
                     if (HBSInterface.Instance is HBSInterface)
                     {

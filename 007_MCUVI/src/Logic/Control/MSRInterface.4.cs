@@ -12,6 +12,7 @@ using XDOP.Core.Exception;
 using XDOP.schemas_galdevia_org.service;
 
 using static MCU_VI.Logic.Service.OptionsManagement;
+using static MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
 using MCU_VI.Logic.Service.Update;
 using MCU_VI.GUI.Common;
 using System.IO;
@@ -90,11 +91,26 @@ namespace MCU_VI.Logic.Control
             RMControl.GetInstance.CurrentWorkoutInfo.Power = new PowerValue(newValue);
         }
 
+        /// <summary>
+        /// The board reports its control status in the coding of ControlStateEnum.
+        /// </summary>
+        public ControlStateEnum ControlStatus { get; private set; } = ControlStateEnum.Stop;
+
+        /// <summary>
+        /// The MET the board last reported, kept in the current workout.
+        /// </summary>
+        public double MET
+        {
+            get { return RMControl.GetInstance.CurrentWorkoutInfo.MET; }
+            set { RMControl.GetInstance.CurrentWorkoutInfo.MET = value; }
+        }
+
         private void MyInternalControlService_ControlStatusChanged(byte newValue)
         {
-            // A Started report starts the quick-start profile in Extern mode unless a profile is
+            ControlStatus = (ControlStateEnum)newValue;
+            // A Run report starts the quick-start profile in Extern mode unless a profile is
             // already running. IsBicycleErgometer picks the bicycle or treadmill profile.
-            if (((ControlStateEnum)newValue == ControlStateEnum.Started) && (RMControl.GetInstance.CurrentProfileState != ProfileState.Running))
+            if ((ControlStatus == ControlStateEnum.Run) && (RMControl.GetInstance.CurrentProfileState != ProfileState.Running))
             {
                 BasicControl.GetInstance.StartProfile(OptionsManagement.IsBicycleErgometer ? BasicProfile.QuickStartProfileBicycle : BasicProfile.QuickStartProfileTreadmill, ProfileMode.Extern, 0, false);
             }

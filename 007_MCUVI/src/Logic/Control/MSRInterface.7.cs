@@ -463,11 +463,11 @@ namespace MCU_VI.Logic.Control
 
             // A target within 0.1 of the current target, with the difference rounded to one
             // decimal, is parked as the deferred action instead of being queued. This happens only
-            // when the elevator is free or the hydraulic is not positioning. Example: 5.04 against
+            // when the elevator is stopped or the hydraulic is not positioning. Example: 5.04 against
             // 5.00 rounds to 0.0 and is parked; 5.20 against 5.00 gives 0.2 and is queued.
             if (Math.Abs(Math.Round(this.TargetElevation.GetValueForCurrentUnit() - target.GetValueForCurrentUnit(), 1)) <= 0.1)
             {
-                if (ElevatorState == ElevatorStateEnum.Free ||
+                if (ElevatorState == ElevatorStateEnum.STOPPED ||
                     (OptionsManagement.GetInstance.UseHydraulic && !Service.Hydraulic.HydraulicCommunication.Instance.HydraulicIsActivePositioning))
                 {
                     lock (LockObjectSetElevationWaitMessage)

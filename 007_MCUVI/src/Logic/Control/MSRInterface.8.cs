@@ -615,7 +615,7 @@ namespace MCU_VI.Logic.Control
             {
                 if (AccelerationSpeedValue != null)
                 {
-                    if (AccelerationSpeedValue.AccelerationType == AccelerationValue.AccelerationTypeEnum.Level)
+                    if (AccelerationSpeedValue.AccelerationType == AccelerationValue.AccelerationUnitEnum.Level)
                     {
                         // Level values move up by one, capped both at 7 and at the configured
                         // maximum in levels.

@@ -102,7 +102,7 @@ namespace MCU_VI.Logic.Control
 		private uint LatestMSRKeyState = 0;
 		private ElevationSystemState MyCurrentElevationSystemState;
 		private bool MyElevationSystemIsReferenced = false;
-		private SessionStateEnum MyCurrentSessionState = SessionStateEnum.Inactive;
+		private SessionStateEnum MyCurrentSessionState = SessionStateEnum.Unknown;
 		private string CurrentFirmwareVersion = "";
 		private string CurrentFiVersion = "";
 		private bool InvalidMSRVersionFound = false;

@@ -89,12 +89,13 @@ namespace MCU_VI.Logic.Control
     public class PowerStateEventArgs : EventArgs
     {
         /// <summary>
-        /// Values are set explicitly and 1 is unused. Casting any other number gives an unnamed
-        /// StateEnum value rather than an error.
+        /// Values are set explicitly. Casting any other number gives an unnamed StateEnum value
+        /// rather than an error.
         /// </summary>
         public enum StateEnum
         {
             ALL_OFF = 0,
+            ShutDownElevator = 1,
             Booting = 2,
             AllOn = 3,
             Standby = 4,

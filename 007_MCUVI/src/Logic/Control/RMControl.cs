@@ -3120,7 +3120,7 @@ namespace MCU_VI.Logic.Control
                 int itemSex = ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultSex_206)).SelectedIndex;
                 DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = itemSex == 0 ?
                     DisplayOptionsManagement.UserData.Sex.Female : itemSex == 1 ?
-                    DisplayOptionsManagement.UserData.Sex.Male : DisplayOptionsManagement.UserData.Sex.None;
+                    DisplayOptionsManagement.UserData.Sex.Male : DisplayOptionsManagement.UserData.Sex.Diverse;
                 // The user data change is not announced under ParaControl.
                 if (!OptionsManagement.GetInstance.IsParaControl(false))
                 {

@@ -183,8 +183,8 @@ namespace MCU_VI.Logic.Control
 
         private void RMControl_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
-            // A profile falling back to not_initialized ends the goal without raising GoalReached.
-            if (e.NewState == CommunicationState.not_initialized)
+            // A stopped profile ends the goal without raising GoalReached.
+            if (e.NewState == ProfileState.Stopped)
             {
                 Stop();
             }

@@ -49,10 +49,10 @@ namespace MCU_VI.Logic.Control.Bicycle
             // life of the process.
             ErrorManagement.GetInstance.CurrentErrorsChanged += new EventHandler<EventArgs>(ErrorManagement_CurrentErrorsChanged);
 
-            MSRInterface.MSRInterface.ActiveInstanceChanged += MSRInterface_ActiveInstanceChanged;
+            MSRInterface.ActiveInstanceChanged += MSRInterface_ActiveInstanceChanged;
             // Called once by hand, with no old instance, so the instance that is already active
             // gets its SessionInterrupt hooked before any change event arrives.
-            MSRInterface_ActiveInstanceChanged(this, new EventArgsInstanceChanged(null, MSRInterface.MSRInterface.GetInstance));
+            MSRInterface_ActiveInstanceChanged(this, new MSRInterface.EventArgsInstanceChanged(null, MSRInterface.GetInstance));
 
             MSRRemote.Instance.WorkoutInfoChanged += Instance_WorkoutInfoChanged;
             MSRRemote.Instance.NewCountDownInfo += Instance_NewCountDownInfo;
@@ -219,7 +219,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         /// The old instance may be null, as on the first call from the constructor. The new
         /// instance is subscribed without a check, so it must be non-null.
         /// </summary>
-        private void MSRInterface_ActiveInstanceChanged(object sender, EventArgsInstanceChanged e)
+        private void MSRInterface_ActiveInstanceChanged(object sender, MSRInterface.EventArgsInstanceChanged e)
         {
             if(e.OldInstance != null)
                 e.OldInstance.SessionInterrupt -= MSRInterface_SessionInterrupt;
@@ -482,6 +482,13 @@ namespace MCU_VI.Logic.Control.Bicycle
         public override void FireCoolDownRequested()
         {
             
+        }
+
+        /// <summary>
+        /// As in RMRemote: the main terminal references its own lift, the remote form does nothing.
+        /// </summary>
+        public override void StartReferenceElevation(bool simulationDelay)
+        {
         }
 
         public override void FiretNewTargetValueCountdown(string type, string value, byte secondsToShow)

@@ -1188,7 +1188,7 @@ namespace MCU_VI.Logic.Control.MSR
         /// </summary>
         public void DoStartSession()
         {
-            if (this.PrivateCurrentSessionState == SessionStateEnum.NoSession || this.PrivateCurrentSessionState == SessionStateEnum.Stopped)
+            if (this.PrivateCurrentSessionState == SessionStateEnum.Unknown || this.PrivateCurrentSessionState == SessionStateEnum.Stopped)
             {
                 try
                 {

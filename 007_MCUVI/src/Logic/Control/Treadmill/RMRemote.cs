@@ -139,7 +139,7 @@ namespace MCU_VI.Logic.Control.Treadmill
             MyCurrentWorkoutInfo.CurrentLadderSteps = 0;
             MyCurrentWorkoutInfo.CurrentAltitudeDifference = new DistanceValue(0, DistanceValue.DistanceUnitEnum.m);
             MyCurrentWorkoutInfo.EnergyConsumption = new EnergyValue(0d);
-            MSRInterface.MSRInterface.ActiveInstanceChanged += MSRInterface_ActiveInstanceChanged;
+            MSRInterface.ActiveInstanceChanged += MSRInterface_ActiveInstanceChanged;
             MSRRemote.Instance.WorkoutInfoChanged += Instance_WorkoutInfoChanged;
             MSRRemote.Instance.NewCountDownInfo += Instance_NewCountDownInfo;
         }
@@ -149,7 +149,7 @@ namespace MCU_VI.Logic.Control.Treadmill
         /// interrupts are received from only one instance. OldInstance is null on the first change,
         /// while NewInstance is used without a null check.
         /// </summary>
-        private void MSRInterface_ActiveInstanceChanged(object sender, MSRInterface.MSRInterface.EventArgsInstanceChanged e)
+        private void MSRInterface_ActiveInstanceChanged(object sender, MSRInterface.EventArgsInstanceChanged e)
         {
             if (e.OldInstance != null)
             {

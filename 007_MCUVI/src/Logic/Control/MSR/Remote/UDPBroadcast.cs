@@ -386,64 +386,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                                     }
                                     else
                                     {
-                                        XmlDocument xDoc = new XmlDocument();
-                                        var settings = new XmlReaderSettings();
-                                        // A document that contains a DTD throws instead of
-                                        // loading, and no external resource is fetched. The outer
-                                        // catch then drops the datagram.
-                                        settings.XmlResolver = null;
-                                        settings.DtdProcessing = DtdProcessing.Prohibit;
-                                        using (var stringReader = new System.IO.StringReader(receivedXMLAsString))
-                                        {
-                                            using (var xReader = XmlReader.Create(stringReader, settings))
-                                            {
-                                                xDoc.Load(xReader);
-                                            }
-                                        }
-
-                                        bool TLS_Enabled = false;
-                                        XmlNode TLS_Node = xDoc.SelectSingleNode("/*/tls");
-                                        if (TLS_Node != null)
-                                        {
-                                            // If the tls element is missing, the flag stays false.
-                                            // Boolean.Parse accepts "true" or "false" in any case.
-                                            // Any other text throws, and the datagram is dropped.
-                                            TLS_Enabled = Boolean.Parse(TLS_Node.InnerText);
-                                        }
-
-                                        // A reply with no connection, firmware, device, serial or
-                                        // friendly element throws here or below, and the outer
-                                        // catch drops the whole datagram.
-                                        bool IsInternal = xDoc.SelectSingleNode("/*/connection").InnerText.ToLower().Contains("internal");
-
-
-                                        string Firmware = xDoc.SelectSingleNode("/*/firmware").InnerText;
-
-                                        // The build is the number after the last '.', so "2.0.135"
-                                        // gives 135. If the firmware is "n/a", has no numeric
-                                        // tail, or has no '.' and is not numeric, the build stays
-                                        // 0.
-                                        int FWR_Build = 0;
-                                        try
-                                        {
-                                            if (Firmware != "n/a")
-                                            {
-                                                FWR_Build = int.Parse(Firmware.Substring(Firmware.LastIndexOf(".") + 1));
-                                            }
-                                        }
-                                        catch { }
-
-                                        // For internal devices the secure-connection flag comes
-                                        // from the firmware build, not the tls element: it is true
-                                        // only when the build number is above 134. For example,
-                                        // "02.00.135" gives true and "02.00.134" gives false.
-                                        UDPDevice irt = new UDPDevice(from.Address.ToString(), IsInternal,
-                                            xDoc.SelectSingleNode("/*/device").InnerText,
-                                            xDoc.SelectSingleNode("/*/serial").InnerText,
-                                            Firmware,
-                                            xDoc.SelectSingleNode("/*/friendly").InnerText,
-
-                                            GetModelName(xDoc.SelectSingleNode("/*/serial").InnerText), UDPDevice.Type.None, IsInternal ? FWR_Build > 134 : TLS_Enabled);
+                                        UDPDevice irt = ParseDeviceReply(receivedXMLAsString, from.Address);
                                         // Replies from an address contained in this terminal's own
                                         // configured IP option are ignored, because Contains is a
                                         // substring test.
@@ -515,6 +458,71 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// Builds the device that a discovery reply in XML describes; from is the sender.
+        /// </summary>
+        internal static UDPDevice ParseDeviceReply(string receivedXMLAsString, IPAddress from)
+        {
+            XmlDocument xDoc = new XmlDocument();
+            var settings = new XmlReaderSettings();
+            // A document that contains a DTD throws instead of
+            // loading, and no external resource is fetched. The caller's
+            // catch then drops the datagram.
+            settings.XmlResolver = null;
+            settings.DtdProcessing = DtdProcessing.Prohibit;
+            using (var stringReader = new System.IO.StringReader(receivedXMLAsString))
+            {
+                using (var xReader = XmlReader.Create(stringReader, settings))
+                {
+                    xDoc.Load(xReader);
+                }
+            }
+
+            bool TLS_Enabled = false;
+            XmlNode TLS_Node = xDoc.SelectSingleNode("/*/tls");
+            if (TLS_Node != null)
+            {
+                // If the tls element is missing, the flag stays false.
+                // Boolean.Parse accepts "true" or "false" in any case.
+                // Any other text throws, and the datagram is dropped.
+                TLS_Enabled = Boolean.Parse(TLS_Node.InnerText);
+            }
+
+            // A reply with no connection, firmware, device, serial or
+            // friendly element throws here or below, and the caller's
+            // catch drops the whole datagram.
+            bool IsInternal = xDoc.SelectSingleNode("/*/connection").InnerText.ToLower().Contains("internal");
+
+
+            string Firmware = xDoc.SelectSingleNode("/*/firmware").InnerText;
+
+            // The build is the number after the last '.', so "2.0.135"
+            // gives 135. If the firmware is "n/a", has no numeric
+            // tail, or has no '.' and is not numeric, the build stays
+            // 0.
+            int FWR_Build = 0;
+            try
+            {
+                if (Firmware != "n/a")
+                {
+                    FWR_Build = int.Parse(Firmware.Substring(Firmware.LastIndexOf(".") + 1));
+                }
+            }
+            catch { }
+
+            // For internal devices the secure-connection flag comes
+            // from the firmware build, not the tls element: it is true
+            // only when the build number is above 134. For example,
+            // "02.00.135" gives true and "02.00.134" gives false.
+            return new UDPDevice(from.ToString(), IsInternal,
+                xDoc.SelectSingleNode("/*/device").InnerText,
+                xDoc.SelectSingleNode("/*/serial").InnerText,
+                Firmware,
+                xDoc.SelectSingleNode("/*/friendly").InnerText,
+
+                GetModelName(xDoc.SelectSingleNode("/*/serial").InnerText), UDPDevice.Type.None, IsInternal ? FWR_Build > 134 : TLS_Enabled);
         }
 
         /// <summary>
@@ -640,6 +648,38 @@ namespace MCU_VI.Logic.Control.MSR.Remote
         internal void Reset()
         {
             ClearDevices();
+        }
+
+        /// <summary>
+        /// A one-off search: broadcasts the discovery request from a socket of its own and waits
+        /// for the first device reply, which it returns. While remote access is locked (option
+        /// 152) replies are ignored, as in the receive loop of Init.
+        /// </summary>
+        internal class UDPReceiver
+        {
+            private readonly UdpClient Client = new UdpClient(new IPEndPoint(IPAddress.Any, 0)) { EnableBroadcast = true };
+
+            public async Task<UDPDevice> ReceiveMessageFromAnyIP()
+            {
+                byte[] request = Encoding.UTF8.GetBytes("galnera discovery service\r\n");
+                await Client.SendAsync(request, request.Length, new IPEndPoint(IPAddress.Broadcast, PORT));
+                while (true)
+                {
+                    UdpReceiveResult received = await Client.ReceiveAsync();
+                    string text = Encoding.UTF8.GetString(received.Buffer);
+                    if (OptionsManagement.GetInstance.GetOptionBoolValue(OptionsManagement.AvailableOptions.Basic_LockRemoteTerminal_152) ||
+                        text.StartsWith("galnera discovery service"))
+                    {
+                        continue;
+                    }
+                    return ParseDeviceReply(text, received.RemoteEndPoint.Address);
+                }
+            }
+
+            public void Close()
+            {
+                Client.Close();
+            }
         }
 
         public class UDPDevice

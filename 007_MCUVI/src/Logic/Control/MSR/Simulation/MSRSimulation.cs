@@ -100,7 +100,7 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
         Random Myrnd = new Random();
         Logic.BaseUnits.SpeedValue MyActualSpeedValue = new BaseUnits.SpeedValue(0, BaseUnits.SpeedValue.UnitType.ms);//motor1
         Logic.BaseUnits.SpeedValue MyMeasuredSpeedValue = new BaseUnits.SpeedValue(0, BaseUnits.SpeedValue.UnitType.ms);
-        Logic.BaseUnits.ElevationValue MyTargetElevationGrade = new BaseUnits.ElevationValue();
+        Logic.BaseUnits.ElevationValue MyTargetElevationGrade = new BaseUnits.ElevationValue(0);
         Logic.BaseUnits.SpeedValue MyTargetSpeedValue = new BaseUnits.SpeedValue(0, BaseUnits.SpeedValue.UnitType.ms);
         double StandardElevationSpeed = 1;
         Logic.BaseUnits.ElevationSpeed MyElevationSpeed = new BaseUnits.ElevationSpeed(1);
@@ -1088,7 +1088,7 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
         {
             // Level accelerations step up by one, up to 7 and below MaxAcceleration. Other types
             // are converted to a level and truncated first. Example: 3.6 becomes level 4.
-            if (AccelerationSpeedValue.AccelerationType == AccelerationType.Level)
+            if (AccelerationSpeedValue.AccelerationType == AccelerationValue.AccelerationUnitEnum.Level)
             {
                 if (AccelerationSpeedValue.Value < 7 && AccelerationSpeedValue.Value < OptionsManagement.GetInstance.MaxAcceleration.GetValue(AccelerationValue.AccelerationUnitEnum.Level))
                 {
