@@ -108,13 +108,6 @@ namespace MCU_VI.Logic.Control
         /// </value>
         int CurrentProfileTimeInThisRun { get; }
         /// <summary>
-        /// Gets the current time in main steps.
-        /// </summary>
-        /// <value>
-        /// The current time in main steps.
-        /// </value>
-        int CurrentTimeinMainSteps { get; }
-        /// <summary>
         /// Gets the current workout altitude difference.
         /// </summary>
         /// <value>

@@ -357,6 +357,13 @@ namespace MCU_VI.Logic.Control
         /// </summary>
         void MoveToPreviousStep();
         /// <summary>
+        /// Gets the current time in main steps.
+        /// </summary>
+        /// <value>
+        /// The current time in main steps.
+        /// </value>
+        int CurrentTimeinMainSteps { get; }
+        /// <summary>
         /// Pauses the profile.
         /// </summary>
         void PauseProfile(bool stopLoad = false);

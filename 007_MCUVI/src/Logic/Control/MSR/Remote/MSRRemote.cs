@@ -271,7 +271,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             }
         }
 
-        private void Instance_NewRFID(object sender, Communication.NFC.NFC.RFIDChangedEventArgs e)
+        private void Instance_NewRFID(object sender, Communication.NFC.RFIDChangedEventArgs e)
         {
             try
             {
@@ -3506,12 +3506,12 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                 OptionsManagement.GetInstance.ImportOptions(MyParaControl.Options, true, true, false, false, false, true, out _, null);
 
 
-                int noOfBytes;
-                MyParaControl.GetAllRecords(out noOfBytes);
+                string records;
+                MyParaControl.GetAllRecords(out records);
                 // Device type mapping: 4 becomes 1 and 1 becomes 2. Any other type becomes 3 if
                 // the current option is already 3, otherwise 0.
                 OptionsManagement.GetInstance.SetDeviceTypeOption(deviceType == 4 ? 1 : deviceType == 1 ? 2 : OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.Basic_DeviceType_987) == 3 ? 3 : 0);
-                Recording.WorkoutRecording.GetInstance.AddRecordsFromTerminal(noOfBytes);
+                Recording.WorkoutRecording.GetInstance.AddRecordsFromTerminal(records);
 
                 MyParaControl.CountdownInfoChanged += MyParaControl_CountdownInfoChanged;
 
