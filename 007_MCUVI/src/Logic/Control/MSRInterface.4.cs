@@ -337,7 +337,7 @@ namespace MCU_VI.Logic.Control
                 {
                     //switch to off 
                     DisposeDevice(true, true);
-                    GUI.MainWindow.AddPopupMessage(GUI.Common.GuiHelper.GetString("LTisShuttingDown"), 5);
+                    MainWindow.AddPopupMessage(GUI.Common.GuiHelper.GetString("LTisShuttingDown"), 5);
                 }
             }
 

@@ -446,7 +446,7 @@ namespace MCU_VI.Logic.Control
             {
                 // Either an MCU5 error or any listed error stops the profile. The grade is not
                 // forced to 0 here.
-                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.ErrorMCU5.ErrorMCU5_NoError || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
+                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
                 {
                     if (CurrentProfileState != ProfileState.Stopped)
                     {

@@ -244,7 +244,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             if (IsActive)
             {
                 // Any MCU5 error, or any entry in the error list, stops a running profile.
-                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.MCU5Error.NoError
+                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None
                     || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
                 {
                     // Skips the stop when already stopped, so repeated error changes do not send
