@@ -13,6 +13,7 @@ using XDOP.schemas_galdevia_org.service;
 
 using static MCU_VI.Logic.Service.OptionsManagement;
 using static MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
+using static MCU_VI.Logic.Communication.Protocols.coscomv4_IDevice;
 using MCU_VI.Logic.Service.Update;
 using MCU_VI.GUI.Common;
 using System.IO;

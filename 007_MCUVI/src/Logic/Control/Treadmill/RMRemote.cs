@@ -300,7 +300,7 @@ namespace MCU_VI.Logic.Control.Treadmill
                 // Any pending MCU5 error or any entry in the current error list stops a running
                 // profile with doSetNullPercent true. The state check prevents further stops from
                 // being sent once the state is already Stopped.
-                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != RunningMachineError.NONE || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
+                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
                 {
                     if (CurrentProfileState != ProfileState.Stopped)
                     {
