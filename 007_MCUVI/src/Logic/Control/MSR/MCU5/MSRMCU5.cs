@@ -727,7 +727,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
         /// <summary>
         /// Returns the current device errors
         /// </summary>
-        private RunningMachineErrorMCU5 MyCurrentSystemErrorFlags = RunningMachineErrorMCU5.NoError;
+        private RunningMachineErrorMCU5 MyCurrentSystemErrorFlags = RunningMachineErrorMCU5.None;
         public uint CurrentSystemErrorFlags
         {
             get
