@@ -10,17 +10,12 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Xml;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.TerminalWiamo.Controls;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.Basic;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.Cardio;
-using MCU_VI.Logic.Control.Cardio.Calibration;
-using MCU_VI.Logic.Control.MSR.Local;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.Treadmill;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
-using MCU_VI.Logic.Control.Treadmill.Walkway;
 using MCU_VI.Logic.Service;
 
 namespace MCU_VI.Logic.Control
@@ -694,7 +689,7 @@ namespace MCU_VI.Logic.Control
         /// last so a new profile starts saved. No one can be subscribed to SaveStateChanged yet, so
         /// nothing is raised.
         /// </summary>
-        public BasicProfile(Dictionary<string, string> name, Dictionary<string, string> description, ObservableCollection<BasicProfileStep> steps, string creator, string creationDate, BasicProfile.SpecialProfile specialProfile, int perturbationIndex = -1, Key? perturbationShortCut = null, bool isOriginalForwardDirection = true, bool isFavorite = false) : this()
+        public BasicProfile(Dictionary<string, string> name, Dictionary<string, string> description, ObservableCollection<BasicProfileStep> steps, string creator, string creationDate, BasicProfile.SpecialProfile specialProfile = BasicProfile.SpecialProfile.None, int perturbationIndex = -1, Key? perturbationShortCut = null, bool isOriginalForwardDirection = true, bool isFavorite = false) : this()
         {
             this.CurrentRunningDirectionIsForward = isOriginalForwardDirection;
             this.PerturbationShortCut = perturbationShortCut;
@@ -1329,7 +1324,7 @@ namespace MCU_VI.Logic.Control
             }
         }
 
-        public bool Save(string path, bool intern, bool overwrite)
+        public bool Save(string path, bool intern, bool overwrite = false)
         {
             string content = GetProfileAsString(false);
             if (content == "")
@@ -1416,7 +1411,7 @@ namespace MCU_VI.Logic.Control
                 }
             }
         }
-        internal string GetProfileAsString(bool addID)
+        internal string GetProfileAsString(bool addID = true)
         {
             CultureInfo curLang = System.Threading.Thread.CurrentThread.CurrentUICulture;
             CultureInfo curCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
@@ -1784,7 +1779,7 @@ namespace MCU_VI.Logic.Control
             retVal.FileLocation = path;
             return retVal;
         }
-        public static BasicProfile LoadFromText(string text, bool allowOnlyStepFragments, bool loadID, bool takeNextID)
+        public static BasicProfile LoadFromText(string text, bool allowOnlyStepFragments, bool loadID, bool takeNextID = false)
         {
             ObservableCollection<BasicProfileStep> steps = new ObservableCollection<BasicProfileStep>();
             string creator = "";
