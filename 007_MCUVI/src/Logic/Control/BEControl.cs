@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using MCU_VI.GUI;
 using MCU_VI.GUI.Screens;
-using MCU_VI.GUI.Widgets;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.BaseUnits.Communication;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.TreadmillBase;
 using MCU_VI.Logic.HeartRate;
-using MCU_VI.Logic.Network;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.V24;
-using PLCcomForS7.PLC;
 using XDOP.Core.Exception;
 
 namespace MCU_VI.Logic.Control;
@@ -1085,7 +1079,7 @@ public class BEControl : BasicControl, IBEControl, IDControl
 		MyCurrentWorkoutInfo.CalcTimeLeftInProfile();
 		if (CurrentProfileState == ProfileState.Running)
 		{
-			this.CurrentProfileStateChanged?.Invoke(this, new ProfileStateChangedEventArgs(MyCurrentWorkoutInfo.CurrentProfileState, MyCurrentWorkoutInfo.CurrentProfileState, forceEvent: true));
+			this.CurrentProfileStateChanged?.Invoke(this, new ProfileStateChangedEventArgs(MyCurrentWorkoutInfo.CurrentProfileState, MyCurrentWorkoutInfo.CurrentProfileState, profileChanged: true));
 		}
 		else
 		{
@@ -1145,8 +1139,8 @@ public class BEControl : BasicControl, IBEControl, IDControl
 			DisplayOptionsManagement.GetInstance.CurrentUserData.Weight = new WeightValue(((OptionDouble)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultWeight_205, typeof(OptionDouble))).Value);
 			int selectedIndex = ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultSex_206, typeof(OptionSelection))).SelectedIndex;
 			// Default sex index 0 means men, 1 means women, and any other index means neutral.
-			DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = ((selectedIndex != 0) ? ((selectedIndex != 1) ? DisplayOptionsManagement.UserData.Sex.NeutralGenderNoAdjustment : DisplayOptionsManagement.UserData.Sex.Women) : DisplayOptionsManagement.UserData.Sex.Men);
-			if (!OptionsManagement.GetInstance.IsParaControl(showError: false))
+			DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = ((selectedIndex != 0) ? ((selectedIndex != 1) ? DisplayOptionsManagement.UserData.Sex.Diverse : DisplayOptionsManagement.UserData.Sex.Female) : DisplayOptionsManagement.UserData.Sex.Male);
+			if (!OptionsManagement.GetInstance.IsParaControl(false))
 			{
 				DisplayOptionsManagement.GetInstance.CurrentUserData.FireChanged();
 			}

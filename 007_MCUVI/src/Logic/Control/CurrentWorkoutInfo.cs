@@ -1,8 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Equipment;
-using MCU_VI.Logic.SWEvents;
-using MCU_VI.WpfEmbedding;
 using System;
 using System.Linq;
 
@@ -93,7 +90,7 @@ namespace MCU_VI.Logic.Control
         /// Invalid if CurrentMode != ProfileMode.Profile
         /// </summary>
         public MCU_VI.Logic.BaseUnits.DistanceValue CurrentDistance = new MCU_VI.Logic.BaseUnits.DistanceValue(0);
-        private ProfileState MyCurrentProfileState = ProfileState.None;
+        private ProfileState MyCurrentProfileState = ProfileState.Stopped;
         
         public double MET = 0;
         public MCU_VI.Logic.BaseUnits.EnergyValue EnergyConsumption = new EnergyValue(0);

@@ -2,13 +2,11 @@ using CodeGenerator;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication.Protocols.External;
-using MCU_VI.Logic.Control.DirectControl;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
-using MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
+using static MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.Control.Options;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Hydraulic;
 using Microsoft.Win32;
@@ -26,8 +24,7 @@ using XDOP.Core;
 using XDOP.Core.Description;
 using XDOP.Core.Messages;
 using XDOP.quasano_com.device;
-using XDOP.quasano_com.model;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 using XDOP.Transport;
 
 namespace MCU_VI.Logic.Control
@@ -105,7 +102,7 @@ namespace MCU_VI.Logic.Control
 		private uint LatestMSRKeyState = 0;
 		private ElevationSystemState MyCurrentElevationSystemState;
 		private bool MyElevationSystemIsReferenced = false;
-		private SessionStateEnum MyCurrentSessionState = SessionStateEnum.Inactive;
+		private SessionStateEnum MyCurrentSessionState = SessionStateEnum.Unknown;
 		private string CurrentFirmwareVersion = "";
 		private string CurrentFiVersion = "";
 		private bool InvalidMSRVersionFound = false;
@@ -603,10 +600,10 @@ namespace MCU_VI.Logic.Control
                     return ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Port + " " + ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Baudrate;
 
                 var TempTransObj = this.MyMSRDevice.GetTransportObject();
-                if (TempTransObj is TransportObjectCOM)
-                    return ((TransportObjectCOM)this.MyMSRDevice.GetTransportObject()).COMParameter.Port + " " + ((TransportObjectCOM)this.MyMSRDevice.GetTransportObject()).COMParameter.Baudrate;
-                if (TempTransObj is TransportObjectTCP)
-                    return ((TransportObjectTCP)this.MyMSRDevice.GetTransportObject()).TCPParameter.Address.ToString();
+                if (TempTransObj is SerialTransport)
+                    return ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Port + " " + ((SerialTransport)this.MyMSRDevice.GetTransportObject()).Parameter.Baudrate;
+                if (TempTransObj is TCPTransport)
+                    return ((TCPTransport)this.MyMSRDevice.GetTransportObject()).GetParameter.Address.ToString();
 
                 return "";
             }
@@ -814,10 +811,10 @@ namespace MCU_VI.Logic.Control
             // Preloads the root and the three service descriptions (indexes 0 to 2) for this
             // device type into the cache.
             DescriptionCache.GetInstance.UseCache = true;
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Root, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextBasicControlService);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 1, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextUpdateService);
-            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.Service, 2, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextDiagService);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.RootDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextBasicControlService);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 1, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextUpdateService);
+            DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 2, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextDiagService);
         }
 
         #endregion

@@ -1,34 +1,21 @@
 using log4net.Core;
-using MCU_VI.Core.Graphics.Color;
 using MCU_VI.GUI;
 using MCU_VI.GUI.Common.ValueConverter;
 using MCU_VI.GUI.Screens;
-using MCU_VI.GUI.Translation;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Communication.CommandExecute;
-using MCU_VI.Logic.Communication.CommandQueue;
-using MCU_VI.Logic.Communication.Distributer;
-using MCU_VI.Logic.Communication.Filter;
 using MCU_VI.Logic.Communication.Protocols;
 using MCU_VI.Logic.Communication.Protocols.TrainingsServer;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.MeasuredValues;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.Treadmill;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.Control.Treadmill.PositionControl;
 using MCU_VI.Logic.HeartRate;
-using MCU_VI.Logic.HMI.ConfigVersion;
-using MCU_VI.Logic.HMI.FlashUpdate;
-using MCU_VI.Logic.HMI.HistoryRecords;
-using MCU_VI.Logic.HMI.Workout;
-using MCU_VI.Logic.HMI.XMLImport;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Tests;
-using StatusEnum.Enum;
 using System;
 using System.Collections.Generic;
 using XDOP.Core;
@@ -459,7 +446,7 @@ namespace MCU_VI.Logic.Control
             {
                 // Either an MCU5 error or any listed error stops the profile. The grade is not
                 // forced to 0 here.
-                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.ErrorMCU5.ErrorMCU5_NoError || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
+                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
                 {
                     if (CurrentProfileState != ProfileState.Stopped)
                     {
@@ -3133,7 +3120,7 @@ namespace MCU_VI.Logic.Control
                 int itemSex = ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultSex_206)).SelectedIndex;
                 DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = itemSex == 0 ?
                     DisplayOptionsManagement.UserData.Sex.Female : itemSex == 1 ?
-                    DisplayOptionsManagement.UserData.Sex.Male : DisplayOptionsManagement.UserData.Sex.None;
+                    DisplayOptionsManagement.UserData.Sex.Male : DisplayOptionsManagement.UserData.Sex.Diverse;
                 // The user data change is not announced under ParaControl.
                 if (!OptionsManagement.GetInstance.IsParaControl(false))
                 {
