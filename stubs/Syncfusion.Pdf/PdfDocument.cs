@@ -91,6 +91,11 @@ namespace Syncfusion.Pdf
         public SizeF Size => new SizeF(Document.PageSettings.Width, Document.PageSettings.Height);
 
         /// <summary>
+        /// Size of the drawing area.
+        /// </summary>
+        public SizeF GetClientSize() => ClientArea.Size;
+
+        /// <summary>
         /// The drawing area on the sheet.
         /// </summary>
         internal RectangleF ClientArea

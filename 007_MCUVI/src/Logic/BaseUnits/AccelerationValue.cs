@@ -135,7 +135,7 @@ namespace MCU_VI.Logic.BaseUnits
             Value = accelerationValue;
         }
 
-        public AccelerationValue(double accelerationValue, AccelerationUnitEnum unit)
+        public AccelerationValue(double accelerationValue, AccelerationUnitEnum unit = AccelerationUnitEnum.Level)
         {
             AccelerationType = unit;
             Value = accelerationValue;

@@ -121,7 +121,7 @@ namespace MCU_VI.Logic.BaseUnits
         }
 
 
-        public SpeedValue(double value, UnitType unit)
+        public SpeedValue(double value, UnitType unit = UnitType.kmh)
         {
             this.Unit = unit;
             this.MyValue = value;

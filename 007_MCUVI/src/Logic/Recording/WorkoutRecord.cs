@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
 using MCU_VI.Logic.Service;
-using MCU_VI.Which_Control;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.SerialCommunication.MCU_Connect.Notifier;
-using MCU_VI.Logic.Performance;
-using MCU_VI.Logic.Performance.BreathByBreath;
 using MCU_VI.GUI.Common;
 
 namespace MCU_VI.Logic.Recording

@@ -15,10 +15,8 @@ using MCU_VI.GUI.Common.ValueConverter;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Tests;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Network;
-using MCU_VI.Logic.Loop_Popup;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Control.BasicProfile;
+using static MCU_VI.Logic.Control.BasicProfile;
 using MCU_VI.Logic.Communication.Protocols.TrainingsServer;
 
 namespace MCU_VI.Logic.Recording

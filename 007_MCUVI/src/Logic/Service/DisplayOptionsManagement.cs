@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Controls.ChangeableDisplay;
+using static MCU_VI.GUI.Controls.ChangeableDisplay;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Communication.Protocols;

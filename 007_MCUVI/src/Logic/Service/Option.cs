@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 
-using DisplayOptionsManagement;
-using OptionsManagement;
+using static MCU_VI.Logic.Service.DisplayOptionsManagement;
+using static MCU_VI.Logic.Service.OptionsManagement;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.BaseUnits;
 using MSR = MCU_VI.Logic.Control.MSR;
@@ -27,10 +27,10 @@ namespace MCU_VI.Logic.Service
 
         internal class MasterOptionValueChangedEventArgs : EventArgs
         {
-            public Option MasterOption;
+            public Option Option;
             public MasterOptionValueChangedEventArgs(Option o)
             {
-                MasterOption = o;
+                Option = o;
             }
         }
 

@@ -44,8 +44,8 @@ namespace MCU_VI.Logic.Service
             AccelerationValue value, 
             AccelerationValue min, 
             AccelerationValue max,
-            List<Option> dependingOptions,
-            string msrOptionToSet,
+            List<Option> dependingOptions = null,
+            string msrOptionToSet = "",
             bool readOptionFromMSR = false
             ) : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
         {

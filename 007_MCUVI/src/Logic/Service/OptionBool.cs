@@ -1,10 +1,7 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.Service;
-using MCU_VI.Service.UsbComm;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Vre.Common;
 
 namespace MCU_VI.Logic.Service
 {
@@ -99,7 +96,7 @@ namespace MCU_VI.Logic.Service
             Dictionary<DisplayOptionsManagement.Language, string> infos,
             string unitString, Option.Category category, HierarchyEnum hierarchy,
             bool value,
-            List<Option> dependingOptions,string msrOptionToSet, string yesValue = null, string noValue = null, bool readOptionFromMSR = false)
+            List<Option> dependingOptions = null, string msrOptionToSet = "", string yesValue = null, string noValue = null, bool readOptionFromMSR = false)
             : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
         {
             MyBoolValue = value;

@@ -2,7 +2,6 @@ using MCU_VI.GUI.Common;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Vre.Common;
 
 namespace MCU_VI.Logic.Service
 {
@@ -117,7 +116,7 @@ namespace MCU_VI.Logic.Service
             Dictionary<DisplayOptionsManagement.Language, string> infos,
             string unitString, Option.Category category, HierarchyEnum hierarchy,
             double value, int decimalplaces, double minValue, double maxValue,
-            List<Option> dependingOptions, string msrOptionToSet,bool readOptionFromMSR = false)
+            List<Option> dependingOptions = null, string msrOptionToSet = "",bool readOptionFromMSR = false)
             : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
         {
             MyDoubleValue = value;

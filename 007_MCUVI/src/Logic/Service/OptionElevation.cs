@@ -1,9 +1,6 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.Service;
-using MCU_VI.Service.UsbComm;
 using System;
 using System.Collections.Generic;
-using Vre.Common;
 
 namespace MCU_VI.Logic.Service
 {
@@ -124,7 +121,7 @@ namespace MCU_VI.Logic.Service
             Dictionary<DisplayOptionsManagement.Language, string> infos,
             string unitString, Option.Category category, HierarchyEnum hierarchy,
             BaseUnits.ElevationValue value, BaseUnits.ElevationValue min,
-            BaseUnits.ElevationValue max, List<Option> dependingOptions,string msrOptionToSet,
+            BaseUnits.ElevationValue max, List<Option> dependingOptions = null, string msrOptionToSet = "",
             bool readOptionFromMSR = false)
             : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
         {

@@ -44,7 +44,7 @@ namespace MCU_VI.Logic.Service
         /// Only the option numbers listed in the switch are accepted. Any other number throws, so a
         /// new board option must be added here as well as in SetValue and the readers.
         /// </summary>
-        public OptionMSR(OptionsManagement.AvailableOptions number, Dictionary<DisplayOptionsManagement.Language, string> names, Dictionary<DisplayOptionsManagement.Language, string> infos, string unitString, Option.Category optionCategory, Option.HierarchyEnum hierarchy, List<Option> dependingOptions, string msrOptionToSet, bool fakeOption = false, bool readOptionFirst = false) : base(number, names, infos, unitString, optionCategory, hierarchy, dependingOptions, msrOptionToSet, readOptionFirst)
+        public OptionMSR(OptionsManagement.AvailableOptions number, Dictionary<DisplayOptionsManagement.Language, string> names, Dictionary<DisplayOptionsManagement.Language, string> infos, string unitString, Option.Category optionCategory, Option.HierarchyEnum hierarchy, List<Option> dependingOptions = null, string msrOptionToSet = "", bool fakeOption = false, bool readOptionFirst = false) : base(number, names, infos, unitString, optionCategory, hierarchy, dependingOptions, msrOptionToSet, readOptionFirst)
         {
             IsFakeOption = fakeOption;
             switch (number)

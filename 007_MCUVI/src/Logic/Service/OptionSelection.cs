@@ -1,9 +1,6 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.Service;
-using MCU_VI.Service.UsbComm;
 using System;
 using System.Collections.Generic;
-using Vre.Common;
 
 namespace MCU_VI.Logic.Service
 {
@@ -113,7 +110,7 @@ namespace MCU_VI.Logic.Service
             string unitString, Option.Category category, HierarchyEnum hierarchy,
             int selectedIndex,
             Dictionary<int, Dictionary<DisplayOptionsManagement.Language, string>> availableValues,
-            List<Option> dependingOptions,string msrOptionToSet,bool readOptionFromMSR = false)
+            List<Option> dependingOptions = null, string msrOptionToSet = "",bool readOptionFromMSR = false)
             : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
         {
             // The dictionary reference is kept as given. Copy passes the same dictionary, so

@@ -6,7 +6,7 @@ using MCU_VI.GUI.Common;
 
 using System.Xml;
 
-using static DisplayOptionsManagement;
+using static MCU_VI.Logic.Service.DisplayOptionsManagement;
 
 namespace MCU_VI.Logic.Service
 {
@@ -98,7 +98,7 @@ namespace MCU_VI.Logic.Service
         }
 
 
-        internal OptionString(OptionsManagement.AvailableOptions number, Dictionary<Language, string> names, Dictionary<Language, string> infos, string unitString, Category category, HierarchyEnum hierarchy, string value, List<Option> dependingOptions, string msrOptionToSet,
+        internal OptionString(OptionsManagement.AvailableOptions number, Dictionary<Language, string> names, Dictionary<Language, string> infos, string unitString, Category category, HierarchyEnum hierarchy, string value, List<Option> dependingOptions = null, string msrOptionToSet = "",
             bool readOptionFromMSR = false) : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
         {
 

@@ -7,7 +7,7 @@ using System.Xml;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Common.ValueConverter;
 
-using static DisplayOptionsManagement;
+using static MCU_VI.Logic.Service.DisplayOptionsManagement;
 
 namespace MCU_VI.Logic.Service
 {
@@ -89,7 +89,7 @@ namespace MCU_VI.Logic.Service
 
 
 
-        internal OptionTime(OptionsManagement.AvailableOptions number, Dictionary<Language, string> names, Dictionary<Language, string> infos, string unitString, Category category, HierarchyEnum hierarchy, int value, int min, int max, List<Option> dependingOptions, string msrOptionToSet, bool readOptionFromMSR = false) : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
+        internal OptionTime(OptionsManagement.AvailableOptions number, Dictionary<Language, string> names, Dictionary<Language, string> infos, string unitString, Category category, HierarchyEnum hierarchy, int value, int min, int max, List<Option> dependingOptions = null, string msrOptionToSet = "", bool readOptionFromMSR = false) : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
 
         {
 

@@ -1,7 +1,5 @@
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Remote;
-using MCU_VI.Logic.DisplayProgram5;
-using MCU_VI.Logic.TreadmillConfiguration6;
 using MCU_VI.Properties;
 using System;
 using System.Collections.Generic;
@@ -288,8 +286,8 @@ namespace MCU_VI.Logic.Service
                                         {
                                             if (MSRInterface.GetInstance.IsOnline & isInternal)
                                             {
-                                                nParsed = new OptionMSR(number, def.OptionName, def.OptionInfo, def.OptionalUnitString, def.OptionCategory, def.Hierarchy, def.DependingOptions, isFromParaControl:false, isDisplayBrightness: false);
-                                                ((OptionMSR)nParsed).SetValue(OptionMSR.DeSerialize(n, false), writeToMSR: !saveAsFactory);
+                                                nParsed = new OptionMSR(number, def.OptionName, def.OptionInfo, def.OptionalUnitString, def.OptionCategory, def.Hierarchy, def.DependingOptions);
+                                                ((OptionMSR)nParsed).SetValue(OptionMSR.DeSerialize(n, false), setMSR: !saveAsFactory);
                                             }
                                             continue;
                                         }
@@ -299,11 +297,11 @@ namespace MCU_VI.Logic.Service
                                             {
                                                 if (number == AvailableOptions.RM_MSR_TotalDistance_114)
                                                 {
-                                                    ((OptionMSR)def).SetValue(OptionMSR.DeSerializeDistance(n), writeToMSR: !saveAsFactory);
+                                                    ((OptionMSR)def).SetValue(OptionMSR.DeSerializeDistance(n), setMSR: !saveAsFactory);
                                                 }
                                                 else
                                                 {
-                                                    ((OptionMSR)def).SetValue((double)OptionMSR.DeSerialize(n, true), writeToMSR: !saveAsFactory);
+                                                    ((OptionMSR)def).SetValue((double)OptionMSR.DeSerialize(n, true), setMSR: !saveAsFactory);
                                                 }
                                             }
                                         }

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Text;
 using System.ComponentModel;
@@ -11,12 +10,9 @@ using System.Xml.Linq;
 
 using System.Threading;
 using System.Threading.Tasks;
-using MCU_VI.Logic.AdditionalDevices;
-using System.Runtime.Remoting.Channels;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Runtime.CompilerServices;
 using MCU_VI.Logic.Control;
-using MCU_VI.Interface;
 using MCU_VI.Logic.BaseUnits;
 using System.Runtime.Serialization.Formatters;
 using log4net.Core;
@@ -295,7 +291,7 @@ namespace MCU_VI.Logic.Service
                 // the value is moved to that maximum. A null master value is ignored.
                 option_max_speed_142.MasterOptionChanged += delegate (object obj, Option.MasterOptionValueChangedEventArgs param)
                 {
-                    if (param.Option.Value == null)
+                    if (((OptionSpeed)param.Option).Value == null)
                     {
                         return;
                     }
@@ -615,7 +611,10 @@ namespace MCU_VI.Logic.Service
                 Option option_0341 = new OptionString(AvailableOptions.Basic_SerialNumber_341, sonderNames, sonderDescriptions, "", Option.Category.TypeInformation, Option.HierarchyEnum.Free, "-", new List<Option> { option_0103 });
                 option_0341.MasterOptionChanged += delegate (object sender, Option.MasterOptionValueChangedEventArgs e)
                 {
-                    ((OptionString)sender).Value = e.Option.Value.ToString();
+                    ((OptionString)sender).Value = ((OptionString)e.Option).Value;
+#if LEGACY_VERSION
+                    // Written for another version: serial prefixes, handbike and speed display
+                    // options that stand nowhere in this one.
 
                     // Substring(0, 10) below is valid only because the length has already been
                     // checked to be over 10.
@@ -661,6 +660,7 @@ namespace MCU_VI.Logic.Service
                         ((OptionSpeed)o817_SpeedDisplayConfiguration).Value = new SpeedValue(22, SpeedValue.UnitType.kmh);
                         o817_SpeedDisplayConfiguration.SetMasterOptionValue(new SpeedValue(22, SpeedValue.UnitType.kmh));
                     }
+#endif
 
                 };
                 // Option 341 is read-only. Its value comes only from the serial number, option
@@ -675,6 +675,9 @@ namespace MCU_VI.Logic.Service
                 // The model name has the serial number, option 103, as its master, so a serial
                 // number change also triggers the handlers below.
                 option_0300_ModelName = new OptionString(AvailableOptions.Basic_ModelName_101, sonderNames, sonderDescriptions, "", Option.Category.TypeInformation, Option.HierarchyEnum.Manufacturer, "insert device name", masterListe);
+#if LEGACY_VERSION
+                // Written for another version: the GUI name lookup and its string wrapper stand
+                // nowhere in this one.
                 option_0300_ModelName.MasterOptionChanged += delegate
                 {
                     setGUIValues();
@@ -691,6 +694,7 @@ namespace MCU_VI.Logic.Service
 
                     return o328_ModelName.Value;
                 };
+#endif
                 // Option 103 is writable from here on, after it has been registered as the master
                 // of 341 and of the model name.
                 option_0103.ReadOnly = false;
@@ -880,6 +884,8 @@ namespace MCU_VI.Logic.Service
                 OptionString option_0153 = new OptionString(AvailableOptions.Basic_IPAddress_153, sonderNames, sonderDescriptions, "", Option.Category.TypeInformation, Option.HierarchyEnum.Manufacturer, "-");
                 option_0153.SyncParaControl = false;
                 option_0153.ReadOnly = true;
+#if LEGACY_VERSION
+                // Written for another version: its string wrapper stands nowhere in this one.
                 option_0153.MyGetValue = delegate
                 {
                     // A null or empty stored address is returned as it is. Any other address is
@@ -893,6 +899,7 @@ namespace MCU_VI.Logic.Service
                         return new StringValue(Option_0153_MyGetValue(option_0153.Value.Value));
                     }
                 };
+#endif
                 AddOption(option_0153);
 
                 GetOptionTexts(AvailableOptions.Basic_IPAddress_ParaControl_154, out sonderNames, out sonderDescriptions, out sonderValues);
@@ -1002,7 +1009,7 @@ namespace MCU_VI.Logic.Service
                 Option option_0140 = new OptionSpeed(AvailableOptions.RM_MaxSpeedReverse_140, sonderNames, sonderDescriptions, "", Option.Category.Drive, Option.HierarchyEnum.Manufacturer, new SpeedValue(-5.0), new SpeedValue(-20.0), new SpeedValue(0.0), mast, SPEEDMAXREVERSE, true);
                 option_0140.MasterOptionChanged += delegate (object sender, Option.MasterOptionValueChangedEventArgs e)
                 {
-                    Option masterOption = (OptionSpeed)e.Option;
+                    OptionSpeed masterOption = (OptionSpeed)e.Option;
                     OptionSpeed option_0140_MAxSpeedReverse = sender as OptionSpeed;
 
                     if (masterOption.Value == null)
@@ -1251,7 +1258,7 @@ namespace MCU_VI.Logic.Service
                         return;
                     }
 
-                    if (option_max_acceleration_246.MaxValue.Value == ((OptionInt)param.Option).Value.Value)
+                    if (option_max_acceleration_246.MaxValue == ((OptionInt)param.Option).Value)
                     {
                         option_max_acceleration_246.Value = option_max_acceleration_246.MaxValue;
                     }
@@ -1263,9 +1270,9 @@ namespace MCU_VI.Logic.Service
                 OptionString option_pc604_imageVersion = new OptionString(AvailableOptions.pc6_Basic_ImageVersion_604, sonderNames, sonderDescriptions, "", Option.Category.pc6, Option.HierarchyEnum.Free, "-");
                 option_pc604_imageVersion.ReadOnly = true;
                 option_pc604_imageVersion.SyncParaControl = false;
-                // The image version shown comes from Option_pc604_imageVersion_MyGetValue, not
+                // The image version shown comes from GetImageVersion, not
                 // from the stored "-".
-                option_pc604_imageVersion.MyGetValue = Option_pc604_imageVersion_MyGetValue;
+                option_pc604_imageVersion.MyGetValue = GetImageVersion;
                 AddOption(option_pc604_imageVersion);
 
                 GetOptionTexts(AvailableOptions.RM_FiVersion_159, out sonderNames, out sonderDescriptions, out sonderValues);
@@ -1281,7 +1288,7 @@ namespace MCU_VI.Logic.Service
                 GetOptionTexts(AvailableOptions.Basic_ImageVersion_004, out sonderNames, out sonderDescriptions, out sonderValues);
                 Option option_004 = new OptionString(AvailableOptions.Basic_ImageVersion_004, sonderNames, sonderDescriptions, "", Option.Category.TypeInformation, Option.HierarchyEnum.Free, "-");
                 option_004.ReadOnly = true;
-                ((OptionString)option_004).MyGetValue = Option_004_MyGetValue;
+                ((OptionString)option_004).MyGetValue = GetTreadmillImageVersion;
                 AddOption(option_004);
 
                 // Device-type specific options are added after the generic ones and before the

@@ -1,7 +1,4 @@
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.WPF.Converter;
-using MCU_VI.Logic.WPF.GUI.Controls.Editors;
-using MCU_VI.Localization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,10 +14,7 @@ using System.Xml;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
-using MCU_VI.Logic.Service.Backup;
 using MCU_VI.Logic.Service.Update;
-using LibOptoJump;
-using DeviceProperties = MCU_VI.Logic.BaseUnits.DeviceProperties;
 
 namespace MCU_VI.Logic.Service
 {

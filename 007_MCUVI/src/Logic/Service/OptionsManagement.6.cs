@@ -16,11 +16,8 @@ using log4net;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Control;
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Device;
 using MCU_VI.Logic.BaseUnits;
 
-using StandardOptionsType = MCU_VI.Logic.Service.OptionsManagement.StandardOptions;
-using static MCU_VI.Logic.HardwareBoard.OptoJumpWrapper;
 
 namespace MCU_VI.Logic.Service
 {
@@ -301,7 +298,7 @@ namespace MCU_VI.Logic.Service
     {
         public int CountDecimalDigits = 1;
         private string MyOptionalUnitString = "";
-        internal OptionSpeed(OptionsManagement.AvailableOptions number, Dictionary<DisplayOptionsManagement.Language, string> names, Dictionary<DisplayOptionsManagement.Language, string> infos, string unitString, MCU_VI.Logic.Service.Option.Category category, MCU_VI.Logic.Service.Option.HierarchyEnum hierarchy, SpeedValue value, SpeedValue minValue, SpeedValue maxValue, List<Option> dependingOptions, string msrOptionToSet, bool readOptionFromMSR = false)
+        internal OptionSpeed(OptionsManagement.AvailableOptions number, Dictionary<DisplayOptionsManagement.Language, string> names, Dictionary<DisplayOptionsManagement.Language, string> infos, string unitString, MCU_VI.Logic.Service.Option.Category category, MCU_VI.Logic.Service.Option.HierarchyEnum hierarchy, SpeedValue value, SpeedValue minValue, SpeedValue maxValue, List<Option> dependingOptions = null, string msrOptionToSet = "", bool readOptionFromMSR = false)
           : base(number, names, infos, unitString, category, hierarchy, dependingOptions, msrOptionToSet, readOptionFromMSR)
         {
             // The value is assigned before the limits. The MinValue and MaxValue setters compare

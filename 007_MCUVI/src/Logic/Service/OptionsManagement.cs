@@ -1,7 +1,6 @@
 using log4net.DateFormatter;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.BaseUnits.Convert.General;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.Simulation;
@@ -820,6 +819,9 @@ namespace MCU_VI.Logic.Service
                 {
                 }
 
+#if LEGACY_VERSION
+                // Written for another version: trace reports, voice messages and dialogs that
+                // stand nowhere in this one.
                 // The check messages run on a pool thread and are not awaited. The connection
                 // handler returns before they finish, and their exceptions end in the catch below.
                 Task.Run(async () =>
@@ -1002,6 +1004,7 @@ namespace MCU_VI.Logic.Service
                     catch (Exception ex)
                     {}
                 });
+#endif
             }
 
             // This runs for every instance type, including those skipped above. When ParaControl

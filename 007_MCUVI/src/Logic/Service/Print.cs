@@ -9,18 +9,15 @@ using Syncfusion.Pdf.Grid;
 using Syncfusion.Pdf.Tables;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Common.ValueConverter;
-using MCU_VI.GUI.Modules.Treadmill;
 using MCU_VI.Logic;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Control.Ladder.Ladder4;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Recording;
 using static MCU_VI.Logic.Recording.Workout_xml;
 using MCU_VI.Logic.Service.MCU5;
 using System.Threading.Tasks;
-using static MCU_VI.Logic.Control.ApplicationControl;
 using MCU_VI.Logic.Control.Bicycle;
 
 namespace MCU_VI.Logic.Service

@@ -1,10 +1,8 @@
 using log4net;
 using log4net.Appender;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Communication.Protocols.coscomv4_IDevice.ifo;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.MCU5;
-using MCU_VI.Logic.Service.PLC;
 using System;
 using static System.BitConverter;
 

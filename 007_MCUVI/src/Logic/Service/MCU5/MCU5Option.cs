@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using DisplayOptionsManagement;
+using static MCU_VI.Logic.Service.DisplayOptionsManagement;
 using MCU_VI.GUI.Common.ValueConverter;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.MSR.MCU5;

@@ -1,6 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Utils;
 using System;
 
 namespace MCU_VI.Logic.Service.Selfcheck

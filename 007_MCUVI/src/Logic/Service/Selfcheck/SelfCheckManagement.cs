@@ -7,7 +7,6 @@ using System.IO.Compression;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using MCU_VI.Communication.Other.Simulation;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication.Protocols.Remote;

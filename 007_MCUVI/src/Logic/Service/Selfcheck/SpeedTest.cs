@@ -1,7 +1,5 @@
-using MCU_VI.Dopcomm;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
-using MCU_VI.View.Controls.SelfcheckForms;
 using System;
 using System.Collections.Generic;
 using System.Threading;

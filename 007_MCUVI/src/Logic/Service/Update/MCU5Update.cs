@@ -8,7 +8,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 namespace MCU_VI.Logic.Service.Update
 {

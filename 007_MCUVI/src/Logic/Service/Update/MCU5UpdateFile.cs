@@ -1,5 +1,4 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.View.Settings;
 using MCU_VI.Logic.Service.Update;
 using System;
 using System.Collections;

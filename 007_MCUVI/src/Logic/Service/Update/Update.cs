@@ -1,14 +1,11 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.ControlStyles;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Bicycle;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.ErrorManagement;
 using MCU_VI.Logic.HeartRate.NRF;
-using MCU_VI.Options;
 using System;
 using System.Collections.Generic;
 using System.IO;

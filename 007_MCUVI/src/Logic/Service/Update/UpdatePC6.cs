@@ -1,4 +1,3 @@
-using MCU_VI.Logic.Update;
 
 namespace MCU_VI.Logic.Service.Update
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MCU_VI.Utility;
 
 namespace MCU_VI.Logic.Service.Hydraulic.Debug
 {
