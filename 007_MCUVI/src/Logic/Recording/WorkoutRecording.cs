@@ -275,7 +275,7 @@ namespace MCU_VI.Logic.Recording
       try
       {
         WorkoutRecording.AllTimeLogPC6.Clear();
-        MSRRemote.Instance.file_PrepareFile(galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime);
+        MSRRemote.Instance.file_PrepareFile(coscomParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime);
         WorkoutRecording.MyData.Clear();
         long FileLen = -1;
         byte LastSendProgress = 0;
@@ -2089,7 +2089,7 @@ namespace MCU_VI.Logic.Recording
     internal async Task<bool> StartCopyToUSB(
       DirectoryInfo selectedUSBStick,
       string fileName,
-      galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum fileType)
+      coscomParaControl_Service_DeviceImplementation.FileTypeEnum fileType)
     {
       string pc6FileName = "";
       if (MSRInterface.GetInstance is MSRRemote)
@@ -2133,7 +2133,7 @@ namespace MCU_VI.Logic.Recording
               {
                 WorkoutRecording.MyData.AddRange((IEnumerable<byte>) data);
                 // All-time logs get "_overview" in the remote file name.
-                string prefix = fileType == galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime ? "_overview" : "";
+                string prefix = fileType == coscomParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime ? "_overview" : "";
                 pc6FileName = this.SaveData(selectedUSBStick, fileName, prefix + "_remote_WorkoutsFile");
                 this.CopyLogsDone?.Invoke((object) this, new EventArgsCopyLog(true, pc6FileName, false, ""));
               }
@@ -2162,7 +2162,7 @@ namespace MCU_VI.Logic.Recording
             string serialNumber = ((OptionString) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof (OptionString))).Value;
             serialNumber = serialNumber.Replace(".", "_");
             serialNumber = serialNumber.Replace(",", "_");
-            if (fileType == galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime)
+            if (fileType == coscomParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime)
             {
               fileLocation = Path.Combine(selectedUSBStick.FullName, serialNumber + "_AllTimeLog.zip");
               fileLocation = CommonFunctions.EscapeFileName(fileLocation, true);
@@ -2203,7 +2203,7 @@ namespace MCU_VI.Logic.Recording
           return false;
         try
         {
-          MSRRemote.Instance.file_PrepareFile(galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.Workouts);
+          MSRRemote.Instance.file_PrepareFile(coscomParaControl_Service_DeviceImplementation.FileTypeEnum.Workouts);
           WorkoutRecording.MyData.Clear();
           long FileLen = -1;
           byte LastSendProgress = 0;

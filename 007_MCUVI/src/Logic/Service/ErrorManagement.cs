@@ -1203,7 +1203,7 @@ namespace MCU_VI.Logic.Service
             }
         }
 
-        public void AddError(RunningMachineError error, string additionalErrorInfo, double autoResetTime, bool addToLog = true, string E170logInfo = "")
+        public void AddError(RunningMachineError error, string additionalErrorInfo = "", double autoResetTime = -1, bool addToLog = true, string E170logInfo = "")
         {
             // In ParaControl setups that are not UT, E160 never auto-retries whatever the caller
             // passes. The 30/90 s values therefore only matter elsewhere.

@@ -263,7 +263,7 @@ namespace MCU_VI.Logic.Service
                                 continue;
                             // License options are imported only when no license check is requested
                             // or a license can be created.
-                            if (checkLicense && def.IsLicenseOption && !OptionsManagement.License.LicenseCreationPossible)
+                            if (checkLicense && def.IsLicenseOption && !License.LicenseCreationPossible)
                                 continue;
                             if ((number == AvailableOptions.Basic_SoftwareVersionMSR_002) && !isFromParaControl)
                                 continue; //must not change currently running SW
@@ -344,7 +344,7 @@ namespace MCU_VI.Logic.Service
                                         int selectionVal = OptionSelection.DeSerialize(n, out names);
                                         nParsed = new OptionSelection(number, def.OptionName, def.OptionInfo, def.OptionalUnitString, def.OptionCategory, def.Hierarchy, selectionVal, names);
                                         // External imports never change the operation mode.
-                                        if ((!isInternal) && ((OptionSelection)nParsed).OptionNumber == Service.AvailableOptions.Basic_Operation_Mode_997) //do not change operation mode in usertp
+                                        if ((!isInternal) && ((OptionSelection)nParsed).OptionNumber == AvailableOptions.Basic_Operation_Mode_997) //do not change operation mode in usertp
                                             continue;
                                         else if (((OptionSelection)nParsed).OptionNumber == AvailableOptions.Basic_DeviceType_987 && !IsParaControl(false) && ((OptionSelection)nParsed).SelectedIndex != GetDeviceTypeOption() && MSRInterface.GetInstance.IsOnline)
                                         {

@@ -1094,7 +1094,7 @@ namespace MCU_VI.Logic.Service
                 {
                     if (((OptionElevation)option_max_elevation_222).Value == null || ((OptionElevation)option_max_elevation_222).Value.Value > ((OptionElevation)option_max_elevation_222).MaxValue.Value)
                     {
-                        ((OptionElevation)option_max_elevation_222).Value = new ElevationValue(((OptionElevation)option_max_elevation_222).MaxValue.Value, ((OptionElevation)option_max_elevation_222).MaxValue.Unit);
+                        ((OptionElevation)option_max_elevation_222).Value = new ElevationValue(((OptionElevation)option_max_elevation_222).MaxValue.Value, ((OptionElevation)option_max_elevation_222).MaxValue.ElevationUnit);
                         return;
                     }
                 };
@@ -1119,11 +1119,11 @@ namespace MCU_VI.Logic.Service
                     // are above it. Neither is ever raised here.
                     if (((OptionElevation)option_max_elevation_222).Value.Value > ((OptionElevation)e.Option).Value.Value)
                     {
-                        ((OptionElevation)option_max_elevation_222).Value = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.Unit);
+                        ((OptionElevation)option_max_elevation_222).Value = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
                     }
                     if (((OptionElevation)option_max_elevation_222).MaxValue.Value > ((OptionElevation)e.Option).Value.Value)
                     {
-                        ((OptionElevation)option_max_elevation_222).MaxValue = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.Unit);
+                        ((OptionElevation)option_max_elevation_222).MaxValue = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
                     }
                 };
                 AddOption(option_max_elevation_222);

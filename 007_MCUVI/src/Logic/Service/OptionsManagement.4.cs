@@ -535,9 +535,11 @@ namespace MCU_VI.Logic.Service
                             else
                                 pc6mode = ParaControlMode.Off;
 
+#if LEGACY_VERSION
                             MyIsParaControl = (pc6mode == ParaControlMode.Off)
                                 ? ParaControlTypeEnum.Off
                                 : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.PC6 : ParaControlTypeEnum.LanguageSelection);
+#endif
                         }
                         else if (number == AvailableOptions.Basic_ParaControl_IsLT_156)
                             isLT = OptionBool.DeSerialize(childNode);
@@ -588,9 +590,11 @@ namespace MCU_VI.Logic.Service
                         else
                             pc6mode = ParaControlMode.Off;
 
+#if LEGACY_VERSION
                         MyIsParaControl = (pc6mode == ParaControlMode.Off)
                             ? ParaControlTypeEnum.Off
                             : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.PC6 : ParaControlTypeEnum.LanguageSelection);
+#endif
                     }
                     
                     // -1 means the file was read but held no device type option (987). 0 is both

@@ -26,25 +26,6 @@ namespace MCU_VI.Logic.Service
     public partial class OptionsManagement
     {
         /// <summary>
-        /// Built with new OptionInfoTexts(n), all three dictionaries start empty. The parameterless
-        /// form or default(OptionInfoTexts) leaves them null.
-        /// </summary>
-        private struct OptionInfoTexts
-        {
-            public OptionInfoTexts(int number)
-            {
-                OptionNumber = number;
-                InfoText = new Dictionary<DisplayOptionsManagement.Language, string>();
-                Header = new Dictionary<DisplayOptionsManagement.Language, string>();
-                Choices = new Dictionary<int, Dictionary<DisplayOptionsManagement.Language, string>>();
-            }
-            public int OptionNumber;
-            public Dictionary<DisplayOptionsManagement.Language, string> InfoText;
-            public Dictionary<DisplayOptionsManagement.Language, string> Header;
-            public Dictionary<int, Dictionary<DisplayOptionsManagement.Language, string>> Choices;
-        }
-
-        /// <summary>
         /// Looks in the free, owner and manufacturer tables in that order and returns the first
         /// hit. GetType() is compared exactly, so a subclass of expectedOptionType is rejected, and
         /// null skips the check. An option found in no table throws. Only the initialization check

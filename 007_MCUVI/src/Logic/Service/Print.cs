@@ -634,7 +634,7 @@ namespace MCU_VI.Logic.Service
                 PdfFont headFont;
                 // The Times Roman standard font cannot render Chinese glyphs, so Simplified
                 // Chinese switches to a CJK standard font.
-                if (DisplayOptionsManagement.GetInstance.CurrentLanguage == DisplayOptionsManagement.Language.zh_chs)
+                if (DisplayOptionsManagement.GetInstance.CurrentLanguage == DisplayOptionsManagement.Language.cn)
                 {
                     smallFont = new PdfCjkStandardFont(PdfCjkFontFamily.HanyangSystemsShinMyeongJoMedium, 8);
                     headFont = new PdfCjkStandardFont(PdfCjkFontFamily.HanyangSystemsShinMyeongJoMedium, 16);

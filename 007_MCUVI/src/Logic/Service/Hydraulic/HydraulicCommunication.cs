@@ -103,7 +103,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 }
                 catch (Exception ex)
                 {
-                    MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                    ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                     Close();
                 }
 
@@ -362,7 +362,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 }
                 catch (Exception Ex)
                 {
-                    MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                    ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                     Close();
                 }
 
@@ -413,7 +413,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     }
                     catch (Exception Ex)
                     {
-                        MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                        ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                         Close();
                     }
                     Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Hydraulic hold grade at: " + LastPosition);
@@ -439,7 +439,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 }
                 catch (Exception Ex)
                 {
-                    MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                    ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                     Close();
                 }
                 // The counter advances even if the write failed, and wraps from 255 to 0.
@@ -506,12 +506,12 @@ namespace MCU_VI.Logic.Service.Hydraulic
                             MyCommunication.WriteShort(Byte1, (short)o.Value);
                     }
                     else
-                        MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
+                        ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
                 }
             }
             catch (Exception Ex)
             {
-                MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
+                ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
 
             }
         }

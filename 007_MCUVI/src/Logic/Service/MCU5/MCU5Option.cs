@@ -218,17 +218,17 @@ namespace MCU_VI.Logic.Service.MCU5
             {
                 if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.speed)
                 {
-                    unitString = SpeedValue.GetUnitString(DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentSpeedUnit);
+                    unitString = SpeedValue.GetUnitString(DisplayOptionsManagement.GetInstance.CurrentSpeedUnit);
                 }
                 else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.grade)
                 {
-                    unitString = ElevationValue.GetUnitString(DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentElevationUnit);
+                    unitString = ElevationValue.GetUnitString(DisplayOptionsManagement.GetInstance.CurrentElevationUnit);
                 }
                 else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.weight)
                 {
-                    unitString = WeightValue.GetUnitString(DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentWeightUnit);
+                    unitString = WeightValue.GetUnitString(DisplayOptionsManagement.GetInstance.CurrentWeightUnit);
                 }
-                else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.distance)
+                else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.length)
                 {
                     unitString = DistanceValue.GetCurrentUnitString();
                 }
@@ -252,30 +252,30 @@ namespace MCU_VI.Logic.Service.MCU5
             {
                 // The raw value is scaled to kilograms and then converted to the user's weight
                 // unit with one decimal. For example 755 * 1 / 10 gives 75.5 kg before conversion.
-                ValueString = WeightValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), WeightValue.WeightUnitEnum.kg, DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentWeightUnit, displayDigits: 1) + " " + unitString;
+                ValueString = WeightValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), WeightValue.WeightUnitEnum.kg, DisplayOptionsManagement.GetInstance.CurrentWeightUnit, displayDigits: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.grade)
             {
                 // The scaled value is taken as percent grade before conversion to the user's
                 // elevation unit.
-                ValueString = ElevationValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), ElevationValue.ElevationUnitEnum.Percent, DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentElevationUnit, displayDigits: 1) + " " + unitString;
+                ValueString = ElevationValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), ElevationValue.ElevationUnitEnum.Percent, DisplayOptionsManagement.GetInstance.CurrentElevationUnit, displayDigits: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.speed)
             {
                 // The scaled value is taken as metres per second. For example 35 * 1 / 10 gives
                 // 3.5 m/s before conversion to the user's speed unit.
-                ValueString = SpeedValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), SpeedValue.UnitType.ms, DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentSpeedUnit, displayDigits: 1) + " " + unitString;
+                ValueString = SpeedValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), SpeedValue.UnitType.ms, DisplayOptionsManagement.GetInstance.CurrentSpeedUnit, displayDigits: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.Switch)
             {
                 // Only zero shows "no"; every other value shows "yes".
                 ValueString = Value == 0 ? GUI.Common.GuiHelper.GetString("no") : GUI.Common.GuiHelper.GetString("yes");
             }
-            else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.distance)
+            else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.length)
             {
                 // The scaled value is taken as metres before conversion to the user's distance
                 // unit.
-                ValueString = DistanceValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), DistanceValue.DistanceUnitEnum.m, DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentDistanceUnit, displayDigits: 1) + " " + unitString;
+                ValueString = DistanceValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), DistanceValue.DistanceUnitEnum.m, DisplayOptionsManagement.GetInstance.CurrentDistanceUnit, displayDigits: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.tableIndex)
             {
@@ -283,11 +283,11 @@ namespace MCU_VI.Logic.Service.MCU5
                 // dictionary enumerates. The fallback happens only when a language's table is
                 // missing entirely. If that table exists but lacks this value, the result stays
                 // empty rather than trying English.
-                if (this.BaseOption.Dictionary.ContainsKey(DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentLanguage))
+                if (this.BaseOption.Dictionary.ContainsKey(DisplayOptionsManagement.GetInstance.CurrentLanguage))
                 {
-                    if (this.BaseOption.Dictionary[DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentLanguage].ContainsKey(this.Value))
+                    if (this.BaseOption.Dictionary[DisplayOptionsManagement.GetInstance.CurrentLanguage].ContainsKey(this.Value))
                     {
-                        ValueString = this.BaseOption.Dictionary[DisplayOptionsManagement.DisplayOptionsManagement.GetInstance.CurrentLanguage][this.Value];
+                        ValueString = this.BaseOption.Dictionary[DisplayOptionsManagement.GetInstance.CurrentLanguage][this.Value];
                     }
                 }
                 else if (this.BaseOption.Dictionary.ContainsKey(Language.en))

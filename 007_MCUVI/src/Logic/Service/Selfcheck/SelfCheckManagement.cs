@@ -262,7 +262,7 @@ namespace MCU_VI.Logic.Service.Selfcheck
 							// string is passed on as the file name with pc6done still true.
 							pc6FileName = SaveLogData(directory);
 							pc6done = true;
-							this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, isLog: true, directory));
+							this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, successLocal: true, directory));
 						}
 					}
 					else
@@ -277,21 +277,21 @@ namespace MCU_VI.Logic.Service.Selfcheck
 							// CopyLogsDone is raised only after a fixed 3-second wait following
 							// the zip write.
 							await Task.Delay(3000);
-							this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, isLog: true, fileLocation));
+							this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, successLocal: true, fileLocation));
 						}
 						catch (Exception ex)
 						{
 							Logger.Instance.Log(Logger.LogLevel.ShortTerm, "error copying log 3: " + ex.Message + ", " + ex.StackTrace);
 							// "3" marks a failure while building the local zip. The outer handler
 							// reports "5" for any other failure.
-							this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, isLog: false, "3"));
+							this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, successLocal: false, "3"));
 						}
 					}
 				}
 				catch (Exception ex2)
 				{
 					Logger.Instance.Log(Logger.LogLevel.ShortTerm, "error copying log 3: " + ex2.Message + ", " + ex2.StackTrace);
-					this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, isLog: false, "5"));
+					this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, successLocal: false, "5"));
 				}
 			});
 			return true;
@@ -620,11 +620,11 @@ namespace MCU_VI.Logic.Service.Selfcheck
 				case SelfCheck.ElevationTest:
 					pdfPage.Graphics.DrawString(GuiHelper.GetString("ElevationTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("MinElevation") + " " + ElevationTest.Instance.MinElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.Unit.Millimeter) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("MinElevation") + " " + ElevationTest.Instance.MinElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMin") + ": " + ElevationTest.Instance.MinActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("MaxElevation") + " " + ElevationTest.Instance.MaxElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.Unit.Millimeter) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("MaxElevation") + " " + ElevationTest.Instance.MaxElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMax") + ": " + ElevationTest.Instance.MaxActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
@@ -698,7 +698,7 @@ namespace MCU_VI.Logic.Service.Selfcheck
 				pdfDocument.Close(completely: true);
 				// Print.Save gives back the saved path. A null or empty result means nothing was
 				// saved, and the transfer and copy are skipped.
-				empty = await Print.Save(memoryStream, fileName, saveToUsb: true);
+				empty = await Print.Save(memoryStream, fileName, usbPath: true);
 				try
 				{
 					if (empty != null && empty != "")

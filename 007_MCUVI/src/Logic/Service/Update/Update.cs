@@ -1604,7 +1604,7 @@ namespace MCU_VI.Logic.Service.Update
                     // "<text>3001, 3002".
                     errors = errors.Remove(errors.Length - 2);
                     UpdateProgress(this, new UpdateProgressEventArgs(100, errors, UpdateProgressEventArgs.UpdateMode.FI_Verify, updateTryCount, true));
-                    ErrorManagement.ErrorManagement.GetInstance.AddServiceNote(ErrorManagement.ErrorManagement.RunningMachineError.S180_FI_Update_Error, errors);
+                    ErrorManagement.GetInstance.AddServiceNote(ErrorManagement.RunningMachineError.S180_FI_Update_Error, errors);
                 }
                 UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.FI_Verify, updateTryCount, false));
             }

@@ -22,7 +22,7 @@ namespace MCU_VI.Logic.Service.Update
         /// The updateSW argument becomes CurrentUpdateMode. No value is range-checked, so Percent
         /// can exceed 100 and Message may be null.
         /// </summary>
-        public UpdateProgressEventArgs(uint percent, string message, UpdateMode updateSW, int updateLoopCount, bool updateError)
+        public UpdateProgressEventArgs(uint percent, string message, UpdateMode updateSW, int updateLoopCount = 0, bool updateError = false)
         {
             this.UpdateLoopCount = updateLoopCount;
             this.CurrentUpdateMode = updateSW;
