@@ -443,7 +443,7 @@ namespace MCU_VI.Logic.Service.MCU5
                                                     new MCU5OptionBase(
                                                         optionNumber, titles, format, versionInfo, categoryId, Getter, Setter,
                                                         ConfirmSet, priority, dictionary, sideEffectsUser, sideEffectsAdmin,
-                                                        isAdmin, htmlDescription: null, validator: null),
+                                                        isAdmin, infoText: null, headerText: null),
                                                         isAdmin, 0, 0, 0);
         }
 

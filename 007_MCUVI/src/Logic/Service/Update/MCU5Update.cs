@@ -21,7 +21,7 @@ namespace MCU_VI.Logic.Service.Update
         private ISMCU5FlashUpdate UpdateService;
         private ISTerminalLCD6x4Panel TerminalService;
         private ISTreadmillGeneralConfig GeneralConfigService;
-        private XDOP.schemas_coscom_org.device.IDMCU5Treadmill MyDevice;
+        private XDOP.schemas_galdevia_org.device.IDMCU5Treadmill MyDevice;
 
         private ushort MaxDoneCounter = 0;
 
@@ -120,7 +120,7 @@ namespace MCU_VI.Logic.Service.Update
         }
 
         public void SetServices(
-            XDOP.schemas_coscom_org.device.IDMCU5Treadmill device,
+            XDOP.schemas_galdevia_org.device.IDMCU5Treadmill device,
             ISMCU5FlashUpdate updateService,
             ISTerminalLCD6x4Panel terminalService,
             ISTreadmillGeneralConfig generalConfigService

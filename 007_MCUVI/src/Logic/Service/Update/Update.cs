@@ -1192,7 +1192,7 @@ namespace MCU_VI.Logic.Service.Update
         /// instead of 0 for each chunk. Progress goes to progEvent always, and to UpdateProgress
         /// only when sendEventsAndCheckOnline is set.
         /// </summary>
-        internal void TransferUpdateFile(byte[] dataToSend, bool sendEventsAndCheckOnline, XDOP.schemas_coscom_org.service.IMCU6coscomV4ParaControlService myParaControl = null, EventHandler<UpdateProgressEventArgs> progEvent = null, bool acceptPossible = false)
+        internal void TransferUpdateFile(byte[] dataToSend, bool sendEventsAndCheckOnline, XDOP.schemas_galdevia_org.service.IMCU6coscomV4ParaControlService myParaControl = null, EventHandler<UpdateProgressEventArgs> progEvent = null, bool acceptPossible = false)
         {
             uint totalSend = 0;
             int chunkSize = 102400;
@@ -1278,7 +1278,7 @@ namespace MCU_VI.Logic.Service.Update
             Logger.Instance.Log(Logger.LogLevel.LifeTime, "Start update FI");
             // The simulated FI update blocks the calling thread for three seconds between the
             // write and verify events.
-            if (Options.OptionsManagement.GetInstance.IsUT && MSRInterface.GetInstance is MSRSimulation && !OptionsManagement.GetInstance.IsParaControl(false))
+            if (OptionsManagement.GetInstance.IsUT && MSRInterface.GetInstance is MSRSimulation && !OptionsManagement.GetInstance.IsParaControl(false))
             {
                 Logger.Instance.Log(Logger.LogLevel.LifeTime, "Only simulate FI update");
                 if (UpdateProgress != null)
