@@ -419,6 +419,14 @@ namespace Syncfusion.Pdf.Graphics
         }
 
         /// <summary>
+        /// Draws the text inside the rectangle, wrapped at its width, left aligned.
+        /// </summary>
+        public void DrawString(string s, PdfFont font, PdfBrush brush, RectangleF layoutRectangle)
+        {
+            DrawString(s, font, brush, layoutRectangle, null);
+        }
+
+        /// <summary>
         /// Draws the text inside the rectangle, wrapped at its width and aligned as the format says.
         /// </summary>
         public void DrawString(string s, PdfFont font, PdfBrush brush, RectangleF layoutRectangle, PdfStringFormat format)

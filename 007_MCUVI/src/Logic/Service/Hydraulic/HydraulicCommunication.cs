@@ -398,11 +398,11 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     // rounded and then truncated to a whole grade.
                     if (LastPosition<OptionsManagement.GetInstance.MinElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade))
                     {
-                        LastPosition = (int)Math.Round ( OptionsManagement.GetInstance.MinElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), NumberFormat.NumberDecimalDigits);
+                        LastPosition = (int)Math.Round ( OptionsManagement.GetInstance.MinElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalDigits);
                     }
                     if (LastPosition > OptionsManagement.GetInstance.MaxElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade))
                     {
-                        LastPosition = (int)Math.Round(OptionsManagement.GetInstance.MaxElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), NumberFormat.NumberDecimalDigits);
+                        LastPosition = (int)Math.Round(OptionsManagement.GetInstance.MaxElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalDigits);
                     }
 
                     double LastGrade2 = (double)ActualAcceleration_GradePerSecond;

@@ -252,19 +252,19 @@ namespace MCU_VI.Logic.Service.MCU5
             {
                 // The raw value is scaled to kilograms and then converted to the user's weight
                 // unit with one decimal. For example 755 * 1 / 10 gives 75.5 kg before conversion.
-                ValueString = WeightValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), WeightValue.WeightUnitEnum.kg, DisplayOptionsManagement.GetInstance.CurrentWeightUnit, displayDigits: 1) + " " + unitString;
+                ValueString = WeightValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), WeightValue.WeightUnitEnum.kg, DisplayOptionsManagement.GetInstance.CurrentWeightUnit, decimals: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.grade)
             {
                 // The scaled value is taken as percent grade before conversion to the user's
                 // elevation unit.
-                ValueString = ElevationValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), ElevationValue.ElevationUnitEnum.Percent, DisplayOptionsManagement.GetInstance.CurrentElevationUnit, displayDigits: 1) + " " + unitString;
+                ValueString = ElevationValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), ElevationValue.ElevationUnitEnum.Percent, DisplayOptionsManagement.GetInstance.CurrentElevationUnit, decimals: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.speed)
             {
                 // The scaled value is taken as metres per second. For example 35 * 1 / 10 gives
                 // 3.5 m/s before conversion to the user's speed unit.
-                ValueString = SpeedValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), SpeedValue.UnitType.ms, DisplayOptionsManagement.GetInstance.CurrentSpeedUnit, displayDigits: 1) + " " + unitString;
+                ValueString = SpeedValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), SpeedValue.UnitType.ms, DisplayOptionsManagement.GetInstance.CurrentSpeedUnit, decimals: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.Switch)
             {
@@ -275,7 +275,7 @@ namespace MCU_VI.Logic.Service.MCU5
             {
                 // The scaled value is taken as metres before conversion to the user's distance
                 // unit.
-                ValueString = DistanceValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), DistanceValue.DistanceUnitEnum.m, DisplayOptionsManagement.GetInstance.CurrentDistanceUnit, displayDigits: 1) + " " + unitString;
+                ValueString = DistanceValue.GetValueString(((double)this.Value * this.BaseOption.Format.Factor / this.BaseOption.Format.Divisor), DistanceValue.DistanceUnitEnum.m, DisplayOptionsManagement.GetInstance.CurrentDistanceUnit, decimals: 1) + " " + unitString;
             }
             else if (this.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.tableIndex)
             {
