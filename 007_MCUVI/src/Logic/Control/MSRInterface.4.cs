@@ -1,5 +1,4 @@
 using log4net;
-using Syncfusion.Pdf.Parsing;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -7,18 +6,14 @@ using System.Threading.Tasks;
 using MCU_VI.GUI;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Communication.Protocols.Base;
-using MCU_VI.Logic.Communication.Protocols.coscomv4_IDevice;
-using MCU_VI.Logic.Device.Hardware;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Settings;
-using MCU_VI.Logic.Settings.Phone;
 using XDOP.Core.Exception;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 using static MCU_VI.Logic.Service.OptionsManagement;
-using MCU_VI.Logic.OperationDurations;
+using static MCU_VI.Logic.Communication.Protocols.coscomv4_Service_DeviceImplementation;
+using static MCU_VI.Logic.Communication.Protocols.coscomv4_IDevice;
 using MCU_VI.Logic.Service.Update;
 using MCU_VI.GUI.Common;
 using System.IO;
@@ -97,11 +92,26 @@ namespace MCU_VI.Logic.Control
             RMControl.GetInstance.CurrentWorkoutInfo.Power = new PowerValue(newValue);
         }
 
+        /// <summary>
+        /// The board reports its control status in the coding of ControlStateEnum.
+        /// </summary>
+        public ControlStateEnum ControlStatus { get; private set; } = ControlStateEnum.Stop;
+
+        /// <summary>
+        /// The MET the board last reported, kept in the current workout.
+        /// </summary>
+        public double MET
+        {
+            get { return RMControl.GetInstance.CurrentWorkoutInfo.MET; }
+            set { RMControl.GetInstance.CurrentWorkoutInfo.MET = value; }
+        }
+
         private void MyInternalControlService_ControlStatusChanged(byte newValue)
         {
-            // A Started report starts the quick-start profile in Extern mode unless a profile is
+            ControlStatus = (ControlStateEnum)newValue;
+            // A Run report starts the quick-start profile in Extern mode unless a profile is
             // already running. IsBicycleErgometer picks the bicycle or treadmill profile.
-            if (((ControlStateEnum)newValue == ControlStateEnum.Started) && (RMControl.GetInstance.CurrentProfileState != ProfileState.Running))
+            if ((ControlStatus == ControlStateEnum.Run) && (RMControl.GetInstance.CurrentProfileState != ProfileState.Running))
             {
                 BasicControl.GetInstance.StartProfile(OptionsManagement.IsBicycleErgometer ? BasicProfile.QuickStartProfileBicycle : BasicProfile.QuickStartProfileTreadmill, ProfileMode.Extern, 0, false);
             }
@@ -328,7 +338,7 @@ namespace MCU_VI.Logic.Control
                 {
                     //switch to off 
                     DisposeDevice(true, true);
-                    GUI.MainWindow.AddPopupMessage(GUI.Common.GuiHelper.GetString("LTisShuttingDown"), 5);
+                    MainWindow.AddPopupMessage(GUI.Common.GuiHelper.GetString("LTisShuttingDown"), 5);
                 }
             }
 

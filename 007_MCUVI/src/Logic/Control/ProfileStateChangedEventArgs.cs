@@ -1,5 +1,3 @@
-using MCU_VI.Logic.Control.Profile;
-using MCU_VI.ValueClasses;
 
 namespace MCU_VI.Logic.Control
 {
@@ -14,7 +12,7 @@ namespace MCU_VI.Logic.Control
         /// The constructor takes the old state first, while the field declaration lists NewState
         /// first. Keep callers in the constructor's order.
         /// </summary>
-        public ProfileStateChangedEventArgs(ProfileState oldState, ProfileState newState, bool profileChanged)
+        public ProfileStateChangedEventArgs(ProfileState oldState, ProfileState newState, bool profileChanged = false)
         {
             ProfileChanged = profileChanged;
             NewState = newState;

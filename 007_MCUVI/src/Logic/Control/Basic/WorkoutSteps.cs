@@ -1,9 +1,4 @@
-using Common.Enums;
-using Common.Resources;
-using Common.Status;
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Communication.Protocols.PSCP.Messages.PSCP3x;
-using MCU_VI.Logic.Control.Actions;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Service;
@@ -111,7 +106,7 @@ namespace MCU_VI.Logic.Control.Basic
 
         private void GetInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
-            if (e.NewState == ProfileState.Standby)
+            if (e.NewState == ProfileState.Stopped)
                 Reset();
         }
 
