@@ -164,7 +164,7 @@ namespace MCU_VI.Logic.BaseUnits
         /// <summary>
         /// With no unit given, the value is taken as percent.
         /// </summary>
-        public ElevationValue(double elevationValue)
+        public ElevationValue(double elevationValue = 0)
         {
             ElevationUnit = ElevationUnitEnum.Percent;
             Value = elevationValue;

@@ -1298,7 +1298,7 @@ namespace MCU_VI.Logic.Service
             }
         }
 
-        public void AddServiceNote(RunningMachineError error, string additionalErrorInfo)
+        public void AddServiceNote(RunningMachineError error, string additionalErrorInfo = "")
         {
             lock (CurrentErrors)
             {
@@ -1333,7 +1333,7 @@ namespace MCU_VI.Logic.Service
         /// never block a start; only active errors, the MCU5 error and the listed machine states
         /// do.
         /// </summary>
-        public bool RMCanSafelyRun(bool ShowElevationNotReferncedPopup, bool excludeElevationSystem = false)
+        public bool RMCanSafelyRun(bool ShowElevationNotReferncedPopup = true, bool excludeElevationSystem = false)
         {
             // The elevation system must be referenced only on treadmills, not on bicycle or ladder
             // ergometers, and only when the elevator type option is not 0. Callers can skip this

@@ -222,7 +222,7 @@ namespace MCU_VI.Logic.Service
             }
         }
 
-        public void Close(bool closeForGood)
+        public void Close(bool closeForGood = true)
         {
             lock (this)
             {

@@ -459,7 +459,7 @@ namespace MCU_VI.Logic.Service
         /// The flag selects the table: true writes FactoryOptions, false writes the current
         /// options. Errors are logged and reported as false.
         /// </summary>
-        public bool ExportOptions(FileInfo file, bool manufacturerOptions)
+        public bool ExportOptions(FileInfo file, bool manufacturerOptions = false)
         {
             try
             {
@@ -474,7 +474,7 @@ namespace MCU_VI.Logic.Service
             }
         }
 
-        public string GetExportOptionsAsString(bool paraControlSync, bool factory)
+        public string GetExportOptionsAsString(bool paraControlSync, bool factory = false)
         {
             lock (this)
             {

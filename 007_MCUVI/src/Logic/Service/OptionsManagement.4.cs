@@ -748,7 +748,7 @@ namespace MCU_VI.Logic.Service
         /// </summary>
         /// <param name="awaitEnd">wait till the task is finished</param>
         /// <returns></returns>
-        internal async Task Save(bool awaitEnd)
+        internal async Task Save(bool awaitEnd = false)
         {
             // The work runs on a thread-pool thread. With awaitEnd false the call returns at once,
             // so a caller can start another save before this one ends. The lock below makes

@@ -72,7 +72,7 @@ namespace MCU_VI.Logic.Service
         /// </summary>
         /// <param name="terminal">Terminal is used, so this is is used in the options window</param>
         /// <returns></returns>
-        public bool IsPC6(bool terminal)
+        public bool IsPC6(bool terminal = false)
         {
             // False whenever ParaControl is not licensed. Otherwise the result depends on whether
             // the caller asks from the terminal side: true on a terminal when asked for the
@@ -443,7 +443,7 @@ namespace MCU_VI.Logic.Service
         #endregion
         
 
-        public Boolean ImportSomeOptions(System.IO.FileInfo file, List<AvailableOptions> optionsToImport, Boolean isFromParaControl)
+        public Boolean ImportSomeOptions(System.IO.FileInfo file, List<AvailableOptions> optionsToImport, Boolean isFromParaControl = false)
         {
             try
             {

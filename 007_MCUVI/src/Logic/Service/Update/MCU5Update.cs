@@ -223,7 +223,7 @@ namespace MCU_VI.Logic.Service.Update
                             UpdateService.ShowUpdateScreen();
                             UpdateService.SoftReset();
                         }
-                        catch (XDOP.XDOPDeviceException ex)
+                        catch (XDOP.Core.Exception.XDOPDeviceException ex)
                         {
                             if (ex.ErrorCode == 800)
                             {
@@ -260,7 +260,7 @@ namespace MCU_VI.Logic.Service.Update
                     UpdateService.ShowUpdateScreen();
 
                 }
-                catch (XDOP.XDOPDeviceException ex)
+                catch (XDOP.Core.Exception.XDOPDeviceException ex)
                 {
                     MyUpdateRunning = false;
                     if (ex.ErrorCode == 800)
