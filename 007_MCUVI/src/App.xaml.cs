@@ -51,6 +51,8 @@ namespace MCU_VI
                 }
                 catch { }
             }
+            // The window builds its layout in code, so it is started here rather than by a StartupUri.
+            new MainWindow().Show();
         }
 
         private void Application_DispatcherUnhandledException(object sender, 

@@ -22,15 +22,12 @@ using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.MCU5;
-using MCU_VI.Logic.Control.Treadmill.MeasureControl;
 using MCU_VI.Logic.Control.Treadmill.PositionControl;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.HeartRate.BLED112;
-using MCU_VI.Logic.HeartRate.BLED112.Structs;
-using MCU_VI.Logic.PersonalisationSettings;
+using static MCU_VI.Logic.PersonalisationSettings;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.MCU5;
-using MCU_VI.Logic.Service.Treadmill;
 
 
 namespace MCU_VI
@@ -104,6 +101,7 @@ namespace MCU_VI
             PreviewKeyDown += Window_PreviewKeyDown;
             PreviewKeyUp += Window_PreviewKeyUp;
             TouchUp += Page_PointerReleased;
+            Loaded += MainWindow_Loaded;
 
             MainContent = new Grid();
             ParameterRibbon = new StackPanel();

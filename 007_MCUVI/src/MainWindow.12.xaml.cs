@@ -31,9 +31,6 @@ using System.Windows;
 using System.Windows.Media;
 using Windows.Devices.Enumeration;
 using XDOP.Core;
-using XDOP.Core.DLL;
-using XDOP.PluginManager;
-using XDOPLib;
 using static MCU_VI.Logic.Service.ErrorManagement;
 
 namespace MCU_VI
@@ -221,7 +218,7 @@ namespace MCU_VI
 				};
 
                 // This call is not awaited, so startup continues while it waits for the antenna.
-                Task.Run(WaitForAntennaReady);
+                Task.Run(InitNFC);
 
 				OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_NFCLocked_226, typeof(OptionBool)).ValueChanged += NFCLocked_ValueChanged;
 
@@ -318,11 +315,11 @@ namespace MCU_VI
 
 				await Task.Delay(100);
 
-				NewExtRequestPermission.Done += NewExtRequestPermission_Done;
-				NewExtProfile.Abort += NewExtProfile_Abort;
+				NewExtRequestPermission.Done += Instance_NewExtRequestPermission;
+				NewExtProfile.Abort += Instance_NewExtProfile;
 
 				await Task.Delay(100);
-				NewExtProfile.Start += NewExtProfile_Start;
+				NewExtProfile.Start += Instance_NewExtProfileStart;
 
 				Print.Instance.ChangeVisualTree += Print_ChangeVisualTree;
 
@@ -1039,6 +1036,7 @@ namespace MCU_VI
 				// on the thread pool. Only the branches inside IsParaControl(false) await their
 				// attempts before this line.
 				ClockGenerator.GetInstance.Start();
+				_ = CheckSplash();
 
 				// A popup tells whether the options came from the backup or whether no options
 				// could be loaded. It is shown only when the initial import failed.

@@ -15,25 +15,19 @@ using MCU_VI.GUI.Screens.Help;
 using MCU_VI.GUI.Screens.OptionSettings.MCU5;
 using MCU_VI.Logic.Communication.NFC;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Control.Basic.SpeedLog;
+using static MCU_VI.Logic.Control.Basic.SpeedLog;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.Microphone;
-using MCU_VI.Logic.Control.Microphone.DictationToolbox;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.Control.RMControl;
+using static MCU_VI.Logic.Control.RMControl;
 using MCU_VI.Logic.Control.Treadmill;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.HeartRate.BLED112;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.FlashUpdate;
 using MonitorDevice = MCU_VI.GUI.Controls.ServiceDebugView.MonitorDevice;
 using System.Windows.Shapes;
-using MCU_VI.Logic.Control.MSR.Renridor;
-using MCU_VI.Config.MCU5Treadmill;
-using MCU_VI.Logic.Service.FatClient;
 using ServiceDebugView = MCU_VI.GUI.Controls.ServiceDebugView;
 
 namespace MCU_VI
@@ -541,7 +535,7 @@ namespace MCU_VI
 			// OldState Unknown means no screen was shown before the lock, so the safety messages
 			// come first. A paused profile left in Summary returns there; all other cases return
 			// to the main menu.
-			if (GuiState.TheInstance.OldState == State.Unknown)
+			if (GuiState.TheInstance.OldState == State.Unset)
 			{
 				GuiState.TheInstance.CurrentState = State.InitialSafetyMessages;
 			}

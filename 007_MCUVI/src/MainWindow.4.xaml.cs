@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -8,14 +9,12 @@ using MCU_VI.GUI;
 using MCU_VI.Logic;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Controls;
-using MCU_VI.GUI.Pages;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Communication.Protocols;
 using MCU_VI.Logic.Communication.Protocols.ExtendedRemote;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
-using MCU_VI.Logic.Control.Sensors;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.Service;
 using XDOP.Transport;
@@ -54,7 +53,7 @@ namespace MCU_VI
                         // Return target after unlocking: first start (no previous state) goes to
                         // the safety messages, a paused summary goes back to the summary, anything
                         // else goes to the main menu.
-                        if (GuiState.TheInstance.OldState == State.Null)
+                        if (GuiState.TheInstance.OldState == State.Unset)
                         {
                             GuiState.TheInstance.CurrentState = State.InitialSafetyMessages;
                         }
@@ -216,6 +215,7 @@ namespace MCU_VI
             MyShutdown.SetIsEmergencyOff(emergency);
             GuiState.TheInstance.CurrentState = State.Shutdown;
 
+#if LEGACY_VERSION // written for another version: AudioPlayer, Cadence, SystemInfo, TreadmillInformation ... stand nowhere
             // The first steps run on the UI thread. The 1 s delay is awaited, so the UI stays
             // responsive while the shutdown screen shows.
             Dispatcher.InvokeAsync(async () =>
@@ -313,6 +313,110 @@ namespace MCU_VI
                     }
                 });
             });
+#else
+            Dispatcher.InvokeAsync(new ShutdownRequest { emergency = emergency, restart = restart, sendRestartToMSR = sendRestartToMSR }.ShutdownAsync);
+#endif
+        }
+
+        private sealed class ShutdownRequest
+        {
+            public bool emergency;
+            public bool restart;
+            public bool sendRestartToMSR;
+
+            #pragma warning disable CS1998
+            internal async Task ShutdownAsync()
+            #pragma warning restore CS1998
+            {
+                // The belt and elevation are stopped before anything else. Each later stage has
+                // its own try block, so a failure there cannot skip this stop or the steps that
+                // follow it.
+                try
+                {
+                    Perturbation.Instance.Stop(withObserving:true);
+                    // Bicycle ergometer setups send no belt or elevation commands.
+                    if (!OptionsManagement.IsBicycleErgometer)
+                    {
+                        MSRInterface.GetInstance.StopBelt();
+                        MSRInterface.GetInstance.HoldElevation();
+                    }
+                }
+                catch (Exception)
+                {
+                    // Logging gets its own guard so that a logger failure cannot escape the catch
+                    // and abort the shutdown.
+                    try
+                    {
+                        Logger.Instance.Log(Logger.LogLevel.ShortTermError, "Shutdown stop belt was not possible!");
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+
+                try
+                {
+                    if (emergency)
+                    {
+                        Logger.Instance.Log(Logger.LogLevel.LongTermError, "Emergency Shutdown!, restart: " + restart.ToString());
+                    }
+                    else
+                    {
+                        Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Shutting system down. restart:" + restart.ToString());
+                    }
+
+                    try
+                    {
+                        // A failure in FireShutdown is only logged, so the clock generator is
+                        // still stopped afterwards.
+                        OptionsManagement.GetInstance.FireShutdown(restart);
+                    }
+                    catch (Exception f)
+                    {
+                        Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Shutting system error fire: "+f.Message);
+                    }
+                    ClockGenerator.GetInstance.Stop();
+                }
+                catch (Exception)
+                {
+                }
+                try
+                {
+                    Logger.Instance.Close(synchronized:true);
+
+
+                    try
+                    {
+                        // The MSRMini restart is sent only for ParaControl with UT, and only when
+                        // the request asked for it.
+                        if (sendRestartToMSR && OptionsManagement.GetInstance.IsParaControl() && OptionsManagement.GetInstance.IsUT)
+                        {
+                            MSRMini.GetInstance.Restart(restart);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+
+                    // Debug builds and ParaControl setups without UT only exit this application.
+                    // All other setups shut down or restart Windows itself.
+                    if (OptionsManagement.GetInstance.IsDebugVersion || (OptionsManagement.GetInstance.IsParaControl() && !OptionsManagement.GetInstance.IsUT))
+                    {
+                        System.Windows.Application.Current.Shutdown();
+                    }
+                    else
+                    {
+                        // The PC reboots only when both sendRestartToMSR and restart are set.
+                        // Every other combination powers it off, and "/t 0" means there is no
+                        // delay.
+                        Process.Start(new ProcessStartInfo("shutdown", (sendRestartToMSR & restart ? "/r" : "/s") + " /t 0") { CreateNoWindow = true, UseShellExecute = false });
+                    }
+                }
+                catch (Exception exc)
+                {
+                    Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Shutting system error restart: " + exc.Message);
+                }
+            }
         }
 
 
@@ -489,7 +593,7 @@ namespace MCU_VI
         {
             // Keys are ignored until the GUI has left its initial state; this is checked before
             // marshalling.
-            if (GuiState.TheInstance.CurrentState == State.Null)
+            if (GuiState.TheInstance.CurrentState == State.Unset)
             {
                 return;
             }

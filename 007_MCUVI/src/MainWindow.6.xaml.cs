@@ -13,23 +13,16 @@ using Treadmill = MCU_VI.Logic.Control.Treadmill;
 
 using log4net;
 using System.Windows.Threading;
-using HP.CoSMOS.License.Interfaces;
-using HP.CoSMOS.License.Factories;
 using MCU_VI.GUI;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
-using CodeGeneratorNamespace;
-using MCU_VI.Logic.HW;
 using System.Threading.Tasks.Dataflow;
 using MCU_VI.GUI.Controls;
 using MCU_VI.GUI.Screens;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control.Bicycle;
 using MCU_VI.GUI.Screens.ProfileSelection;
-using MCU_VI.GUI.Screens.Setup;
-using MCU_VI.Logic.CodeLibFW;
-using MCU_VI.GUI.Screens.QuickSettings.ExternalProtocol;
 
 namespace MCU_VI
 {

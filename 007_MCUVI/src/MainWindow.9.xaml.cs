@@ -5,69 +5,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 
-using MCU_VI.GUI.View;
-using MCU_VI.GUI.ViewModel.Ribbon;
-using MCU_VI.GUI.ViewModel.Run;
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Management;
 using MCU_VI.Logic.Service;
-using MCU_VI.Control;
 
-using MCU_VI.Logic.Performance;
-using MCU_VI.Logic.Utils;
-using MCU_VI.GUI.ViewModel.Run.Settings;
-using MCU_VI.GUI.ViewModel.Run.Settings.Profile;
-using MCU_VI.GUI.ViewModel.Run.Settings.ADL_Klient;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Profile.Fields;
-using MCU_VI.Logic.Service.Sound;
-using MCU_VI.Logic.Control.Popup;
 using MCU_VI.GUI;
-using MCU_VI.GUI.ViewModel.Run.Settings.MCU_PC6;
-using MCU_VI.Logic.Util;
-using MCU_VI.Logic.Voice;
-using MCU_VI.Logic.Training;
-using MCU_VI.GUI.ViewModel.OfflinePopups;
-using MCU_VI.Logic.Training.Executor;
-using MCU_VI.Logic.Potty;
 using XDOP;
-using MCU_VI.Logic.Device;
-using MCU_VI.Logic.Device.Communication.External;
-using MCU_VI.Logic.Network;
-using MCU5.Logic.Profile.Fields;
-using MCU_VI.Logic.Device.Communication.MSRinterface;
 
 using MCU_VI.Logic.Control.MSR;
-using MCU_VI.Logic.Measures;
-using MCU_VI.Logic.ErrorLog;
-using MCU_VI.GUI.User_Controls;
-using MCU_VI.Logic.Device.Communication;
-using MCU_VI.Logic.Device.Communication.MCUCommunication.MCULoadController;
-using MCU_VI.Logic.Device.Communication.MCUCommunication;
-using MCU_VI.Logic.Device.Communication.MCUCommunication.Treadmill;
 
-using MCU5.Logic.Profile.Fields.DynamicElevation;
-using MCU_VI.GUI.ViewModel.PageLocker;
-using MCU_VI.GUI.ViewModel.Run.Settings.Profile.SpeedElevation;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Board_Streaming;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Tests;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Tests.UpDown;
-using MCU5.Logic.Profile;
-using MCU5.Logic.Profile.Fields.Limitations;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Tests.RPMCadence;
-using MCU_VI.Logic.Basis;
-using MCU_VI.GUI.ViewModel.Run.Settings.MinimalViewHR;
-using MCU5.Logic.Update;
-using MCU_VI.Logic.Control.MSR.MSRMiniSoftwareDownload;
-using TerminalLCD6x4Panel;
-using MCU_VI.GUI.ViewModel.Run.Settings.External;
 using System.Xml.Serialization;
-using MCU_VI.Logic.Device.Communication.External.ExternalProtocol.Wellness_Manufacturer;
 
-using MCU_VI.GUI.ViewModel.Ribbon.Media;
 
-using MCU_VI.Logic.Training.Exercise;
 using System.Windows.Input;
 
 namespace MCU_VI

@@ -12,7 +12,6 @@ using System.Windows.Media.TextFormatting;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using XDOP.Core;
-using coscomv4Client;
 using MCU_VI.GUI;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Controls;
@@ -23,29 +22,22 @@ using MCU_VI.GUI.Screens.Selfchecks;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Communication.NFC;
-using MCU_VI.Logic.Communication.ProfileConverters;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.Bicycle.BE;
-using MCU_VI.Logic.Control.Bicycle.HEP;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.Remote;
-using MCU_VI.Logic.Control.MSR.Shutdown;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.Control.RMControl;
+using static MCU_VI.Logic.Control.RMControl;
 using MCU_VI.Logic.Control.Treadmill;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
-using MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation;
-using MCU_VI.Logic.Control.Treadmill.HighPerformance.Profile;
+using static MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation;
 using MCU_VI.Logic.Control.Treadmill.PositionControl;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.HeartRate.BLED112;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Hydraulic;
-using MCU_VI.Logic.Service.Package.ExternForRealRoot;
 using MCU_VI.Logic.Service.Selfcheck;
 using MCU_VI.Logic.Service.Update;
-using MCU_VI.Logic.Util;
 
 namespace MCU_VI
 {
@@ -54,11 +46,6 @@ namespace MCU_VI
     /// </summary>
     public partial class MainWindow : Window
     {
-        /// <summary>
-        /// MyWindow is set before InitializeComponent, so code run during construction can already
-        /// reach the window.
-        /// </summary>
-        public static MainWindow MyWindow;
         private int LastPointerId = -1;
         private Point LastTouchPoint = new Point(0, 0);
 
@@ -77,10 +64,6 @@ namespace MCU_VI
         private GUI.Screens.Summary.Summary MySummary;
         private QuickSettings MySettings;
 
-        /// <summary>
-        /// MyPopups works as a stack: the last entry is the topmost open popup.
-        /// </summary>
-        private static List<UserControl> MyPopups;
         private EmergencyStop MyEmergencyStop;
 
         private Shutdown MyShutdown;
@@ -132,27 +115,6 @@ namespace MCU_VI
         private Splash MySplash;
         private Ribbon MyRibbon;
 
-        internal Viewbox MyViewBox;
-        internal Grid UltimateMainGrid;
-        internal Grid MainGrid;
-        internal Grid MainContent;
-        internal StackPanel ParameterRibbon;
-        internal TextBlock WarningHR;
-        internal Grid Popups;
-        internal GUI.Popups.ExtendedRemotePopup MyExtRemotePopup;
-        internal Border InfoPopup;
-        internal TextBlock ShortPopupText;
-        internal Label InfoPopupYes;
-        internal TextBlock PopupUpdateText;
-        internal Label InfoPopupNo;
-        internal TextBlock PopupIgnoreText;
-        internal Border InfoPopupOK;
-        internal TextBlock PopupOKText;
-        internal ExternalProfileToStart NewExtProfile;
-        internal ExternalRequestPermission NewExtRequestPermission;
-        internal Screensaver MyScreenSaver;
-        internal StandbyPopup MyStandbyPopup;
-        internal Ellipse Hover;
 
         public MainWindow()
         {
@@ -175,6 +137,8 @@ namespace MCU_VI
             UltimateMainGrid.Children.Add(MySplash);
 
             Common.DecimalDigitsForValues = 4;
+            // Created here, as MainWindow_Loaded hooks its events before this idle-time code runs.
+            MyHelp = new MCU_VI.GUI.Screens.Help.Help();
 
             // ApplicationIdle makes this slow load run only after the window and splash have
             // rendered and the dispatcher has nothing else queued. That keeps the splash visible
@@ -185,12 +149,15 @@ namespace MCU_VI
              {
                  try
                  {
-                     MyHelp = new MCU_VI.GUI.Screens.Help.Help();
+#if LEGACY_VERSION
                      await MyInit();
+#endif
                      MyHelp.LoadHelp();
+#if LEGACY_VERSION // the controls are built by MainWindow_Loaded, which sets the first state itself
                      // Old and new state are passed as the same value so the current state's
                      // layout is applied once, now that the controls exist.
                      GuiState_GuiStateChanged(this, new GuiStateChangedEventArgs(GuiState.TheInstance.CurrentState, GuiState.TheInstance.CurrentState));
+#endif
 
                      if (MCU_VI.Logic.Service.OptionsManagement.GetInstance.IsParaControl())
                      {
@@ -529,6 +496,7 @@ namespace MCU_VI
             
         }
 
+#if LEGACY_VERSION // written for another version: FTMS, WifiControl, AirControl, ActivationControl ... stand nowhere
         private async Task MyInit()
         {
             // The FTMS login is tried only when ParaControl is on, FTMS is enabled and profile
@@ -859,6 +827,7 @@ namespace MCU_VI
             // settled.
             MySelectCardio.Init();
         }
+#endif
 
         private void Instance_HighAccelerationRequested(object sender, PerturbationRequestEventArgs e)
         {

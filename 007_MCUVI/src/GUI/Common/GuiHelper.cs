@@ -17,14 +17,13 @@ using MCU_VI.Logic.Control.Bicycle;
 
 namespace MCU_VI.GUI.Common
 {
-    using Animations;
     using System.Resources;
 
     /// <summary>
     /// Static UI helpers: shared brushes and font, translated text lookup, file dialogs,
     /// key-to-text mapping and hit tests.
     /// </summary>
-    public class GuiHelper
+    public static class GuiHelper
     {
         internal static FontFamily hpcFont;
         internal static Brush BrushSpeed;
@@ -359,7 +358,7 @@ namespace MCU_VI.GUI.Common
         }
 
 
-        public static UIElement LastOrDefault(UIElementCollection Children)
+        public static UIElement LastOrDefault(this UIElementCollection Children)
         {
             if (Children.Count == 0)
             {
@@ -388,7 +387,7 @@ namespace MCU_VI.GUI.Common
         /// it matches p. Edges count as inside. Unlike the overload below, invisible elements are
         /// not excluded.
         /// </summary>
-        public static bool IsPointInControl(Point p, FrameworkElement element, bool showPressIfIn)
+        public static bool IsPointInControl(this Point p, FrameworkElement element, bool showPressIfIn = false)
         {
             Point positionOnWindow = element.TranslatePoint(new Point(0, 0), Application.Current.MainWindow);
 

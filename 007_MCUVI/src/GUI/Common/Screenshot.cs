@@ -1,4 +1,3 @@
-using MCU_VI.Logic.Common;
 using MCU_VI.Logic.Service;
 using System;
 using System.Collections.Generic;

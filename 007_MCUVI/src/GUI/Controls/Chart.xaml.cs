@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Screens;
-using MCU_VI.GUI.Common.HardwareInterface;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.HeartRate;

@@ -15,13 +15,11 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using MCU_VI.Logic.Recording.WorkoutKinds;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using static MCU_VI.Logic.BaseUnits.DistanceValue;
 using System.Xml;
 using System.Text;
-using MCU_VI.Logic.Control.MSR.MCU6LinuxUSB;
 
 namespace MCU_VI.GUI.Controls
 {

@@ -84,7 +84,7 @@ namespace MCU_VI.GUI.Controls
 	        	this.BodyText.Text="";
 
 	        	// Text between markers alternates fonts. The toggle starts false, so "a xxxBxxx c"
-	        	// gives "a " plain, "B" in ixtevikFont and " c" plain.
+	        	// gives "a " plain, "B" in hpcFont and " c" plain.
 	        	bool isHpcfont=false;
 	        	System.Windows.Documents.Run r;
 	        	
@@ -96,7 +96,7 @@ namespace MCU_VI.GUI.Controls
 	        		while (newPos!=-1)
 	        		{
 	        			r=new Run(); r.Text=body.Substring(pos,newPos-pos);
-	        			if (isHpcfont) {r.FontFamily=MCU_VI.GUI.Common.GuiHelper.ixtevikFont;}
+	        			if (isHpcfont) {r.FontFamily=MCU_VI.GUI.Common.GuiHelper.hpcFont;}
 	        			else if (IsMonoSpace) 
 	        			{
 				 			r.FontFamily=courierFont; r.FontStretch=FontStretches.Condensed;

@@ -1,10 +1,7 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Common;
-using MCU_VI.Logic.Common.Logging;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Communication.ProtocolManagement;
+using static MCU_VI.Logic.Communication.ProtocolManagement;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Data;
 using MCU_VI.Properties;
 using System;
 using System.Collections.Generic;
@@ -15,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using VisualDataProvider;
 
 namespace MCU_VI.GUI.Controls
 {

@@ -8,12 +8,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Dialogs;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.HeartRate.BLED112;
-using MCU_VI.Logic.HeartRate.BLED112.Structs.BGLib;
 using MCU_VI.Logic.Service;
 
 namespace MCU_VI.GUI.Controls

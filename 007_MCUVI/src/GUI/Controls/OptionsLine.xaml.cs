@@ -1,7 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Common.ValueConverter;
-using MCU_VI.GUI.Messages;
-using MCU_VI.GUI.Messages.Dialogs;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR;

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Controls.Themebars;
 using MCU_VI.Logic;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.Treadmill.PositionControl;

@@ -1,7 +1,5 @@
-using Learning_Cockpit_Interface.GUI.Dialogs;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,16 +7,12 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MCU_VI.GUI.Dialogs;
 using System.Windows.Media;
 using MCU_VI.Logic.Service;
 using System.Windows.Media.Effects;
 using System.Xml;
-using MCU_VI.GUI.Common.Controls;
 using System.Resources;
-using MCU_VI.Logic.Cockpit.Options;
 using MCU_VI.Properties;
-using MCU_VI.GUI.GraphicRessource.Pollywood;
 using System.Windows.Media.Imaging;
 
 namespace MCU_VI.GUI.Controls

@@ -4,14 +4,11 @@ using System.Windows;
 using System.Windows.Controls;
 using MCU_VI.Logic.Service.Update;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.Upgrades;
 using MCU_VI.GUI.Common.ValueConverter;
 using System.Windows.Media;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
-using MCU_VI.Logic.ExternalHardware.HealthStation;
-using MCU_VI.Logic.Log;
 using MCU_VI.Logic.BaseUnits;
 using System.Windows.Input;
 

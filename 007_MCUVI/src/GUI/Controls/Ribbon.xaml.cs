@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Fonts;
 using MCU_VI.GUI.Screens.ProfileSelection;
 using MCU_VI.Logic;
 using MCU_VI.Logic.BaseUnits;
@@ -16,9 +15,7 @@ using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.HeartRate;
-using MCU_VI.Logic.Network;
 using MCU_VI.Logic.Service;
-using Utilities;
 
 namespace MCU_VI.GUI.Controls
 {

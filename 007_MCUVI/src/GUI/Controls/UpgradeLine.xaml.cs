@@ -1,6 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Service.Upgrades;
 using System;
 using System.Windows;
 using System.Windows.Controls;

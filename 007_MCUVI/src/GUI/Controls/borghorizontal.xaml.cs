@@ -4,10 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Dialogs;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Recording;
-using MCU_VI.Logic.Recording.RatingScale;
+using static MCU_VI.Logic.Recording.RatingScale;
 using MCU_VI.Logic.Service;
 
 namespace MCU_VI.GUI.Controls

@@ -8,7 +8,6 @@ using MCU_VI.Logic.Service;
 using MCU_VI.GUI.Common;
 using System.Windows.Threading;
 using System.Threading.Tasks;
-using MCU_VI.Logic.Control.MSR.Common;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.MCU5;

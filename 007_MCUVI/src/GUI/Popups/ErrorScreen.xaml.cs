@@ -1,11 +1,9 @@
-using MCU5FlashUpdate;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Controls;
 using MCU_VI.GUI.Screens.OptionSettings;
 using MCU_VI.Logic;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.FlashUpdate;
 using MCU_VI.Properties;
 using System;
 using System.Text;

@@ -1,6 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.DB.SettingsTables;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Controller.UIController;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
 

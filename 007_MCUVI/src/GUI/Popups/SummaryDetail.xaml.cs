@@ -11,18 +11,10 @@ using System.Windows.Resources;
 using MCU_VI.Logic.Service;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Common.ValueConverter;
-using MCU_VI.Configuration;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Recording;
 
 using MCU_VI.GUI.Controls;
-using MCU_VI.Logic.Control.Hardware;
-using MCU_VI.Logic.Recording.CommProtocols;
-using MCU_VI.Logic.TcxExport;
-using MCU_VI.Logic.Datacard;
-using MCU_VI.Logic.TSDatacard;
-using MCU_VI.Logic.Recording.XDOPRecord;
-using MCU_VI.GUI.Controls.CommN;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic;
 using System.Windows.Threading;

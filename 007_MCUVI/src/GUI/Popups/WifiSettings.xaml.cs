@@ -1,6 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Controls;
-using MCU_VI.Logic.Controller.UIController;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Wifi;

@@ -16,7 +16,6 @@ using MCU_VI.GUI.Common;
 using System.Windows.Markup;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Communication.Protocols.ExtendedRemote;
-using MCU_VI.GUI.Popups.WorkoutTemplates;
 using Control = MCU_VI.Logic.Control;
 
 namespace MCU_VI.GUI.Screens

@@ -1,7 +1,6 @@
 using log4net;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Controls;
-using MCU_VI.DeviceObjects.Container;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
@@ -12,7 +11,6 @@ using System.Windows.Threading;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Control.Treadmill;
 using MCU_VI.Logic.Communication.Protocols.Remote;
-using MCU_VI.Logic.Control.LiftMill.Keypad;
 
 namespace MCU_VI.GUI.Screens
 {

@@ -8,21 +8,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Screens.Common;
-using MCU_VI.GUI.Screens.OSBase;
-using MCU_VI.GUI.Screens.OSInformation.Component;
-using MCU_VI.GUI.Screens.OSInformation.Fits;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Communication.ProtocolManagement;
+using static MCU_VI.Logic.Communication.ProtocolManagement;
 using MCU_VI.Logic.Communication.Protocols;
 using MCU_VI.Logic.Communication.Protocols.External;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.MCUCommand;
-using MCU_VI.Logic.Parameter;
-using MCU_VI.Logic.Report;
 using MCU_VI.Logic.Service;
 using XDOP.Core;
-using XDOP.Core.Mcu;
 
 namespace MCU_VI.GUI.Screens.Extern
 {

@@ -1,16 +1,12 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Popups;
-using MCU_VI.GUI.Session_Overview;
 using MCU_VI.Logic;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Communication.Protocols;
-using MCU_VI.Logic.Communication.Usb;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.MCU5;
-using MCU_VI.Logic.DataAccess;
 using MCU_VI.Logic.HeartRate.BLED112;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.TreadMill;
 using System;
 using System.Collections.Generic;
 using System.Linq;

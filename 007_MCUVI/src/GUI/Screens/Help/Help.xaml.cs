@@ -1,14 +1,8 @@
 namespace MCU_VI.GUI.Screens.Help
 {
-    using MCU_VI.AppConfiguration;
     using MCU_VI.GUI.Common;
-    using MCU_VI.Logger;
-    using MCU_VI.Logic.Comm;
     using MCU_VI.Logic.Control;
-    using MCU_VI.Logic.Input;
     using MCU_VI.Logic.Service;
-    using MCU_VI.Logic.State;
-    using MCU_VI.Model;
     using System;
     using System.Threading;
     using System.Windows;

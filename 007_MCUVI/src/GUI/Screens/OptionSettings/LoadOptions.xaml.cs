@@ -1,5 +1,4 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Screens.Language;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
 using System;

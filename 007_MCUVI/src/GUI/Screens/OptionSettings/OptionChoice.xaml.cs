@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Device;
 using MCU_VI.GUI.Common;
 
 namespace MCU_VI.GUI.Screens.OptionSettings

@@ -89,7 +89,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
             BodyText.Inlines.Clear();
             BodyText.Text = "";
             // "xxx" marks switch the font on and off. For example, "a xxxbxxx c" gives "a " in the
-            // normal font, "b" in ixtevikFont, and " c" in the normal font.
+            // normal font, "b" in hpcFont, and " c" in the normal font.
             if (body.Contains("xxx") == true)
             {
                     int nextStart = 0;
@@ -101,7 +101,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                         r.Text = body.Substring(nextStart, nextEnd - nextStart);
                         if (isFormat)
                         {
-                            r.FontFamily = MCU_VI.GUI.Common.GuiHelper.ixtevikFont;
+                            r.FontFamily = MCU_VI.GUI.Common.GuiHelper.hpcFont;
                         }
                         nextStart = nextEnd + 3;
                         nextEnd = body.IndexOf("xxx", nextEnd + 2);

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.SettingsIO;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Service;
 

@@ -154,7 +154,7 @@ namespace MCU_VI.GUI.Screens.Summary
 
         private void GetInstance_SecondTimer(object sender, ClockGenerator.EventArgsCallback e)
         {
-            if (GuiState.TheInstance.CurrentState != MCU_VI.State.Summary) return;
+            if (GuiState.TheInstance.CurrentState != MCU_VI.GUI.State.Summary) return;
 
             if (this.InterActionTimerStart != DateTime.MinValue && Print.Instance.PDFCreated)
             {
@@ -698,7 +698,7 @@ namespace MCU_VI.GUI.Screens.Summary
         /// </summary>
         private void MyInteractionTimerCallback(object o)
         {
-            if (GuiState.TheInstance.CurrentState == MCU_VI.State.Summary)
+            if (GuiState.TheInstance.CurrentState == MCU_VI.GUI.State.Summary)
             {
                 Logic.Control.BasicControl.GetInstance.StopProfile(false, null, false);
             }

@@ -1,5 +1,4 @@
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Control.MSR.MCU4;
 using MCU_VI.Logic.Service;
 using System;
 using System.Collections.Generic;
@@ -19,8 +18,6 @@ using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using System.Linq;
 using System.Diagnostics;
-using MCU_VI.GUI.Common.DataBinding;
-using MCU_VI.Logic.BaseTypes;
 using System.Runtime.InteropServices;
 using MCU_VI.Logic.Service.MCU5;
 using MCU_VI.Logic.Control.MSR;

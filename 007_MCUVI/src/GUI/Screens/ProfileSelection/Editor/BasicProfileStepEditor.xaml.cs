@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using MCU_VI.Logic.Properties;
 using MCU_VI.GUI.Controls;
-using MCU_VI.GUI.Presentable;
 using MCU_VI.Logic.Control;
 
 namespace MCU_VI.GUI.Screens.ProfileSelection.Editor

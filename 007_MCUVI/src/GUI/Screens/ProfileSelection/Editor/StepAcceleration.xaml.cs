@@ -10,7 +10,6 @@ using System.Windows.Shapes;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.TreadmillCom;
 
 namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
 {

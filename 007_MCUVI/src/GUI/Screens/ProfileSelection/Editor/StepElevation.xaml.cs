@@ -12,7 +12,6 @@ using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.TreadmillCom;
 
 namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
 {

@@ -8,10 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Screens.Setup.BeltTrainer;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.TreadmillCom;
 
 namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
 {

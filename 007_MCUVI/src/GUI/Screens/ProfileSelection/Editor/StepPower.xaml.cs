@@ -7,7 +7,6 @@ using System.Windows.Media;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Language;
 using MCU_VI.Logic.Service;
 using System.ComponentModel;
 using System.Threading;

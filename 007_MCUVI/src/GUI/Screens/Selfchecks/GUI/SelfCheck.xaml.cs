@@ -1,6 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Controls;
-using MCU_VI.GUI.Screens.SelfChecks.MSR;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Selfcheck;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.LCD;
 
 namespace MCU_VI.GUI.Screens.SelfChecks.GUI
 {
