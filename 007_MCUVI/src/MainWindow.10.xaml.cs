@@ -104,7 +104,7 @@ namespace MCU_VI
             Loaded += MainWindow_Loaded;
 
             MainContent = new Grid();
-            ParameterRibbon = new StackPanel();
+            ParameterRibbon = new StackPanel { Orientation = Orientation.Horizontal };
             WarningHR = new TextBlock();
             MainGrid = new Grid();
             MainGrid.Children.Add(MainContent);
@@ -161,6 +161,11 @@ namespace MCU_VI
             MyViewBox.SizeChanged += MyViewBox_SizeChanged;
 
             Content = MyViewBox;
+
+            // Backgrounds of the three parameter tiles, looked up by MainWindow_Loaded.
+            Resources["bgSpeed"] = new ImageBrush();
+            Resources["bgHeart"] = new ImageBrush();
+            Resources["bgElevation"] = new ImageBrush();
         }
 
         #endregion Layout

@@ -124,7 +124,7 @@ namespace MCU_VI
                 // the point lies outside the popup's bounds.
                 if ((Popups.Visibility == Visibility.Visible) &&
                     (this.MyEnterLockPinCode != null) &&
-                    (this.MyPopups.LastOrDefault() == this.MyEnterLockPinCode))
+                    (MyPopups.LastOrDefault() == this.MyEnterLockPinCode))
                 {
                     this.MyEnterLockPinCode.Release(releasePoint);
                     return;
@@ -132,7 +132,7 @@ namespace MCU_VI
 
                 if ((Popups.Visibility == Visibility.Visible) &&
                     (this.MyLockScreen != null) &&
-                    (this.MyPopups.LastOrDefault() == this.MyLockScreen))
+                    (MyPopups.LastOrDefault() == this.MyLockScreen))
                 {
                     this.MyLockScreen.Release(releasePoint);
                     return;
@@ -234,7 +234,7 @@ namespace MCU_VI
                 {
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyPerturbationWarning != null) &&
-                  (this.MyPopups.LastOrDefault() == this.MyPerturbationWarning))
+                  (MyPopups.LastOrDefault() == this.MyPerturbationWarning))
                     {
                         this.MyPerturbationWarning.Release(releasePoint);
                         return;
@@ -253,7 +253,7 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyInstalledUpgrades != null) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInstalledUpgrades))
+                        (MyPopups.LastOrDefault() == this.MyInstalledUpgrades))
                     {
                         this.MyInstalledUpgrades.Release(releasePoint);
                         return;
@@ -261,7 +261,7 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyErrorHistoryPopup != null) &&
-                (this.MyPopups.LastOrDefault() == this.MyErrorHistoryPopup))
+                (MyPopups.LastOrDefault() == this.MyErrorHistoryPopup))
                     {
                         this.MyErrorHistoryPopup.Release(releasePoint);
                         return;
@@ -269,7 +269,7 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyAllTimeWorkoutLogs != null) &&
-                        (this.MyPopups.LastOrDefault() == this.MyAllTimeWorkoutLogs))
+                        (MyPopups.LastOrDefault() == this.MyAllTimeWorkoutLogs))
                     {
                         this.MyAllTimeWorkoutLogs.Release(releasePoint);
                         return;
@@ -277,14 +277,14 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyStartBurnIn != null) &&
-                        (this.MyPopups.LastOrDefault() == this.MyStartBurnIn))
+                        (MyPopups.LastOrDefault() == this.MyStartBurnIn))
                     {
                         this.MyStartBurnIn.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyHelp))
+                        (MyPopups.LastOrDefault() == this.MyHelp))
                     {
                         this.MyHelp.Release(releasePoint);
                         return;
@@ -292,7 +292,7 @@ namespace MCU_VI
 
                     if ((MyPC6Standby != null) &&
                         (Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyPC6Standby))
+                        (MyPopups.LastOrDefault() == this.MyPC6Standby))
                     {
                         this.MyPC6Standby.Release(releasePoint);
                         return;
@@ -311,7 +311,7 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyEmergencyStop))
+                        (MyPopups.LastOrDefault() == this.MyEmergencyStop))
                     {
                         this.MyEmergencyStop.Release(releasePoint);
                         return;
@@ -324,14 +324,14 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyAllowExternalControl))
+                        (MyPopups.LastOrDefault() == this.MyAllowExternalControl))
                     {
                         this.MyAllowExternalControl.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MySelectHeartRateSource))
+                        (MyPopups.LastOrDefault() == this.MySelectHeartRateSource))
                     {
                         this.MySelectHeartRateSource.Release(releasePoint);
                         return;
@@ -349,7 +349,7 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyConvertProfile))
+                        (MyPopups.LastOrDefault() == this.MyConvertProfile))
                     {
                         this.MyConvertProfile.Release(releasePoint);
                         // A release on the convert-profile popup also counts as interaction for
@@ -359,21 +359,21 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyErrorScreen))
+                        (MyPopups.LastOrDefault() == this.MyErrorScreen))
                     {
                         this.MyErrorScreen.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyServiceScreen))
+                        (MyPopups.LastOrDefault() == this.MyServiceScreen))
                     {
                         this.MyServiceScreen.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyCountdownStartProfile))
+                        (MyPopups.LastOrDefault() == this.MyCountdownStartProfile))
                     {
                         this.MyCountdownStartProfile.Release(releasePoint);
                         return;
@@ -381,35 +381,35 @@ namespace MCU_VI
 
                     if ((MyChangeRunningDirection != null) && 
                         (Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyChangeRunningDirection))
+                        (MyPopups.LastOrDefault() == this.MyChangeRunningDirection))
                     {
                         this.MyChangeRunningDirection.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyEnterWeight))
+                        (MyPopups.LastOrDefault() == this.MyEnterWeight))
                     {
                         this.MyEnterWeight.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInputNewSpeed))
+                        (MyPopups.LastOrDefault() == this.MyInputNewSpeed))
                     {
                         this.MyInputNewSpeed.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInputNewElevation))
+                        (MyPopups.LastOrDefault() == this.MyInputNewElevation))
                     {
                         this.MyInputNewElevation.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInputNewElevationRAW))
+                        (MyPopups.LastOrDefault() == this.MyInputNewElevationRAW))
                     {
                         this.MyInputNewElevationRAW.Release(releasePoint);
                         return;
