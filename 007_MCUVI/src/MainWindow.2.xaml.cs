@@ -26,7 +26,6 @@ using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.HeartRate.BLED112;
 using MCU_VI.Logic.Service;
-using MonitorDevice = MCU_VI.GUI.Controls.ServiceDebugView.MonitorDevice;
 using System.Windows.Shapes;
 using ServiceDebugView = MCU_VI.GUI.Controls.ServiceDebugView;
 

@@ -28,14 +28,11 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using static MCU_VI.GUI.Popups.InputNewValueBooleanList;
 using static MCU_VI.Logic.Control.MSR.Remote.MSRRemote;
 using static MCU_VI.Logic.Control.PowerStateEventArgs;
 using static MCU_VI.Logic.HeartRate.HeartRateManager;
 using static MCU_VI.Logic.Service.Logger;
-using static MCU_VI.Logic.Service.Log.UploadManager;
 using static MCU_VI.Logic.Service.OptionsManagement;
-using static TreadmillMeasures.VideoCamera;
 namespace MCU_VI
 {
     /// <summary>
@@ -255,7 +252,7 @@ namespace MCU_VI
         {
             if (!HeartRateManager.Instance.IsHeartRateFunctionAvailable)
             {
-                this.AddPopupMessage(GuiHelper.GetString(Logic.Control.MSRInterface.GetInstance is MSRSimulation ? "NoDigitalHRonSimulator" : "HRNotAvailableInsertUSB"), 4);
+                AddPopupMessage(GuiHelper.GetString(Logic.Control.MSRInterface.GetInstance is MSRSimulation ? "NoDigitalHRonSimulator" : "HRNotAvailableInsertUSB"), 4);
             }
             else
             {

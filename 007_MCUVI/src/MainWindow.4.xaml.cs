@@ -18,7 +18,6 @@ using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.Service;
 using XDOP.Transport;
-using Point = MCU_VI.Logic.BaseUnits.Point;
 
 namespace MCU_VI
 {
@@ -192,7 +191,7 @@ namespace MCU_VI
 
         private void MyExtendedRemote_ShowUserMessageChanged(object sender, ExtendedRemote_Service_IDevice.ShowUserMessageEventArgs e)
         {
-            SetExtendedRemotePopup(e.ExtSourceName, e.Message, e.SecondsToShow);
+            SetExtendedRemotePopup(e.ExtSourceName, e.Message, (uint)e.SecondsToShow);
         }
 
         private void MinimizeWindow(object sender, EventArgs e)

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 
 using Logger = MCU_VI.Logic.Service.Logger;
-using ConfigFile = MCU_VI.Logic.Service.ConfigFile;
-using S = MCU_VI.Logic.Service.Strings;
 using BaseUnits = MCU_VI.Logic.BaseUnits;
 using Bicycle = MCU_VI.Logic.Control.Bicycle;
 using Treadmill = MCU_VI.Logic.Control.Treadmill;

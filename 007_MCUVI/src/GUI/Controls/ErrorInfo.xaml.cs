@@ -13,7 +13,7 @@ namespace MCU_VI.GUI.Controls
     /// <summary>
     /// Interaction logic for ErrorInfo.xaml
     /// </summary>
-    public sealed partial class ErrorInfo : UserControl, MCU_VI.GUI.Common.IGuiDialog
+    public sealed partial class ErrorInfo : UserControl, MCU_VI.GUI.IGuiDialog
  {
     public event EventHandler Done;
 	    private bool IsMonoSpace=false;

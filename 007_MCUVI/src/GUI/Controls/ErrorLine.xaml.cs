@@ -12,7 +12,7 @@ namespace MCU_VI.GUI.Controls
     /// <summary>
     /// Interaction logic for ErrorLine.xaml
     /// </summary>
-    public sealed partial class ErrorLine : UserControl, MCU_VI.GUI.Common.IGuiDialog
+    public sealed partial class ErrorLine : UserControl, MCU_VI.GUI.IGuiDialog
     {
         /// <summary>
         /// true gives a red border and the error icon, false an orange border and the service icon.

@@ -364,7 +364,7 @@ namespace MCU_VI.GUI.Controls
                     tb.SetValue(Grid.RowProperty, index);
                     tb.SetValue(Grid.ColumnProperty, 3);
 
-                    if (BPS.Interval.Type == BasicProfileStepInterval.IntervalType.Time)
+                    if (BPS.Interval.Type == IntervalType.TypeEnum.Time)
                     {
                         // int.MaxValue marks a time step without end and is shown as ∞.
                         if (BPS.Interval.Value == int.MaxValue)

@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using MCU_VI.GUI.Common;
+using MCU_VI.GUI.Common.ValueConverter;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
 
@@ -83,7 +84,7 @@ namespace MCU_VI.GUI.Controls
                     Binding binding = new Binding();
                     binding.Source = this;
                     binding.Path = new PropertyPath("CurrentValue");
-                    binding.Converter = (ValueConverter.ValueConverter)this.Resources["MyValueConverter"];
+                    binding.Converter = (TimeValueConverter)this.Resources["MyValueConverter"];
                     ValueText.SetBinding(TextBlock.TextProperty, binding);
                 }
                 else
@@ -91,7 +92,7 @@ namespace MCU_VI.GUI.Controls
                     Binding binding = new Binding();
                     binding.Source = this;
                     binding.Path = new PropertyPath("CurrentValue");
-                    binding.Converter = (ValueConverter.NumericValueConverter)this.Resources["MyNumericValueConverter"];
+                    binding.Converter = (NumericValueConverter)this.Resources["MyNumericValueConverter"];
                     ValueText.SetBinding(TextBlock.TextProperty, binding);
                 }
                 
@@ -103,8 +104,8 @@ namespace MCU_VI.GUI.Controls
         public int DecimalDigits
         {
             // This only affects the numeric converter, not time display.
-            get { return ((ValueConverter.NumericValueConverter)this.Resources["MyNumericValueConverter"]).DecimalDigits; }
-            set { ((ValueConverter.NumericValueConverter)this.Resources["MyNumericValueConverter"]).DecimalDigits = value; }
+            get { return ((NumericValueConverter)this.Resources["MyNumericValueConverter"]).DecimalDigits; }
+            set { ((NumericValueConverter)this.Resources["MyNumericValueConverter"]).DecimalDigits = value; }
         }
 
         public void ExternalKeysChanged(KeyboardKeyChangedEventArgs er)

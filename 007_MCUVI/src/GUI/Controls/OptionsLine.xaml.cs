@@ -75,7 +75,7 @@ namespace MCU_VI.GUI.Controls
 
                 // AutoStart on an MSRMini and the remote TLS option never show the offline notice,
                 // so Release still lets them be changed while offline.
-                if (((MyOption.OptionNumber == OptionsManagement.AvailableOptions.Basic_AutoStart_984) && (Logic.Control.MSRInterface.GetInstance is Logic.Control.MSR.MSRMini)) || (MyOption.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_Remote_TLS_505))
+                if (((MyOption.OptionNumber == OptionsManagement.AvailableOptions.Basic_AutoStart_984) && (Logic.Control.MSRInterface.GetInstance is Logic.Control.MSR.MSRMini)) || (MyOption.OptionNumber == OptionsManagement.AvailableOptions.Basic_Remote_TLS_505))
                 {
                     NotOnline.Visibility = Visibility.Collapsed;
                 }
@@ -258,7 +258,7 @@ namespace MCU_VI.GUI.Controls
             }
 
             // System time never offers the licence checkbox.
-            if (option.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_SystemTime_300)
+            if (option.OptionNumber == OptionsManagement.AvailableOptions.Basic_SystemTime_300)
             {
                 cbLicense.Visibility = Visibility.Collapsed;
             }
@@ -296,20 +296,20 @@ namespace MCU_VI.GUI.Controls
                 }
             }
             else if ((option.OptionNumber == OptionsManagement.AvailableOptions.Basic_MSR_DisplayBrightness_312) ||
-                (option.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_DipSwitch1_132) ||
-                (option.OptionNumber == Service.OptionsManagement.AvailableOptions.pc6_Basic_MSR_DisplayBrightness_612) ||
-                (option.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_DipSwitch2_133) ||
-                (option.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_DipSwitch3_134) ||
-                (option.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_SystemTime_300))
+                (option.OptionNumber == OptionsManagement.AvailableOptions.Basic_DipSwitch1_132) ||
+                (option.OptionNumber == OptionsManagement.AvailableOptions.pc6_Basic_MSR_DisplayBrightness_612) ||
+                (option.OptionNumber == OptionsManagement.AvailableOptions.Basic_DipSwitch2_133) ||
+                (option.OptionNumber == OptionsManagement.AvailableOptions.Basic_DipSwitch3_134) ||
+                (option.OptionNumber == OptionsManagement.AvailableOptions.Basic_SystemTime_300))
             {
                 OptionValue.Text = option.ValueToString() + " " + unit;
-                if (option.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_SystemTime_300)
+                if (option.OptionNumber == OptionsManagement.AvailableOptions.Basic_SystemTime_300)
                 {
                     // Only system time gets the larger font.
                     OptionValue.FontSize = 33;
                 }
             }
-            else if (option.OptionNumber == Service.OptionsManagement.AvailableOptions.Basic_DefaultWeight_205)
+            else if (option.OptionNumber == OptionsManagement.AvailableOptions.Basic_DefaultWeight_205)
             {
                 // Stored in kg and converted to the current weight unit; DecimalPlaces 2 formats
                 // as "N2".

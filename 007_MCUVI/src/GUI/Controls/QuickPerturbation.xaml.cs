@@ -11,6 +11,7 @@ using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.BaseUnits;
 using System.Windows.Input;
+using static MCU_VI.Logic.Service.Upgrades;
 
 namespace MCU_VI.GUI.Controls
 {

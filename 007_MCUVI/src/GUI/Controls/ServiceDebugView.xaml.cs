@@ -248,7 +248,7 @@ namespace MCU_VI.GUI.Controls
             ServiceInterval.SetHeader(GuiHelper.GetString("ServiceInterval"));
             MeasuredSpeed1.SetHeader(GuiHelper.GetString("MeasuredSpeed1"));
 
-            OilInterval.SetUnitText(BaseUnits.DistanceValue.GetUnitString(BaseUnits.DistanceValue.DistanceUnitEnum.km));
+            OilInterval.SetUnitText(Logic.BaseUnits.DistanceValue.GetUnitString(Logic.BaseUnits.DistanceValue.DistanceUnitEnum.km));
             ServiceInterval.SetUnitText(GuiHelper.GetString("Days"));
 
             LastFTMSUpdate.SetHeader(GuiHelper.GetString("LastFTMSUpdate"));
@@ -507,15 +507,15 @@ namespace MCU_VI.GUI.Controls
             ElevationReal.SetValueText(MSRInterface.GetInstance.ActualElevationIncrements.ToString());
                 MCU5ProtocolErrors.SetValueText(MSRMCU5.CountMCU5ProtokollErrors.ToString());
 
-                BaseUnits.SpeedValue measSpeed = MSRInterface.GetInstance.DisplayMeasuredSpeed;
-                BaseUnits.SpeedValue actSpeed = MSRInterface.GetInstance.ActualSpeed;
+                Logic.BaseUnits.SpeedValue measSpeed = MSRInterface.GetInstance.DisplayMeasuredSpeed;
+                Logic.BaseUnits.SpeedValue actSpeed = MSRInterface.GetInstance.ActualSpeed;
 
 
                 // Deviation of measured from set speed in percent. For example, 10.2 measured
                 // against 10.0 set gives 2.00. A set speed of zero gives 0 here and "-" in the
                 // text.
                 double diffSpeed = actSpeed.GetValueForCurrentUnit() == 0 ? 0 : ((Math.Abs(measSpeed.GetValueForCurrentUnit() / actSpeed.GetValueForCurrentUnit())) - 1)*100;
-                MeasuredSpeed1.SetValueText(measSpeed.GetValueStringForCurrentUnit(2) + " " + BaseUnits.SpeedValue.GetCurrentUnitString() + " (" + (actSpeed.GetValueForCurrentUnit() == 0 ? "-" : diffSpeed.ToString("N2")) + "%)");
+                MeasuredSpeed1.SetValueText(measSpeed.GetValueStringForCurrentUnit(2) + " " + Logic.BaseUnits.SpeedValue.GetCurrentUnitString() + " (" + (actSpeed.GetValueForCurrentUnit() == 0 ? "-" : diffSpeed.ToString("N2")) + "%)");
             // In this configuration the interval values are replaced by dashes every second,
             // overwriting any value fetched with GetIntervalValues.
             if (!OptionsManagement.IsBicycleErgometer && OptionsManagement.GetInstance.IsParaControl(true) && !(MSRInterface.GetInstance is MSRInterface))

@@ -4,6 +4,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static MCU_VI.Logic.Service.Upgrades;
 
 namespace MCU_VI.GUI.Controls
 {

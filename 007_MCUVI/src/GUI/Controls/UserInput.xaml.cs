@@ -664,6 +664,15 @@ namespace MCU_VI.GUI.Controls
             }
         }
 
+        public bool DoGUIBack()
+        {
+            return false;
+        }
+
+        public void ExternalKeysChanged(KeyboardKeyChangedEventArgs er)
+        {
+        }
+
         public event EventHandler<EventArgs> Apply;
         public event EventHandler<EventArgs> AbortInput;
         #endregion interface implement

@@ -1,4 +1,5 @@
 using MCU_VI.GUI.Common;
+using MCU_VI.GUI.Common.ValueConverter;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Recording;
@@ -334,8 +335,8 @@ namespace MCU_VI.GUI.Popups
 				Scale1.Text = "00:00";
 				// The midpoint label is truncated to whole seconds.
 				uint ss = (uint)(((double)MyProfile.TimeLength.Value / (double)2));
-				Scale2.Text = ValueConverter.TimeValueConverter.FormatTime(ss);
-				Scale3.Text = ValueConverter.TimeValueConverter.FormatTime((uint)(MyProfile.TimeLength.Value));
+				Scale2.Text = TimeValueConverter.FormatTime(ss);
+				Scale3.Text = TimeValueConverter.FormatTime((uint)(MyProfile.TimeLength.Value));
 
 			}
 			
@@ -352,7 +353,7 @@ namespace MCU_VI.GUI.Popups
 
 			// Only Distance mode reads DistanceLength; every other mode, including Power and
 			// Torque, reads TimeLength.
-			ResultProfileTimeDistanceValue.Text = ConvertMode == WorkoutRecording.ShowProfileMode.Distance ? DistanceValue.GetValueString( MyProfile.DistanceLength.Value, DistanceValue.DistanceUnitEnum.m, DisplayOptionsManagement.GetInstance.CurrentDistanceUnit, OptionsManagement.GetInstance.GetOptionIntValue(OptionsManagement.AvailableOptions.RM_DecimaldigitsDistance_310)) + " " + DistanceValue.GetCurrentUnitString() : ValueConverter.TimeValueConverter.FormatTime((int)MyProfile.TimeLength.Value) + " " + ValueConverter.TimeValueConverter.GetUnitStringForTime((uint)MyProfile.TimeLength.Value);
+			ResultProfileTimeDistanceValue.Text = ConvertMode == WorkoutRecording.ShowProfileMode.Distance ? DistanceValue.GetValueString( MyProfile.DistanceLength.Value, DistanceValue.DistanceUnitEnum.m, DisplayOptionsManagement.GetInstance.CurrentDistanceUnit, OptionsManagement.GetInstance.GetOptionIntValue(OptionsManagement.AvailableOptions.RM_DecimaldigitsDistance_310)) + " " + DistanceValue.GetCurrentUnitString() : TimeValueConverter.FormatTime((int)MyProfile.TimeLength.Value) + " " + TimeValueConverter.GetUnitStringForTime((uint)MyProfile.TimeLength.Value);
 			ResultProfileTimeDistance.Text= ConvertMode == WorkoutRecording.ShowProfileMode.Distance ? GuiHelper.GetString("TotalDistance"): GuiHelper.GetString("TotalTime");
 		}
 

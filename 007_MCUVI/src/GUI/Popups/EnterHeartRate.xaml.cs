@@ -9,7 +9,7 @@ namespace MCU_VI.GUI.Popups
     /// <summary>
     /// Window to enter a new heart rate
     /// </summary>
-    public sealed partial class EnterHeartRate : System.Windows.Controls.UserControl, MCU_VI.GUI.Popups.IGuiDialog
+    public sealed partial class EnterHeartRate : System.Windows.Controls.UserControl, MCU_VI.GUI.IGuiDialog
     {
         /// <summary>
         /// The mode chosen by the three buttons below the input.

@@ -10,7 +10,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static MCU_VI.Logic.Common.APIHelper;
 
 namespace MCU_VI.GUI.Popups
 {

@@ -8,7 +8,7 @@ namespace MCU_VI.GUI.Popups {
     /// <summary>
     /// Required popup on button clicked "shutdown".
     /// </summary>
-    public sealed partial class Shutdown : System.Windows.Controls.UserControl, MCU_VI.GUI.Controls.IGuiDialog {
+    public sealed partial class Shutdown : System.Windows.Controls.UserControl, MCU_VI.GUI.IGuiDialog {
         
         /// <summary>
         /// Language is subscribed first and then applied once, so the texts are filled before the

@@ -13,7 +13,7 @@ namespace MCU_VI.GUI.Popups {
     /// <summary>
     /// Build to the treadmill lock and to enable, if necessary, the unlocking.
     /// </summary>
-    public sealed partial class TreadmillLocked : System.Windows.Controls.UserControl, MCU_VI.GUI.Controls.IGuiDialog {
+    public sealed partial class TreadmillLocked : System.Windows.Controls.UserControl, MCU_VI.GUI.IGuiDialog {
 
         /// <summary>
         /// The texts are applied once here so they are filled before the first language change.
@@ -77,7 +77,7 @@ namespace MCU_VI.GUI.Popups {
         /// Explicit implementation, reachable only through IGuiDialog; the internal overload serves
         /// callers in this assembly.
         /// </summary>
-        void MCU_VI.GUI.Controls.IGuiDialog.KeyboardInput(System.Windows.Input.Key key, bool isDown) {
+        void MCU_VI.GUI.IGuiDialog.KeyboardInput(System.Windows.Input.Key key, bool isDown) {
             // not used currently
         }
         

@@ -96,7 +96,7 @@ namespace MCU_VI.GUI.Popups
         internal void KeyboardInput(Key key)
         {
         }
-        void MCU_VI.GUI.Popups.IGuiDialog.KeyboardInput(Key key, bool isDown)
+        void MCU_VI.GUI.IGuiDialog.KeyboardInput(Key key, bool isDown)
         {
         }
         public bool DoGUIBack()

@@ -1,5 +1,5 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Controls.ChangeableDisplay;
+using static MCU_VI.GUI.Controls.ChangeableDisplay;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
 using System;

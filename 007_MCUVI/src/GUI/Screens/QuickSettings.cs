@@ -1,7 +1,7 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Control.Sounds;
+using static MCU_VI.Logic.Control.Sounds;
 using MCU_VI.Logic.Service;
 using System;
 using System.Windows;

@@ -57,7 +57,6 @@ namespace MCU_VI.GUI.Screens.OptionSettings
         #endregion
 
         private Option CurrentEditedOption = null;
-        internal OptionSettings MySelf;
 
         #region events
         public event EventHandler StartBurnInTest;

@@ -1,7 +1,7 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Common.ValueConverter;
 using MCU_VI.GUI.Controls;
-using MCU_VI.GUI.Controls.ServiceDebugView;
+using static MCU_VI.GUI.Controls.ServiceDebugView;
 using MCU_VI.GUI.Popups;
 using MCU_VI.GUI.Screens.ProfileSelection.Editor;
 using MCU_VI.Logic;

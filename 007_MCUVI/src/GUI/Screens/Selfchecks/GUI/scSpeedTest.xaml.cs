@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using static MCU_VI.GUI.Common.DisplaySettingsManagement;
 using static MCU_VI.Logic.Service.Selfcheck.SelfCheckManagement;
 
 namespace MCU_VI.GUI.Screens.SelfChecks.GUI
