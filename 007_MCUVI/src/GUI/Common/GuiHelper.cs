@@ -249,7 +249,7 @@ namespace MCU_VI.GUI.Common
         /// and "" means the key inserts nothing. In digit-only mode, umlauts, letters and space
         /// give "", and all decimal keys give ".".
         /// </summary>
-        public static string GetInputChar(Key key, bool digitonly)
+        public static string GetInputChar(Key key, bool digitonly = false)
         {
             // OemMinus is handled here, so it never reaches the "pm" case below.
             if (key == Key.OemMinus)  // normal minus

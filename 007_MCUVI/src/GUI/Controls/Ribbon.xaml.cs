@@ -982,7 +982,7 @@ namespace MCU_VI.GUI.Controls
 					else
 					{
 						// The message depends on whether the simulator interface is active.
-						MainWindow.AddPopupMessage(GuiHelper.GetString(MSRInterface.GetInstance is MSRSimulation ? "NoDigitalHRonSimulator" : "HRNotAvailableInsertUSB"), ToastMessage.ErrorType.Info, false, false);
+						MainWindow.AddPopupMessage(GuiHelper.GetString(MSRInterface.GetInstance is MSRSimulation ? "NoDigitalHRonSimulator" : "HRNotAvailableInsertUSB"), 4, false, false);
 						return;
 					}
 				}

@@ -366,7 +366,7 @@ namespace MCU_VI.GUI.Popups
                     {
                         // Reports 100 with the error flag so the progress handler still hides the
                         // overlay after the connection is lost.
-                        UpdateProgress(this, new UpdateProgressEventArgs(100u, "not online", UpdateProgressEventArgs.UpdateMode.SW, 0U, true));
+                        UpdateProgress(this, new UpdateProgressEventArgs(100u, "not online", UpdateProgressEventArgs.UpdateMode.SW, 0, true));
                     }
                     return;
                 }

@@ -448,10 +448,12 @@ namespace MCU_VI.GUI.Popups
             ActView(true);
         }
 
+#if LEGACY_VERSION // a UWP pointer handler nothing hooks
         private void MyOptions_PointerPressed(object sender, Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
         {
             e.Handled = false;
         }
+#endif
 
         #region IGuiDialog Members
 

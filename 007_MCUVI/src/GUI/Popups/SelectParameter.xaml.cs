@@ -148,8 +148,9 @@ namespace MCU_VI.GUI.Popups
                 {
                     continue;
                 }
-                // Gear values are offered only on a bicycle ergometer in Digital mode.
-                if (OptionsManagement.IsBicycleErgometer && str.ToLower().Contains("gear") && BEControl.GetInstance.CurrentMode != BEMode.Digital)
+                // Gear values are offered only on a bicycle ergometer in quick start, where the
+                // gear sets the load.
+                if (OptionsManagement.IsBicycleErgometer && str.ToLower().Contains("gear") && BEControl.GetInstance.CurrentMode != ProfileMode.Quickstart)
                 {
                     continue;
                 }

@@ -7,6 +7,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
     using System.Windows.Input;
 
     using MCU_VI.GUI.Common;
+    using MCU_VI.GUI.Controls;
     using MCU_VI.Logic.BaseUnits;
     using MCU_VI.Logic.Control;
     using MCU_VI.Logic.Service;

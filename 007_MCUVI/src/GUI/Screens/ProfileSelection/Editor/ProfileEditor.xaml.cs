@@ -502,8 +502,8 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
 
         private void MyInterval_IntervalValueChanged(object sender, EventArgs e)
         {
-            int? newMinValue = MyInterval.NewMinValue;
-            int? newMaxValue = MyInterval.NewMaxValue;
+            int? newMinValue = (int?)MyInterval.NewMinValue;
+            int? newMaxValue = (int?)MyInterval.NewMaxValue;
             ActiveStep.SetNewIntervalValue(MyInterval.NewValue, newMinValue, newMaxValue);
             SetTotalIntervalValue();
         }
