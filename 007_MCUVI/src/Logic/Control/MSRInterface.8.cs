@@ -4,12 +4,12 @@ using System.Threading;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Service;
 using XDOP.quasano_com.device;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Communication;
-using MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
+using static MCU_VI.Logic.Control.MSR.Remote.UDPBroadcast;
 using CodeGenerator;
 using XDOP.Core.Exception;
 namespace MCU_VI.Logic.Control
@@ -39,7 +39,7 @@ namespace MCU_VI.Logic.Control
 
             #region Constructors
 
-            public XDOPAction(XDOPActionEnum action, object[] parameter)
+            public XDOPAction(XDOPActionEnum action, object[] parameter = null)
             { Action = action; Parameter = parameter;  }
 
             #endregion Constructors
@@ -429,7 +429,7 @@ namespace MCU_VI.Logic.Control
                 {
                     MyInternalControlService.SetFiPassThrough(activatePassThrough);
                 }
-                catch (XDOP.XDOPDeviceException e)
+                catch (XDOP.Core.Exception.XDOPDeviceException e)
                 {
                     // Code 460 (not supported) is treated as success, so the flag and timeout
                     // below are still updated. Every other device error goes on to the outer
@@ -615,7 +615,7 @@ namespace MCU_VI.Logic.Control
             {
                 if (AccelerationSpeedValue != null)
                 {
-                    if (AccelerationSpeedValue.AccelerationType == AccelerationValue.AccelerationTypeEnum.Level)
+                    if (AccelerationSpeedValue.AccelerationType == AccelerationValue.AccelerationUnitEnum.Level)
                     {
                         // Level values move up by one, capped both at 7 and at the configured
                         // maximum in levels.

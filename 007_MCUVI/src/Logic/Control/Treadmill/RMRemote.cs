@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Control.MCU_5_serial;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Recording;
 using MCU_VI.Logic.Service;
 using static MCU_VI.Logic.Service.ErrorManagement;
-using MCU_VI.Logic.Utility;
-using MSRInterface;
-using TreadmillUserControl;
 
 namespace MCU_VI.Logic.Control.Treadmill
 {
@@ -143,7 +139,7 @@ namespace MCU_VI.Logic.Control.Treadmill
             MyCurrentWorkoutInfo.CurrentLadderSteps = 0;
             MyCurrentWorkoutInfo.CurrentAltitudeDifference = new DistanceValue(0, DistanceValue.DistanceUnitEnum.m);
             MyCurrentWorkoutInfo.EnergyConsumption = new EnergyValue(0d);
-            MSRInterface.MSRInterface.ActiveInstanceChanged += MSRInterface_ActiveInstanceChanged;
+            MSRInterface.ActiveInstanceChanged += MSRInterface_ActiveInstanceChanged;
             MSRRemote.Instance.WorkoutInfoChanged += Instance_WorkoutInfoChanged;
             MSRRemote.Instance.NewCountDownInfo += Instance_NewCountDownInfo;
         }
@@ -153,7 +149,7 @@ namespace MCU_VI.Logic.Control.Treadmill
         /// interrupts are received from only one instance. OldInstance is null on the first change,
         /// while NewInstance is used without a null check.
         /// </summary>
-        private void MSRInterface_ActiveInstanceChanged(object sender, MSRInterface.MSRInterface.EventArgsInstanceChanged e)
+        private void MSRInterface_ActiveInstanceChanged(object sender, MSRInterface.EventArgsInstanceChanged e)
         {
             if (e.OldInstance != null)
             {
@@ -304,7 +300,7 @@ namespace MCU_VI.Logic.Control.Treadmill
                 // Any pending MCU5 error or any entry in the current error list stops a running
                 // profile with doSetNullPercent true. The state check prevents further stops from
                 // being sent once the state is already Stopped.
-                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != RunningMachineError.NONE || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
+                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None || ErrorManagement.GetInstance.CurrentErrors.Count > 0)
                 {
                     if (CurrentProfileState != ProfileState.Stopped)
                     {
