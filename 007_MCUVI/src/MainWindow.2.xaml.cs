@@ -66,7 +66,7 @@ namespace MCU_VI
 			}
 		}
 
-		internal static void AddPopupMessage(string text, uint secsToShow, bool ToSlowMessage = false,
+		internal static void AddPopupMessage(string text, uint secsToShow = 5, bool ToSlowMessage = false,
 			bool isUpdate = false)
 		{
 			// Messages are dropped while no window exists, and any exception from showing them is

@@ -561,7 +561,7 @@ namespace MCU_VI
         /// </summary>
         /// <param name="screensaver">screensaver</param>
         /// <param name="standbyPopup">standbyPopup disables more elements e.g. ExternalKeysChanged</param>
-        private void SetScreenSaverVisible(bool screensaver, bool standbyPopup)
+        private void SetScreenSaverVisible(bool screensaver, bool standbyPopup = false)
         {
             if (Dispatcher.Thread != System.Threading.Thread.CurrentThread)
             {

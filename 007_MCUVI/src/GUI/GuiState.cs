@@ -48,7 +48,7 @@ namespace MCU_VI.GUI
         /// interaction restarts them one-shot: InteractionTimedout after 5 s, the screensaver check
         /// after 300 s. A period of -1 means no repeat.
         /// </summary>
-        public void SetLastInteraction(bool keyOrMouseDown)
+        public void SetLastInteraction(bool keyOrMouseDown = false)
         {
             MyLastInteraction = DateTime.Now;
             if (keyOrMouseDown)

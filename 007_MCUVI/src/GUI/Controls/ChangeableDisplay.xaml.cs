@@ -157,7 +157,7 @@ namespace MCU_VI.GUI.Controls
             }
         }
 
-        public string GetPC6SwitchParameter(ChangeableDisplayParameter par, Logic.Control.RMParameterGoal goal)
+        public string GetPC6SwitchParameter(ChangeableDisplayParameter par, Logic.Control.RMParameterGoal goal = null)
         {
             if (goal == null)
             {

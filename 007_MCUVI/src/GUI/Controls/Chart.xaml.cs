@@ -960,7 +960,7 @@ namespace MCU_VI.GUI.Controls
         /// <returns></returns>
         internal static bool SetProfile(BasicProfile profile, Polyline lineGreen, Polyline lineBlue, Polyline lineDistanceProfileAltitude, 
         int height, double scaleWidth, double scaleSpeedPositive, double scaleSpeedNegative, double scaleElevationPositive, 
-        double scaleElevationNegative, double scaleBicycle, bool IsRunChart, bool isOnlineChangeOfProfile)
+        double scaleElevationNegative, double scaleBicycle, bool IsRunChart = false, bool isOnlineChangeOfProfile = false)
         {
             // The lines are cleared and the chart mode and scale width are set before any early
             // return. A profile that cannot be drawn still leaves empty lines and an updated mode.

@@ -304,7 +304,7 @@ namespace MCU_VI.GUI.Popups
             }
         }
 
-        public void SetCountdown(LogicCountdown countdown, bool start)
+        public void SetCountdown(LogicCountdown countdown, bool start = true)
         {
             MyCountdown = countdown;
             // A zero-second countdown completes at once, without showing anything or starting a

@@ -29,6 +29,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using XDOP.Core.Description;
 using XDOP.Transport;
+using Action = System.Action;
 using static MCU_VI.GUI.Common.ClockGenerator;
 using static MCU_VI.Logic.Service.OptionsManagement;
 
@@ -956,7 +957,7 @@ namespace MCU_VI.GUI.Popups
             SerialPort BLE112SPsensor = BLED112_API.GetPort(BLED112_API.InstanceType.Sensor);
             SerialPort BLE112SPFTMSMaster = BLED112_API.GetPort(BLED112_API.InstanceType.FTMSMaster);
 
-            List<IXDOPCOM> comlist_serial = SerialTransport.getIXDOPComs(new SerialTransportParameter(19200));
+            List<ITransport> comlist_serial = SerialTransport.getIXDOPComs(new SerialTransportParameter(19200));
 
             foreach (string port in portnames)
             {

@@ -74,7 +74,7 @@ namespace MCU_VI.GUI.Screens.Settings
         }
 
 
-        public void SetAppearance(ImageSource image,string header,string detail, int listno)
+        public void SetAppearance(ImageSource image,string header,string detail = "", int listno = 0)
         {
             MyListNo=listno;
             Icon.Source=image;

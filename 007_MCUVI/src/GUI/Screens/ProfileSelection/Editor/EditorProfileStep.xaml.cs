@@ -349,7 +349,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
         /// <param name="last">Letzter Schritt</param>
         /// <param name="step">Schritt</param>
         /// <param name="no">Schrittnummer</param>
-        public void SetStep(BasicProfileStep last, BasicProfileStep step, uint no)
+        public void SetStep(BasicProfileStep last, BasicProfileStep step, uint no = 0)
         {
             // The previous step is set before the step so the single redraw at the end draws the
             // connectors from it.
