@@ -61,11 +61,13 @@ namespace MCU_VI
 				// All option-dependent branches in this method run after this await.
 				await OptionsManagement.GetInstance.Init();
 
+#if LEGACY_VERSION // written for another version: USBDeviceWatcher stands nowhere and nothing reads it
                 // The USB device watcher is skipped on NUC1.
                 if (!OptionsManagement.GetInstance.IsNUC1)
 				{
 					USBDeviceWatcher.Instance.Start();
 				}
+#endif
 
                 // The info texts are loaded only in para-control mode. The load runs off the UI
                 // thread, and the await keeps it ahead of the steps below.
@@ -180,12 +182,14 @@ namespace MCU_VI
 
 				ClockGenerator.GetInstance.ToSlowChanged += GetInstance_ToSlowChanged;
 
+#if LEGACY_VERSION // written for another version: USBWatcher stands nowhere and nothing reads it
 				// USBWatcher is started only when IsParaControl(true) is false. This is separate
 				// from the USBDeviceWatcher check above, which depends on IsNUC1.
 				if (!OptionsManagement.GetInstance.IsParaControl(true))
 				{
 					USBWatcher.GetInstance.StartWatcherUSB();
 				}
+#endif
 
 				DisplayOptionsManagement.GetInstance.LanguageChanged += DisplayOptions_LanguageChanged;
 
@@ -703,6 +707,7 @@ namespace MCU_VI
 
 				BLED112_API.Instance(BLED112_API.InstanceType.FTMSMaster).RegisterFTMSWorkoutRecords();
 
+#if LEGACY_VERSION // written for another version: XDOPManager, XDOPConstants and the MSRMini OptoJump names stand nowhere
                 Task.Run(async () =>
                 {
                     // The buffer clearing starts 600 + 200 = 800 ms after this task is queued. The
@@ -732,6 +737,7 @@ namespace MCU_VI
                         }
                     }
                 });
+#endif
 
                 Task.Run(async () =>
                 {
@@ -1102,6 +1108,7 @@ namespace MCU_VI
                 }
 
 
+#if LEGACY_VERSION // written for another version: OpticalReadingDeviceMCU1, UsbDeviceDefinitions and IsERGOELECTRO2 stand nowhere
                 #region Check if XRD and OJS2 is there
                 // The optical device check runs on the thread pool and is not awaited, so the
                 // window finishes loading while it polls.
@@ -1170,6 +1177,7 @@ namespace MCU_VI
                     }
                 }
                 #endregion
+#endif
             }
             catch (Exception exx)
             {

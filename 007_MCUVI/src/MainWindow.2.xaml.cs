@@ -443,12 +443,14 @@ namespace MCU_VI
 			{
 				string inputText = Clipboard.GetText();
 
+#if LEGACY_VERSION // written for another version: AccountManager stands nowhere
 				// Only clipboard text containing this marker is passed on; all other content is
 				// ignored.
 				if (inputText.Contains("ReadModuleData"))
 				{
 					await AccountManager.Instance.GetModuleDataFromClipboard(inputText);
 				}
+#endif
 				
 			}
 		}

@@ -11,7 +11,6 @@ using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Recording;
 using System.Collections.ObjectModel;
 using MCU_VI.GUI.Screens.ProfileSelection;
-using Syncfusion.Pdf.Parsing;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.ExceptionServices;

@@ -424,7 +424,7 @@ namespace MCU_VI
             // stop the rest from being released.
             try
             {
-                XDOP.XDOPCore.GetInstance().DisposeAllTransportObjects();
+                XDOP.Core.Core.GetInstance.DisposeAllTransportObjects();
             }
             catch (Exception) { }
             // A name with no entry in MyMCU6Interfaces throws KeyNotFoundException, which is

@@ -262,7 +262,7 @@ namespace MCU_VI.GUI.Controls
         /// </summary>
         private void NewInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
-            if (e.NewState == RMControl.ProfileStateEnum.Stopped)
+            if (e.NewState == ProfileState.Stopped)
             {
                 CursorEnabled = false;
                 ClearOverlay();

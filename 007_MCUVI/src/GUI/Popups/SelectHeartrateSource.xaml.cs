@@ -23,7 +23,7 @@ namespace MCU_VI.GUI.Popups
     {
         public enum FollowUpAction
         {
-            TorqueBE,PowerBE, Quickstart,Cardio, Profile, Nothing, PopUp
+            TorqueBE,PowerBE, Quickstart,Cardio, Profile, Nothing, PopUp, PowerRM
         };
         public FollowUpAction MyFollowUpAction = FollowUpAction.PopUp;
         private HeartRateSender MyselectedSender;

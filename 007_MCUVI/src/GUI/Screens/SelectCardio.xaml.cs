@@ -697,7 +697,7 @@ namespace MCU_VI.GUI.Screens
                 this.StartSpeedGrid.Visibility = System.Windows.Visibility.Collapsed;
             }
 
-            if(BasicControl.GetInstance.CurrentProfileState != ProfileStateEnum.Stopped && BasicControl.GetInstance.CurrentProfileStep != null && 
+            if(BasicControl.GetInstance.CurrentProfileState != ProfileState.Stopped && BasicControl.GetInstance.CurrentProfileStep != null && 
                 BasicControl.GetInstance.CurrentProfileStep.StepTypeEnum == BasicProfileStep.StepType.HeartRate)
             {
                 // While a heart-rate profile is running, the screen reopens with the target at the
@@ -726,7 +726,7 @@ namespace MCU_VI.GUI.Screens
             }
             else
             {
-                if(BasicControl.GetInstance.CurrentProfileState != ProfileStateEnum.Stopped && BasicControl.GetInstance.CurrentProfileStep != null && 
+                if(BasicControl.GetInstance.CurrentProfileState != ProfileState.Stopped && BasicControl.GetInstance.CurrentProfileStep != null && 
                     BasicControl.GetInstance.CurrentProfileStep.StepTypeEnum == BasicProfileStep.StepType.HeartRate)
                 {
                     if (((RMProfileStepHeartRate)BasicControl.GetInstance.CurrentProfileStep).MaxSpeedValue != null)
