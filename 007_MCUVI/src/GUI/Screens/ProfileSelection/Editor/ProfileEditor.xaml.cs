@@ -637,7 +637,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
             StepOfSteps.Text = GuiHelper.GetString("Step");
             SelectShortCutText.Text = GuiHelper.GetString("SelectShortCutText");
             CancelText1.Text = tCancelSelectPerturbationProfile.Text = GuiHelper.GetString("Cancel");
-            MultiSelectText.Text = GuiHelper.GetString("multiselect");
+            MultiSelectText.Text = GuiHelper.GetString("Multiselect");
             PerturbationStepText.Text = GuiHelper.GetString("PerturbationStep");
             SelectPerturbationProfileText.Text = GuiHelper.GetString("SelectPerturbationProfileToEdit");
             // The keyboard hint is refreshed again each time the shortcut dialog opens, since a
