@@ -148,9 +148,9 @@ namespace MCU_VI.GUI.Controls
                     if (GuiHelper.IsPointInControl(p, i))
                     {
                     if(MyCurrentScale ==Scale.ModifiedBorg)
-                        RatingScaleManagement.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
+                        RatingScale.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
                     else
-                            RatingScaleManagement.Instance.AddPain( RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
+                            RatingScale.Instance.AddPain( RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
 
                     // Done fires for each image under the point, and the loop does not stop after
                     // a hit.
@@ -164,7 +164,7 @@ namespace MCU_VI.GUI.Controls
                 {
                     if (GuiHelper.IsPointInControl(p, i))
                     {
-                        RatingScaleManagement.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
+                        RatingScale.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
 
                         Done?.Invoke(this, EventArgs.Empty);
                     }
