@@ -838,7 +838,7 @@ namespace MCU_VI
             }, DispatcherPriority.Normal);
         }
 
-        private void Instance_NewRFID(object sender, NFC.RFIDChangedEventArgs e)
+        private void Instance_NewRFID(object sender, RFIDChangedEventArgs e)
         {
             // In standby, a non-empty RFID wakes the device, and a failed wake-up is dropped. An
             // empty ID, or any ID when not in standby, only hides the screensaver.

@@ -21,6 +21,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using MCU_VI.Logic.Service.MCU5;
 using MCU_VI.Logic.Control.MSR;
+using License = MCU_VI.Logic.Service.License;
 using System.Windows.Input;
 
 namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
