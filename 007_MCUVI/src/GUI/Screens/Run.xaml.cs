@@ -476,7 +476,7 @@ namespace MCU_VI.GUI.Screens
                 return;
             }
 
-            if (e.Type == SpeedPresets.LoadPreset.PresetType.Treadmill)
+            if (e.Type == SpeedPresets.LoadPreset.PresetType.Speed)
             {
                 // With a remote MSR the target is not applied here. It goes out through
                 // SetNewTarget, along with the skip-countdown option.

@@ -1049,7 +1049,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
                     txtTime.FontSize = 20;
                     txtTime.SetValue(Grid.RowProperty, row);
                     txtTime.SetValue(Grid.ColumnProperty, 2);
-                    if (step.Interval.Type == StepInterval.IntervalType.Time)
+                    if (step.Interval.Type == IntervalType.TypeEnum.Time)
                     {
                         // A time of int.MaxValue is shown as ∞ instead of being formatted.
                         if (step.Interval.Value == int.MaxValue)

@@ -23,7 +23,6 @@ namespace MCU_VI.GUI.Screens.Summary
     using ClockGenerator = MCU_VI.GUI.Common.ClockGenerator;
     using System.Threading.Tasks;
     using MCU_VI.Logic.HeartRate;
-    using static MCU_VI.Logic.Control.Bicycle.HighPerformance.WattMotorGeneration;
     using MCU_VI.Logic.Tests;
     using System.Threading;
     using System.Windows.Threading;

@@ -71,7 +71,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
         public void SetIsMaxSpeed(bool isMax)
         {
             // Only the target model's type changes. The range models keep theirs.
-            MyModelValue.CurrentModelType = isMax ? StepParameterModel.ModelType.Max_Speed : StepParameterModel.ModelType.Speed;
+            MyModelValue.CurrentModelType = isMax ? StepParameterModel.ModelType.MaxSpeed : StepParameterModel.ModelType.Speed;
         }
 
 

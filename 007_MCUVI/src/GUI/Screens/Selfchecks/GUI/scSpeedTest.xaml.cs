@@ -104,7 +104,7 @@ namespace MCU_VI.GUI.Screens.SelfChecks.GUI
     {
       // The handler stays subscribed on every screen, so Stop is acted on only while this
       // self-check is active.
-      if (GuiState.TheInstance.CurrentState == State.SelfCheck && SelfCheckManagement.Instance.GetCurrentCheck() == SelfCheck.SpeedTest)
+      if (GuiState.TheInstance.CurrentState == State.SelfCheck && SelfCheckManagement.Instance.GetCurrentCheck() == SelfCheckManagement.SelfCheck.SpeedTest)
       {
         foreach (KeyboardKeyChangedEventArgs.KeyEvent item in e.ChangedKeys)
         {
