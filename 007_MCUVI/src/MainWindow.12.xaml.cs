@@ -31,9 +31,6 @@ using System.Windows;
 using System.Windows.Media;
 using Windows.Devices.Enumeration;
 using XDOP.Core;
-using XDOP.Core.DLL;
-using XDOP.PluginManager;
-using XDOPLib;
 using static MCU_VI.Logic.Service.ErrorManagement;
 
 namespace MCU_VI
@@ -64,11 +61,13 @@ namespace MCU_VI
 				// All option-dependent branches in this method run after this await.
 				await OptionsManagement.GetInstance.Init();
 
+#if LEGACY_VERSION // written for another version: USBDeviceWatcher stands nowhere and nothing reads it
                 // The USB device watcher is skipped on NUC1.
                 if (!OptionsManagement.GetInstance.IsNUC1)
 				{
 					USBDeviceWatcher.Instance.Start();
 				}
+#endif
 
                 // The info texts are loaded only in para-control mode. The load runs off the UI
                 // thread, and the await keeps it ahead of the steps below.
@@ -183,12 +182,14 @@ namespace MCU_VI
 
 				ClockGenerator.GetInstance.ToSlowChanged += GetInstance_ToSlowChanged;
 
+#if LEGACY_VERSION // written for another version: USBWatcher stands nowhere and nothing reads it
 				// USBWatcher is started only when IsParaControl(true) is false. This is separate
 				// from the USBDeviceWatcher check above, which depends on IsNUC1.
 				if (!OptionsManagement.GetInstance.IsParaControl(true))
 				{
 					USBWatcher.GetInstance.StartWatcherUSB();
 				}
+#endif
 
 				DisplayOptionsManagement.GetInstance.LanguageChanged += DisplayOptions_LanguageChanged;
 
@@ -221,7 +222,7 @@ namespace MCU_VI
 				};
 
                 // This call is not awaited, so startup continues while it waits for the antenna.
-                Task.Run(WaitForAntennaReady);
+                Task.Run(InitNFC);
 
 				OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_NFCLocked_226, typeof(OptionBool)).ValueChanged += NFCLocked_ValueChanged;
 
@@ -318,11 +319,11 @@ namespace MCU_VI
 
 				await Task.Delay(100);
 
-				NewExtRequestPermission.Done += NewExtRequestPermission_Done;
-				NewExtProfile.Abort += NewExtProfile_Abort;
+				NewExtRequestPermission.Done += Instance_NewExtRequestPermission;
+				NewExtProfile.Abort += Instance_NewExtProfile;
 
 				await Task.Delay(100);
-				NewExtProfile.Start += NewExtProfile_Start;
+				NewExtProfile.Start += Instance_NewExtProfileStart;
 
 				Print.Instance.ChangeVisualTree += Print_ChangeVisualTree;
 
@@ -706,6 +707,7 @@ namespace MCU_VI
 
 				BLED112_API.Instance(BLED112_API.InstanceType.FTMSMaster).RegisterFTMSWorkoutRecords();
 
+#if LEGACY_VERSION // written for another version: XDOPManager, XDOPConstants and the MSRMini OptoJump names stand nowhere
                 Task.Run(async () =>
                 {
                     // The buffer clearing starts 600 + 200 = 800 ms after this task is queued. The
@@ -735,6 +737,7 @@ namespace MCU_VI
                         }
                     }
                 });
+#endif
 
                 Task.Run(async () =>
                 {
@@ -1039,6 +1042,7 @@ namespace MCU_VI
 				// on the thread pool. Only the branches inside IsParaControl(false) await their
 				// attempts before this line.
 				ClockGenerator.GetInstance.Start();
+				_ = CheckSplash();
 
 				// A popup tells whether the options came from the backup or whether no options
 				// could be loaded. It is shown only when the initial import failed.
@@ -1104,6 +1108,7 @@ namespace MCU_VI
                 }
 
 
+#if LEGACY_VERSION // written for another version: OpticalReadingDeviceMCU1, UsbDeviceDefinitions and IsERGOELECTRO2 stand nowhere
                 #region Check if XRD and OJS2 is there
                 // The optical device check runs on the thread pool and is not awaited, so the
                 // window finishes loading while it polls.
@@ -1172,6 +1177,7 @@ namespace MCU_VI
                     }
                 }
                 #endregion
+#endif
             }
             catch (Exception exx)
             {

@@ -48,7 +48,7 @@ namespace MCU_VI.GUI
         /// interaction restarts them one-shot: InteractionTimedout after 5 s, the screensaver check
         /// after 300 s. A period of -1 means no repeat.
         /// </summary>
-        public void SetLastInteraction(bool keyOrMouseDown)
+        public void SetLastInteraction(bool keyOrMouseDown = false)
         {
             MyLastInteraction = DateTime.Now;
             if (keyOrMouseDown)
@@ -154,7 +154,7 @@ namespace MCU_VI.GUI
                         return;
                     }
                 }
-                else if (MyOldStates.Last() == State.Run && RMControl.GetInstance.CurrentProfileState == RMControl.ProfileStateEnum.Idle)
+                else if (MyOldStates.Last() == State.Run && RMControl.GetInstance.CurrentProfileState == ProfileState.Idle)
                 {//wenn von GUI vorher Run ausgeführt wurde, dann aber die Auolauftherapie noch die letze Tasteneingabe hat, dann soll Run gekürzt werden)
                     MyOldStates.RemoveAt(MyOldStates.Count - 1);
                     if (MyOldStates.Count == 0)

@@ -16,7 +16,6 @@ using MCU_VI.GUI.Common;
 using System.Windows.Markup;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Communication.Protocols.ExtendedRemote;
-using MCU_VI.GUI.Popups.WorkoutTemplates;
 using Control = MCU_VI.Logic.Control;
 
 namespace MCU_VI.GUI.Screens
@@ -477,7 +476,7 @@ namespace MCU_VI.GUI.Screens
                 return;
             }
 
-            if (e.Type == SpeedPresets.LoadPreset.PresetType.Treadmill)
+            if (e.Type == SpeedPresets.LoadPreset.PresetType.Speed)
             {
                 // With a remote MSR the target is not applied here. It goes out through
                 // SetNewTarget, along with the skip-countdown option.

@@ -23,7 +23,6 @@ namespace MCU_VI.GUI.Screens.Summary
     using ClockGenerator = MCU_VI.GUI.Common.ClockGenerator;
     using System.Threading.Tasks;
     using MCU_VI.Logic.HeartRate;
-    using static MCU_VI.Logic.Control.Bicycle.HighPerformance.WattMotorGeneration;
     using MCU_VI.Logic.Tests;
     using System.Threading;
     using System.Windows.Threading;
@@ -154,7 +153,7 @@ namespace MCU_VI.GUI.Screens.Summary
 
         private void GetInstance_SecondTimer(object sender, ClockGenerator.EventArgsCallback e)
         {
-            if (GuiState.TheInstance.CurrentState != MCU_VI.State.Summary) return;
+            if (GuiState.TheInstance.CurrentState != MCU_VI.GUI.State.Summary) return;
 
             if (this.InterActionTimerStart != DateTime.MinValue && Print.Instance.PDFCreated)
             {
@@ -698,7 +697,7 @@ namespace MCU_VI.GUI.Screens.Summary
         /// </summary>
         private void MyInteractionTimerCallback(object o)
         {
-            if (GuiState.TheInstance.CurrentState == MCU_VI.State.Summary)
+            if (GuiState.TheInstance.CurrentState == MCU_VI.GUI.State.Summary)
             {
                 Logic.Control.BasicControl.GetInstance.StopProfile(false, null, false);
             }

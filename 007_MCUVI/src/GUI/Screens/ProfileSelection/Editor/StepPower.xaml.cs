@@ -7,7 +7,6 @@ using System.Windows.Media;
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Language;
 using MCU_VI.Logic.Service;
 using System.ComponentModel;
 using System.Threading;
@@ -72,7 +71,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
         public void SetIsMaxSpeed(bool isMax)
         {
             // Only the target model's type changes. The range models keep theirs.
-            MyModelValue.CurrentModelType = isMax ? StepParameterModel.ModelType.Max_Speed : StepParameterModel.ModelType.Speed;
+            MyModelValue.CurrentModelType = isMax ? StepParameterModel.ModelType.MaxSpeed : StepParameterModel.ModelType.Speed;
         }
 
 
