@@ -2,15 +2,11 @@ using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Popups;
 using MCU_VI.Logic;
 using MCU_VI.Logic.Communication.NFC;
-using MCU_VI.Logic.Communication.UDP;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Bicycle;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.Control.StepControl;
-using MCU_VI.Logic.HeartRate.AlphaFit;
-using MCU_VI.Logic.HeartRate.AlphaFit.MCU;
 using MCU_VI.Logic.HeartRate.BLED112;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Update;
@@ -33,6 +29,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using XDOP.Core.Description;
 using XDOP.Transport;
+using Action = System.Action;
 using static MCU_VI.GUI.Common.ClockGenerator;
 using static MCU_VI.Logic.Service.OptionsManagement;
 
@@ -960,7 +957,7 @@ namespace MCU_VI.GUI.Popups
             SerialPort BLE112SPsensor = BLED112_API.GetPort(BLED112_API.InstanceType.Sensor);
             SerialPort BLE112SPFTMSMaster = BLED112_API.GetPort(BLED112_API.InstanceType.FTMSMaster);
 
-            List<IXDOPCOM> comlist_serial = SerialTransport.getIXDOPComs(new SerialTransportParameter(19200));
+            List<ITransport> comlist_serial = SerialTransport.getIXDOPComs(new SerialTransportParameter(19200));
 
             foreach (string port in portnames)
             {

@@ -275,7 +275,7 @@ namespace MCU_VI.Logic.Recording
       try
       {
         WorkoutRecording.AllTimeLogPC6.Clear();
-        MSRRemote.Instance.file_PrepareFile(galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime);
+        MSRRemote.Instance.file_PrepareFile(coscomParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime);
         WorkoutRecording.MyData.Clear();
         long FileLen = -1;
         byte LastSendProgress = 0;
@@ -2089,7 +2089,7 @@ namespace MCU_VI.Logic.Recording
     internal async Task<bool> StartCopyToUSB(
       DirectoryInfo selectedUSBStick,
       string fileName,
-      galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum fileType)
+      coscomParaControl_Service_DeviceImplementation.FileTypeEnum fileType)
     {
       string pc6FileName = "";
       if (MSRInterface.GetInstance is MSRRemote)
@@ -2133,7 +2133,7 @@ namespace MCU_VI.Logic.Recording
               {
                 WorkoutRecording.MyData.AddRange((IEnumerable<byte>) data);
                 // All-time logs get "_overview" in the remote file name.
-                string prefix = fileType == galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime ? "_overview" : "";
+                string prefix = fileType == coscomParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime ? "_overview" : "";
                 pc6FileName = this.SaveData(selectedUSBStick, fileName, prefix + "_remote_WorkoutsFile");
                 this.CopyLogsDone?.Invoke((object) this, new EventArgsCopyLog(true, pc6FileName, false, ""));
               }
@@ -2162,7 +2162,7 @@ namespace MCU_VI.Logic.Recording
             string serialNumber = ((OptionString) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof (OptionString))).Value;
             serialNumber = serialNumber.Replace(".", "_");
             serialNumber = serialNumber.Replace(",", "_");
-            if (fileType == galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime)
+            if (fileType == coscomParaControl_Service_DeviceImplementation.FileTypeEnum.AllTime)
             {
               fileLocation = Path.Combine(selectedUSBStick.FullName, serialNumber + "_AllTimeLog.zip");
               fileLocation = CommonFunctions.EscapeFileName(fileLocation, true);
@@ -2203,7 +2203,7 @@ namespace MCU_VI.Logic.Recording
           return false;
         try
         {
-          MSRRemote.Instance.file_PrepareFile(galdeviaParaControl_Service_DeviceImplementation.FileTypeEnum.Workouts);
+          MSRRemote.Instance.file_PrepareFile(coscomParaControl_Service_DeviceImplementation.FileTypeEnum.Workouts);
           WorkoutRecording.MyData.Clear();
           long FileLen = -1;
           byte LastSendProgress = 0;
@@ -2301,6 +2301,60 @@ namespace MCU_VI.Logic.Recording
       Distance,
       Torque,
       Power,
+    }
+
+    /// <summary>
+    /// Draws the recorded course of one value into the polyline: the time across the width, the
+    /// value up the height between the same limits as the axis labels of the summary detail.
+    /// Records without the value are left out.
+    /// </summary>
+    public void DrawSummaryLine(System.Windows.Shapes.Polyline line, DetailToShow detail, double height, double width)
+    {
+      WorkoutRecord[] records;
+      lock (this)
+        records = this.CurrentRecords.ToArray();
+      SpeedValue.UnitType speedUnit = DisplayOptionsManagement.GetInstance.CurrentSpeedUnit;
+      double min = 0.0;
+      double max;
+      Func<WorkoutRecord, double?> value;
+      switch (detail)
+      {
+        case DetailToShow.HR:
+          max = DisplayOptionsManagement.GetInstance.MaxHeartRate;
+          value = r => r.HeartRate;
+          break;
+        case DetailToShow.Speed:
+          min = OptionsManagement.GetInstance.MinSpeed.GetValue(speedUnit);
+          max = OptionsManagement.GetInstance.MaxSpeed.GetValue(speedUnit);
+          value = r => r.Speed?.GetValue(speedUnit);
+          break;
+        case DetailToShow.Elevation:
+          min = OptionsManagement.GetInstance.MinElevation.GetValueForCurrentUnit();
+          max = OptionsManagement.GetInstance.MaxElevation.GetValueForCurrentUnit();
+          value = r => r.ElevationGrade?.GetValueForCurrentUnit();
+          break;
+        case DetailToShow.Power:
+          max = OptionsManagement.GetInstance.MaxPower.GetValue(PowerValue.PowerUnitEnum.W);
+          value = r => r.BE_Power?.GetValue(PowerValue.PowerUnitEnum.W) ?? r.Power;
+          break;
+        case DetailToShow.RPM:
+          max = 180.0;
+          value = r => r.BE_RPM;
+          break;
+        default:
+          max = OptionsManagement.GetInstance.MaxTorque;
+          value = r => r.BE_Torque;
+          break;
+      }
+      double lastTime = records.Length > 0 ? Math.Max(1, records[records.Length - 1].Time) : 1.0;
+      PointCollection points = new PointCollection();
+      foreach (WorkoutRecord record in records)
+      {
+        double? v = value(record);
+        if (v.HasValue && max > min)
+          points.Add(new Point(record.Time * width / lastTime, height - (Math.Max(min, Math.Min(max, v.Value)) - min) / (max - min) * height));
+      }
+      line.Points = points;
     }
 
     public enum DetailToShow

@@ -1203,7 +1203,7 @@ namespace MCU_VI.Logic.Service
             }
         }
 
-        public void AddError(RunningMachineError error, string additionalErrorInfo, double autoResetTime, bool addToLog = true, string E170logInfo = "")
+        public void AddError(RunningMachineError error, string additionalErrorInfo = "", double autoResetTime = -1, bool addToLog = true, string E170logInfo = "")
         {
             // In ParaControl setups that are not UT, E160 never auto-retries whatever the caller
             // passes. The 30/90 s values therefore only matter elsewhere.
@@ -1298,7 +1298,7 @@ namespace MCU_VI.Logic.Service
             }
         }
 
-        public void AddServiceNote(RunningMachineError error, string additionalErrorInfo)
+        public void AddServiceNote(RunningMachineError error, string additionalErrorInfo = "")
         {
             lock (CurrentErrors)
             {
@@ -1333,7 +1333,7 @@ namespace MCU_VI.Logic.Service
         /// never block a start; only active errors, the MCU5 error and the listed machine states
         /// do.
         /// </summary>
-        public bool RMCanSafelyRun(bool ShowElevationNotReferncedPopup, bool excludeElevationSystem = false)
+        public bool RMCanSafelyRun(bool ShowElevationNotReferncedPopup = true, bool excludeElevationSystem = false)
         {
             // The elevation system must be referenced only on treadmills, not on bicycle or ladder
             // ergometers, and only when the elevator type option is not 0. Callers can skip this

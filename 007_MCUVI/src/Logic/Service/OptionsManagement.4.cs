@@ -1,7 +1,4 @@
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.WPF.Converter;
-using MCU_VI.Logic.WPF.GUI.Controls.Editors;
-using MCU_VI.Localization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,10 +14,7 @@ using System.Xml;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
-using MCU_VI.Logic.Service.Backup;
 using MCU_VI.Logic.Service.Update;
-using LibOptoJump;
-using DeviceProperties = MCU_VI.Logic.BaseUnits.DeviceProperties;
 
 namespace MCU_VI.Logic.Service
 {
@@ -541,9 +535,11 @@ namespace MCU_VI.Logic.Service
                             else
                                 pc6mode = ParaControlMode.Off;
 
+#if LEGACY_VERSION
                             MyIsParaControl = (pc6mode == ParaControlMode.Off)
                                 ? ParaControlTypeEnum.Off
                                 : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.PC6 : ParaControlTypeEnum.LanguageSelection);
+#endif
                         }
                         else if (number == AvailableOptions.Basic_ParaControl_IsLT_156)
                             isLT = OptionBool.DeSerialize(childNode);
@@ -594,9 +590,11 @@ namespace MCU_VI.Logic.Service
                         else
                             pc6mode = ParaControlMode.Off;
 
+#if LEGACY_VERSION
                         MyIsParaControl = (pc6mode == ParaControlMode.Off)
                             ? ParaControlTypeEnum.Off
                             : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.PC6 : ParaControlTypeEnum.LanguageSelection);
+#endif
                     }
                     
                     // -1 means the file was read but held no device type option (987). 0 is both
@@ -750,7 +748,7 @@ namespace MCU_VI.Logic.Service
         /// </summary>
         /// <param name="awaitEnd">wait till the task is finished</param>
         /// <returns></returns>
-        internal async Task Save(bool awaitEnd)
+        internal async Task Save(bool awaitEnd = false)
         {
             // The work runs on a thread-pool thread. With awaitEnd false the call returns at once,
             // so a caller can start another save before this one ends. The lock below makes

@@ -2,38 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Common.Converter;
-using MCU_VI.GUI.ModalDialogs;
-using MCU_VI.GUI.ModalDialogs.SoftKey;
-using MCU_VI.GUI.ModalDialogs.Treadmill;
-using MCU_VI.GUI.Status;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Communication;
 using MCU_VI.Logic.Communication.NFC;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Bicycle;
-using MCU_VI.Logic.Control.EAA_Callback;
-using MCU_VI.Logic.Control.MobileES;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Control.Treadmill;
-using MCU_VI.Logic.Control.Treadmill.Detraining;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
-using MCU_VI.Logic.Control.Treadmill.LowPerformance;
-using MCU_VI.Logic.Control.Treadmill.MVC;
-using MCU_VI.Logic.Control.Treadmill.Sprint;
 using MCU_VI.Logic.Service.Update;
-using MCU_VI.Logic.Workout;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.HeartRate.BLED112;
-using MCU_VI.Logic.HeartRate.Renridor;
-using MCU_VI.Logic.NetworkInformationFetching;
-using MCU_VI.Logic.Service.RemoteService;
 using System.Windows;
 using System.Threading.Tasks;
-using MCU_VI.Logic.Service.RemoteService.Bluetooth;
-using MCU_VI.Logic.Service.RemoteService.MSRUpdateHardware;
-using MCU_VI.Logic.Converter;
 
 namespace MCU_VI.Logic.Service
 {
@@ -43,25 +25,6 @@ namespace MCU_VI.Logic.Service
     /// </summary>
     public partial class OptionsManagement
     {
-        /// <summary>
-        /// Built with new OptionInfoTexts(n), all three dictionaries start empty. The parameterless
-        /// form or default(OptionInfoTexts) leaves them null.
-        /// </summary>
-        private struct OptionInfoTexts
-        {
-            public OptionInfoTexts(int number)
-            {
-                OptionNumber = number;
-                InfoText = new Dictionary<DisplayOptionsManagement.Language, string>();
-                Header = new Dictionary<DisplayOptionsManagement.Language, string>();
-                Choices = new Dictionary<int, Dictionary<DisplayOptionsManagement.Language, string>>();
-            }
-            public int OptionNumber;
-            public Dictionary<DisplayOptionsManagement.Language, string> InfoText;
-            public Dictionary<DisplayOptionsManagement.Language, string> Header;
-            public Dictionary<int, Dictionary<DisplayOptionsManagement.Language, string>> Choices;
-        }
-
         /// <summary>
         /// Looks in the free, owner and manufacturer tables in that order and returns the first
         /// hit. GetType() is compared exactly, so a subclass of expectedOptionType is rejected, and

@@ -8,7 +8,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.service;
 
 namespace MCU_VI.Logic.Service.Update
 {
@@ -21,7 +21,7 @@ namespace MCU_VI.Logic.Service.Update
         private ISMCU5FlashUpdate UpdateService;
         private ISTerminalLCD6x4Panel TerminalService;
         private ISTreadmillGeneralConfig GeneralConfigService;
-        private XDOP.schemas_coscom_org.device.IDMCU5Treadmill MyDevice;
+        private XDOP.schemas_galdevia_org.device.IDMCU5Treadmill MyDevice;
 
         private ushort MaxDoneCounter = 0;
 
@@ -120,7 +120,7 @@ namespace MCU_VI.Logic.Service.Update
         }
 
         public void SetServices(
-            XDOP.schemas_coscom_org.device.IDMCU5Treadmill device,
+            XDOP.schemas_galdevia_org.device.IDMCU5Treadmill device,
             ISMCU5FlashUpdate updateService,
             ISTerminalLCD6x4Panel terminalService,
             ISTreadmillGeneralConfig generalConfigService
@@ -223,7 +223,7 @@ namespace MCU_VI.Logic.Service.Update
                             UpdateService.ShowUpdateScreen();
                             UpdateService.SoftReset();
                         }
-                        catch (XDOP.XDOPDeviceException ex)
+                        catch (XDOP.Core.Exception.XDOPDeviceException ex)
                         {
                             if (ex.ErrorCode == 800)
                             {
@@ -260,7 +260,7 @@ namespace MCU_VI.Logic.Service.Update
                     UpdateService.ShowUpdateScreen();
 
                 }
-                catch (XDOP.XDOPDeviceException ex)
+                catch (XDOP.Core.Exception.XDOPDeviceException ex)
                 {
                     MyUpdateRunning = false;
                     if (ex.ErrorCode == 800)

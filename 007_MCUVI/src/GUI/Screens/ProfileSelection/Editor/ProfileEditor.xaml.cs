@@ -502,8 +502,8 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
 
         private void MyInterval_IntervalValueChanged(object sender, EventArgs e)
         {
-            int? newMinValue = MyInterval.NewMinValue;
-            int? newMaxValue = MyInterval.NewMaxValue;
+            int? newMinValue = (int?)MyInterval.NewMinValue;
+            int? newMaxValue = (int?)MyInterval.NewMaxValue;
             ActiveStep.SetNewIntervalValue(MyInterval.NewValue, newMinValue, newMaxValue);
             SetTotalIntervalValue();
         }
@@ -637,7 +637,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
             StepOfSteps.Text = GuiHelper.GetString("Step");
             SelectShortCutText.Text = GuiHelper.GetString("SelectShortCutText");
             CancelText1.Text = tCancelSelectPerturbationProfile.Text = GuiHelper.GetString("Cancel");
-            MultiSelectText.Text = GuiHelper.GetString("multiselect");
+            MultiSelectText.Text = GuiHelper.GetString("Multiselect");
             PerturbationStepText.Text = GuiHelper.GetString("PerturbationStep");
             SelectPerturbationProfileText.Text = GuiHelper.GetString("SelectPerturbationProfileToEdit");
             // The keyboard hint is refreshed again each time the shortcut dialog opens, since a
