@@ -4,6 +4,7 @@ using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Service;
+using MCU_VI.Logic.Service.log4net;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

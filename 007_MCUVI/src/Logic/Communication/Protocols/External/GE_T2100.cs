@@ -168,7 +168,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                         // grants control and arms the failsafe, then quick-starts from 0 km/h when
                         // stopped or resumes when paused.
                         case 'F':
-                            if (ErrorManagement.GetInstance.RMCanSafelyRun(doNotShowHardwareOffWarning: false, doNotShowOfflineMessage: false))
+                            if (ErrorManagement.GetInstance.RMCanSafelyRun(false, false))
                             {
                                 ProtocolManagement.Instance.SetExternalControlAllowed(Id, RequestControlState.Allowed, true);
                                 TimerIsRunning = true;
