@@ -276,7 +276,12 @@ namespace XDOP.Core
                 c.Transport.Close();
             }
             catch (System.Exception) { }
-            c.Receiver.Join(1000);
+            // The receiver's tasks may have ended with an error already (the id is gone).
+            try
+            {
+                c.Receiver.Join(1000);
+            }
+            catch (System.Exception) { }
             c.Receiver.Dispose();
             if (c.EventThread != null)
             {

@@ -41,11 +41,13 @@ namespace XDOP.Core
             TransportIdentifier = transportIdentifier;
             // The task wraps an async lambda, so it is counted complete at the first await, not
             // when ReadThread ends. Join can therefore return while reading still goes on.
+            // Both tasks block for the life of the connection, so they get threads of their own
+            // instead of starving the thread pool.
             T_Receive = new Task(async () =>
             {
                 await ReadThread();
-            });
-            T_Callback = new Task(DoCallbacksThreadMethod);
+            }, TaskCreationOptions.LongRunning);
+            T_Callback = new Task(DoCallbacksThreadMethod, TaskCreationOptions.LongRunning);
 
             SyncObjectMessageReceive = new Object();
             SyncObjectMessageCallback = new Object();

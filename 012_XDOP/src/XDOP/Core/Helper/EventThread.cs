@@ -183,7 +183,8 @@ namespace XDOP.Core.Helper
     public void Start()
     {
 			AbortRequested=false;
-      t = new System.Threading.Tasks.Task(EventThreadMethod);
+      // Runs for the life of the connection, so it gets a thread of its own.
+      t = new System.Threading.Tasks.Task(EventThreadMethod, System.Threading.Tasks.TaskCreationOptions.LongRunning);
       t.Start();
     }
 
