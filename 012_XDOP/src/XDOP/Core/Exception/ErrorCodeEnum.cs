@@ -17,6 +17,9 @@ namespace XDOP.Core.Exception
         WrongIndex = 967,
         DeviceError = 968,
 
+        /// <summary>a device's answer to an invalid profile or parameter</summary>
+        ERROR_DOP_INVALID_PROFILE_123 = 123,
+
         Unknown = 444
     }
 }
