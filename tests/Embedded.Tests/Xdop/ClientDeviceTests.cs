@@ -135,23 +135,20 @@ namespace Embedded.Tests.Xdop
         {
             X509Certificate2 root = Certificate("Test Root", null);
             TCPServerTransport.SetCertificate(Certificate("Device", root), root);
-            try
+            TCPTransport transport;
+            using (CounterDevice device = CounterDevice.StartOnLoopback(out transport, Certificate("Client", root), root))
             {
-                TCPTransport transport;
-                using (CounterDevice device = CounterDevice.StartOnLoopback(out transport, Certificate("Client", root), root))
-                {
-                    IDevice client = DeviceFinder.GetInstance.FindByType(new Uri(CounterDevice.DeviceType), new List<ITransport> { transport }, new ProtocolOptions()).Single();
-                    device.Total = 7;
-                    Assert.Equal(7, client.Services[CounterDevice.ServiceId].QueryVariable("Total"));
-                    client.Dispose();
-                }
-                X509Certificate2 foreignRoot = Certificate("Foreign Root", null);
-                Assert.Null(CounterDevice.StartOnLoopback(out transport, Certificate("Client", foreignRoot), foreignRoot));
+                IDevice client = DeviceFinder.GetInstance.FindByType(new Uri(CounterDevice.DeviceType), new List<ITransport> { transport }, new ProtocolOptions()).Single();
+                device.Total = 7;
+                Assert.Equal(7, client.Services[CounterDevice.ServiceId].QueryVariable("Total"));
+                client.Dispose();
             }
-            finally
-            {
-                TCPServerTransport.SetCertificate(null, null);
-            }
+            X509Certificate2 foreignRoot = Certificate("Foreign Root", null);
+            TCPServerTransport.SetCertificate(Certificate("Device", root), root);
+            Assert.Null(CounterDevice.StartOnLoopback(out transport, Certificate("Client", foreignRoot), foreignRoot));
+            // The certificate served one accept only: the next link is plain.
+            using (CounterDevice plain = CounterDevice.StartOnLoopback(out transport))
+                Assert.True(plain.IsRunning);
         }
     }
 }

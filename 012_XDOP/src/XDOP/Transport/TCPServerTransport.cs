@@ -53,8 +53,17 @@ namespace XDOP.Transport
                     if (listener.Pending())
                     {
                         TcpClient c = listener.AcceptTcpClient();
-                        TCPServerTransport TCPServerConnection = new TCPServerTransport(c);
-                        return TCPServerConnection;
+                        try
+                        {
+                            TCPServerTransport TCPServerConnection = new TCPServerTransport(c);
+                            return TCPServerConnection;
+                        }
+                        catch (System.Exception)
+                        {
+                            // A refused TLS handshake leaves no open socket behind.
+                            c.Close();
+                            throw;
+                        }
                     }
 
                     System.Threading.Thread.Sleep(100);
@@ -67,6 +76,12 @@ namespace XDOP.Transport
                 // Any failure, for example an unstarted listener, reads as "no connection" and
                 // gives null.
                 return null;
+            }
+            finally
+            {
+                // A certificate serves this accept only; the next one is plain unless it is set
+                // again.
+                SetCertificate(null, null);
             }
         }
        
@@ -81,7 +96,7 @@ namespace XDOP.Transport
         private Stream MyStream = null;
 
         /// <summary>
-        /// Certificate shown to clients accepted from now on; with it they talk TLS 1.2.
+        /// Certificate shown to the client of the next accept; with it they talk TLS 1.2.
         /// </summary>
         private static X509Certificate2 ServerCertificate = null;
         /// <summary>
@@ -90,8 +105,8 @@ namespace XDOP.Transport
         private static X509Certificate2 RootCertificate = null;
 
         /// <summary>
-        /// Clients accepted from now on talk TLS 1.2 with the server certificate and must show a
-        /// certificate that chains up to the root certificate.
+        /// The client taken by the next accept talks TLS 1.2 with the server certificate and must
+        /// show a certificate that chains up to the root certificate.
         /// </summary>
         public static void SetCertificate(X509Certificate2 serverCert, X509Certificate2 rootCert)
         {
@@ -110,7 +125,10 @@ namespace XDOP.Transport
                 return client.GetStream();
             SslStream ssl = new SslStream(client.GetStream(), false,
                 (sender, clientCertificate, chain, errors) => TCPTransport.ValidateCertificate(clientCertificate, errors, root));
+            // A client that doesn't start the handshake must not hold up the accepting thread.
+            client.ReceiveTimeout = 5000;
             ssl.AuthenticateAsServer(certificate, true, SslProtocols.Tls12, false);
+            client.ReceiveTimeout = 0;
             return ssl;
         }
         int MyPort;
