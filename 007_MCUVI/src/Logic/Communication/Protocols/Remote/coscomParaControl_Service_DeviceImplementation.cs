@@ -133,7 +133,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 
             if (kalc != key1)
             {
-                throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)123, "Invalid keys"));
+                throw new XDOPDeviceException(new XDOPErrorCode(ErrorCodeEnum.ERROR_DOP_INVALID_PROFILE_123, "Invalid keys"));
             }
 
             if (CurrentChallengeIsTerminal)
@@ -512,12 +512,12 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             }
             catch (Exception)
             {
-                throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)123, "Invalid profile"));
+                throw new XDOPDeviceException(new XDOPErrorCode(ErrorCodeEnum.ERROR_DOP_INVALID_PROFILE_123, "Invalid profile"));
             }
 
             if (b == null)
             {
-                throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)123, "Invalid profile"));
+                throw new XDOPDeviceException(new XDOPErrorCode(ErrorCodeEnum.ERROR_DOP_INVALID_PROFILE_123, "Invalid profile"));
             }
         }
 
