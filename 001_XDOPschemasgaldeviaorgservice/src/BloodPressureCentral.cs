@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using XDOP.Core.Exception;
 using XDOP.Level2;
-using XDOP.CoreT.Schemas;
 using CodeGenerator;
 
 namespace XDOP.schemas_galdevia_org.service

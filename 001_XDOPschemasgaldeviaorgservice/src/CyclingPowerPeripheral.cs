@@ -2,80 +2,11 @@ using XDOP.Core.Exception;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDOP.schemas_galdevia_org.type;
 using XDOP.Level2;
-using XDOP.schemas_galdevia_org.deviceinfo;
 
 
     namespace XDOP.schemas_galdevia_org.service
 	{
-        /// <summary>
-        /// Interface of the Service: CyclingPowerPeripheral
-        /// </summary>
-        public interface ISCyclingPowerPeripheral
-        {
-        
-   		//Actions--------------------------------------
-#region Actions
-			
-        /// <summary>
-        /// Callback for event ConnectEvent
-        /// </summary>       
-            connectEventCallbackDelegate connectEventCallback {get; set;}
-			
-        /// <summary>
-        /// Callback for event DisconnectEvent
-        /// </summary>       
-            disconnectEventCallbackDelegate disconnectEventCallback {get; set;}
-			
-        /// <summary>
-        /// Callback for event ControlPointWriteEvent
-        /// </summary>       
-            controlPointWriteEventCallbackDelegateSpeedCadence controlPointWriteEventCallback {get; set;}
-			
-            /// <summary>
-            /// Enables/Disables the measurement indication from active connection
-            /// </summary>
-            /// <param name="Enable">enable/disable measurement indication</param>         
-            void setEnabled(bool Enable);
-    
-            /// <summary>
-            /// Sends a measurement from the device
-            /// </summary>
-            /// <param name="Data">measurement data</param>         
-            void sendMeasurement(byte[] Data);
-    
-            /// <summary>
-            /// Store feature and send notify to remote device
-            /// </summary>
-            void setFeatures(uint Features);
-    
-            /// <summary>
-            /// Send indication to remote device to updated features
-            /// </summary>
-            /// <param name="Features">new features</param>         
-            void sendFeatureIndication(uint Features);
-    
-            /// <summary>
-            /// Stores sensor location value
-            /// </summary>
-            void setSensorLocation(byte Location);
-    
-            /// <summary>
-            /// Sends a control point response
-            /// </summary>
-            /// <param name="Id">Connection ID</param>         
-            /// <param name="Opcode">Opcode of request it is response to</param>         
-            /// <param name="ResultCode">Result code of the response</param>         
-            /// <param name="ResponseData">Response particular data</param>         
-            void sendControlPointResponse(uint Id, byte Opcode, byte ResultCode, byte[] ResponseData);
-            
-#endregion
-//End Actions-----------------------------------------
-        }
-		
-
-		
         /// <summary>
         /// Service object of the Service: CyclingPowerPeripheral
         /// </summary>

@@ -2,99 +2,11 @@ using XDOP.Core.Exception;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDOP.schemas_galdevia_org.type;
 using XDOP.Level2;
-using XDOP.schemas_galdevia_org.deviceinfo;
 
 
     namespace XDOP.schemas_galdevia_org.service
 	{
-        /// <summary>
-        /// Interface of the Service: CyclingSpeedCadenceCentral
-        /// </summary>
-        public interface ISCyclingSpeedCadenceCentral
-        {
-        
-   		//Actions--------------------------------------
-#region Actions
-			
-        /// <summary>
-        /// Callback for event ConnectEvent
-        /// </summary>       
-            connectEventCallbackDelegate connectEventCallback {get; set;}
-			
-        /// <summary>
-        /// Callback for event DisconnectEvent
-        /// </summary>       
-            disconnectEventCallbackDelegate disconnectEventCallback {get; set;}
-			
-        /// <summary>
-        /// Callback for event MeasurementEvent
-        /// </summary>       
-            measurementEventCallbackDelegate measurementEventCallback {get; set;}
-			
-        /// <summary>
-        /// Callback for event SensorControlPointEvent
-        /// </summary>       
-            sensorControlPointEventCallbackDelegate sensorControlPointEventCallback {get; set;}
-			
-            /// <summary>
-            /// Enables notifications on measurement characteristic
-            /// </summary>
-            /// <param name="Id">connection id</param>         
-            /// <param name="Enable">enable notification</param>         
-            void enableMeasurementNotify(uint Id, bool Enable);
-    
-            /// <param name="Id">connection id</param>         
-            /// <param name="Enable">enable indication</param>         
-            void enableSensorControlPointIndicate(uint Id, bool Enable);
-    
-            /// <summary>
-            /// Perform the read request of the supported features
-            /// </summary>
-            /// <param name="Id">connection id</param>         
-            /// <param name="Feature">Supported features</param>         
-            void readFeature(uint Id, ref ushort Feature);
-    
-            /// <summary>
-            /// Perform a read of the sensor location
-            /// </summary>
-            /// <param name="Id">connection id</param>         
-            /// <param name="Location">Location</param>         
-            void readSensorLocation(uint Id, ref byte Location);
-    
-            /// <summary>
-            /// Setting the cumulative value before notifying the last known values
-            /// </summary>
-            /// <param name="Id">connection id</param>         
-            /// <param name="WheelRevolutions">Wheel revolutions value</param>         
-            void setCumulativeValue(uint Id, uint WheelRevolutions);
-    
-            /// <summary>
-            /// Sends the control point opcode for start of sensor calibration
-            /// </summary>
-            /// <param name="Id">connection id</param>         
-            void startSensorCalibration(uint Id);
-    
-            /// <summary>
-            /// Sends the control point opcode for updating the location of the sensor
-            /// </summary>
-            /// <param name="Id">connection id</param>         
-            /// <param name="Location">Location (0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18)</param>         
-            void updateSensorLocation(uint Id, byte Location);
-    
-            /// <summary>
-            /// Sends the control point opcode for requesting the supported sensor location
-            /// </summary>
-            /// <param name="Id">connection id</param>         
-            void requestSupportedSensorLocations(uint Id);
-            
-#endregion
-//End Actions-----------------------------------------
-        }
-		
-
-		
         /// <summary>
         /// Service object of the Service: CyclingSpeedCadenceCentral
         /// </summary>

@@ -2,61 +2,11 @@ using XDOP.Core.Exception;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDOP.schemas_galdevia_org.type;
 using XDOP.Level2;
-using XDOP.schemas_galdevia_org.deviceinfo;
 
 
     namespace XDOP.schemas_galdevia_org.service
 	{
-        /// <summary>
-        /// Interface of the Service: CyclingSpeedCadencePeripheral
-        /// </summary>
-        public interface ISCyclingSpeedCadencePeripheral
-        {
-        
-   		//Actions--------------------------------------
-#region Actions
-			
-        /// <summary>
-        /// Callback for event ConnectEvent
-        /// </summary>       
-            connectEventCallbackDelegate connectEventCallback {get; set;}
-			
-        /// <summary>
-        /// Callback for event DisconnectEvent
-        /// </summary>       
-            disconnectEventCallbackDelegate disconnectEventCallback {get; set;}
-			
-        /// <summary>
-        /// Callback for event ControlPointWriteEvent
-        /// </summary>       
-            controlPointWriteEventCallbackDelegateSpeedCadence controlPointWriteEventCallback {get; set;}
-			
-            /// <summary>
-            /// Enables/Disables the measurement indication from active connection
-            /// </summary>
-            /// <param name="Enable">enable/disable measurement indication</param>         
-            void setEnabled(bool Enable);
-    
-            /// <summary>
-            /// Sends a measurement from the device
-            /// </summary>
-            /// <param name="Data">measurement data</param>         
-            void sendMeasurement(byte[] Data);
-    
-            void setFeatures(ushort Features);
-    
-            void setSensorLocation(byte Location);
-    
-            void sendControlPointResponse(uint Id, byte Opcode, byte ResultCode);
-            
-#endregion
-//End Actions-----------------------------------------
-        }
-		
-
-		
         /// <summary>
         /// Service object of the Service: CyclingSpeedCadencePeripheral
         /// </summary>

@@ -7,56 +7,6 @@ namespace XDOP.schemas_galdevia_org.service
 	using CodeGenerator;
 
     /// <summary>
-    /// Raised from the dispatcher when a "ConnectEvent" callback arrives; Err, Address and Id are
-    /// cast straight from the incoming argument dictionary, so their boxed types must match
-    /// exactly.
-    /// </summary>
-    public delegate void connectEventCallbackDelegate(byte Err, string Address, uint Id);
-    /// <summary>
-    /// Raised on "DisconnectEvent"; both Id and Reason must arrive boxed as uint or the unboxing
-    /// cast throws InvalidCastException.
-    /// </summary>
-    public delegate void disconnectEventCallbackDelegate(uint Id, uint Reason);
-    /// <summary>
-    /// Raised on "ControlPointWriteEvent"; the handler is expected to answer through
-    /// sendControlPointResponse with the same Id and Opcode.
-    /// </summary>
-    public delegate void controlPointWriteEventCallbackDelegateSpeedCadence(uint Id, byte Opcode, byte[] Param);
-
-
-    /// <summary>
-    /// Contract for the fitness machine peripheral wrapper: setters publish static characteristics,
-    /// send methods push live data, and three callbacks receive connection and control point
-    /// events.
-    /// </summary>
-    public interface ISFitnessMachinePeripheral : IServiceObject
-    {
-        void setEnabled(bool Enable);
-        void setFeatures(byte[] Features);
-        void setMachineType(byte Type);
-        void sendControlPointResponse(uint Id, byte Opcode, byte ResultCode);
-        void sendTreadmillData(byte[] Data);
-        void sendCrossTrainerData(byte[] Data);
-        void sendStepClimberData(byte[] Data);
-        void sendStairClimberData(byte[] Data);
-        void sendRowerData(byte[] Data);
-        void sendIndoorBikeData(byte[] Data);
-        void setSupportedSpeedRange(byte[] Data);
-        void setSupportedInclinationRange(byte[] Data);
-        void setSupportedResistanceLevel(byte[] Data);
-        void setSupportedHeartRateRange(byte[] Data);
-        void setSupportedPowerRange(byte[] Data);
-        /// <summary>
-        /// Status is passed as its own argument next to the raw Data bytes.
-        /// </summary>
-        void sendTrainingStatus(byte Status, byte[] Data);
-        void sendMachineStatus(byte[] Data);
-        connectEventCallbackDelegate connectEventCallback { get; set; }
-        disconnectEventCallbackDelegate disconnectEventCallback { get; set; }
-        controlPointWriteEventCallbackDelegateSpeedCadence controlPointWriteEventCallback { get; set; }
-    }
-
-    /// <summary>
     /// Code Generator Service interface
     /// urn:schemas-galdevia-org:service:FitnessMachinePeripheral:1
     /// </summary>

@@ -7,57 +7,6 @@ namespace XDOP.schemas_galdevia_org.service
 	using CodeGenerator;
 
     /// <summary>
-    /// Handlers for the glucose service events; each receives the connection Id and the raw
-    /// characteristic bytes without parsing.
-    /// </summary>
-    public delegate void measurementEventCallbackDelegate(uint Id, byte[] Data);
-    public delegate void measurementContextEventCallbackDelegate(uint Id, byte[] Data);
-    public delegate void racpEventCallbackDelegate(uint Id, byte[] Data);
-    public delegate void featureEventCallbackDelegate(uint Id, byte[] Data);
-
-
-    /// <summary>
-    /// Contract for the glucose collector wrapper: subscription toggles, a feature read, record
-    /// access control point requests, and event callbacks.
-    /// </summary>
-    public interface ISGlucoseCentral : IServiceObject
-    {
-        void enableMeasurementNotify(uint Id, bool Enable);
-        void enableMeasurementContextNotify(uint Id, bool Enable);
-        void enableRacpIndicate(uint Id, bool Enable);
-        void enableFeatureIndicate(uint Id, bool Enable);
-        /// <summary>
-        /// The only action here that returns data, through the ref parameter.
-        /// </summary>
-        void readFeature(uint Id, ref ushort Data);
-        void racpReportAllRecords(uint Id);
-        void racpReportRecordsAbove(uint Id, ushort SeqNum);
-        void racpReportRecordsBelow(uint Id, ushort SeqNum);
-        void racpReportRecordsInRange(uint Id, ushort SeqNumMin, ushort SeqNumMax);
-        void racpReportFirstRecord(uint Id);
-        void racpReportLastRecord(uint Id);
-        void racpDeleteAllRecords(uint Id);
-        void racpDeleteRecordsAbove(uint Id, ushort SeqNum);
-        void racpDeleteRecordsBelow(uint Id, ushort SeqNum);
-        void racpDeleteRecordsInRange(uint Id, ushort SeqNumMin, ushort SeqNumMax);
-        void racpAbortOperation(uint Id);
-        void racpReportNumRecordsAll(uint Id);
-        void racpReportNumRecordsAbove(uint Id, ushort SeqNum);
-        void racpReportNumRecordsBelow(uint Id, ushort SeqNum);
-        void racpReportNumRecordsInRange(uint Id, ushort SeqNumMin, ushort SeqNumMax);
-        /// <summary>
-        /// Uses the same connect and disconnect delegate types declared with the fitness machine
-        /// service.
-        /// </summary>
-        connectEventCallbackDelegate connectEventCallback { get; set; }
-        disconnectEventCallbackDelegate disconnectEventCallback { get; set; }
-        measurementEventCallbackDelegate measurementEventCallback { get; set; }
-        measurementContextEventCallbackDelegate measurementContextEventCallback { get; set; }
-        racpEventCallbackDelegate racpEventCallback { get; set; }
-        featureEventCallbackDelegate featureEventCallback { get; set; }
-    }
-
-    /// <summary>
     /// Code Generator Service interface
     /// urn:schemas-galdevia-org:service:GlucoseCentral:1
     /// </summary>

@@ -363,7 +363,7 @@ namespace XDOP.schemas_galdevia_org.service
 
             // The argument keys must match the remote action's parameter names exactly, including
             // case. Enable is sent as a bool.
-            MyService.InvokeAction("enableInputReportNotify", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("enableInputReportNotify", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -385,7 +385,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[in] Id      Device id.
         /// \param[out] Data      The Report map gathered from the peripheral.
         /// </summary>
-        public void readReportMap(uint Id, out byte[] Data)
+        public void readReportMap(uint Id, ref byte[] Data)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -394,7 +394,7 @@ namespace XDOP.schemas_galdevia_org.service
 
             // The remote call raises errors such as "1059", "1060" and "1061" itself. The check
             // below only guards against a reply that is missing the expected key.
-            MyService.InvokeAction("readReportMap", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("readReportMap", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("Data"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: readReportMap, Argument: Data");
@@ -423,7 +423,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[out] CountryCode      CountryCode
         /// \param[out] Flags      Flags
         /// </summary>
-        public void readHidInformation(uint Id, out ushort BcdHid, out byte CountryCode, out byte Flags)
+        public void readHidInformation(uint Id, ref ushort BcdHid, ref byte CountryCode, ref byte Flags)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -432,7 +432,7 @@ namespace XDOP.schemas_galdevia_org.service
 
             // All three outputs must be present. The method stops at the first missing key, so
             // later outputs are never read.
-            MyService.InvokeAction("readHidInformation", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("readHidInformation", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("BcdHid"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: readHidInformation, Argument: BcdHid");
@@ -475,7 +475,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("Id", Id);
 
 
-            MyService.InvokeAction("writeControlPointSuspend", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("writeControlPointSuspend", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -501,7 +501,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("Id", Id);
 
 
-            MyService.InvokeAction("writeControlPointExitSuspend", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("writeControlPointExitSuspend", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -532,7 +532,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("Data", Data);
 
 
-            MyService.InvokeAction("writeOutputReport", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("writeOutputReport", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -552,7 +552,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[in] Id      Device id.
         /// \param[out] Mode      1:Report Protocol, 0:Boot Protocol.
         /// </summary>
-        public void readProtocolMode(uint Id, out byte Mode)
+        public void readProtocolMode(uint Id, ref byte Mode)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -561,7 +561,7 @@ namespace XDOP.schemas_galdevia_org.service
 
             // Mode must arrive boxed as byte. Per the summary, 1 means Report Protocol and 0 means
             // Boot Protocol.
-            MyService.InvokeAction("readProtocolMode", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("readProtocolMode", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("Mode"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: readProtocolMode, Argument: Mode");
@@ -596,7 +596,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("Mode", Mode);
 
 
-            MyService.InvokeAction("writeProtocolMode", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("writeProtocolMode", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -619,7 +619,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[in] ReportIdx      Input report index obtained after detected through HID report procedure of type input report.
         /// \param[out] Data      Raw report data.
         /// </summary>
-        public void readInputReport(uint Id, byte ReportIdx, out byte[] Data)
+        public void readInputReport(uint Id, byte ReportIdx, ref byte[] Data)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -629,7 +629,7 @@ namespace XDOP.schemas_galdevia_org.service
 
             // This is the polling alternative for devices that don't notify. The result is not
             // cached in MyVariableValues.
-            MyService.InvokeAction("readInputReport", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("readInputReport", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("Data"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: readInputReport, Argument: Data");
@@ -665,7 +665,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("Data", Data);
 
 
-            MyService.InvokeAction("writeInputReport", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("writeInputReport", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -686,7 +686,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[in] ReportIdx      Output report index obtained after detected through HID report procedure of type output report.
         /// \param[out] Data      Raw report data.
         /// </summary>
-        public void readOutputReport(uint Id, byte ReportIdx, out byte[] Data)
+        public void readOutputReport(uint Id, byte ReportIdx, ref byte[] Data)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -694,7 +694,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("ReportIdx", ReportIdx);
 
 
-            MyService.InvokeAction("readOutputReport", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("readOutputReport", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("Data"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: readOutputReport, Argument: Data");
@@ -720,7 +720,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[in] ReportIdx      Feature report index obtained after detected through HID report procedure of type feature report.
         /// \param[out] Data      Raw report data.
         /// </summary>
-        public void readFeatureReport(uint Id, byte ReportIdx, out byte[] Data)
+        public void readFeatureReport(uint Id, byte ReportIdx, ref byte[] Data)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -728,7 +728,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("ReportIdx", ReportIdx);
 
 
-            MyService.InvokeAction("readFeatureReport", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("readFeatureReport", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("Data"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: readFeatureReport, Argument: Data");
@@ -764,7 +764,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("Data", Data);
 
 
-            MyService.InvokeAction("writeFeatureReport", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("writeFeatureReport", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -788,7 +788,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[out] ReportType      Returns the report type defined in the external reference report descriptor.
         /// \param[out] Resolved      Returns true if the external report is resolved or false if not.
         /// </summary>
-        public void getExtReportInfo(uint Id, byte ExtIdx, out ushort ExtUuid, out byte ReportId, out byte ReportType, out bool Resolved)
+        public void getExtReportInfo(uint Id, byte ExtIdx, ref ushort ExtUuid, ref byte ReportId, ref byte ReportType, ref bool Resolved)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -798,7 +798,7 @@ namespace XDOP.schemas_galdevia_org.service
 
             // All four outputs are required, in the order ExtUuid, ReportId, ReportType and
             // Resolved. The first missing one throws.
-            MyService.InvokeAction("getExtReportInfo", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("getExtReportInfo", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("ExtUuid"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: getExtReportInfo, Argument: ExtUuid");
@@ -852,7 +852,7 @@ namespace XDOP.schemas_galdevia_org.service
             _MyArgumentsIn.Add("Enable", Enable);
 
 
-            MyService.InvokeAction("enableExtInputReportNotify", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("enableExtInputReportNotify", _MyArgumentsIn, ref _MyArgumentsOut);
         }
         
         
@@ -873,7 +873,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// \param[in] ExtIdx      The external report index.
         /// \param[out] Data      The external report data.
         /// </summary>
-        public void readExtReport(uint Id, byte ExtIdx, out byte[] Data)
+        public void readExtReport(uint Id, byte ExtIdx, ref byte[] Data)
         {
             Dictionary<string, object> _MyArgumentsIn = new Dictionary<string, object>();
             Dictionary<string, object> _MyArgumentsOut = new Dictionary<string, object>();
@@ -882,7 +882,7 @@ namespace XDOP.schemas_galdevia_org.service
 
 
             // ExtIdx refers to the same external report numbering used by getExtReportInfo.
-            MyService.InvokeAction("readExtReport", _MyArgumentsIn, out _MyArgumentsOut);
+            MyService.InvokeAction("readExtReport", _MyArgumentsIn, ref _MyArgumentsOut);
             if(!_MyArgumentsOut.ContainsKey("Data"))
             {
                 throw new Exception("An out argument couldn't be mapped, action was: readExtReport, Argument: Data");

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using XDOP.Core.Protocol.Header;
-using XDOP.Core.Service;
-using XDOP.Core.CodeGeneratorInfo;
 using XDOP.Core.Exception;
 using XDOP.Level2;
 

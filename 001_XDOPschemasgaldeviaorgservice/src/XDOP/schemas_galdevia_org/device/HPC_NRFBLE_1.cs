@@ -1,5 +1,7 @@
 namespace XDOP.schemas_galdevia_org.device {
     
+    public interface IDHPC_NRFBLE_1 : CodeGenerator.IDeviceObject {
+    }
     
     /// <summary>
     /// Wraps one gateway device and keeps a wrapper object for each service it exposes, keyed by

@@ -1,6 +1,9 @@
 using System;
 
 namespace XDOP.pelletec.device {
+	public interface IDHBS_E2_1 : CodeGenerator.IDeviceObjectHBSE2 {
+	}
+
 	/// <summary>
 	/// Wraps one HBS-E2 device and the typed service objects built for it; most members throw until
 	/// one of the Connect overloads has set the device.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using XDOP.Level2;
-using XDOP.Core.Variables;
 using XDOP.Core.Exception;
 using CodeGenerator;
 

@@ -10,7 +10,7 @@ using XDOP;
 using XDOP.Core.Exception;
 using XDOP.Level2;
 
-namespace XDOP.schemas_syneza_de.service {
+namespace XDOP.pelletec.service {
 	/// <summary>
 	/// <para>Service Type: urn:schemas-syneza-de:service:HBSControl Version: 1.1</para>
 	/// <para>Provides variables to control electronic dynamometer.</para>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using XDOP.Core.Exception;
 using XDOP.Level2;
-namespace XDOP.schemas_syneza_de.service {
+namespace XDOP.pelletec.service {
   ///<summary>
   /// This class implements the service HBSSetup, which has the service type urn:schemas-syneza-de:service:HBSSetup:1.
   ///</summary>
@@ -385,6 +385,25 @@ namespace XDOP.schemas_syneza_de.service {
       System.Collections.Generic.Dictionary<string,object> actionInArguments = new System.Collections.Generic.Dictionary<string,object>();
       System.Collections.Generic.Dictionary<string,object> actionOutArguments = new System.Collections.Generic.Dictionary<string,object>();
       MyService.InvokeAction("Reset", actionInArguments, ref actionOutArguments);
+    }
+
+    ///<summary>
+    /// This method invokes the action EnterFlashUpdateMode.
+    ///</summary>
+    public void EnterFlashUpdateMode() {
+      System.Collections.Generic.Dictionary<string,object> actionInArguments = new System.Collections.Generic.Dictionary<string,object>();
+      System.Collections.Generic.Dictionary<string,object> actionOutArguments = new System.Collections.Generic.Dictionary<string,object>();
+      MyService.InvokeAction("EnterFlashUpdateMode", actionInArguments, ref actionOutArguments);
+    }
+    ///<summary>
+    /// This method invokes the action WriteFlash.
+    ///</summary>
+    public void WriteFlash(uint subpage, System.Byte[] data) {
+      System.Collections.Generic.Dictionary<string,object> actionInArguments = new System.Collections.Generic.Dictionary<string,object>();
+      System.Collections.Generic.Dictionary<string,object> actionOutArguments = new System.Collections.Generic.Dictionary<string,object>();
+      actionInArguments.Add("subpage", subpage);
+      actionInArguments.Add("data", data);
+      MyService.InvokeAction("WriteFlash", actionInArguments, ref actionOutArguments);
     }
 
     ///<summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using XDOP.Core.Exception;
 using XDOP.Level2;
-namespace XDOP.schemas_syneza_de.service {
+namespace XDOP.pelletec.service {
   ///<summary>
   /// This class implements the service HBSE2Extension, which has the service type urn:schemas-syneza-de:service:HBSE2Extension:1.
   ///</summary>
