@@ -1,0 +1,11 @@
+namespace XDOP.Core
+{
+    /// <summary>
+    /// Phases of a device session.
+    /// </summary>
+    public enum XDOPPhase
+    {
+        Init,
+        Communication
+    }
+}
