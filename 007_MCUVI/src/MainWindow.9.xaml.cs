@@ -5,69 +5,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 
-using MCU_VI.GUI.View;
-using MCU_VI.GUI.ViewModel.Ribbon;
-using MCU_VI.GUI.ViewModel.Run;
 using MCU_VI.GUI.Common;
-using MCU_VI.Logic.Management;
 using MCU_VI.Logic.Service;
-using MCU_VI.Control;
 
-using MCU_VI.Logic.Performance;
-using MCU_VI.Logic.Utils;
-using MCU_VI.GUI.ViewModel.Run.Settings;
-using MCU_VI.GUI.ViewModel.Run.Settings.Profile;
-using MCU_VI.GUI.ViewModel.Run.Settings.ADL_Klient;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Profile.Fields;
-using MCU_VI.Logic.Service.Sound;
-using MCU_VI.Logic.Control.Popup;
 using MCU_VI.GUI;
-using MCU_VI.GUI.ViewModel.Run.Settings.MCU_PC6;
-using MCU_VI.Logic.Util;
-using MCU_VI.Logic.Voice;
-using MCU_VI.Logic.Training;
-using MCU_VI.GUI.ViewModel.OfflinePopups;
-using MCU_VI.Logic.Training.Executor;
-using MCU_VI.Logic.Potty;
 using XDOP;
-using MCU_VI.Logic.Device;
-using MCU_VI.Logic.Device.Communication.External;
-using MCU_VI.Logic.Network;
-using MCU5.Logic.Profile.Fields;
-using MCU_VI.Logic.Device.Communication.MSRinterface;
 
 using MCU_VI.Logic.Control.MSR;
-using MCU_VI.Logic.Measures;
-using MCU_VI.Logic.ErrorLog;
-using MCU_VI.GUI.User_Controls;
-using MCU_VI.Logic.Device.Communication;
-using MCU_VI.Logic.Device.Communication.MCUCommunication.MCULoadController;
-using MCU_VI.Logic.Device.Communication.MCUCommunication;
-using MCU_VI.Logic.Device.Communication.MCUCommunication.Treadmill;
 
-using MCU5.Logic.Profile.Fields.DynamicElevation;
-using MCU_VI.GUI.ViewModel.PageLocker;
-using MCU_VI.GUI.ViewModel.Run.Settings.Profile.SpeedElevation;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Board_Streaming;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Tests;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Tests.UpDown;
-using MCU5.Logic.Profile;
-using MCU5.Logic.Profile.Fields.Limitations;
-using MCU_VI.GUI.ViewModel.Run.Settings.SelfChecks.Tests.RPMCadence;
-using MCU_VI.Logic.Basis;
-using MCU_VI.GUI.ViewModel.Run.Settings.MinimalViewHR;
-using MCU5.Logic.Update;
-using MCU_VI.Logic.Control.MSR.MSRMiniSoftwareDownload;
-using TerminalLCD6x4Panel;
-using MCU_VI.GUI.ViewModel.Run.Settings.External;
 using System.Xml.Serialization;
-using MCU_VI.Logic.Device.Communication.External.ExternalProtocol.Wellness_Manufacturer;
 
-using MCU_VI.GUI.ViewModel.Ribbon.Media;
 
-using MCU_VI.Logic.Training.Exercise;
 using System.Windows.Input;
 
 namespace MCU_VI
@@ -175,7 +124,7 @@ namespace MCU_VI
                 // the point lies outside the popup's bounds.
                 if ((Popups.Visibility == Visibility.Visible) &&
                     (this.MyEnterLockPinCode != null) &&
-                    (this.MyPopups.LastOrDefault() == this.MyEnterLockPinCode))
+                    (MyPopups.LastOrDefault() == this.MyEnterLockPinCode))
                 {
                     this.MyEnterLockPinCode.Release(releasePoint);
                     return;
@@ -183,7 +132,7 @@ namespace MCU_VI
 
                 if ((Popups.Visibility == Visibility.Visible) &&
                     (this.MyLockScreen != null) &&
-                    (this.MyPopups.LastOrDefault() == this.MyLockScreen))
+                    (MyPopups.LastOrDefault() == this.MyLockScreen))
                 {
                     this.MyLockScreen.Release(releasePoint);
                     return;
@@ -285,7 +234,7 @@ namespace MCU_VI
                 {
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyPerturbationWarning != null) &&
-                  (this.MyPopups.LastOrDefault() == this.MyPerturbationWarning))
+                  (MyPopups.LastOrDefault() == this.MyPerturbationWarning))
                     {
                         this.MyPerturbationWarning.Release(releasePoint);
                         return;
@@ -304,7 +253,7 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyInstalledUpgrades != null) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInstalledUpgrades))
+                        (MyPopups.LastOrDefault() == this.MyInstalledUpgrades))
                     {
                         this.MyInstalledUpgrades.Release(releasePoint);
                         return;
@@ -312,7 +261,7 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyErrorHistoryPopup != null) &&
-                (this.MyPopups.LastOrDefault() == this.MyErrorHistoryPopup))
+                (MyPopups.LastOrDefault() == this.MyErrorHistoryPopup))
                     {
                         this.MyErrorHistoryPopup.Release(releasePoint);
                         return;
@@ -320,7 +269,7 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyAllTimeWorkoutLogs != null) &&
-                        (this.MyPopups.LastOrDefault() == this.MyAllTimeWorkoutLogs))
+                        (MyPopups.LastOrDefault() == this.MyAllTimeWorkoutLogs))
                     {
                         this.MyAllTimeWorkoutLogs.Release(releasePoint);
                         return;
@@ -328,14 +277,14 @@ namespace MCU_VI
 
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (this.MyStartBurnIn != null) &&
-                        (this.MyPopups.LastOrDefault() == this.MyStartBurnIn))
+                        (MyPopups.LastOrDefault() == this.MyStartBurnIn))
                     {
                         this.MyStartBurnIn.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyHelp))
+                        (MyPopups.LastOrDefault() == this.MyHelp))
                     {
                         this.MyHelp.Release(releasePoint);
                         return;
@@ -343,7 +292,7 @@ namespace MCU_VI
 
                     if ((MyPC6Standby != null) &&
                         (Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyPC6Standby))
+                        (MyPopups.LastOrDefault() == this.MyPC6Standby))
                     {
                         this.MyPC6Standby.Release(releasePoint);
                         return;
@@ -362,7 +311,7 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyEmergencyStop))
+                        (MyPopups.LastOrDefault() == this.MyEmergencyStop))
                     {
                         this.MyEmergencyStop.Release(releasePoint);
                         return;
@@ -375,14 +324,14 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyAllowExternalControl))
+                        (MyPopups.LastOrDefault() == this.MyAllowExternalControl))
                     {
                         this.MyAllowExternalControl.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MySelectHeartRateSource))
+                        (MyPopups.LastOrDefault() == this.MySelectHeartRateSource))
                     {
                         this.MySelectHeartRateSource.Release(releasePoint);
                         return;
@@ -400,7 +349,7 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyConvertProfile))
+                        (MyPopups.LastOrDefault() == this.MyConvertProfile))
                     {
                         this.MyConvertProfile.Release(releasePoint);
                         // A release on the convert-profile popup also counts as interaction for
@@ -410,21 +359,21 @@ namespace MCU_VI
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyErrorScreen))
+                        (MyPopups.LastOrDefault() == this.MyErrorScreen))
                     {
                         this.MyErrorScreen.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyServiceScreen))
+                        (MyPopups.LastOrDefault() == this.MyServiceScreen))
                     {
                         this.MyServiceScreen.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyCountdownStartProfile))
+                        (MyPopups.LastOrDefault() == this.MyCountdownStartProfile))
                     {
                         this.MyCountdownStartProfile.Release(releasePoint);
                         return;
@@ -432,35 +381,35 @@ namespace MCU_VI
 
                     if ((MyChangeRunningDirection != null) && 
                         (Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyChangeRunningDirection))
+                        (MyPopups.LastOrDefault() == this.MyChangeRunningDirection))
                     {
                         this.MyChangeRunningDirection.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyEnterWeight))
+                        (MyPopups.LastOrDefault() == this.MyEnterWeight))
                     {
                         this.MyEnterWeight.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInputNewSpeed))
+                        (MyPopups.LastOrDefault() == this.MyInputNewSpeed))
                     {
                         this.MyInputNewSpeed.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInputNewElevation))
+                        (MyPopups.LastOrDefault() == this.MyInputNewElevation))
                     {
                         this.MyInputNewElevation.Release(releasePoint);
                         return;
                     }
 
                     if ((Popups.Visibility == Visibility.Visible) &&
-                        (this.MyPopups.LastOrDefault() == this.MyInputNewElevationRAW))
+                        (MyPopups.LastOrDefault() == this.MyInputNewElevationRAW))
                     {
                         this.MyInputNewElevationRAW.Release(releasePoint);
                         return;

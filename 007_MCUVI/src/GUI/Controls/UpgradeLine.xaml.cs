@@ -1,10 +1,10 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.Service.Upgrades;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static MCU_VI.Logic.Service.Upgrades;
 
 namespace MCU_VI.GUI.Controls
 {

@@ -1,18 +1,15 @@
-using MCU5FlashUpdate;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Controls;
 using MCU_VI.GUI.Screens.OptionSettings;
 using MCU_VI.Logic;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.FlashUpdate;
 using MCU_VI.Properties;
 using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static MCU_VI.Logic.Common.APIHelper;
 
 namespace MCU_VI.GUI.Popups
 {
@@ -255,7 +252,7 @@ namespace MCU_VI.GUI.Popups
 
                 // The MCU5 error adds one line only when it is not NoError. It uses the SetError
                 // overload without the flag.
-                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != MCU5_RunningMachineError.NoError)
+                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.NoError)
                 {
                     ErrorLine Line = new ErrorLine();
                     Line.Margin = new Thickness(0, 0, 0, 10);

@@ -1,6 +1,5 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.Logic.Control;
-using MCU_VI.Logic.DB.SettingsTables;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -97,7 +96,7 @@ namespace MCU_VI.GUI.Popups
         internal void KeyboardInput(Key key)
         {
         }
-        void MCU_VI.GUI.Popups.IGuiDialog.KeyboardInput(Key key, bool isDown)
+        void MCU_VI.GUI.IGuiDialog.KeyboardInput(Key key, bool isDown)
         {
         }
         public bool DoGUIBack()

@@ -1,7 +1,7 @@
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Common.ValueConverter;
 using MCU_VI.GUI.Controls;
-using MCU_VI.GUI.Controls.ServiceDebugView;
+using static MCU_VI.GUI.Controls.ServiceDebugView;
 using MCU_VI.GUI.Popups;
 using MCU_VI.GUI.Screens.ProfileSelection.Editor;
 using MCU_VI.Logic;
@@ -1049,7 +1049,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
                     txtTime.FontSize = 20;
                     txtTime.SetValue(Grid.RowProperty, row);
                     txtTime.SetValue(Grid.ColumnProperty, 2);
-                    if (step.Interval.Type == StepInterval.IntervalType.Time)
+                    if (step.Interval.Type == IntervalType.TypeEnum.Time)
                     {
                         // A time of int.MaxValue is shown as ∞ instead of being formatted.
                         if (step.Interval.Value == int.MaxValue)
