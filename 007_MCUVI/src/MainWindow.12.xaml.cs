@@ -95,7 +95,7 @@ namespace MCU_VI
                 OptionsManagement.ParaControlMode para = OptionsManagement.ParaControlMode.Off;
                 try
                 {
-                    para = OptionsManagement.GetInstance.IsParaControl() ? OptionsManagement.ParaControlMode.Mode2 : OptionsManagement.ParaControlMode.Off;
+                    para = OptionsManagement.GetInstance.IsParaControl() ? OptionsManagement.ParaControlMode.pc6 : OptionsManagement.ParaControlMode.Off;
                 }
                 catch (Exception ex)
                 {
@@ -193,7 +193,9 @@ namespace MCU_VI
 
 				DisplayOptionsManagement.GetInstance.LanguageChanged += DisplayOptions_LanguageChanged;
 
+#if LEGACY_VERSION // another version's description registration; here MCU6Treadmill_1's constructor registers them
 				coscomv4Client.StaticCosocmV4Texts.InitDescriptions(true);
+#endif
 
 				((OptionBool)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_LockRemoteTerminal_152, typeof(OptionBool))).ValueChanged += (object o, EventArgs args) =>
 				{

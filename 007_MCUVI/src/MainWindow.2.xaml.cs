@@ -299,7 +299,7 @@ namespace MCU_VI
 		{
 			// When a profile stops and the heart-rate source option is set to automatic, the
 			// source is reset on a pool thread without being awaited.
-			if ((e.NewState == ProfileState.NotRunning)
+			if ((e.NewState == ProfileState.Stopped)
 				 && ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_HeartRateSourceIDSetting_213, typeof(OptionSelection))).SelectedIndex == OptionsManagement.HR_213_AUTO_HR)
 			{
 				_ = Task.Run(async () => { HeartRateManager.Instance.SetSource(null, false); });

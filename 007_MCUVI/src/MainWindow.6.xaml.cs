@@ -121,11 +121,11 @@ namespace MCU_VI
 						// Otherwise only the displayed RPM target changes.
 						if (BasicControl.GetInstance.CurrentProfile != null && BasicControl.GetInstance.CurrentProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.BikeIso)
 						{
-							Bicycle.HBSInterface.Instance.SetRev((double)MyInputNewSpeed.NewRPM);
+							Bicycle.HBSInterface.Instance.SetRev((int)MyInputNewSpeed.NewRPM);
 						}
 						else
 						{
-							BasicControl.GetInstance.CurrentWorkoutInfo.RPMDisplayTarget = (double)MyInputNewSpeed.NewRPM;
+							BasicControl.GetInstance.CurrentWorkoutInfo.RPMDisplayTarget = (int)MyInputNewSpeed.NewRPM;
 						}
 					}
 					catch (Exception)
@@ -150,7 +150,7 @@ namespace MCU_VI
 						{
 							// The gear is stored in the bicycle quick-start profile before that
 							// profile is started.
-							BasicProfile.SetStartGearQuickStart((double)MyInputNewSpeed.NewGear);
+							BasicProfile.SetStartGearQuickStart((byte)MyInputNewSpeed.NewGear);
 							CurrentSelectedProfileToStart.TheProfileToStart = BasicProfile.QuickStartProfileBicycle;
 							CurrentSelectedProfileToStart.AutoPositionControl = false;
 
@@ -159,7 +159,7 @@ namespace MCU_VI
 
 						else
 						{
-							BEControl.GetInstance.SetGear((double)MyInputNewSpeed.NewGear);
+							BEControl.GetInstance.SetGear((byte)MyInputNewSpeed.NewGear);
 						}
 					}
 					catch (Exception)
@@ -214,7 +214,7 @@ namespace MCU_VI
 			}
 			else if ((MyInputNewSpeed.CurrentMode == GUI.Popups.InputNewValueBase.Mode.RPM) && (MyInputNewSpeed.NewRPM != null))
 			{
-				MyRun.ShowNewRPMCountdown(((double)MyInputNewSpeed.NewRPM));
+				MyRun.ShowNewRPMCountdown(((int)MyInputNewSpeed.NewRPM));
 			}
 			else if ((MyInputNewSpeed.CurrentMode == GUI.Popups.InputNewValueBase.Mode.Torque) && (MyInputNewSpeed.NewTorque != null))
 			{
@@ -226,13 +226,13 @@ namespace MCU_VI
 				// run it becomes a countdown to the new gear.
 				if (GuiState.TheInstance.CurrentState == State.MainMenu)
 				{
-					double g = (double)MyInputNewSpeed.NewGear;
+					byte g = (byte)MyInputNewSpeed.NewGear;
 					BasicProfile.SetStartGearQuickStart(g);
 					ShowQuickStartCountDown();
 				}
 				else
 				{
-					MyRun.ShowNewTargetGearCountdown(((double)MyInputNewSpeed.NewGear));
+					MyRun.ShowNewTargetGearCountdown(((byte)MyInputNewSpeed.NewGear));
 				}
 			}
 		}
@@ -374,7 +374,7 @@ namespace MCU_VI
 						GuiState.TheInstance.CurrentState = State.Summary;
 					}
 				}
-				else if (e.NewState == ProfileState.Idle)
+				else if (e.NewState == ProfileState.Stopped)
 				{
 					if (GuiState.TheInstance.CurrentState != State.ExternalProtocolSettings)
 					{
@@ -383,7 +383,7 @@ namespace MCU_VI
 				}
 				else if (e.NewState == ProfileState.Running)
 				{
-					if (OptionsManagement.GetInstance.IsParaControl(false) || (e.OldState == ProfileState.Paused) || (e.OldState == ProfileState.Idle))
+					if (OptionsManagement.GetInstance.IsParaControl(false) || (e.OldState == ProfileState.Paused) || (e.OldState == ProfileState.Stopped))
 					{
 						GuiState.TheInstance.CurrentState = State.Run;
 					}
@@ -408,7 +408,7 @@ namespace MCU_VI
 			else
 			{
 				// MyRun is reset only when no profile is active. Otherwise it is left as it is.
-				if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Idle)
+				if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Stopped)
 				{
 					MyRun.Reset();
 				}

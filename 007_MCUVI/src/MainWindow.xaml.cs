@@ -383,7 +383,7 @@ namespace MCU_VI
                     // ReadyToStart.
                     if (MyPopups.Count == 0 || MyPopups.Last() != MyCountdownStartProfile)
                     {
-                        if (BasicControl.GetInstance.CurrentProfileState == BasicControl.ProfileState.ReadyToStart)
+                        if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Stopped)
                         {
                             MyRun.Reset();
                         }
@@ -424,7 +424,10 @@ namespace MCU_VI
             // stop the rest from being released.
             try
             {
-                XDOP.Core.Core.GetInstance.DisposeAllTransportObjects();
+                foreach (int transportId in XDOP.Core.Core.GetInstance.GetAllTransportIds())
+                {
+                    XDOP.Core.Core.GetInstance.DisposeTransportID(transportId);
+                }
             }
             catch (Exception) { }
             // A name with no entry in MyMCU6Interfaces throws KeyNotFoundException, which is

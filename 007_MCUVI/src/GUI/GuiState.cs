@@ -154,7 +154,7 @@ namespace MCU_VI.GUI
                         return;
                     }
                 }
-                else if (MyOldStates.Last() == State.Run && RMControl.GetInstance.CurrentProfileState == ProfileState.Idle)
+                else if (MyOldStates.Last() == State.Run && RMControl.GetInstance.CurrentProfileState == ProfileState.Stopped)
                 {//wenn von GUI vorher Run ausgeführt wurde, dann aber die Auolauftherapie noch die letze Tasteneingabe hat, dann soll Run gekürzt werden)
                     MyOldStates.RemoveAt(MyOldStates.Count - 1);
                     if (MyOldStates.Count == 0)

@@ -28,7 +28,7 @@ namespace MCU_VI.GUI.Common
         {
             // Returning to the Config state starts a new workout, so the images of the previous
             // one are forgotten. The files themselves stay on disk.
-            if (e.NewState == Logic.Control.ProfileState.Config)
+            if (e.NewState == Logic.Control.ProfileState.Stopped)
             {
                 this.ImagesOfCurrentWorkout.Clear();
             }

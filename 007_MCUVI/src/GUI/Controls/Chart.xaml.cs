@@ -474,9 +474,9 @@ namespace MCU_VI.GUI.Controls
             // The plot height above the zero line is split into 21 rating steps. Example: 368 / 21
             // = 17.5 px, so a rating of 13 sits 228 px above the zero line.
             double MyScale = Math.Abs((NullLineY - MarginTop) / 21);
-            // Pain and unknown scales are drawn one step higher, so their point 0 is not on the
+            // The pain scale is drawn one step higher, so its point 0 is not on the
             // zero line.
-            if (e.NewBorgValue.Scale == RatingScale.Scale.RatingScalePain || e.NewBorgValue.Scale == RatingScale.Scale.Unknown)
+            if (e.NewBorgValue.Scale == RatingScale.Scale.RatingScalePain)
                 element.Margin = new Thickness(e.NewBorgValue.Time * myScalewidth, NullLineY - (e.NewBorgValue.Point + 1) * MyScale, 0, 0);
             else
                 element.Margin = new Thickness(e.NewBorgValue.Time * myScalewidth, NullLineY - e.NewBorgValue.Point * MyScale, 0, 0);
@@ -533,7 +533,7 @@ namespace MCU_VI.GUI.Controls
                 }
             }
 
-            if (e.NewState == ProfileState.Idle)
+            if (e.NewState == ProfileState.Stopped)
             {
                 if (!Dispatcher.Thread.Equals(System.Threading.Thread.CurrentThread))
                 {
@@ -576,7 +576,7 @@ namespace MCU_VI.GUI.Controls
         private void SetHRLineVisibility(ProfileState state)
         {
             // The target line is shown only while running a heart-rate step outside cool-down.
-            if (state != ProfileState.Paused && state != ProfileState.Idle && BasicControl.GetInstance.CurrentProfileStepIndex >= 0)
+            if (state != ProfileState.Paused && state != ProfileState.Stopped && BasicControl.GetInstance.CurrentProfileStepIndex >= 0)
             {
                 BasicProfileStep currentStep = BasicControl.GetInstance.CurrentProfile.ProfileSteps[BasicControl.GetInstance.CurrentProfileStepIndex];
                 if ((currentStep is RMProfileStepHeartRate || currentStep is BEProfileStepHeartRate) && !RMControl.GetInstance.IsInCoolDown)
@@ -682,7 +682,7 @@ namespace MCU_VI.GUI.Controls
         {
             // No points are added while paused or idle, so the time axis does not advance without
             // a running profile.
-            if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Paused || BasicControl.GetInstance.CurrentProfileState == ProfileState.Idle) return;
+            if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Paused || BasicControl.GetInstance.CurrentProfileState == ProfileState.Stopped) return;
             double speed_kmh;
             double elevation_percent;
             double torque_Nm = 0;
@@ -872,7 +872,7 @@ namespace MCU_VI.GUI.Controls
 
             if ((e.NewState == ProfileState.Running && e.OldState == ProfileState.Running) ||
 
-                (e.NewState == ProfileState.Running && e.OldState == ProfileState.Idle) ||
+                (e.NewState == ProfileState.Running && e.OldState == ProfileState.Stopped) ||
 
                 // From Pause to Run
                 (e.NewState == ProfileState.Running && e.OldState == ProfileState.Paused))
@@ -1228,7 +1228,7 @@ namespace MCU_VI.GUI.Controls
                         }
                         if (rs.AccelerationSpeedValue != null)
                         {
-                            if (rs.AccelerationSpeedValue.AccelerationType == AccelerationValue.AccelerationUnit.Numeric)
+                            if (rs.AccelerationSpeedValue.AccelerationType == AccelerationValue.AccelerationUnitEnum.Level)
                             {
                                 // Numeric acceleration levels 1 to 7 map to these times. Any other
                                 // level keeps the first one.

@@ -87,7 +87,7 @@ namespace MCU_VI.GUI.Controls
 			this.CurrentError = MCU_VI.Logic.Service.ErrorManagement.RunningMachineError.E999_MCU5_Error;
 
 			this.TextTryResetError.Text = "";
-			if (error != MCU_VI.Logic.Service.ErrorManagement.RunningMachineErrorMCU5.E000_Outside)
+			if (error != MCU_VI.Logic.Service.ErrorManagement.RunningMachineErrorMCU5.None)
 			{
 				this.LineHeaderIcon.Background = (ImageBrush)this.Resources["ErrorIcon"];
 				// The code is the first three characters of the enum name, so every name must have
@@ -122,8 +122,8 @@ namespace MCU_VI.GUI.Controls
 			}
 			
 			this.TextTryResetError.Text = Common.GuiHelper.GetString("TryResetError");
-			// E000_Outside leaves the icon, code and text unchanged.
-			if(error != MCU_VI.Logic.Service.ErrorManagement.RunningMachineError.E000_Outside)
+			// An error value of 0 leaves the icon, code and text unchanged.
+			if(error != 0)
 			{
 				if(isError)
 				{

@@ -47,7 +47,7 @@ namespace MCU_VI.GUI.Controls
             OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_HeartRateSourceIDString_214,
                 typeof(OptionString)).ValueChanged += SelectHeartRateLine_ValueChanged;
 
-            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.None)
+            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Off)
             {
                 // The RSSI timer exists only without para control. This constructor leaves it
                 // stopped until SetSender gives it a due time, and DisposeSender checks it for
@@ -155,7 +155,7 @@ namespace MCU_VI.GUI.Controls
                 {
                     // Check if we are connected to this device
                     // more likely: was there another request triggered
-                    if (MySender.ConnectionState == HeartRateSender.ConnectionStateEnum.NotConnected)
+                    if (MySender.ConnectionState == HeartRateSender.ConnectionStateEnum.Disconnected)
                     {
                         GetServiceMethod();
                     }

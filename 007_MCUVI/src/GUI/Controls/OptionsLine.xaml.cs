@@ -150,10 +150,10 @@ namespace MCU_VI.GUI.Controls
             SetOptionValue(option);
             // Factory gives "F", Owner gives "O", and any other hierarchy gives "M"; Factory
             // options show no lock at all.
-            LockText.Text = (option.Hierarchy == Logic.Service.Option.HierarchyEnum.Factory) ? "F" : ((option.Hierarchy == Logic.Service.Option.HierarchyEnum.Owner) ? "O" : "M");
+            LockText.Text = (option.Hierarchy == Logic.Service.Option.HierarchyEnum.Free) ? "F" : ((option.Hierarchy == Logic.Service.Option.HierarchyEnum.Owner) ? "O" : "M");
             Lock.Background = (passwordSet) ? (ImageBrush)Resources["LockOpen"] : (ImageBrush)Resources["LockClosed"];
-            Lock.Visibility = (option.Hierarchy == Logic.Service.Option.HierarchyEnum.Factory) ? Visibility.Collapsed : Visibility.Visible;
-            LockText.Visibility = (option.Hierarchy == Logic.Service.Option.HierarchyEnum.Factory) ? Visibility.Collapsed : Visibility.Visible;
+            Lock.Visibility = (option.Hierarchy == Logic.Service.Option.HierarchyEnum.Free) ? Visibility.Collapsed : Visibility.Visible;
+            LockText.Visibility = (option.Hierarchy == Logic.Service.Option.HierarchyEnum.Free) ? Visibility.Collapsed : Visibility.Visible;
             // Zero-padded to three digits, e.g. 5 becomes "005"; numbers above 999 keep all their
             // digits.
             OptionNumber.Text = ((int)option.OptionNumber).ToString("000");

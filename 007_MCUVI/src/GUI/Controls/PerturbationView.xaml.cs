@@ -47,7 +47,7 @@ namespace MCU_VI.GUI.Controls
             // The buttons are rebuilt only when a profile goes from Halt to Running while the
             // running direction is not forward.
             if (e.NewState == ProfileState.Running
-                &&e.OldState == ProfileState.Halt
+                &&e.OldState == ProfileState.Paused
                 &&!OptionsManagement.GetInstance.RunningDirectionIsForward)
             {
                 this.Dispatcher.InvokeAsync(() =>

@@ -196,7 +196,7 @@ namespace MCU_VI.GUI.Controls
         private void GetInstance_HeartRateChanged(object sender, HeartRateEventArgs e)
         {
             //Ignore heart rates while the profile is paused or off
-            if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Paused || BasicControl.GetInstance.CurrentProfileState == ProfileState.Off)
+            if (BasicControl.GetInstance.CurrentProfileState == ProfileState.Paused || BasicControl.GetInstance.CurrentProfileState == ProfileState.Stopped)
             {
                 // Intervals arriving in these states are dropped completely and reach neither the
                 // statistics nor the plot.

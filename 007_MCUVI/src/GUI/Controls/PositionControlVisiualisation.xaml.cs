@@ -146,7 +146,7 @@ namespace MCU_VI.GUI.Controls
                 try
                 {
                     //Stop Position Control if new workout will be started without Automatic control if enabled
-                    Logic.Control.Treadmill.PositionControl.PositionControl.Instance.SetState(Logic.Control.Treadmill.PositionControl.PositionControl.State.Disabled, interrupted: false, forceDescending: false, sendEvent: true);
+                    Logic.Control.Treadmill.PositionControl.PositionControl.Instance.SetState(Logic.Control.Treadmill.PositionControl.PositionControl.State.Disabled, false, false, true);
                 }
                 catch(Exception)
                 {
@@ -282,7 +282,7 @@ namespace MCU_VI.GUI.Controls
                 // top of 167.5 - 20 = 147.5.
                 Position.Margin = new Thickness(0, MyScaling * e.Position - Position.Height / 2, 0, 0);
                 DistanceText.Text = DistanceText1.Text = e.Position.ToString("N0") + " cm";
-                if (Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.MovingZones)
+                if (Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.Acceleration)
                 {
                     Border grid = GetZone(MyScaling * e.Position);
                     // Only touches opacity when the zone changes. The previous zone is dimmed back
@@ -324,7 +324,7 @@ namespace MCU_VI.GUI.Controls
                 {
                     tCurrentMode.Text = GuiHelper.GetString(Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.FixedOffset ? "PositionFixedMode" : "PositionAccelMode");
                     MyScaling = (double)TotalHeight / Logic.Control.Treadmill.PositionControl.PositionControl.Instance.MaxLen_CM;
-                    if (Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.MovingZones)
+                    if (Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.Acceleration)
                     {
                         BaseSpeed.Visibility = maxSpeedFrontFixed.Visibility = maxSpeedRearFixed.Visibility = Visibility.Collapsed;
                         // Fixed mode hides aGrids[1] because BaseSpeed sits in Z2 there, so it has
@@ -515,9 +515,9 @@ namespace MCU_VI.GUI.Controls
                 // The remote call carries the target mode, the opposite of the current one, just
                 // as the local branch toggles it.
                 if (Logic.Control.MSRInterface.GetInstance is Logic.Control.MSR.Remote.MSRRemote)
-                    (Logic.Control.MSRInterface.GetInstance as Logic.Control.MSR.Remote.MSRRemote).SetPostionControl(1, (byte)(Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.MovingZones? 1: 0));
+                    (Logic.Control.MSRInterface.GetInstance as Logic.Control.MSR.Remote.MSRRemote).SetPostionControl(1, (byte)(Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.Acceleration? 1: 0));
                 else
-                    Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode = Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.MovingZones ? Logic.Control.Treadmill.PositionControl.PositionControl.Mode.FixedOffset : Logic.Control.Treadmill.PositionControl.PositionControl.Mode.MovingZones;
+                    Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode = Logic.Control.Treadmill.PositionControl.PositionControl.Instance.CurrentMode == Logic.Control.Treadmill.PositionControl.PositionControl.Mode.Acceleration ? Logic.Control.Treadmill.PositionControl.PositionControl.Mode.FixedOffset : Logic.Control.Treadmill.PositionControl.PositionControl.Mode.Acceleration;
             }
             else if (BaseSpeed.IsVisible && GuiHelper.IsPointInControl(p, BaseSpeed))
             {

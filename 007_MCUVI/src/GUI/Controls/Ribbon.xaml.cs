@@ -244,7 +244,7 @@ namespace MCU_VI.GUI.Controls
 			// or while the profile editor is open. Otherwise the lock option decides. The same
 			// rule appears in DoProfileStateChanged and GuiState_GuiStateChanged.
 			if (OptionsManagement.IsBicycleErgometer
-				|| BasicControl.GetInstance.CurrentProfileState != ProfileState.StandingBy
+				|| BasicControl.GetInstance.CurrentProfileState != ProfileState.Stopped
 				|| (GuiState.TheInstance.CurrentState == State.ProfileSelection && SelectProfile.EditorVisible))
 			{
 				bRunningDirection.Visibility = Visibility.Collapsed;
@@ -489,7 +489,7 @@ namespace MCU_VI.GUI.Controls
 
 			bExternalSettingsGrid.Visibility = Visibility.Collapsed;
 			// Direction button only available if standing by
-			if (BasicControl.GetInstance.CurrentProfileState != ProfileState.StandingBy 
+			if (BasicControl.GetInstance.CurrentProfileState != ProfileState.Stopped 
 				|| OptionsManagement.IsBicycleErgometer)
 			{
 				bRunningDirection.Visibility = Visibility.Collapsed;
@@ -558,7 +558,7 @@ namespace MCU_VI.GUI.Controls
 				&& e.NewState != State.Shutdown
 				&& e.NewState != State.Run
 				&& e.NewState != State.Summary
-				&& BasicControl.GetInstance.CurrentProfileState != ProfileState.StandingBy
+				&& BasicControl.GetInstance.CurrentProfileState != ProfileState.Stopped
 				&& !BasicControl.GetInstance.CurrentProfileIsFinished)
 			{
 				BorderMode.Background = ModeBackground;
@@ -595,7 +595,7 @@ namespace MCU_VI.GUI.Controls
 			}
 			else
 			if (OptionsManagement.IsBicycleErgometer
-				|| BasicControl.GetInstance.CurrentProfileState != ProfileState.StandingBy
+				|| BasicControl.GetInstance.CurrentProfileState != ProfileState.Stopped
 				|| (e.NewState == State.ProfileSelection && SelectProfile.EditorVisible))
 			{
 				// Making Direction Button available or not...
@@ -1144,7 +1144,7 @@ namespace MCU_VI.GUI.Controls
 
 			//Errors
 			int nerrors = ErrorManagement.GetInstance.CurrentErrors.Count;
-			if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.MCU5ErrorState.NoError)
+			if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None)
 			{
 				// The MCU5 error is counted separately, so the error icon can show while
 				// CurrentErrors is empty.
@@ -1167,7 +1167,7 @@ namespace MCU_VI.GUI.Controls
 						sError += el.ToString().Substring(0, 4) + ", ";
 					}
 				}
-				if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.MCU5ErrorState.NoError)
+				if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None)
 				{
 					// The MCU5 state contributes only its first three characters, and it is always
 					// listed after the regular errors.

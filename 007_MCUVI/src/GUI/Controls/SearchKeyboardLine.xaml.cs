@@ -89,7 +89,7 @@ namespace MCU_VI.GUI.Controls
             this.cbSelected.IsChecked = false;
             // The checkbox is shown only for normal profiles. For others it stays false, so they
             // are never exported.
-            this.cbSelected.Visibility = b.SpecialProfileIndicator == BasicProfile.SpecialProfileType.NormalProfile ? Visibility.Visible : Visibility.Collapsed;
+            this.cbSelected.Visibility = b.SpecialProfileIndicator == BasicProfile.SpecialProfile.None ? Visibility.Visible : Visibility.Collapsed;
 
             this.MyProfile = b;
 

@@ -207,9 +207,9 @@ namespace MCU_VI.GUI.Controls
         {
             this.Dispatcher.InvokeAsync(delegate
             {
-                // Transitions that start from INACTIVE are ignored. Only a change away from
+                // Transitions that start from UNSET or OFF are ignored. A change away from
                 // LOGGING or FETCHINGLOG refreshes the button.
-                if (e.OldState == SpeedLog.LogState.INACTIVE)
+                if (e.OldState == SpeedLog.LogState.UNSET || e.OldState == SpeedLog.LogState.OFF)
                 {
                     return;
                 }

@@ -252,7 +252,7 @@ namespace MCU_VI.GUI.Popups
 
                 // The MCU5 error adds one line only when it is not NoError. It uses the SetError
                 // overload without the flag.
-                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.NoError)
+                if (ErrorManagement.GetInstance.CurrentErrorMCU5 != ErrorManagement.RunningMachineErrorMCU5.None)
                 {
                     ErrorLine Line = new ErrorLine();
                     Line.Margin = new Thickness(0, 0, 0, 10);

@@ -396,7 +396,7 @@ namespace MCU_VI.GUI.Screens
 
             // The service area can only be opened while the profile is idle; Release also checks
             // IsEnabled before raising ShowService.
-            if (e.NewState == ProfileState.Idle)
+            if (e.NewState == ProfileState.Stopped)
             {
                 this.Service.IsEnabled = true;
                 this.Service.Background = (ImageBrush)this.Resources["Active"];

@@ -690,7 +690,7 @@ namespace MCU_VI.GUI.Screens
             Dispatcher.InvokeAsync(() =>
             {
                 LogicCountdown tempCount = e.ActCountdown;
-                if (tempCount.MyCountdownType == LogicCountdown.CountdownType.NewStepInformation)
+                if (tempCount.MyCountdownType == LogicCountdown.CountdownType.NewStepIn)
                 {
                     if (e.ActCountdown.CountdownSecs == 0 && Popups.Children.Contains(MyCountDownNewStep))
                     {
@@ -1141,7 +1141,7 @@ namespace MCU_VI.GUI.Screens
         /// </summary>
         private void MyInputNewDoubleValue_Apply(object sender, EventArgs e)
         {
-            Logger.Instance.Log(Logger.LogLevel.DEBUG, "Entered new target value: " + MyInputNewTargetParameter.Display.CurrentParameter.ToString());
+            Logger.Instance.Log(Logger.LogLevel.Internal, "Entered new target value: " + MyInputNewTargetParameter.Display.CurrentParameter.ToString());
             RMParameterGoal goal = null;
             Popups.Children.Remove(MyInputNewTargetParameter.MyInputNewDoubleValue);
 

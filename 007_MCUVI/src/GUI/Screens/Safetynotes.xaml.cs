@@ -138,7 +138,7 @@ namespace MCU_VI.GUI.Screens
                 if (this.MyIsInitial == false)
                 {
                     this.StackOkTexts.HorizontalAlignment = HorizontalAlignment.Center;
-                    if (MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Unknown || MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Frozen)
+                    if (MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Unreferenced || MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Frozen)
                         if (OptionsManagement.IsTreadmill && ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.RM_ElevatorType_123, typeof(OptionSelection))).SelectedIndex != 0 && ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.RM_ElevatorType_123, typeof (OptionSelection))).SelectedIndex != 16)
                             RMControl.GetInstance.StartReferenceElevation(false);
                     HeaderElevationReference1.Visibility = Visibility.Hidden;
@@ -222,7 +222,7 @@ namespace MCU_VI.GUI.Screens
                                 MSRInterface.GetInstance.AbortElevationReference();
                             break;
                         case KeyboardKey.Start:
-                            if (MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Unknown)
+                            if (MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Unreferenced)
                                 RMControl.GetInstance.StartReferenceElevation(true);
                             if (MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Frozen)
                                 RMControl.GetInstance.StartReferenceElevation(true);
@@ -236,7 +236,7 @@ namespace MCU_VI.GUI.Screens
                                 MSRInterface.GetInstance.AbortElevationReference();
                             break;
                         case KeyboardKey.Start:
-                            if (MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Unknown ||
+                            if (MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Unreferenced ||
                                 MSRInterface.GetInstance.CurrentElevationSystemState == ElevationSystemState.Frozen)
                                 RMControl.GetInstance.StartReferenceElevation(true);
                             break;

@@ -157,7 +157,7 @@ namespace MCU_VI.Logic.BaseUnits
         /*
         * Return the string representation with the requested unit.
         */
-        public string GetValueString(PowerUnitEnum destination, int decimals)
+        public string GetValueString(PowerUnitEnum destination, int decimals = 0)
         {
             return GetValueString(Value, PowerUnit, destination, decimals);
         }

@@ -143,7 +143,7 @@ namespace MCU_VI.Logic.BaseUnits
         { return Math.Round(GetValueForCurrentUnit(), 2).GetHashCode(); }
 
 
-        public string GetValueString(UnitType destination, int decimals)
+        public string GetValueString(UnitType destination, int decimals = 2)
         { return GetValueString(Value, Unit, destination, decimals); }
 
         public string GetValueStringForCurrentUnit(int decimals)

@@ -727,10 +727,12 @@ namespace MCU_VI.Logic.Control
                     }
                     int fiVersionComparison = 62;
 
+#if LEGACY_VERSION // another version's device type Coupling, which this version's DeviceTypeEnum lacks
                     if (OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.Basic_DeviceType_987) == (int)OptionsManagement.DeviceTypeEnum.Coupling)
                     {
                         fiVersionComparison = 53;
                     }
+#endif
 
                     // The check uses fiVersion / 10 in integer division, e.g. 623 -> 62 passes and
                     // 6213 -> 621 fails. If polling gave up, 0 -> 0 and 0xffff -> 6553 both fail.

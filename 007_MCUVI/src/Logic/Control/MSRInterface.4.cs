@@ -190,11 +190,13 @@ namespace MCU_VI.Logic.Control
                 return;
             }
             int elevatortype = OptionsManagement.GetInstance.GetOptionSelectionValue(AvailableOptions.RM_ElevatorType_123);
+#if LEGACY_VERSION // another version's elevation systems J5, which this version's option 123 lacks
             //no step detection allowed for these elevator types
             if (elevatortype == (int)OptionsManagement.ElevatorTypeSelValue.J5hydr || elevatortype == (int)OptionsManagement.ElevatorTypeSelValue.J5linear)
             {
                 return;
             }
+#endif
             // Only the lower 24 bits are the step counter. The full raw value still goes into
             // StepEventArgs.
             uint countervalue = newValue & 0x0FFFFFF;
@@ -601,11 +603,13 @@ namespace MCU_VI.Logic.Control
 
         private void MyInternalControlService_EmergencyStopChanged(bool newValue)
         {
+#if LEGACY_VERSION // another version's device type CosmosApex, which this version's option 987 lacks
             if (OptionsManagement.GetInstance.GetDeviceTypeOption() == (int)OptionsManagement.DeviceTypeOptions.CosmosApex)
             //no emergency switch on apex
             {
                 return;
             }
+#endif
             Service.Logger.Instance.Log(Service.Logger.LogLevel.ShortTerm, "emergency stop changed: " + newValue.ToString());
 
             // Runs before EStop is overwritten, so it compares against the previous value. Errors

@@ -434,14 +434,7 @@ namespace MCU_VI.Logic.Control
                     // Code 460 (not supported) is treated as success, so the flag and timeout
                     // below are still updated. Every other device error goes on to the outer
                     // handler and E153.
-                    if (e.ErrorCode != 460)//Not supported - tolerate!
-                    {
-                        throw;
-                    }
-                }
-                catch (XDOP.Core.Exception.XDOPDeviceException devException)
-                {
-                    if (devException.ErrorCode.Code != 460)//Not supported - tolerate!
+                    if (e.ErrorCode.Code != 460)//Not supported - tolerate!
                     {
                         throw;
                     }

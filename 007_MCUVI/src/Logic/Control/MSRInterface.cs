@@ -297,9 +297,8 @@ namespace MCU_VI.Logic.Control
 		}
 
         /// <summary>
-        /// Does nothing to the instance if one is already active. Debug builds in pc5 mode always
-        /// use the simulation. Device type 1 always uses MSR. In pc6 mode, LT selects MSR,
-        /// op688_index 2 selects MCU5 and anything else selects remote.
+        /// Does nothing to the instance if one is already active. Device type 1 always uses MSR. In
+        /// pc6 mode, LT selects MSR, op688_index 2 selects MCU5 and anything else selects remote.
         /// </summary>
         internal static void CreateInstance(int seletedDeviceType, OptionsManagement.ParaControlMode mode, bool isLT, int op688_index)
 		{
@@ -307,11 +306,13 @@ namespace MCU_VI.Logic.Control
 			{
 				if (MyActiveInstance == null)
 				{
+#if LEGACY_VERSION // another version's pc5 mode, which this version's ParaControlMode lacks
 					if (OptionsManagement.GetInstance.IsDebugVersion && mode == OptionsManagement.ParaControlMode.pc5)
 					{
 						MyActiveInstance = MSRSimulation.Instance;
 					}
 					else
+#endif
 					{
 						if (seletedDeviceType == 1)
 						{

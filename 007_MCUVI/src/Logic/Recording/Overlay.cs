@@ -57,7 +57,7 @@ namespace MCU_VI.Logic.Recording
 
 		private void NewInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
 		{
-			if (e.NewState == ProfileState.stateProfileNotRunningAndCanceled)
+			if (e.NewState == ProfileState.Stopped)
 			{
 				Clear();
 			}

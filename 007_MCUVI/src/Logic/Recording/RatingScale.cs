@@ -123,7 +123,7 @@ namespace MCU_VI.Logic.Recording
 
 		private static void OldInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
 		{
-			if (e.NewState == ProfileState.stateProfileNotRunningAndCanceled)
+			if (e.NewState == ProfileState.Stopped)
 			{
 				MyScale.ClearAllPoints();
 			}

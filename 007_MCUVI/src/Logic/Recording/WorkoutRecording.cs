@@ -672,7 +672,7 @@ namespace MCU_VI.Logic.Recording
       object sender,
       ProfileStateChangedEventArgs e)
     {
-      if (e.NewState == ProfileState.Running && e.OldState == ProfileState.Idle || e.ProfileChanged)
+      if (e.NewState == ProfileState.Running && e.OldState == ProfileState.Stopped || e.ProfileChanged)
       {
         this.CurrentCooldown.Reset();
         this.PauseOrStopWasWith_EStop_or_Quickstop = false;
@@ -736,7 +736,7 @@ namespace MCU_VI.Logic.Recording
           }
         }
       }
-      if (e.NewState == ProfileState.Idle)
+      if (e.NewState == ProfileState.Stopped)
       {
         this.LastTotalTimeWritten_Test = 0;
         if (MSRInterface.GetInstance.CurrentQuickStopAndEStop.EStop || MSRInterface.GetInstance.CurrentQuickStopAndEStop.QS)

@@ -99,7 +99,7 @@ namespace MCU_VI.Logic.Service
         /// Replaces the characters a file name may not hold by "_". With isPath only the last part
         /// of the path is escaped and the folders stay as they are.
         /// </summary>
-        public static string EscapeFileName(string fileName, bool isPath = false)
+        public static string EscapeFileName(this string fileName, bool isPath = false)
         {
             string folder = "";
             string name = fileName ?? "";

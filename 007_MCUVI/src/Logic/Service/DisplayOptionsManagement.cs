@@ -117,7 +117,7 @@ namespace MCU_VI.Logic.Service
 			private void OldInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
 			{
 				// Ending a free ride clears the remote person data and notifies listeners.
-				if(e.NewState == ProfileState.CompleteFreeRide)
+				if(e.NewState == ProfileState.Stopped)
 				{
 					this.ExtendedRemoteID = this.ExtendedRemoteName = "";
 					this.Changed?.Invoke(this, EventArgs.Empty);

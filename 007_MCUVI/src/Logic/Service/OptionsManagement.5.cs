@@ -641,7 +641,7 @@ namespace MCU_VI.Logic.Service
             SpeedValue value1 = ((OptionSpeed)(GetOption(AvailableOptions.RM_MaxSpeed_142, typeof(OptionSpeed)))).Value;
             SpeedValue value2 = ((OptionSpeed)(GetOption(AvailableOptions.RM_MaxSpeed_244, typeof(OptionSpeed)))).Value;
             SpeedValue value3 = ((OptionSpeed)(GetOption(AvailableOptions.RM_MaxFUSpeed_144, typeof(OptionSpeed)))).Value;
-            if (RMControl.GetInstance.CurrentProfileState != BasicControl.ProfileState.Profile_not_running)
+            if (RMControl.GetInstance.CurrentProfileState != ProfileState.Stopped)
             {
                 BasicProfileStep currentStep = RMControl.GetInstance.CurrentProfileStep;
                 if (withCardio && currentStep != null)

@@ -92,7 +92,7 @@ namespace MCU_VI.Logic.Service
         /// </summary>
         private void GetInstance_CurrentProfileStateChanged(object sender, MCU_VI.Logic.Control.ProfileStateChangedEventArgs e)
         {
-            if (e.NewState == MCU_VI.Logic.Control.BasicControl.ProfileState.Inactive && e.OldState != MCU_VI.Logic.Control.BasicControl.ProfileState.Inactive)
+            if (e.NewState == MCU_VI.Logic.Control.ProfileState.Stopped && e.OldState != MCU_VI.Logic.Control.ProfileState.Stopped)
             {
                 if (Control.MSRInterface.GetInstance is Logic.Control.MSR.Remote.MSRRemote)
                 {
@@ -2083,12 +2083,12 @@ namespace MCU_VI.Logic.Service
                     page = lastResult.Page;
                 }
 
-                // The type test is true whenever Instance is not null, so it acts as a null check
-                // before IsOnline is read.
+                // Only the brake interface itself holds calibration data; the test also acts as a
+                // null check before IsOnline is read.
                 if (OptionsManagement.IsBicycleErgometer && MCU_VI.Logic.Control.Bicycle.HBSInterface.Instance is HBSInterface &&
                     HBSInterface.Instance.IsOnline)
                 {
-                    HBSInterface.Instance.GetCalibrationData(out ushort hrAB, out byte hrstd, out ushort hrlikely, out short hrlike, out byte caldiff, out ushort offset, out float factor1, out float factor2, out float factor3, out float factor4);
+                    ((HBSInterface)HBSInterface.Instance).GetCalibrationData(out ushort hrAB, out byte hrstd, out ushort hrlikely, out short hrlike, out byte caldiff, out ushort offset, out float factor1, out float factor2, out float factor3, out float factor4);
                     PdfFont calFont = new PdfStandardFont(PdfFontFamily.TimesRoman, 7);
                     PdfBrush calBrush = new PdfSolidBrush(new PdfColor(127, 127, 127));
                     // The line is drawn 5 pt below the last table, on the page where that table

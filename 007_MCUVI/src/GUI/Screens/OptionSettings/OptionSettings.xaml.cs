@@ -1168,7 +1168,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
             {
                 MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.CurrentUserData.Weight = new Logic.BaseUnits.WeightValue(((OptionDouble)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultWeight_205, typeof(OptionDouble))).Value);
                 int Sex = ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultSex_206, typeof(OptionSelection))).SelectedIndex;
-                MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = Sex == 0 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Male : Sex == 1 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Female : Logic.Service.DisplayOptionsManagement.UserData.Sex.NotSpecified;
+                MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = Sex == 0 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Male : Sex == 1 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Female : Logic.Service.DisplayOptionsManagement.UserData.Sex.Diverse;
                 if (!OptionsManagement.GetInstance.IsParaControl())
                 {
                     DisplayOptionsManagement.GetInstance.CurrentUserData.FireChanged();
@@ -1250,7 +1250,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                     {
                         continue;
                     }
-                    if (O.OptionCategory != CurrentCategory && (CurrentCategory != Option.Category.None))
+                    if (O.OptionCategory != CurrentCategory && (CurrentCategory != Option.Category.All))
                     {
                         continue;
                     }
@@ -1296,7 +1296,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                     {
                         continue;
                     }
-                    if (O.OptionCategory != CurrentCategory && (CurrentCategory != Option.Category.None))
+                    if (O.OptionCategory != CurrentCategory && (CurrentCategory != Option.Category.All))
                     {
                         continue;
                     }
@@ -1332,7 +1332,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                         {
                             continue;
                         }
-                        if (O.OptionCategory != CurrentCategory && (CurrentCategory != Option.Category.None))
+                        if (O.OptionCategory != CurrentCategory && (CurrentCategory != Option.Category.All))
                         {
                             continue;
                         }
@@ -1729,7 +1729,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
             {
                 MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.CurrentUserData.Weight = new Logic.BaseUnits.WeightValue(((OptionDouble)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultWeight_205, typeof(OptionDouble))).Value);
                 int Sex = ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultSex_206, typeof(OptionSelection))).SelectedIndex;
-                MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = Sex == 0 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Male : Sex == 1 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Female : Logic.Service.DisplayOptionsManagement.UserData.Sex.NotSpecified;
+                MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.CurrentUserData.CurrentSex = Sex == 0 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Male : Sex == 1 ? Logic.Service.DisplayOptionsManagement.UserData.Sex.Female : Logic.Service.DisplayOptionsManagement.UserData.Sex.Diverse;
                 if (!OptionsManagement.GetInstance.IsParaControl())
                 {
                     DisplayOptionsManagement.GetInstance.CurrentUserData.FireChanged();

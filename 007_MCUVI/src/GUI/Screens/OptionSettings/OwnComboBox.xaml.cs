@@ -201,7 +201,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                 CurrentTextBlock.Tag = (object)Category.CategoryAll;
                 CurrentTextBlock.Text = GUI.Common.GuiHelper.GetString("CategoryAll");
                 count++;
-                foreach (Category Cat in MCU5OptionsMap.GetInstance.Categories.Values)
+                foreach (Category Cat in OptionsManagementMCU5.GetInstance.MyCategories.Values)
                 {
                     CurrentTextBlock = MyTextBlocks[count];
                     MyGrids[count].Visibility = System.Windows.Visibility.Visible;

@@ -1247,7 +1247,7 @@ namespace MCU_VI.Logic.Control.Bicycle
 
                         Core.GetInstance.GetTransportId(Transport);
 
-                        IDevicesInformation di = DeviceFinder.GetInstance.FindAllDevices(new List<ITransport>() { Transport }, MyOptions);
+                        IDevicesInformation di = XDOP.Level1.DeviceFinder.GetInstance.FindAllDevices(new List<ITransport>() { Transport }, MyOptions);
 
                         Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Found " + di.Count.ToString());
 

@@ -753,7 +753,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             internalService.HBSRXChanged += new OnChangeInternalControlHBSRX(InternalService_HBSRXChanged);
         }
 
-        XDOP.Core.DataType dt = new XDOP.Core.DataType(XDOP.Core.SimpleType.Binary);
+        XDOP.Core.DataType dt = new XDOP.Core.DataType(XDOP.Core.SimpleType.dt_binhex);
 
         /// <summary>
         /// Runs on the service's event thread. Chunks are appended in arrival order, so bytes from

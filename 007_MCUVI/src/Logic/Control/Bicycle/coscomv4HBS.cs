@@ -591,7 +591,7 @@ namespace MCU_VI.Logic.Control.Bicycle
                     MSRInterface.GetInstance.ConnectionChanged += GetInstance_ConnectionChanged;
                 }
             }
-            XDOP.Core.Core.GetInstance.UseDescriptionCache = true;
+            XDOP.Core.Description.DescriptionCache.GetInstance.UseCache = true;
             Logger.Instance.Log(Logger.LogLevel.ShortTerm, "TRY REAL HBS");
 
             lock (this)

@@ -154,7 +154,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
         /// Only the read runs under the lock; decoding happens outside it. Returns false when the
         /// read fails or throws, and then all out values stay at zero or STOPPED.
         /// </summary>
-        public bool GetData(out ElevatorStateEnum elevatorState, out double actualElevation, out double targetElevation, out double elevationSpeed, out Int32 countErrorsActive, byte[] existingdata)
+        public bool GetData(out ElevatorStateEnum elevatorState, out double actualElevation, out double targetElevation, out double elevationSpeed, out Int32 countErrorsActive, byte[] existingdata = null)
         {
             countErrorsActive = 0;
             elevatorState = ElevatorStateEnum.STOPPED;

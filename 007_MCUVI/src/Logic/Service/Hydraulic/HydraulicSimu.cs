@@ -15,7 +15,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
         }
 
 
-        public bool GetData(out ElevatorStateEnum elevatorState, out double actualElevation, out double targetElevation, out double elevationSpeed, out int countErrorsActive, byte[] existingdata)
+        public bool GetData(out ElevatorStateEnum elevatorState, out double actualElevation, out double targetElevation, out double elevationSpeed, out int countErrorsActive, byte[] existingdata = null)
         {
             actualElevation = 0;
             targetElevation = 0;

@@ -24,7 +24,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
         void Close();
 
         // new liest alle Daten vom Hydraulikserver ein
-        bool GetData(out ElevatorStateEnum elevatorState, out double actualElevation, out double targetElevation, out double elevationSpeed, out int countErrorsActive, byte[] existingdata);
+        bool GetData(out ElevatorStateEnum elevatorState, out double actualElevation, out double targetElevation, out double elevationSpeed, out int countErrorsActive, byte[] existingdata = null);
 
         // Versucht Höhenwert zu halten
         // Return targetElevation or 1000

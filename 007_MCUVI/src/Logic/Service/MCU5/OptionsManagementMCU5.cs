@@ -29,16 +29,21 @@ namespace MCU_VI.Logic.Service.MCU5
         /// </summary>
         public class CancelToken
         {
-            public bool Cancel;
+            public bool CancelRequested;
         }
 
+        /// <summary>
+        /// IntValue is a count; IntValue1 the total it counts towards, where there is one.
+        /// </summary>
         public class EventArgsInt : EventArgs
         {
-            public int Value;
+            public int IntValue;
+            public int IntValue1;
 
-            public EventArgsInt(int value)
+            public EventArgsInt(int intValue, int intValue1 = 0)
             {
-                Value = value;
+                IntValue = intValue;
+                IntValue1 = intValue1;
             }
         }
 
@@ -70,7 +75,7 @@ namespace MCU_VI.Logic.Service.MCU5
         public event EventHandler<EventArgsInt> NoOfOptionsChanged;
 
         /// <summary>
-        /// Raised with the number of options read from the controller so far.
+        /// Raised with the number of options read from the controller so far and their total.
         /// </summary>
         public event EventHandler<EventArgsInt> NoXofYChanged;
 
@@ -131,9 +136,10 @@ namespace MCU_VI.Logic.Service.MCU5
         public void Reset(CancelToken token)
         {
             int done = 0;
-            foreach (MCU5Option option in new List<MCU5Option>(CurrentMCU5Options.Values))
+            List<MCU5Option> options = new List<MCU5Option>(CurrentMCU5Options.Values);
+            foreach (MCU5Option option in options)
             {
-                if (token.Cancel)
+                if (token.CancelRequested)
                 {
                     return;
                 }
@@ -143,7 +149,7 @@ namespace MCU_VI.Logic.Service.MCU5
                     option.MaxValue = max;
                     option.Value = value;
                 }
-                NoXofYChanged?.Invoke(this, new EventArgsInt(++done));
+                NoXofYChanged?.Invoke(this, new EventArgsInt(++done, options.Count));
             }
         }
 
@@ -153,7 +159,7 @@ namespace MCU_VI.Logic.Service.MCU5
         public bool GetOptionBase(MCU5OptionBase option, CancelToken token, out int value, out int min, out int max)
         {
             value = min = max = 0;
-            if (token.Cancel)
+            if (token.CancelRequested)
             {
                 return false;
             }

@@ -92,7 +92,7 @@ namespace MCU_VI.Logic.Service.Selfcheck
         /// </summary>
         private void NewInstance_EmergencyStopChanged(object sender, QuickStopsEventArgs e)
         {
-            if (!e.NewValue.QS && !e.NewValue.EStop && MSRInterface.GetInstance.ElevatorState == ElevatorStateEnum.standing)
+            if (!e.NewValue.QS && !e.NewValue.EStop && MSRInterface.GetInstance.ElevatorState == ElevatorStateEnum.STOPPED)
             {
                 ContinueTest();
             }
@@ -105,9 +105,9 @@ namespace MCU_VI.Logic.Service.Selfcheck
         private void NewInstance_ElevatorStateChanged(object sender, ElevatorStateEventArgs e)
         {
             QuickStopsAndEStop newValues = MSRInterface.GetInstance.CurrentQuickStopAndEStop;
-            if (TestState == TestStateEnum.movingUp && e.NewState == ElevatorStateEnum.standing && !newValues.QS && !newValues.EStop)
+            if (TestState == TestStateEnum.movingUp && e.NewState == ElevatorStateEnum.STOPPED && !newValues.QS && !newValues.EStop)
                 TestState = TestStateEnum.waitingforMaxValueInput;
-            if (TestState == TestStateEnum.movingDown && e.NewState == ElevatorStateEnum.standing && !newValues.QS && !newValues.EStop)
+            if (TestState == TestStateEnum.movingDown && e.NewState == ElevatorStateEnum.STOPPED && !newValues.QS && !newValues.EStop)
                 TestState = TestStateEnum.waitingforMinValueInput;
         }
 

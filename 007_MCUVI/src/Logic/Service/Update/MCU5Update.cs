@@ -225,7 +225,7 @@ namespace MCU_VI.Logic.Service.Update
                         }
                         catch (XDOP.Core.Exception.XDOPDeviceException ex)
                         {
-                            if (ex.ErrorCode == 800)
+                            if (ex.ErrorCode.Code == 800)
                             {
                                 try
                                 {
@@ -251,7 +251,9 @@ namespace MCU_VI.Logic.Service.Update
 
                         MSRMCU5.Instance.MyGeneralConfig.SetProtocolParams(true, false, false);
 
-                        XDOP.XDOPCore.GetInstance().Subscribe(XDOP.XDOPCore.GetInstance().GetTransportId(((CodeGenerator.IDeviceObject)this.MyDevice).GetTransportObject()), default(XDOP.XDOPInterfaceTypes), (byte)9);
+                        // The reset ends the device's subscriptions: the update service (index 9) is
+                        // subscribed again; with no variable indices no callback is registered twice.
+                        XDOP.Core.Core.GetInstance.SubscribeToEvents(XDOP.Core.Core.GetInstance.GetTransportId(this.MyDevice.GetTransportObject()), 9, new int[0], null);
 
                         UpdateService.UpdatePageCountdownChanged += new OnChangeMCU5FlashUpdateUpdatePageCountdown(this.MyService_Update_UpdatePageCountdown);
 
@@ -263,7 +265,7 @@ namespace MCU_VI.Logic.Service.Update
                 catch (XDOP.Core.Exception.XDOPDeviceException ex)
                 {
                     MyUpdateRunning = false;
-                    if (ex.ErrorCode == 800)
+                    if (ex.ErrorCode.Code == 800)
                     {
                         try
                         {
@@ -470,7 +472,7 @@ namespace MCU_VI.Logic.Service.Update
                 {
                     MSRMCU5.Instance.DeviceFWVersion = versionNb;
                     MSRMCU5.Instance.MyGeneralConfig.SetProtocolParams(true, false, false);
-                    XDOP.XDOPCore.GetInstance().Subscribe(XDOP.XDOPCore.GetInstance().GetTransportId(((CodeGenerator.IDeviceObject)this.MyDevice).GetTransportObject()), default(XDOP.XDOPInterfaceTypes), (byte)9);
+                    XDOP.Core.Core.GetInstance.SubscribeToEvents(XDOP.Core.Core.GetInstance.GetTransportId(this.MyDevice.GetTransportObject()), 9, new int[0], null);
                     DoUpdate(MCU5UpdateFile.Instance.FileSoftWareVersion, MCU5UpdateFile.Instance.FiledefaultType, MCU5UpdateFile.Instance.FileDefaultSubType);
                     ignore = true;
                 }

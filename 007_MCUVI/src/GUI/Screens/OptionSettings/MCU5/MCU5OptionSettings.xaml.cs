@@ -842,7 +842,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
             {
                 result = (int)(NewDoubleValue.CurrentValue.Value / CurrentEditedOption.BaseOption.Format.Factor * CurrentEditedOption.BaseOption.Format.Divisor);
             }
-            else if (CurrentEditedOption.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.distance)
+            else if (CurrentEditedOption.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.length)
             {
                 // Half a Step in metres is added before truncation. This rounds to the nearest raw
                 // unit when one raw unit equals one Step. Example with Factor 100, Divisor 1 and
@@ -892,6 +892,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                 {
                     foreach (int no in op.BaseOption.SideEffectsAdmin)
                     {
+#if LEGACY_VERSION
                         MCU5Option.BaseOptionAdress address = new MCU5Option.BaseOptionAdress();
                         // The lookup key is "A" plus the three-digit number, e.g. 7 gives "A007".
                         // A number missing from CurrentMCU5Options throws inside the task.
@@ -920,6 +921,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                             default:
                                 break;
                         }
+#endif
                         OptionsManagementMCU5.CancelToken tElementToken = new OptionsManagementMCU5.CancelToken();
                         OptionsManagementMCU5.GetInstance.GetOptionBase(OptionsManagementMCU5.GetInstance.CurrentMCU5Options["A" + no.ToString("000")].BaseOption, tElementToken, out int value, out int min, out int max);
                         OptionsManagementMCU5.GetInstance.CurrentMCU5Options["A" + no.ToString("000")].MinValue = min;
@@ -929,6 +931,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                     foreach (int no in op.BaseOption.SideEffectsUser)
                     {
                         // change this also in the options overview (wich is read only before)
+#if LEGACY_VERSION
                         MCU5Option.BaseOptionAdress address = new MCU5Option.BaseOptionAdress();
                         switch (OptionsManagementMCU5.GetInstance.CurrentMCU5Options["U" + no.ToString("000")].BaseOption.Type)
                         {
@@ -955,6 +958,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                             default:
                                 break;
                         }
+#endif
                         OptionsManagementMCU5.CancelToken tElementToken = new OptionsManagementMCU5.CancelToken();
                         OptionsManagementMCU5.GetInstance.GetOptionBase(OptionsManagementMCU5.GetInstance.CurrentMCU5Options["U" + no.ToString("000")].BaseOption, tElementToken, out int value, out int min, out int max);
                         OptionsManagementMCU5.GetInstance.CurrentMCU5Options["U" + no.ToString("000")].MinValue = min;
@@ -1342,8 +1346,8 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                     DisplayOptionsManagement.GetInstance.CurrentUserData.Weight = new WeightValue(((OptionDouble)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultWeight_205, typeof(OptionDouble))).Value);
                     int norsD = ((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_DefaultSex_206, typeof(OptionSelection))).SelectedIndex;
                     DisplayOptionsManagement.UserData tUT = DisplayOptionsManagement.GetInstance.CurrentUserData;
-                    tUT.CurrentSex = norsD == 1 ? DisplayOptionsManagement.UserData.Sex.male : (norsD == 0 ? DisplayOptionsManagement.UserData.Sex.
-                        female : DisplayOptionsManagement.UserData.Sex.not_declared);
+                    tUT.CurrentSex = norsD == 1 ? DisplayOptionsManagement.UserData.Sex.Male : (norsD == 0 ? DisplayOptionsManagement.UserData.Sex.
+                        Female : DisplayOptionsManagement.UserData.Sex.Diverse);
 
                     // FireChanged is skipped when IsParaControl(false) is true.
                     if (!OptionsManagement.GetInstance.IsParaControl(false))
@@ -1649,7 +1653,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                 NewDoubleValue.HeaderString = CurrentEditedOption.BaseOption.Titles.ContainsKey(DisplayOptionsManagement.GetInstance.CurrentLanguage) ? CurrentEditedOption.BaseOption.Titles[DisplayOptionsManagement.GetInstance.CurrentLanguage] : "";
                 NewDoubleValue.UnitString = "";
             }
-            else if (CurrentEditedOption.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.distance)
+            else if (CurrentEditedOption.BaseOption.Format.Dimension.DimensionType == MCU5Dimension.Dimensions.length)
             {
                 NewDoubleValue.SetTimeMode(false);
                 // The step-width hint is shown in the current distance unit without decimals.

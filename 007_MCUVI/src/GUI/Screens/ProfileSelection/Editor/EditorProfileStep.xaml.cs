@@ -295,7 +295,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                 IntervalValueText.Text = dvalue.GetValueString(DisplayOptionsManagement.GetInstance.CurrentDistanceUnit, OptionsManagement.GetInstance.GetOptionIntValue(OptionsManagement.AvailableOptions.RM_DecimaldigitsDistance_310)) + " " + DistanceValue.GetCurrentUnitString();
                 // The distance is stored as whole meters, truncated, so 1.5 km becomes 1500 and
                 // 0.4 m becomes 0.
-                MyStep.Interval = new IntervalType(IntervalType.TypeEnum.Distance_m, (int)dvalue.GetValue(DistanceValue.DistanceUnitEnum.m));
+                MyStep.Interval = new IntervalType(IntervalType.TypeEnum.Distance, (int)dvalue.GetValue(DistanceValue.DistanceUnitEnum.m));
             }
             else if (MyStep is ProfileStepPerturbation perturbation)
             {
@@ -328,7 +328,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                 // value must be a boxed int here and in the fixed-millisecond branch, because any
                 // other boxed type throws InvalidCastException on unboxing.
                 IntervalValueText.Text = TimeValueConverter.FormatTime((int)value) + " " + TimeValueConverter.GetUnitStringForTime((uint)(int)value);
-                MyStep.Interval = new IntervalType(IntervalType.TypeEnum.Time_s, (int)value);
+                MyStep.Interval = new IntervalType(IntervalType.TypeEnum.Time, (int)value);
             }
         }
 
@@ -478,7 +478,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                     ElevationValueText.Text = step.ElevationValue.GetValueStringForCurrentUnit(OptionsManagement.GetInstance.GetOptionIntValue(OptionsManagement.AvailableOptions.RM_DecimaldigitsElevation_308)) + " " + ElevationValue.GetCurrentUnitString();
                 }
                 // Any interval type other than Time_s is shown as a distance stored in meters.
-                if (step.Interval.Type == IntervalType.TypeEnum.Time_s)
+                if (step.Interval.Type == IntervalType.TypeEnum.Time)
                 {
                     IntervalValueText.Text = TimeValueConverter.FormatTime(step.Interval.Value) + " " + TimeValueConverter.GetUnitStringForTime((uint)step.Interval.Value);
                 }
@@ -529,7 +529,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                     AccelValueText.Text = "";
                 }
                 ElevationValueText.Text = "";
-                if (step.Interval.Type == IntervalType.TypeEnum.Time_s)
+                if (step.Interval.Type == IntervalType.TypeEnum.Time)
                 {
                     IntervalValueText.Text = TimeValueConverter.FormatTime(step.Interval.Value) + " " + TimeValueConverter.GetUnitStringForTime((uint)step.Interval.Value);
                 }
@@ -663,7 +663,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                 // rounded to whole bpm.
                 AccelValueText.Text = ((hbStep.MaxHeartRate + hbStep.MinHeartRate) / 2d).ToString("N0") + " bpm";
 
-                if (hbStep.Interval.Type == IntervalType.TypeEnum.Time_s)
+                if (hbStep.Interval.Type == IntervalType.TypeEnum.Time)
                 {
                     IntervalValueText.Text = TimeValueConverter.FormatTime(hbStep.Interval.Value) + " " + TimeValueConverter.GetUnitStringForTime((uint)hbStep.Interval.Value);
                 }
@@ -739,7 +739,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                 }
 
                 AccelValueText.Text = ((hrStep.MaxHeartRate + hrStep.MinHeartRate) / 2d).ToString("N0") + " bpm";
-                if (hrStep.Interval.Type == IntervalType.TypeEnum.Time_s)
+                if (hrStep.Interval.Type == IntervalType.TypeEnum.Time)
                 {
                     IntervalValueText.Text = TimeValueConverter.FormatTime(hrStep.Interval.Value) + " " + TimeValueConverter.GetUnitStringForTime((uint)hrStep.Interval.Value);
                 }

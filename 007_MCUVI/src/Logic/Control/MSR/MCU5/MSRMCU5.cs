@@ -43,7 +43,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
 
         /// <summary>
         /// Registers the device description and services 0 to 9 under the treadmill URN. With
-        /// UseDescriptionCache set in TryConnect and in the search, XDOP can then use these instead
+        /// DescriptionCache.UseCache set in TryConnect and in the search, XDOP can then use these instead
         /// of reading them from the device.
         /// </summary>
         static MSRMCU5()
@@ -976,7 +976,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             LatestMCU5HR = 0;
             CurrentSerialText = "";
             errorMessage = "";
-            XDOP.Core.Core.GetInstance.UseDescriptionCache = true;
+            XDOP.Core.Description.DescriptionCache.GetInstance.UseCache = true;
             lock (this)
             {
                 // A connect already in progress makes this call return false at once. Every return
@@ -1996,7 +1996,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             }
             catch (XDOPDeviceException eee)
             {
-                if (eee.ErrorCode == XRERR_NOT_IN_SELECT_MODE)
+                if (eee.ErrorCode.Code == XRERR_NOT_IN_SELECT_MODE)
                 {
                     MyUserControl.Stop();
                     GetMCU5Options(recursiveCount + 1);
@@ -2312,8 +2312,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                 {
                     return "";
                 }
-                CodeGenerator.IDeviceObject d = (CodeGenerator.IDeviceObject)MyDevice;
-                ITransport t = d.GetTransportObject();
+                ITransport t = MyDevice.GetTransportObject();
                 if (t is SerialTransport)
                 {
                     return ((SerialTransport)t).Parameter.Port + " " + ((SerialTransport)t).Parameter.Baudrate;
@@ -2348,7 +2347,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                             CurrentSerialText = "";
                             MyDevice.ConnectionStatus.ConnectionStatusFlagChanged -= ConnectionStatus_ConnectionStatusFlagChanged;
                             DoDisposeMCU5WithWait(4000);
-                            ConnectionStatus_ConnectionStatusFlagChanged(new ConnectionStatus(ConnectionStatus.ConnectionStatusFlag.NO_CONNECTION, -1), ConnectionStatus.ConnectionStatusFlag.NO_CONNECTION);
+                            ConnectionStatus_ConnectionStatusFlagChanged(null, new ConnectionStatusFlagChangedEventArgs(ConnectionStatus.ConnectionStatusFlag.Released));
                         }
                         catch (Exception)
                         {
@@ -3130,15 +3129,15 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             }
             catch (XDOPDeviceException eee3)
             {
-                if (eee3.ErrorCode == XRERR_NO_CUR_COM_PROTOCOL_CHANGE)
+                if (eee3.ErrorCode.Code == XRERR_NO_CUR_COM_PROTOCOL_CHANGE)
                 {
                     errorCode = XRERR_NO_CUR_COM_PROTOCOL_CHANGE;
                 }
-                if (eee3.ErrorCode == XRERR_OUT_OF_RANGE)
+                if (eee3.ErrorCode.Code == XRERR_OUT_OF_RANGE)
                 {
                     errorCode = XRERR_OUT_OF_RANGE;
                 }
-                if (eee3.ErrorCode == XRERR_NOT_IN_SELECT_MODE)
+                if (eee3.ErrorCode.Code == XRERR_NOT_IN_SELECT_MODE)
                 {
                     errorCode = XRERR_NOT_IN_SELECT_MODE;
                 }
@@ -3643,7 +3642,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                             // A connection in ERROR state is torn down before the action is tried.
                             // The action itself still runs and usually fails into the catch below,
                             // which adds E160 unless Abort is already set.
-                            if (MyDevice.ConnectionStatus == null || MyDevice.ConnectionStatus.Status == ConnectionStatus.ConnectionStatusFlag.ERROR)
+                            if (MyDevice.ConnectionStatus == null || MyDevice.ConnectionStatus.Status == ConnectionStatus.ConnectionStatusFlag.Aborted)
                             {
                                 DisposeDevice(false, false);
                             }
@@ -3853,9 +3852,10 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
         /// ones already find Abort set. The services are cleared together with the device, so
         /// IsOnline turns false.
         /// </summary>
-        private void ConnectionStatus_ConnectionStatusFlagChanged(ConnectionStatus connStatus, ConnectionStatus.ConnectionStatusFlag newValue)
+        private void ConnectionStatus_ConnectionStatusFlagChanged(object sender, ConnectionStatusFlagChangedEventArgs e)
         {
-            if (newValue != ConnectionStatus.ConnectionStatusFlag.OK)
+            ConnectionStatus.ConnectionStatusFlag newValue = e.NewStatus;
+            if (newValue != ConnectionStatus.ConnectionStatusFlag.Connected)
             {
                 Task.Run(() =>
                 {
@@ -4112,7 +4112,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             {
                 if (MyDevice != null)
                 {
-                    ((CodeGenerator.IDeviceObject)MyDevice).DisposeDevice();
+                    MyDevice.DisposeDevice();
                 }
             }, cancellationTokenSource.Token);
             if (Task.WaitAny(new Task[] { task }, TimeSpan.FromMilliseconds(timeout)) < 0)
@@ -4214,7 +4214,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
             #region Search Device
             try
             {
-                XDOP.Core.Core.GetInstance.UseDescriptionCache = true;
+                XDOP.Core.Description.DescriptionCache.GetInstance.UseCache = true;
                 string[] ports = System.IO.Ports.SerialPort.GetPortNames();
 
                 string twn4Port = TWN4Basic.GetTWNPortName();

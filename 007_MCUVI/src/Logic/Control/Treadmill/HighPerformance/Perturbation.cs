@@ -158,7 +158,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
             }
         }
 
-        public bool StartProfile(byte ProfileIndex, int ID)
+        public bool StartProfile(byte ProfileIndex, int ID = -1)
         {
             // Reads the dictionary without taking the profile lock. A missing index throws instead
             // of returning false.

@@ -1621,12 +1621,15 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
 
         /// <summary>
         /// Runs each second from the clock and once right after a base speed change. It acts only
-        /// for binary para control, MCU5 or simulation interfaces, and only while the state is
-        /// Enabled.
+        /// for the MCU5 or simulation interfaces, and only while the state is Enabled.
         /// </summary>
         public void DoControl()
         {
-            if ((MSRInterface.GetInstance is MSRInterface && OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypes.Binary) || (MSRInterface.GetInstance is MSR.MCU5.MSRMCU5 || MSRInterface.GetInstance is MSR.Simulation.MSRSimulation))
+            if (
+#if LEGACY_VERSION // another version's para control type Binary, which this version's ParaControlTypeEnum lacks
+                (MSRInterface.GetInstance is MSRInterface && OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypes.Binary) ||
+#endif
+                (MSRInterface.GetInstance is MSR.MCU5.MSRMCU5 || MSRInterface.GetInstance is MSR.Simulation.MSRSimulation))
             {
                 if (MySettings.CurrentState != State.Enabled)
                     return;
