@@ -892,7 +892,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                 {
                     foreach (int no in op.BaseOption.SideEffectsAdmin)
                     {
-#if LEGACY_VERSION
+#if LEGACY_VERSION // another version's option addresses: MCU5Option.BaseOptionAdress and MCU5OptionBase.Type stand nowhere, the address goes unused
                         MCU5Option.BaseOptionAdress address = new MCU5Option.BaseOptionAdress();
                         // The lookup key is "A" plus the three-digit number, e.g. 7 gives "A007".
                         // A number missing from CurrentMCU5Options throws inside the task.
@@ -931,7 +931,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                     foreach (int no in op.BaseOption.SideEffectsUser)
                     {
                         // change this also in the options overview (wich is read only before)
-#if LEGACY_VERSION
+#if LEGACY_VERSION // as above: the option address of another version
                         MCU5Option.BaseOptionAdress address = new MCU5Option.BaseOptionAdress();
                         switch (OptionsManagementMCU5.GetInstance.CurrentMCU5Options["U" + no.ToString("000")].BaseOption.Type)
                         {
