@@ -11,6 +11,13 @@ namespace XDOP.schemas_galdevia_org.device
     using XDOP.Transport;
 
     /// <summary>
+    /// Typed view of the MCU6 treadmill device object.
+    /// </summary>
+    public interface IDMCU6Treadmill_1 : CodeGenerator.IDeviceObjectV4
+    {
+    }
+
+    /// <summary>
     /// Device wrapper that finds an MCU6 or MCU5 treadmill, wraps its services in typed service
     /// objects keyed by service id, and forwards status queries to the underlying device.
     /// </summary>
@@ -430,8 +437,7 @@ namespace XDOP.schemas_galdevia_org.device
         public void Connect(IDevice device)
         {
 
-            // Unlike the transport overload, this one does no device search and takes no lock, and
-            // it matches on the suffix BasicRemote instead of BasicControl.
+            // Unlike the transport overload, this one does no device search and takes no lock.
             this.MyXDOPDevice = device;
 
             foreach (IService service in MyXDOPDevice.Services)
@@ -439,7 +445,7 @@ namespace XDOP.schemas_galdevia_org.device
                 CodeGenerator.IServiceObjectV4 newService = null;
                 // Later matching branches overwrite earlier ones here, so the last matching suffix
                 // decides the wrapper.
-                if (service.Id.EndsWith("BasicRemote"))
+                if (service.Id.EndsWith("BasicControl"))
                 {
                     { newService = new BasicControlService(service); }
 
@@ -468,21 +474,21 @@ namespace XDOP.schemas_galdevia_org.device
                 }
             }
 
-            // All four services must be present under these exact keys; on failure the device
+            // All four services must be present under these exact ids; on failure the device
             // stays assigned and wrapped services stay in the map.
-            if (!this.MyServiceObjects.ContainsKey("BasicRemote"))
+            if (!this.MyServiceObjects.ContainsKey("urn:schemas-galdevia-org:serviceId:BasicControl"))
             {
-                throw new Exception("service id not found: device: 'urn:schemas-galdevia-org:device:MCU6Treadmill:1' service: 'BasicRemote'");
+                throw new Exception("service id not found: device: 'urn:schemas-galdevia-org:device:MCU6Treadmill:1' service: 'BasicControl'");
             }
-            if (!this.MyServiceObjects.ContainsKey("ExtendedRemote"))
+            if (!this.MyServiceObjects.ContainsKey("urn:schemas-galdevia-org:serviceId:ExtendedRemote"))
             {
                 throw new Exception("service id not found: device: 'urn:schemas-galdevia-org:device:MCU6Treadmill:1' service: 'ExtendedRemote'");
             }
-            if (!this.MyServiceObjects.ContainsKey("Perturbation"))
+            if (!this.MyServiceObjects.ContainsKey("urn:schemas-galdevia-org:serviceId:Perturbation"))
             {
                 throw new Exception("service id not found: device: 'urn:schemas-galdevia-org:device:MCU6Treadmill:1' service: 'Perturbation'");
             }
-            if (!this.MyServiceObjects.ContainsKey("ParaControl"))
+            if (!this.MyServiceObjects.ContainsKey("urn:schemas-galdevia-org:serviceId:ParaControl"))
             {
                 throw new Exception("service id not found: device: 'urn:schemas-galdevia-org:device:MCU6Treadmill:1' service: 'ParaControl'");
             }

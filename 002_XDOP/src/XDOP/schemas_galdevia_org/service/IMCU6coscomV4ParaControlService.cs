@@ -3,7 +3,6 @@ namespace XDOP.schemas_galdevia_org.service
 	using System;
 	using System.Linq;
 	using XDOP.Core;
-	using XDOP.Core.Event;
 	using XDOP.Core.Exception;
 	using XDOP.Level2;
 	using XDOP.Transport;
@@ -27,32 +26,9 @@ namespace XDOP.schemas_galdevia_org.service
     
     public delegate void OnChangeMCU6coscomV4ParaControlServiceHBS_TargetTorque(double newValue);
     
-    /// <summary>
-    /// Time, scale and value as passed to AddRatingScaleValue.
-    /// </summary>
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceRatingScaleValue(UInt32 time, Byte scale, Byte value);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServicePositionControlPosition(Byte position);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServicePositionControlSettings(string newValue);
-    
-    public delegate void OnChangeMCU6coscomv4ParaControlSerivceElevatorState(Byte state);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceMotorBrake(UInt32 state);
-    
     public delegate void OnChangeMCU6coscomV4ParaControlServiceDisplayMeasuredSpeed(double newValue);
     
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceMeasuredSpeed1(double newValue);
-    
     public delegate void OnChangeMCU6coscomV4ParaControlServiceCurrentRFID(string rfid);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceNFCAvailable(bool state);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceWorkoutInfo(string INFORMATION);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceWorkoutRecord(string record);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceUpdate(byte state);
     
     public delegate void OnChangeMCU6coscomV4ParaControlServiceHeartRateAvailable(bool noOfBytes);
     
@@ -60,32 +36,10 @@ namespace XDOP.schemas_galdevia_org.service
     
     public delegate void OnChangeMCU6coscomV4ParaControlServiceBeep(uint ms);
     
-    public delegate void OnChangeMCU6coscomV4ParaControlServicePDFCreated(string path);
-    
-    /// <summary>
-    /// Sends the new state together with whether the profile is running.
-    /// </summary>
-    public delegate void OnChangeMCU6coscomV4ParaControlServicePerturbationState(byte state, bool isRunning);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlService_ProfileAdded(string type, string mode, string id, bool success);
-    
-    /// <summary>
-    /// Sends the option number together with its allowed range and default value.
-    /// </summary>
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceHydraulicOptions(ushort NO, int minValue, int maxValue, int defValue);
-    
     public delegate void OnChangeMCU6coscomV4ParaControlServiceChangeableDisplay(string newValue);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceShutdown();
     
     public delegate void OnChangeMCU6coscomV4ParaControlServiceDeviceLocked(bool locked);
     
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceUKKResult(string result);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceSummaryTimeoutRunning(bool running);
-    
-    public delegate void OnChangeMCU6coscomV4ParaControlServiceUserData(string data);
-
     /// <summary>
     /// Typed access to the ParaControl service: belt, elevation, heart rate, profiles, firmware
     /// files and the HBS brake unit.

@@ -2,7 +2,6 @@ namespace XDOP.schemas_galdevia_org.service
 {
 	using System;
 	using XDOP.Core;
-	using XDOP.Core.Event;
 	using XDOP.Core.Exception;
 	using XDOP.Level2;
 	using XDOP.Transport;

@@ -2,17 +2,10 @@ namespace XDOP.schemas_galdevia_org.service
 {
 	using System;
 	using XDOP.Core;
-	using XDOP.Core.Event;
 	using XDOP.Core.Exception;
 	using XDOP.Level2;
 	using XDOP.Transport;
 	using CodeGenerator;
-
-	/// <summary>
-	/// The state delegate is shared by the perturbation state and high-acceleration state events.
-	/// </summary>
-	public delegate void OnChangePerturbationServiceProfileRunning (Boolean  newValue);
-	public delegate void OnChangePerturbationServiceState (Byte  state);
 
 	/// <summary>
 	/// Typed access to the Perturbation service: setting, starting and stopping profiles and

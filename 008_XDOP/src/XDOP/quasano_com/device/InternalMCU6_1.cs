@@ -13,6 +13,13 @@ namespace XDOP.quasano_com.device {
     using XDOP.Level2;
 
     /// <summary>
+    /// Typed view of the InternalMCU6 device object.
+    /// </summary>
+    public interface IDInternalMCU6_1 : IDeviceObjectMSR
+    {
+    }
+
+    /// <summary>
     /// Device object for an InternalMCU6 controller. It wraps one IDevice and keeps one service
     /// object per recognised service, keyed by ServiceId.
     /// </summary>
@@ -124,13 +131,13 @@ namespace XDOP.quasano_com.device {
         }
         /// <summary>
         /// Static so the type string can be read without an instance. Connect(ITransport, ...)
-        /// searches for a different URN than this one.
+        /// searches for this type.
         /// </summary>
         public static string ClassDeviceType
         {
             get
             {
-                return "urn:schemas-galdevia-org:device:InternalMCU6:1";
+                return "urn:schemas-galdevia-org:device:MCU6-MSR:1";
             }
         }
         
@@ -269,8 +276,8 @@ namespace XDOP.quasano_com.device {
         }
         
         /// <summary>
-        /// Wraps an already found device. Here the Ids must equal "Control" or "FirmwareUpdate"
-        /// exactly, and Diagnose is never wrapped.
+        /// Wraps an already found device. Here the Ids must equal the Control or FirmwareUpdate
+        /// service id exactly, and Diagnose is never wrapped.
         /// </summary>
         public void Connect(IDevice device)
         {
@@ -278,11 +285,11 @@ namespace XDOP.quasano_com.device {
             foreach (IService so in MyXDOPDevice.Services)
             {
                 IServiceObjectMSR mySO = null;
-                if (so.Id == "Control")
+                if (so.Id == "urn:schemas-galdevia-org:serviceId:Control")
                 {
                     mySO = new XDOP.schemas_galdevia_org.service.InternalControl(so);
                 }
-                if (so.Id == "FirmwareUpdate")
+                if (so.Id == "urn:schemas-galdevia-org:serviceId:FirmwareUpdate")
                 {
                     mySO = new XDOP.schemas_galdevia_org.service.FirmwareUpdate(so);
                 }
@@ -293,13 +300,13 @@ namespace XDOP.quasano_com.device {
             }
             // Both services are required. The check runs after the map is filled, so on failure
             // the device and the partial map stay assigned.
-            if (!MyServiceObjects.ContainsKey("Control"))
+            if (!MyServiceObjects.ContainsKey("urn:schemas-galdevia-org:serviceId:Control"))
             {
-                throw new Exception("service id not found: device: 'urn:urn:schemas-galdevia-org:device:InternalMCU6:1' service: 'Control'");
+                throw new Exception("service id not found: device: 'urn:schemas-galdevia-org:device:MCU6-MSR:1' service: 'Control'");
             }
-            if (!MyServiceObjects.ContainsKey("FirmwareUpdate"))
+            if (!MyServiceObjects.ContainsKey("urn:schemas-galdevia-org:serviceId:FirmwareUpdate"))
             {
-                throw new Exception("service id not found: device: 'urn:urn:schemas-galdevia-org:device:InternalMCU6:1' service: 'FirmwareUpdate'");
+                throw new Exception("service id not found: device: 'urn:schemas-galdevia-org:device:MCU6-MSR:1' service: 'FirmwareUpdate'");
             }
         }
         

@@ -523,7 +523,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("elevationIncrements", elevationIncrements);
-            MyService.InvokeAction("SetElevationIncrements", parameterList, out resultList);
+            MyService.InvokeAction("SetElevationIncrements", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -537,18 +537,18 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("speed", speed);
             parameterList.Add("acceleration", acceleration);
-            MyService.InvokeAction("SetSpeed", parameterList, out resultList);
+            MyService.InvokeAction("SetSpeed", parameterList, ref resultList);
         }
 
         /// <summary>
         /// This method can be used to invoke the action GetFiVersion
         /// </summary>
         /// <param name="version">FI Version encoded with major * 100 + minor * 10 + patch. </param>
-        public void GetFiVersion(out UInt16 version)
+        public void GetFiVersion(ref UInt16 version)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("GetFiVersion", parameterList, out resultList);
+            MyService.InvokeAction("GetFiVersion", parameterList, ref resultList);
             // This cast needs the result to be boxed as UInt16. The value encodes major * 100 +
             // minor * 10 + patch, so 1.2.3 arrives as 123.
             version = (UInt16)resultList["version"];    
@@ -563,7 +563,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("activatePassThrough", activatePassThrough);
-            MyService.InvokeAction("SetFiPassThrough", parameterList, out resultList);
+            MyService.InvokeAction("SetFiPassThrough", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -571,12 +571,12 @@ namespace XDOP.schemas_galdevia_org.service
         /// </summary>
         /// <param name="FiDataIn"></param>
         /// <returns name="FiDataOut"></returns>
-        public void SendAndReceiveFiData(byte[] FiDataIn, out byte[] FiDataOut)
+        public void SendAndReceiveFiData(byte[] FiDataIn, ref byte[] FiDataOut)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("FiDataIn", FiDataIn);
-            MyService.InvokeAction("SendAndReceiveFiData", parameterList, out resultList);
+            MyService.InvokeAction("SendAndReceiveFiData", parameterList, ref resultList);
             // Each out value must be present in the result list. A missing key throws with the
             // action and argument names instead of KeyNotFoundException.
             if (!resultList.ContainsKey("FiDataOut"))
@@ -590,11 +590,11 @@ namespace XDOP.schemas_galdevia_org.service
         /// This method can be used to invoke the action GetSpeedLog
         /// </summary>
         /// <param name="logData">Array of Speed/Time tuples.</param>
-        public void GetSpeedLog(out byte[] logData)
+        public void GetSpeedLog(ref byte[] logData)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("GetSpeedLog", parameterList, out resultList);
+            MyService.InvokeAction("GetSpeedLog", parameterList, ref resultList);
             // The result key is "Log", not the parameter name logData.
             if (!resultList.ContainsKey("Log"))
             {
@@ -608,11 +608,11 @@ namespace XDOP.schemas_galdevia_org.service
         /// </summary>
         /// <param name="level"> 0 - Debug Log level.</param>
         /// <returns name="message"> Current log message.</returns>
-        public void GetLogString(out byte level,out String message)
+        public void GetLogString(ref byte level,ref String message)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("GetLogString", parameterList, out resultList);
+            MyService.InvokeAction("GetLogString", parameterList, ref resultList);
             if (!resultList.ContainsKey("level"))
             {
                 throw new System.Exception("An out argument couldn't be mapped, action was: GetLogString, Argument: level");
@@ -634,7 +634,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("elevation", elevation);
-            MyService.InvokeAction("SetElevation", parameterList, out resultList);
+            MyService.InvokeAction("SetElevation", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -642,14 +642,14 @@ namespace XDOP.schemas_galdevia_org.service
         /// </summary>
         /// <param name="errorFlags"> Bitmask with error flags to reset </param>
         /// <returns name="resultFlags">Bitmask with flags of remaining set errors</returns>
-        public void ResetSystemErrors(UInt32 errorFlags,out UInt32 resultFlags)
+        public void ResetSystemErrors(UInt32 errorFlags,ref UInt32 resultFlags)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             // Flags set in errorFlags are requested to be cleared. The returned bitmask shows
             // which errors still remain set afterwards.
             parameterList.Add("errorFlags", errorFlags);
-            MyService.InvokeAction("ResetSystemErrors", parameterList, out resultList);
+            MyService.InvokeAction("ResetSystemErrors", parameterList, ref resultList);
             if (!resultList.ContainsKey("resultFlags"))
             {
                 throw new System.Exception("An out argument couldn't be mapped, action was: ResetSystemErrors, Argument: resultFlags");
@@ -664,7 +664,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("HoldSpeed", parameterList, out resultList);
+            MyService.InvokeAction("HoldSpeed", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -674,7 +674,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("HoldElevation", parameterList, out resultList);
+            MyService.InvokeAction("HoldElevation", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -686,7 +686,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("acceleration", acceleration);
-            MyService.InvokeAction("Stop", parameterList, out resultList);
+            MyService.InvokeAction("Stop", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -697,7 +697,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("length", length);
-            MyService.InvokeAction("Beep", parameterList, out resultList);
+            MyService.InvokeAction("Beep", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -709,7 +709,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("restart", restart);
-            MyService.InvokeAction("RequestShutdown", parameterList, out resultList);
+            MyService.InvokeAction("RequestShutdown", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -719,7 +719,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("StartSession", parameterList, out resultList);
+            MyService.InvokeAction("StartSession", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -729,18 +729,18 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("StopSession", parameterList, out resultList);
+            MyService.InvokeAction("StopSession", parameterList, ref resultList);
         }
 
         /// <summary>
         /// This method can be used to invoke the action ContinueSession
         /// </summary>
         /// <param name="timeLeft">Time left after session continuation</param>
-        public void ContinueSession(out UInt16 timeLeft)
+        public void ContinueSession(ref UInt16 timeLeft)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("ContinueSession", parameterList, out resultList);
+            MyService.InvokeAction("ContinueSession", parameterList, ref resultList);
             if (!resultList.ContainsKey("timeLeft"))
             {
                 throw new System.Exception("An out argument couldn't be mapped, action was: ContinueSession, Argument: timeLeft");
@@ -755,7 +755,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("WakeUp", parameterList, out resultList);
+            MyService.InvokeAction("WakeUp", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -763,12 +763,12 @@ namespace XDOP.schemas_galdevia_org.service
         /// </summary>
         /// <param name="parameterName"> Name of parameter to retrieve</param>
         /// <returns name="parameterValue"> Value of parameter</returns>
-        public void GetOptionParameter(string parameterName,out String parameterValue)
+        public void GetOptionParameter(string parameterName,ref String parameterValue)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("parameterName", parameterName);
-            MyService.InvokeAction("GetOptionParameter", parameterList, out resultList);
+            MyService.InvokeAction("GetOptionParameter", parameterList, ref resultList);
             if (!resultList.ContainsKey("parameterValue"))
             {
                 throw new System.Exception("An out argument couldn't be mapped, action was: GetOptionParameter, Argument: parameterValue");
@@ -787,7 +787,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("parameterName", parameterName);
             parameterList.Add("parameterValue", parameterValue);
-            MyService.InvokeAction("SetOptionParameter", parameterList, out resultList);
+            MyService.InvokeAction("SetOptionParameter", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -807,7 +807,7 @@ namespace XDOP.schemas_galdevia_org.service
             parameterList.Add("wordlength_incl_parity", wordlength);
             parameterList.Add("stopbits", stopbits);
             parameterList.Add("parity", parity);
-            MyService.InvokeAction("SetRS232Parameter", parameterList, out resultList);
+            MyService.InvokeAction("SetRS232Parameter", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -820,7 +820,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             // The outgoing data goes under the service's own argument name "RS232TX".
             parameterList.Add("RS232TX", data);
-            MyService.InvokeAction("SendRS232", parameterList, out resultList);
+            MyService.InvokeAction("SendRS232", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -833,7 +833,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             // The outgoing data goes under the service's own argument name "HBSTX".
             parameterList.Add("HBSTX", data);
-            MyService.InvokeAction("SendHBS", parameterList, out resultList);
+            MyService.InvokeAction("SendHBS", parameterList, ref resultList);
         }
 
 
@@ -844,7 +844,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("ElevationUp", parameterList, out resultList);
+            MyService.InvokeAction("ElevationUp", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -854,7 +854,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("ElevationDown", parameterList, out resultList);
+            MyService.InvokeAction("ElevationDown", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -868,7 +868,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("Line1High", line1High);
             parameterList.Add("Line2High", line2High);
-            MyService.InvokeAction("SetFeedBackLines", parameterList, out resultList);
+            MyService.InvokeAction("SetFeedBackLines", parameterList, ref resultList);
         }
 
         /// <summary>
@@ -878,7 +878,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("StartElevationReference", parameterList, out resultList);
+            MyService.InvokeAction("StartElevationReference", parameterList, ref resultList);
         }
 
         #endregion
@@ -3048,7 +3048,7 @@ namespace XDOP.schemas_galdevia_org.service
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("AbortElevationReference", parameterList, out resultList);
+            MyService.InvokeAction("AbortElevationReference", parameterList, ref resultList);
         
         }
         #endregion
@@ -3076,7 +3076,7 @@ namespace XDOP.schemas_galdevia_org.service
             parameterList.Add("hour", hour);
             parameterList.Add("minute", minute);
             parameterList.Add("second", second);
-            MyService.InvokeAction("SetSystemDateTime", parameterList, out resultList);
+            MyService.InvokeAction("SetSystemDateTime", parameterList, ref resultList);
         }
         #endregion
 
@@ -3086,11 +3086,11 @@ namespace XDOP.schemas_galdevia_org.service
         /// This method can be used to invoke the action GetTotalUpTime
         /// </summary>
         /// <param name="totalUpTime">Total uptime of the device in minutes.</param>
-        public void GetTotalUpTime(out UInt32 totalUpTime)
+        public void GetTotalUpTime(ref UInt32 totalUpTime)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("GetTotalUpTime", parameterList, out resultList);
+            MyService.InvokeAction("GetTotalUpTime", parameterList, ref resultList);
             if (!resultList.ContainsKey("totalUpTime"))
             {
                 throw new System.Exception("An out argument couldn't be mapped, action was: GetTotalUpTime, Argument: totalUpTime");
@@ -3105,11 +3105,11 @@ namespace XDOP.schemas_galdevia_org.service
         /// This method can be used to invoke the action GetTotalElevationTime
         /// </summary>
         /// <param name="totalElevationTime">Total time of elevating for this device in minutes.</param>
-        public void GetTotalElevationTime(out UInt32 totalElevationTime)
+        public void GetTotalElevationTime(ref UInt32 totalElevationTime)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("GetTotalElevationTime", parameterList, out resultList);
+            MyService.InvokeAction("GetTotalElevationTime", parameterList, ref resultList);
             if (!resultList.ContainsKey("totalElevationTime"))
             {
                 throw new System.Exception("An out argument couldn't be mapped, action was: GetTotalElevationTime, Argument: totalElevationTime");
@@ -3124,11 +3124,11 @@ namespace XDOP.schemas_galdevia_org.service
         /// This method can be used to invoke the action GetTotalRunTime
         /// </summary>
         /// <param name="totalRuntime">Total time of running for this device in minutes.</param>
-        public void GetTotalRunTime(out UInt32 totalRuntime)
+        public void GetTotalRunTime(ref UInt32 totalRuntime)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("GetTotalRunTime", parameterList, out resultList);
+            MyService.InvokeAction("GetTotalRunTime", parameterList, ref resultList);
             // The result key is "totalRunTime", with a capital T, while the out parameter is named
             // totalRuntime.
             if (!resultList.ContainsKey("totalRunTime"))
@@ -3145,11 +3145,11 @@ namespace XDOP.schemas_galdevia_org.service
         /// This method can be used to invoke the action GetTotalDistance
         /// </summary>
         /// <param name="totalDistance">Total meters of running for this device.</param>
-        public void GetTotalDistance(out UInt32 totalDistance)
+        public void GetTotalDistance(ref UInt32 totalDistance)
         {
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
-            MyService.InvokeAction("GetTotalDistance", parameterList, out resultList);
+            MyService.InvokeAction("GetTotalDistance", parameterList, ref resultList);
             if (!resultList.ContainsKey("totalDistance"))
             {
                 throw new System.Exception("An out argument couldn't be mapped, action was: GetTotalDistance, Argument: totalDistance");
@@ -3169,7 +3169,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("totalUpTime", totalUpTime);
-            MyService.InvokeAction("SetTotalUpTime", parameterList, out resultList);
+            MyService.InvokeAction("SetTotalUpTime", parameterList, ref resultList);
         }
         #endregion
 
@@ -3185,7 +3185,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             // The service argument is named "totalElevatorTime", not totalElevationTime.
             parameterList.Add("totalElevatorTime", totalElevatorTime);
-            MyService.InvokeAction("SetTotalElevationTime", parameterList, out resultList);
+            MyService.InvokeAction("SetTotalElevationTime", parameterList, ref resultList);
         }
         #endregion
 
@@ -3200,7 +3200,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("totalRunTime", totalRunTime);
-            MyService.InvokeAction("SetTotalRunTime", parameterList, out resultList);
+            MyService.InvokeAction("SetTotalRunTime", parameterList, ref resultList);
         }
         #endregion
 
@@ -3215,7 +3215,7 @@ namespace XDOP.schemas_galdevia_org.service
             Dictionary<String, object> parameterList = new Dictionary<string, object>();
             Dictionary<String, object> resultList = new Dictionary<string, object>();
             parameterList.Add("totalDistance", totalDistance);
-            MyService.InvokeAction("SetTotalDistance", parameterList, out resultList);
+            MyService.InvokeAction("SetTotalDistance", parameterList, ref resultList);
         }
         #endregion
 
