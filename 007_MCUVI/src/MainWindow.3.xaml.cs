@@ -1,31 +1,20 @@
-using LibOptoJump;
 using log4net;
 using log4net.Config;
 using MCU_VI.GUI;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Popups;
-using MCU_VI.GUI.Popups.Error;
-using MCU_VI.GUI.Popups.Perturbation;
-using MCU_VI.GUI.Popups.RestartOrShutdown;
-using MCU_VI.GUI.ResultPage;
-using MCU_VI.GUI.ScreenSaver;
-using MCU_VI.GUI.Views;
+using static MCU_VI.GUI.Popups.RestartOrShutdown;
 using MCU_VI.Logic;
 using MCU_VI.Logic.BaseUnits;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.Control.Treadmill.FatControl;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
-using MCU_VI.Logic.HearRate;
 using MCU_VI.Logic.HeartRate;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Hydraulic;
-using MCU_VI.Logic.Service.Log;
 using MCU_VI.Logic.Service.Update;
-using MCU_VI.Logic.Treadmill.AccelerationPower;
-using MSRInterface;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -39,15 +28,11 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using XDOP.DOMenu;
-using static MCU_VI.GUI.Popups.InputNewValueBooleanList;
 using static MCU_VI.Logic.Control.MSR.Remote.MSRRemote;
 using static MCU_VI.Logic.Control.PowerStateEventArgs;
 using static MCU_VI.Logic.HeartRate.HeartRateManager;
 using static MCU_VI.Logic.Service.Logger;
-using static MCU_VI.Logic.Service.Log.UploadManager;
 using static MCU_VI.Logic.Service.OptionsManagement;
-using static TreadmillMeasures.VideoCamera;
 namespace MCU_VI
 {
     /// <summary>
@@ -267,7 +252,7 @@ namespace MCU_VI
         {
             if (!HeartRateManager.Instance.IsHeartRateFunctionAvailable)
             {
-                this.AddPopupMessage(GuiHelper.GetString(Logic.Control.MSRInterface.GetInstance is MSRSimulation ? "NoDigitalHRonSimulator" : "HRNotAvailableInsertUSB"), 4);
+                AddPopupMessage(GuiHelper.GetString(Logic.Control.MSRInterface.GetInstance is MSRSimulation ? "NoDigitalHRonSimulator" : "HRNotAvailableInsertUSB"), 4);
             }
             else
             {

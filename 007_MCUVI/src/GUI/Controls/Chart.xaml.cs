@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using MCU_VI.GUI.Common;
 using MCU_VI.GUI.Screens;
-using MCU_VI.GUI.Common.HardwareInterface;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.HeartRate;
@@ -962,7 +960,7 @@ namespace MCU_VI.GUI.Controls
         /// <returns></returns>
         internal static bool SetProfile(BasicProfile profile, Polyline lineGreen, Polyline lineBlue, Polyline lineDistanceProfileAltitude, 
         int height, double scaleWidth, double scaleSpeedPositive, double scaleSpeedNegative, double scaleElevationPositive, 
-        double scaleElevationNegative, double scaleBicycle, bool IsRunChart, bool isOnlineChangeOfProfile)
+        double scaleElevationNegative, double scaleBicycle, bool IsRunChart = false, bool isOnlineChangeOfProfile = false)
         {
             // The lines are cleared and the chart mode and scale width are set before any early
             // return. A profile that cannot be drawn still leaves empty lines and an updated mode.

@@ -4,10 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.Dialogs;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Recording;
-using MCU_VI.Logic.Recording.RatingScale;
+using static MCU_VI.Logic.Recording.RatingScale;
 using MCU_VI.Logic.Service;
 
 namespace MCU_VI.GUI.Controls
@@ -149,9 +148,9 @@ namespace MCU_VI.GUI.Controls
                     if (GuiHelper.IsPointInControl(p, i))
                     {
                     if(MyCurrentScale ==Scale.ModifiedBorg)
-                        RatingScaleManagement.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
+                        RatingScale.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
                     else
-                            RatingScaleManagement.Instance.AddPain( RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
+                            RatingScale.Instance.AddPain( RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
 
                     // Done fires for each image under the point, and the loop does not stop after
                     // a hit.
@@ -165,7 +164,7 @@ namespace MCU_VI.GUI.Controls
                 {
                     if (GuiHelper.IsPointInControl(p, i))
                     {
-                        RatingScaleManagement.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
+                        RatingScale.Instance.AddBorgPoint(MyCurrentScale, RMControl.GetInstance.CurrentProfileTime, (int)i.Tag);
 
                         Done?.Invoke(this, EventArgs.Empty);
                     }

@@ -23,7 +23,7 @@ namespace MCU_VI.GUI.Popups
     {
         public enum FollowUpAction
         {
-            TorqueBE,PowerBE, Quickstart,Cardio, Profile, Nothing, PopUp
+            TorqueBE,PowerBE, Quickstart,Cardio, Profile, Nothing, PopUp, PowerRM
         };
         public FollowUpAction MyFollowUpAction = FollowUpAction.PopUp;
         private HeartRateSender MyselectedSender;
@@ -448,10 +448,12 @@ namespace MCU_VI.GUI.Popups
             ActView(true);
         }
 
+#if LEGACY_VERSION // a UWP pointer handler nothing hooks
         private void MyOptions_PointerPressed(object sender, Windows.UI.Xaml.Input.PointerRoutedEventArgs e)
         {
             e.Handled = false;
         }
+#endif
 
         #region IGuiDialog Members
 

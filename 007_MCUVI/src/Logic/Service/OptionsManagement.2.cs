@@ -1,7 +1,5 @@
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.Remote;
-using MCU_VI.Logic.DisplayProgram5;
-using MCU_VI.Logic.TreadmillConfiguration6;
 using MCU_VI.Properties;
 using System;
 using System.Collections.Generic;
@@ -265,7 +263,7 @@ namespace MCU_VI.Logic.Service
                                 continue;
                             // License options are imported only when no license check is requested
                             // or a license can be created.
-                            if (checkLicense && def.IsLicenseOption && !OptionsManagement.License.LicenseCreationPossible)
+                            if (checkLicense && def.IsLicenseOption && !License.LicenseCreationPossible)
                                 continue;
                             if ((number == AvailableOptions.Basic_SoftwareVersionMSR_002) && !isFromParaControl)
                                 continue; //must not change currently running SW
@@ -288,8 +286,8 @@ namespace MCU_VI.Logic.Service
                                         {
                                             if (MSRInterface.GetInstance.IsOnline & isInternal)
                                             {
-                                                nParsed = new OptionMSR(number, def.OptionName, def.OptionInfo, def.OptionalUnitString, def.OptionCategory, def.Hierarchy, def.DependingOptions, isFromParaControl:false, isDisplayBrightness: false);
-                                                ((OptionMSR)nParsed).SetValue(OptionMSR.DeSerialize(n, false), writeToMSR: !saveAsFactory);
+                                                nParsed = new OptionMSR(number, def.OptionName, def.OptionInfo, def.OptionalUnitString, def.OptionCategory, def.Hierarchy, def.DependingOptions);
+                                                ((OptionMSR)nParsed).SetValue(OptionMSR.DeSerialize(n, false), setMSR: !saveAsFactory);
                                             }
                                             continue;
                                         }
@@ -299,11 +297,11 @@ namespace MCU_VI.Logic.Service
                                             {
                                                 if (number == AvailableOptions.RM_MSR_TotalDistance_114)
                                                 {
-                                                    ((OptionMSR)def).SetValue(OptionMSR.DeSerializeDistance(n), writeToMSR: !saveAsFactory);
+                                                    ((OptionMSR)def).SetValue(OptionMSR.DeSerializeDistance(n), setMSR: !saveAsFactory);
                                                 }
                                                 else
                                                 {
-                                                    ((OptionMSR)def).SetValue((double)OptionMSR.DeSerialize(n, true), writeToMSR: !saveAsFactory);
+                                                    ((OptionMSR)def).SetValue((double)OptionMSR.DeSerialize(n, true), setMSR: !saveAsFactory);
                                                 }
                                             }
                                         }
@@ -346,7 +344,7 @@ namespace MCU_VI.Logic.Service
                                         int selectionVal = OptionSelection.DeSerialize(n, out names);
                                         nParsed = new OptionSelection(number, def.OptionName, def.OptionInfo, def.OptionalUnitString, def.OptionCategory, def.Hierarchy, selectionVal, names);
                                         // External imports never change the operation mode.
-                                        if ((!isInternal) && ((OptionSelection)nParsed).OptionNumber == Service.AvailableOptions.Basic_Operation_Mode_997) //do not change operation mode in usertp
+                                        if ((!isInternal) && ((OptionSelection)nParsed).OptionNumber == AvailableOptions.Basic_Operation_Mode_997) //do not change operation mode in usertp
                                             continue;
                                         else if (((OptionSelection)nParsed).OptionNumber == AvailableOptions.Basic_DeviceType_987 && !IsParaControl(false) && ((OptionSelection)nParsed).SelectedIndex != GetDeviceTypeOption() && MSRInterface.GetInstance.IsOnline)
                                         {
@@ -461,7 +459,7 @@ namespace MCU_VI.Logic.Service
         /// The flag selects the table: true writes FactoryOptions, false writes the current
         /// options. Errors are logged and reported as false.
         /// </summary>
-        public bool ExportOptions(FileInfo file, bool manufacturerOptions)
+        public bool ExportOptions(FileInfo file, bool manufacturerOptions = false)
         {
             try
             {
@@ -476,7 +474,7 @@ namespace MCU_VI.Logic.Service
             }
         }
 
-        public string GetExportOptionsAsString(bool paraControlSync, bool factory)
+        public string GetExportOptionsAsString(bool paraControlSync, bool factory = false)
         {
             lock (this)
             {

@@ -1,10 +1,8 @@
 using log4net;
 using log4net.Appender;
 using MCU_VI.Logic.BaseUnits;
-using MCU_VI.Logic.Communication.Protocols.coscomv4_IDevice.ifo;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.MSR.MCU5;
-using MCU_VI.Logic.Service.PLC;
 using System;
 using static System.BitConverter;
 
@@ -105,7 +103,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 }
                 catch (Exception ex)
                 {
-                    MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                    ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                     Close();
                 }
 
@@ -364,7 +362,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 }
                 catch (Exception Ex)
                 {
-                    MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                    ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                     Close();
                 }
 
@@ -400,11 +398,11 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     // rounded and then truncated to a whole grade.
                     if (LastPosition<OptionsManagement.GetInstance.MinElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade))
                     {
-                        LastPosition = (int)Math.Round ( OptionsManagement.GetInstance.MinElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), NumberFormat.NumberDecimalDigits);
+                        LastPosition = (int)Math.Round ( OptionsManagement.GetInstance.MinElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalDigits);
                     }
                     if (LastPosition > OptionsManagement.GetInstance.MaxElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade))
                     {
-                        LastPosition = (int)Math.Round(OptionsManagement.GetInstance.MaxElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), NumberFormat.NumberDecimalDigits);
+                        LastPosition = (int)Math.Round(OptionsManagement.GetInstance.MaxElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalDigits);
                     }
 
                     double LastGrade2 = (double)ActualAcceleration_GradePerSecond;
@@ -415,7 +413,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                     }
                     catch (Exception Ex)
                     {
-                        MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                        ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                         Close();
                     }
                     Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Hydraulic hold grade at: " + LastPosition);
@@ -441,7 +439,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 }
                 catch (Exception Ex)
                 {
-                    MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
+                    ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "", -1, true);
                     Close();
                 }
                 // The counter advances even if the write failed, and wraps from 255 to 0.
@@ -508,12 +506,12 @@ namespace MCU_VI.Logic.Service.Hydraulic
                             MyCommunication.WriteShort(Byte1, (short)o.Value);
                     }
                     else
-                        MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
+                        ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
                 }
             }
             catch (Exception Ex)
             {
-                MCU_VI.Logic.ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
+                ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E166_HydraulicConnection_Error, "error setting option " + o.Number, -1, true);
 
             }
         }

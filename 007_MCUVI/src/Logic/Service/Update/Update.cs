@@ -1,14 +1,11 @@
 using MCU_VI.GUI.Common;
-using MCU_VI.GUI.ControlStyles;
 using MCU_VI.Logic.Control;
 using MCU_VI.Logic.Control.Bicycle;
 using MCU_VI.Logic.Control.MSR;
 using MCU_VI.Logic.Control.MSR.MCU5;
 using MCU_VI.Logic.Control.MSR.Remote;
 using MCU_VI.Logic.Control.MSR.Simulation;
-using MCU_VI.Logic.ErrorManagement;
 using MCU_VI.Logic.HeartRate.NRF;
-using MCU_VI.Options;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -1195,7 +1192,7 @@ namespace MCU_VI.Logic.Service.Update
         /// instead of 0 for each chunk. Progress goes to progEvent always, and to UpdateProgress
         /// only when sendEventsAndCheckOnline is set.
         /// </summary>
-        internal void TransferUpdateFile(byte[] dataToSend, bool sendEventsAndCheckOnline, XDOP.schemas_coscom_org.service.IMCU6coscomV4ParaControlService myParaControl = null, EventHandler<UpdateProgressEventArgs> progEvent = null, bool acceptPossible = false)
+        internal void TransferUpdateFile(byte[] dataToSend, bool sendEventsAndCheckOnline, XDOP.schemas_galdevia_org.service.IMCU6coscomV4ParaControlService myParaControl = null, EventHandler<UpdateProgressEventArgs> progEvent = null, bool acceptPossible = false)
         {
             uint totalSend = 0;
             int chunkSize = 102400;
@@ -1281,7 +1278,7 @@ namespace MCU_VI.Logic.Service.Update
             Logger.Instance.Log(Logger.LogLevel.LifeTime, "Start update FI");
             // The simulated FI update blocks the calling thread for three seconds between the
             // write and verify events.
-            if (Options.OptionsManagement.GetInstance.IsUT && MSRInterface.GetInstance is MSRSimulation && !OptionsManagement.GetInstance.IsParaControl(false))
+            if (OptionsManagement.GetInstance.IsUT && MSRInterface.GetInstance is MSRSimulation && !OptionsManagement.GetInstance.IsParaControl(false))
             {
                 Logger.Instance.Log(Logger.LogLevel.LifeTime, "Only simulate FI update");
                 if (UpdateProgress != null)
@@ -1607,7 +1604,7 @@ namespace MCU_VI.Logic.Service.Update
                     // "<text>3001, 3002".
                     errors = errors.Remove(errors.Length - 2);
                     UpdateProgress(this, new UpdateProgressEventArgs(100, errors, UpdateProgressEventArgs.UpdateMode.FI_Verify, updateTryCount, true));
-                    ErrorManagement.ErrorManagement.GetInstance.AddServiceNote(ErrorManagement.ErrorManagement.RunningMachineError.S180_FI_Update_Error, errors);
+                    ErrorManagement.GetInstance.AddServiceNote(ErrorManagement.RunningMachineError.S180_FI_Update_Error, errors);
                 }
                 UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.FI_Verify, updateTryCount, false));
             }

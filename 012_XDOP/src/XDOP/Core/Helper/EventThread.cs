@@ -26,7 +26,7 @@ namespace XDOP.Core.Helper
 
     private System.Threading.Tasks.Task t =null;
 
-    public EventThread(int transportId, Connection transportparams)
+    internal EventThread(int transportId, Connection transportparams)
     {
       myTransportIdentifier = transportId;
       transportParameter = transportparams;
@@ -183,7 +183,8 @@ namespace XDOP.Core.Helper
     public void Start()
     {
 			AbortRequested=false;
-      t = new System.Threading.Tasks.Task(EventThreadMethod);
+      // Runs for the life of the connection, so it gets a thread of its own.
+      t = new System.Threading.Tasks.Task(EventThreadMethod, System.Threading.Tasks.TaskCreationOptions.LongRunning);
       t.Start();
     }
 

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using static MCU_VI.GUI.Common.DisplaySettingsManagement;
 using static MCU_VI.Logic.Service.Selfcheck.SelfCheckManagement;
 
 namespace MCU_VI.GUI.Screens.SelfChecks.GUI
@@ -105,7 +104,7 @@ namespace MCU_VI.GUI.Screens.SelfChecks.GUI
     {
       // The handler stays subscribed on every screen, so Stop is acted on only while this
       // self-check is active.
-      if (GuiState.TheInstance.CurrentState == State.SelfCheck && SelfCheckManagement.Instance.GetCurrentCheck() == SelfCheck.SpeedTest)
+      if (GuiState.TheInstance.CurrentState == State.SelfCheck && SelfCheckManagement.Instance.GetCurrentCheck() == SelfCheckManagement.SelfCheck.SpeedTest)
       {
         foreach (KeyboardKeyChangedEventArgs.KeyEvent item in e.ChangedKeys)
         {

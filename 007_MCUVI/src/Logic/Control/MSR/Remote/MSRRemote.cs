@@ -8,9 +8,7 @@ using MCU_VI.Logic.Control.MSR.Simulation;
 using MCU_VI.Logic.Control.Treadmill.HighPerformance;
 using MCU_VI.Logic.Control.Treadmill.PositionControl;
 using MCU_VI.Logic.Service;
-using MCU_VI.Logic.Service.AdditionalSettings;
 using MCU_VI.Logic.Service.Hydraulic;
-using MCU_VI.Logic.Service.Personalisation;
 using MCU_VI.Logic.Service.Update;
 using MCU_VI.Logic.Tests;
 using System;
@@ -28,8 +26,8 @@ using System.Windows.Media;
 using XDOP;
 using XDOP.Core;
 using XDOP.Core.Exception;
-using XDOP.schemas_coscom_org.device;
-using XDOP.schemas_coscom_org.service;
+using XDOP.schemas_galdevia_org.device;
+using XDOP.schemas_galdevia_org.service;
 using XDOP.Transport;
 using static MCU_VI.Logic.Service.ErrorManagement;
 using Rectangle = System.Drawing.Rectangle;
@@ -273,7 +271,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             }
         }
 
-        private void Instance_NewRFID(object sender, Communication.NFC.NFC.RFIDChangedEventArgs e)
+        private void Instance_NewRFID(object sender, Communication.NFC.RFIDChangedEventArgs e)
         {
             try
             {
@@ -397,7 +395,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
 
 
 
-        public static string DeviceTypeV4 = "urn:schemas-coscom-org:device:MCU6Treadmill:1";
+        public static string DeviceTypeV4 = "urn:schemas-galdevia-org:device:MCU6Treadmill:1";
 
 
         #region static constructors
@@ -988,13 +986,13 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                     return "";
                 }
                 ITransport trans = MyDevice.GetTransportObject();
-                if (trans is TransportObjectCOM)
+                if (trans is SerialTransport)
                 {
-                    return ((TransportObjectCOM)MyDevice.GetTransportObject()).COMParameter.Port + " " + ((TransportObjectCOM)MyDevice.GetTransportObject()).COMParameter.Baudrate.ToString();
+                    return ((SerialTransport)MyDevice.GetTransportObject()).Parameter.Port + " " + ((SerialTransport)MyDevice.GetTransportObject()).Parameter.Baudrate.ToString();
                 }
-                if (trans is TransportObjectTCP)
+                if (trans is TCPTransport)
                 {
-                    return ((TransportObjectTCP)MyDevice.GetTransportObject()).TCPParameter.Address.ToString();
+                    return ((TCPTransport)MyDevice.GetTransportObject()).GetParameter.Address.ToString();
                 }
                 if (trans is TCPTransport)
                 {
@@ -3508,12 +3506,12 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                 OptionsManagement.GetInstance.ImportOptions(MyParaControl.Options, true, true, false, false, false, true, out _, null);
 
 
-                int noOfBytes;
-                MyParaControl.GetAllRecords(out noOfBytes);
+                string records;
+                MyParaControl.GetAllRecords(out records);
                 // Device type mapping: 4 becomes 1 and 1 becomes 2. Any other type becomes 3 if
                 // the current option is already 3, otherwise 0.
                 OptionsManagement.GetInstance.SetDeviceTypeOption(deviceType == 4 ? 1 : deviceType == 1 ? 2 : OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.Basic_DeviceType_987) == 3 ? 3 : 0);
-                Recording.WorkoutRecording.GetInstance.AddRecordsFromTerminal(noOfBytes);
+                Recording.WorkoutRecording.GetInstance.AddRecordsFromTerminal(records);
 
                 MyParaControl.CountdownInfoChanged += MyParaControl_CountdownInfoChanged;
 
@@ -3793,7 +3791,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             {
                 enumState = MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation.PerturbationStateEnum.NotAllowed;
             }
-            Perturbation.Instance.SetHighAccelerationState(enumState, -99);
+            Perturbation.Instance.SetHighAccelerationState(enumState, -99, true);
         }
 
         private void MyParaControl_ElevatorStateChanged(byte newvalue)
@@ -3973,7 +3971,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             {
                 enumState = Perturbation.PerturbationStateEnum.NotAllowed;
             }
-            Perturbation.Instance.SetPerturbationState(enumState, -99);
+            Perturbation.Instance.SetPerturbationState(enumState, -99, true);
         }
 
         /// <summary>
