@@ -196,7 +196,7 @@ namespace MCU_VI.Logic.Communication.NFC
         /// product ID: 0x0420 -
         /// Find and return the Port name to a known device
         /// </summary>
-        public static String GetTWNPortName(int PortNr)
+        public static String GetTWNPortName(int PortNr = 0)
         {
             String sCOM;
             // 0 auto-detects the usbser device with this VID/PID. Any other number is only

@@ -933,7 +933,8 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             }
             catch(Exception)
             {
-                state = (byte)MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation.PerturbationStateEnum.Wav_Python_Still_Running_Response_2;
+                // Answers 2, the value the enum names Allowed.
+                state = (byte)MCU_VI.Logic.Control.Treadmill.HighPerformance.Perturbation.PerturbationStateEnum.Allowed;
             }
         }
 
