@@ -193,9 +193,7 @@ namespace MCU_VI
 
 				DisplayOptionsManagement.GetInstance.LanguageChanged += DisplayOptions_LanguageChanged;
 
-#if LEGACY_VERSION // another version's description registration; here MCU6Treadmill_1's constructor registers them
-				coscomv4Client.StaticCosocmV4Texts.InitDescriptions(true);
-#endif
+				jalveFen.StaticElvoliaV4Texts.InitDescriptions(true);
 
 				((OptionBool)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_LockRemoteTerminal_152, typeof(OptionBool))).ValueChanged += (object o, EventArgs args) =>
 				{

@@ -1,9 +1,11 @@
 namespace jalveFen
 {
+    using XDOP.Core.Description;
+
     /// <summary>
     /// Description texts of the MCU6 V4 treadmill device (root, device and the four service
-    /// descriptions). MCU6Treadmill_1 puts them in the description cache, and the main program's
-    /// device side serves them from there.
+    /// descriptions). InitDescriptions puts them in the description cache (MCU6Treadmill_1 and the
+    /// main program at its start call it), and the main program's device side serves them from there.
     /// </summary>
     public static class StaticElvoliaV4Texts
     {
@@ -323,5 +325,62 @@ namespace jalveFen
             " 0:X_VariableIndex=45\r\n 1:name=ElevatorState\r\n 2:dataType=ui1\r\n 4:flags=EQ\r\n 0:X_VariableIndex=46\r\n" +
             " 1:name=HighAccelerationState\r\n 2:dataType=ui1\r\n 4:flags=EQ\r\n 0:X_VariableIndex=47\r\n" +
             " 1:name=HRSearchActive\r\n 2:dataType=boolean\r\n 4:flags=EQ\r\n";
+
+        /// <summary>
+        /// Registers the root, device and service descriptions in the description cache under
+        /// DeviceType, where the wrapper and the main program's device side read them.
+        /// </summary>
+        public static void InitDescriptions(bool useCache)
+        {
+            // for optimized performance, generated code uses a cache for all XML descriptions.
+            DescriptionCache.GetInstance.UseCache = useCache;
+
+            // add root description
+            DescriptionCache.GetInstance.AddDescription(
+                Description.DescriptionTypes.RootDescription,
+                0,
+                StaticElvoliaV4Texts.DeviceType,
+                StaticElvoliaV4Texts.RootDescription);
+
+
+            // add device description
+            DescriptionCache.GetInstance.AddDescription(
+                Description.DescriptionTypes.DeviceDescription,
+                0,
+                StaticElvoliaV4Texts.DeviceType,
+                StaticElvoliaV4Texts.DeviceDescription);
+
+
+            // add service description
+            DescriptionCache.GetInstance.AddDescription(
+                Description.DescriptionTypes.ServiceDescription,
+                0, 
+                StaticElvoliaV4Texts.DeviceType,
+                StaticElvoliaV4Texts.BasicControlServiceDescription);
+
+
+            // add service description
+            DescriptionCache.GetInstance.AddDescription(
+                Description.DescriptionTypes.ServiceDescription,
+                1, 
+                StaticElvoliaV4Texts.DeviceType,
+                StaticElvoliaV4Texts.ExtendedRemoteServiceDescription);
+
+
+            // add service description
+            DescriptionCache.GetInstance.AddDescription(
+                Description.DescriptionTypes.ServiceDescription,
+                10, 
+                StaticElvoliaV4Texts.DeviceType,
+                StaticElvoliaV4Texts.PerturbationServiceDescription);
+
+
+            // add service description
+            DescriptionCache.GetInstance.AddDescription(
+                Description.DescriptionTypes.ServiceDescription,
+                50, 
+                StaticElvoliaV4Texts.DeviceType,
+                StaticElvoliaV4Texts.ParaControlServiceDescription);
+        }
     }
 }

@@ -380,55 +380,7 @@ namespace XDOP.schemas_galdevia_org.device
         /// </summary>
         public MCU6Treadmill_1()
         {
-            // for optimized performance, generated code uses a cache for all XML descriptions.
-            DescriptionCache.GetInstance.UseCache = true;
-
-            // add root description
-            DescriptionCache.GetInstance.AddDescription(
-                Description.DescriptionTypes.RootDescription,
-                0,
-                StaticElvoliaV4Texts.DeviceType,
-                StaticElvoliaV4Texts.RootDescription);
-
-
-            // add device description
-            DescriptionCache.GetInstance.AddDescription(
-                Description.DescriptionTypes.DeviceDescription,
-                0,
-                StaticElvoliaV4Texts.DeviceType,
-                StaticElvoliaV4Texts.DeviceDescription);
-
-
-            // add service description
-            DescriptionCache.GetInstance.AddDescription(
-                Description.DescriptionTypes.ServiceDescription,
-                0, 
-                StaticElvoliaV4Texts.DeviceType,
-                StaticElvoliaV4Texts.BasicControlServiceDescription);
-
-
-            // add service description
-            DescriptionCache.GetInstance.AddDescription(
-                Description.DescriptionTypes.ServiceDescription,
-                1, 
-                StaticElvoliaV4Texts.DeviceType,
-                StaticElvoliaV4Texts.ExtendedRemoteServiceDescription);
-
-
-            // add service description
-            DescriptionCache.GetInstance.AddDescription(
-                Description.DescriptionTypes.ServiceDescription,
-                10, 
-                StaticElvoliaV4Texts.DeviceType,
-                StaticElvoliaV4Texts.PerturbationServiceDescription);
-
-
-            // add service description
-            DescriptionCache.GetInstance.AddDescription(
-                Description.DescriptionTypes.ServiceDescription,
-                50, 
-                StaticElvoliaV4Texts.DeviceType,
-                StaticElvoliaV4Texts.ParaControlServiceDescription);
+            StaticElvoliaV4Texts.InitDescriptions(true);
         }
 
         /// <summary>

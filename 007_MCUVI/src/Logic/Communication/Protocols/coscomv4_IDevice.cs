@@ -72,15 +72,6 @@ namespace MCU_VI.Logic.Communication.Protocols
 
         private static int countEvents = 0;
         internal static System.Globalization.CultureInfo ifo = new System.Globalization.CultureInfo("en-us");
-
-        /// <summary>
-        /// The descriptions this device serves are read from the description cache under the MCU6
-        /// V4 device type; the MCU6Treadmill_1 wrapper registers them there.
-        /// </summary>
-        static coscomv4_IDevice()
-        {
-            new XDOP.schemas_galdevia_org.device.MCU6Treadmill_1();
-        }
         /// <summary>
         /// ProtocolBase sees the running state of DeviceCore through this explicit implementation.
         /// </summary>
