@@ -474,7 +474,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
 		public void Update_coscomParaControl_HRSearchActive(bool newValue)
 		{
 
-			Level1Argument arg1 = new Level1Argument(46, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
+			Level1Argument arg1 = new Level1Argument(47, DataType.ByteArrayFromValue(new DataType(SimpleType.dt_boolean), newValue));
 			UpdatedVariable upd1 = new UpdatedVariable(arg1);
 			List<UpdatedVariable> lupd = new List<UpdatedVariable>();
 			lupd.Add(upd1);
