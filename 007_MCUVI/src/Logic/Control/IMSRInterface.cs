@@ -139,7 +139,7 @@ namespace MCU_VI.Logic.Control
         /// </summary>
         byte DisplayBrightness { get; set; }
 
-        void Restart(bool restart = true);
+        void Restart(bool restart);
 
         QuickStopsAndEStop CurrentQuickStopAndEStop { get; }
 

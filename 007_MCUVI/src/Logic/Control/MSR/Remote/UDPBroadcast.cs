@@ -652,8 +652,9 @@ namespace MCU_VI.Logic.Control.MSR.Remote
 
         /// <summary>
         /// A one-off search: broadcasts the discovery request from a socket of its own and waits
-        /// for the first device reply, which it returns. While remote access is locked (option
-        /// 152) replies are ignored, as in the receive loop of Init.
+        /// for the first device reply, which it returns. As in the receive loop of Init, replies
+        /// are ignored while remote access is locked (option 152), and so is this terminal's own
+        /// reply (its address in option 153).
         /// </summary>
         internal class UDPReceiver
         {
@@ -672,7 +673,11 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                     {
                         continue;
                     }
-                    return ParseDeviceReply(text, received.RemoteEndPoint.Address);
+                    UDPDevice device = ParseDeviceReply(text, received.RemoteEndPoint.Address);
+                    if (!((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_IPAddress_153)).Value.Contains(device.IP))
+                    {
+                        return device;
+                    }
                 }
             }
 

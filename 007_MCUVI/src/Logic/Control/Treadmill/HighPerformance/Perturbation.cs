@@ -560,9 +560,10 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
 
         private void GetInstance_CurrentProfileStateChanged(object sender, ProfileStateChangedEventArgs e)
         {
-            // When the main profile stops or pauses (a finished profile pauses), the device option is turned off and every
-            // permission is withdrawn. Through id -1, that also stops any running perturbation.
-            if (e.NewState == ProfileState.Stopped || e.NewState == ProfileState.Paused)
+            // When the main profile finishes or pauses (a finished profile pauses), the device option
+            // is turned off and every permission is withdrawn. Through id -1, that also stops any
+            // running perturbation.
+            if (e.NewState == ProfileState.Paused)
             {
                 SetFIPerturbation(false);
                 Instance.SetPerturbationState(PerturbationStateEnum.NotAllowed, -1, false);
