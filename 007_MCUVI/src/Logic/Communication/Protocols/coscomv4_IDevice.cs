@@ -622,7 +622,7 @@ namespace MCU_VI.Logic.Communication.Protocols
                         {
                             if (a.Index == 0)
                             {
-                                // UI2 on the wire, so power is limited to 0 to 65535; read as the int it is held in.
+                                // The description types Power as i4, the int it is held in.
                                 arg0 = (int)DataType.ValueFromByteArray(new DataType(SimpleType.dt_i4), a.Value.RawValue);
                             }
                         }
@@ -1260,7 +1260,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             //#112 End
         }
         /// <summary>
-        /// Real8 updates are rounded to 4 decimals before encoding. UI2 and UI4 updates go out
+        /// Real8 updates are rounded to 4 decimals before encoding. Integer updates go out
         /// unchanged.
         /// </summary>
         public void Update_BasicRemoteService_TargetSpeed(double newValue)
@@ -1351,7 +1351,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             //#112 End
         }
         /// <summary>
-        /// UI2 encoding, so the value must stay between 0 and 65535.
+        /// Sent as i4, the type the description gives ActualPower.
         /// </summary>
         public void Update_BasicRemoteService_ActualPower(int newValue)
         {
