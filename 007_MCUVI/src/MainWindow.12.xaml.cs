@@ -688,6 +688,7 @@ namespace MCU_VI
 				// This is called once after all screens exist, so they receive the texts of the
 				// current language. The subscription only reacts to later changes.
 				DisplayOptions_LanguageChanged(this, new EventArgs());
+				MyScreensCreated.TrySetResult(true);
 
 				BLED112_API.Instance(BLED112_API.InstanceType.FTMSMaster).HeartRateAvailibilityChanged += FTMS_HeartRateAvailibilityChanged;
 				BLED112_API.Instance(BLED112_API.InstanceType.Sensor).HeartRateAvailibilityChanged += Sensor_HeartRateAvailibilityChanged;

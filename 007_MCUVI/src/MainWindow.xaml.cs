@@ -76,6 +76,10 @@ namespace MCU_VI
         private WifiSettings MyWifiSettings;
         private ProfileToStart CurrentSelectedProfileToStart;
         private bool MySplashCanBeRemoved;
+        /// <summary>
+        /// Set by MainWindow_Loaded once every screen and popup exists.
+        /// </summary>
+        private readonly TaskCompletionSource<bool> MyScreensCreated = new TaskCompletionSource<bool>();
         private AllowPerturbation MyAllowPerturbation;
         private PerturbationWarning MyPerturbationWarning;
         private ChangeRunningDirection MyChangeRunningDirection;
@@ -152,12 +156,13 @@ namespace MCU_VI
 #if LEGACY_VERSION
                      await MyInit();
 #endif
+                     // MainWindow_Loaded loads the options and builds the screens, and hands the
+                     // dispatcher back at each of its awaits, so this code runs once it is done.
+                     await MyScreensCreated.Task;
                      MyHelp.LoadHelp();
-#if LEGACY_VERSION // the controls are built by MainWindow_Loaded, which sets the first state itself
                      // Old and new state are passed as the same value so the current state's
                      // layout is applied once, now that the controls exist.
                      GuiState_GuiStateChanged(this, new GuiStateChangedEventArgs(GuiState.TheInstance.CurrentState, GuiState.TheInstance.CurrentState));
-#endif
 
                      if (MCU_VI.Logic.Service.OptionsManagement.GetInstance.IsParaControl())
                      {

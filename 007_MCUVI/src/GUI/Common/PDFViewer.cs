@@ -11,8 +11,8 @@ using Windows.Storage.Streams;
 namespace MCU_VI.GUI.Common
 {
     /// <summary>
-    /// Shows the manual: the PDF file Manual\&lt;language&gt;.pdf beside the program (Manual\en.pdf
-    /// when the language has none), its pages rendered one below the other by Windows.Data.Pdf.
+    /// Shows the manual: the PDF file Manual\&lt;language&gt;.pdf beside the program, its pages
+    /// rendered one below the other by Windows.Data.Pdf. Without the file the view stays empty.
     /// </summary>
     public class PDFViewer : UserControl
     {
@@ -33,15 +33,9 @@ namespace MCU_VI.GUI.Common
         {
             int load = ++LoadNumber;
             Pages.Children.Clear();
-            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Manual");
-            string path = Path.Combine(folder, DisplayOptionsManagement.GetInstance.CurrentLanguage + ".pdf");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Manual", DisplayOptionsManagement.GetInstance.CurrentLanguage + ".pdf");
             if (!File.Exists(path))
             {
-                path = Path.Combine(folder, DisplayOptionsManagement.Language.en + ".pdf");
-            }
-            if (!File.Exists(path))
-            {
-                Pages.Children.Add(new TextBlock { Text = GuiHelper.GetString("ManualNotFound"), FontSize = 24, Margin = new Thickness(20) });
                 return;
             }
             try
