@@ -153,7 +153,7 @@ namespace MCU_VI
              {
                  try
                  {
-#if LEGACY_VERSION
+#if LEGACY_VERSION // another version's start-up, see MyInit below
                      await MyInit();
 #endif
                      // MainWindow_Loaded loads the options and builds the screens, and hands the
