@@ -693,6 +693,9 @@ namespace MCU_VI
 				BLED112_API.Instance(BLED112_API.InstanceType.FTMSMaster).HeartRateAvailibilityChanged += FTMS_HeartRateAvailibilityChanged;
 				BLED112_API.Instance(BLED112_API.InstanceType.Sensor).HeartRateAvailibilityChanged += Sensor_HeartRateAvailibilityChanged;
 
+				// Starts the heart-rate receivers (the BLED112 dongle and the nRF dongle's open loop).
+				HeartRateManager.Instance.Open();
+
 				if (((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_HeartRateSourceIDSetting_213, typeof(OptionSelection))).SelectedIndex == OptionsManagement.HR_213_AUTO_HR)
 				{
 					HeartRateManager.Instance.SetSource(null);
