@@ -2303,60 +2303,6 @@ namespace MCU_VI.Logic.Recording
       Power,
     }
 
-    /// <summary>
-    /// Draws the recorded course of one value into the polyline: the time across the width, the
-    /// value up the height between the same limits as the axis labels of the summary detail.
-    /// Records without the value are left out.
-    /// </summary>
-    public void DrawSummaryLine(System.Windows.Shapes.Polyline line, DetailToShow detail, double height, double width)
-    {
-      WorkoutRecord[] records;
-      lock (this)
-        records = this.CurrentRecords.ToArray();
-      SpeedValue.UnitType speedUnit = DisplayOptionsManagement.GetInstance.CurrentSpeedUnit;
-      double min = 0.0;
-      double max;
-      Func<WorkoutRecord, double?> value;
-      switch (detail)
-      {
-        case DetailToShow.HR:
-          max = DisplayOptionsManagement.GetInstance.MaxHeartRate;
-          value = r => r.HeartRate;
-          break;
-        case DetailToShow.Speed:
-          min = OptionsManagement.GetInstance.MinSpeed.GetValue(speedUnit);
-          max = OptionsManagement.GetInstance.MaxSpeed.GetValue(speedUnit);
-          value = r => r.Speed?.GetValue(speedUnit);
-          break;
-        case DetailToShow.Elevation:
-          min = OptionsManagement.GetInstance.MinElevation.GetValueForCurrentUnit();
-          max = OptionsManagement.GetInstance.MaxElevation.GetValueForCurrentUnit();
-          value = r => r.ElevationGrade?.GetValueForCurrentUnit();
-          break;
-        case DetailToShow.Power:
-          max = OptionsManagement.GetInstance.MaxPower.GetValue(PowerValue.PowerUnitEnum.W);
-          value = r => r.BE_Power?.GetValue(PowerValue.PowerUnitEnum.W) ?? r.Power;
-          break;
-        case DetailToShow.RPM:
-          max = 180.0;
-          value = r => r.BE_RPM;
-          break;
-        default:
-          max = OptionsManagement.GetInstance.MaxTorque;
-          value = r => r.BE_Torque;
-          break;
-      }
-      double lastTime = records.Length > 0 ? Math.Max(1, records[records.Length - 1].Time) : 1.0;
-      PointCollection points = new PointCollection();
-      foreach (WorkoutRecord record in records)
-      {
-        double? v = value(record);
-        if (v.HasValue && max > min)
-          points.Add(new Point(record.Time * width / lastTime, height - (Math.Max(min, Math.Min(max, v.Value)) - min) / (max - min) * height));
-      }
-      line.Points = points;
-    }
-
     public enum DetailToShow
     {
       HR,

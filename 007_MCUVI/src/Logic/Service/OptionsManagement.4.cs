@@ -526,20 +526,18 @@ namespace MCU_VI.Logic.Service
                             if (o997 != null) ((OptionSelection)o997).SelectedIndex = index;
 
                             // Mapping for a stored operation mode: 4 is debug, 1 and 3 turn pc6
-                            // on, and every other index turns it off. MyIsParaControl becomes PC6
+                            // on, and every other index turns it off. MyIsParaControl becomes Window
                             // only when pc6 is on and IsUT is false. When pc6 is on and IsUT is
-                            // true it becomes LanguageSelection.
+                            // true it becomes Remote, as ParaControlType gives for option 997.
                             IsDebugVersion = index == 4;
                             if (index == 1 || index == 3)
                                 pc6mode = ParaControlMode.pc6;
                             else
                                 pc6mode = ParaControlMode.Off;
 
-#if LEGACY_VERSION
                             MyIsParaControl = (pc6mode == ParaControlMode.Off)
                                 ? ParaControlTypeEnum.Off
-                                : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.PC6 : ParaControlTypeEnum.LanguageSelection);
-#endif
+                                : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.Window : ParaControlTypeEnum.Remote);
                         }
                         else if (number == AvailableOptions.Basic_ParaControl_IsLT_156)
                             isLT = OptionBool.DeSerialize(childNode);
@@ -590,11 +588,9 @@ namespace MCU_VI.Logic.Service
                         else
                             pc6mode = ParaControlMode.Off;
 
-#if LEGACY_VERSION
                         MyIsParaControl = (pc6mode == ParaControlMode.Off)
                             ? ParaControlTypeEnum.Off
-                            : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.PC6 : ParaControlTypeEnum.LanguageSelection);
-#endif
+                            : ((pc6mode == ParaControlMode.pc6) && !IsUT ? ParaControlTypeEnum.Window : ParaControlTypeEnum.Remote);
                     }
                     
                     // -1 means the file was read but held no device type option (987). 0 is both

@@ -33,7 +33,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
         private static object Lockme = new Object();
         /// <summary>
         /// The lock ensures only one instance is ever created, even when the first access comes
-        /// from several threads.
+        /// from several threads. While the MSR is simulated the lift is simulated too.
         /// </summary>
         public static IHydraulicCommunication Instance
         {
@@ -42,7 +42,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                 lock(Lockme)
                 {
                     if (MyInstance == null)
-                        MyInstance = new HydraulicCommunication();
+                        MyInstance = HydraulicManagement.SimulationOnly ? new HydraulicSimu() : new HydraulicCommunication();
                 }
                 return MyInstance;
             }

@@ -93,20 +93,24 @@ namespace MCU_VI.Logic.Service.Update
         }
 
         /// <summary>
-        /// Splits a parameter file into its version, its drive type and its word lines. False when it
-        /// holds no word or a line is not "address=value".
+        /// Splits a parameter file into its version, its drive type and its word lines, and loads it
+        /// for the next FI update (also when a ParaControl PC hands it on). False, with nothing
+        /// loaded, when it holds no word or a line is not "address=value".
         /// </summary>
         public bool ParseFIUpdateFileContent(string content, out string updateVersion, out string updateInfo, out string updateContent)
         {
             updateVersion = updateInfo = updateContent = "";
             string[] lines = (content ?? "").Replace("\r\n", "\n").Split('\n').Select(l => l.Trim()).Where(l => l != "").ToArray();
-            if (lines.Length < 3 || ParseWords(lines.Skip(2)) == null)
+            Dictionary<ushort, ushort> words = lines.Length < 3 ? null : ParseWords(lines.Skip(2));
+            if (words == null)
             {
                 return false;
             }
             updateVersion = lines[0];
             updateInfo = lines[1];
             updateContent = string.Join(Environment.NewLine, lines.Skip(2));
+            MyWords = words;
+            MyFileContent = content;
             return true;
         }
 
@@ -123,20 +127,6 @@ namespace MCU_VI.Logic.Service.Update
                 words[address] = value;
             }
             return words.Count > 0 ? words : null;
-        }
-
-        /// <summary>
-        /// Loads a parameter file for the next FI update. False when it is no parameter file.
-        /// </summary>
-        private bool Load(string content, out string version, out string driveType)
-        {
-            if (!ParseFIUpdateFileContent(content, out version, out driveType, out string words))
-            {
-                return false;
-            }
-            MyWords = ParseWords(words.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
-            MyFileContent = content;
-            return true;
         }
 
         /// <summary>
@@ -159,7 +149,7 @@ namespace MCU_VI.Logic.Service.Update
                     }
                     read += n;
                 }
-                if (!Load(Encoding.UTF8.GetString(data, 0, read), out string version, out ds_type))
+                if (!ParseFIUpdateFileContent(Encoding.UTF8.GetString(data, 0, read), out string version, out ds_type, out _))
                 {
                     return false;
                 }
@@ -193,7 +183,7 @@ namespace MCU_VI.Logic.Service.Update
                     }
                 }
                 file = Path.GetFileName(path);
-                if (!Load(File.ReadAllText(path), out bausteinVersion, out atv))
+                if (!ParseFIUpdateFileContent(File.ReadAllText(path), out bausteinVersion, out atv, out _))
                 {
                     error = "Invalid file: " + file;
                     return false;
