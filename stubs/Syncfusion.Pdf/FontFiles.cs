@@ -1,6 +1,5 @@
 // Part of the stand-in for the PDF library the main program writes its reports with: finds the
-// TrueType files PDFsharp embeds for the library's built-in fonts, in the Windows fonts folder or,
-// elsewhere, in /usr/share/fonts.
+// TrueType files PDFsharp embeds for the library's built-in fonts, in the Windows fonts folder.
 using System;
 using System.IO;
 using PdfSharp.Fonts;
@@ -18,25 +17,24 @@ namespace Syncfusion.Pdf.Graphics
         private static readonly object LockRegister = new object();
 
         /// <summary>
-        /// File names to try for each family, regular, bold, italic and bold italic; the first
-        /// found wins. The last names are the fonts of Linux distributions.
+        /// File names to try for each family, regular and bold; the first found wins.
         /// </summary>
         private static readonly string[][] TimesFiles =
         {
-            new[] { "times.ttf", "LiberationSerif-Regular.ttf", "DejaVuSerif.ttf" },
-            new[] { "timesbd.ttf", "LiberationSerif-Bold.ttf", "DejaVuSerif-Bold.ttf" },
+            new[] { "times.ttf" },
+            new[] { "timesbd.ttf" },
         };
 
         private static readonly string[][] CourierFiles =
         {
-            new[] { "cour.ttf", "LiberationMono-Regular.ttf", "DejaVuSansMono.ttf" },
-            new[] { "courbd.ttf", "LiberationMono-Bold.ttf", "DejaVuSansMono-Bold.ttf" },
+            new[] { "cour.ttf" },
+            new[] { "courbd.ttf" },
         };
 
         private static readonly string[][] CjkFiles =
         {
-            new[] { "simhei.ttf", "simsunb.ttf", "arialuni.ttf", "DejaVuSans.ttf" },
-            new[] { "simhei.ttf", "simsunb.ttf", "arialuni.ttf", "DejaVuSans-Bold.ttf" },
+            new[] { "simhei.ttf", "simsunb.ttf", "arialuni.ttf" },
+            new[] { "simhei.ttf", "simsunb.ttf", "arialuni.ttf" },
         };
 
         internal static void Register()
@@ -71,19 +69,8 @@ namespace Syncfusion.Pdf.Graphics
 
         private static string Find(string fileName)
         {
-            string windows = Environment.GetFolderPath(Environment.SpecialFolder.Fonts);
-            if (windows != "" && File.Exists(Path.Combine(windows, fileName)))
-            {
-                return Path.Combine(windows, fileName);
-            }
-            if (Directory.Exists("/usr/share/fonts"))
-            {
-                foreach (string path in Directory.EnumerateFiles("/usr/share/fonts", fileName, SearchOption.AllDirectories))
-                {
-                    return path;
-                }
-            }
-            return null;
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), fileName);
+            return File.Exists(path) ? path : null;
         }
     }
 }

@@ -53,7 +53,15 @@ internal class OptionEncryption
 		parameters.Exponent = exponent;
 		parameters.InverseQ = InverQ;
 		parameters.Modulus = modulus;
-		rsa.ImportParameters(parameters);
+		try
+		{
+			rsa.ImportParameters(parameters);
+		}
+		catch (CryptographicException)
+		{
+			// The placeholder is no key: nothing is signed and no signature verifies.
+			rsa = null;
+		}
 	}
 
 	/// <summary>
@@ -63,7 +71,7 @@ internal class OptionEncryption
 	/// </summary>
 	public static byte[] DoEncrypt(byte[] toEncrypt)
 	{
-		byte[] sourceArray = rsa.SignData(toEncrypt, HashAlgorithmName.SHA512, RSASignaturePadding.Pkcs1);
+		byte[] sourceArray = (rsa ?? throw new CryptographicException("no signing key")).SignData(toEncrypt, HashAlgorithmName.SHA512, RSASignaturePadding.Pkcs1);
 		List<byte> list = new List<byte> { (byte)(sourceArray.Length / 256), (byte)(sourceArray.Length % 256) };
 		list.AddRange(sourceArray);
 		list.AddRange(toEncrypt);
@@ -86,7 +94,7 @@ internal class OptionEncryption
 		byte[] array2 = new byte[num];
 		Array.Copy(toDecrypt, 2 + num, array, 0, array.Length);
 		Array.Copy(toDecrypt, 2, array2, 0, num);
-		if (rsa.VerifyData(array, array2, HashAlgorithmName.SHA512, RSASignaturePadding.Pkcs1))
+		if (rsa != null && rsa.VerifyData(array, array2, HashAlgorithmName.SHA512, RSASignaturePadding.Pkcs1))
 		{
 			return array;
 		}
