@@ -20,19 +20,55 @@ namespace Embedded.Tests.Xdop
     /// </summary>
     public class ClientDeviceTests : IClassFixture<ClientDeviceTests.Link>
     {
+        private const string DeviceType = "urn:schemas-galdevia-org:device:CounterDevice:1";
+        private const string ServiceId = "urn:schemas-galdevia-org:serviceId:Counter";
+        private const string ServiceType = "urn:schemas-galdevia-org:service:Counter:1";
+
+        /// <summary>
+        /// A device with one service holding a counter "Total" (value 0 at the start) and an action
+        /// "Add" that refuses negative amounts with device error 123.
+        /// </summary>
+        internal static DescribedDevice StartCounter(out TCPTransport client, X509Certificate2 clientCert = null, X509Certificate2 rootCert = null)
+        {
+            DescribedDevice device = DescribedDevice.Start(DeviceType, " 0:X_ServiceIndex=0\r\n 1:serviceType=" + ServiceType + "\r\n 2:serviceId=" + ServiceId + "\r\n",
+                new[] { "0:X_ServiceIndex=0\r\n1:serviceType=" + ServiceType + "\r\n2:serviceId=" + ServiceId + "\r\n" +
+                    "4:majorVersion=1\r\n5:minorVersion=0\r\n6:actionList=\r\n" +
+                    " 0:X_ActionIndex=0\r\n 1:name=Add\r\n 2:argumentList=\r\n" +
+                    "  0:X_ArgumentIndex=0\r\n  1:name=Amount\r\n  2:direction=in\r\n  5:dataType=i4\r\n" +
+                    "  0:X_ArgumentIndex=1\r\n  1:name=Total\r\n  2:direction=out\r\n  4:relatedVariable=Total\r\n" +
+                    "7:variableList=\r\n 0:X_VariableIndex=0\r\n 1:name=Total\r\n 2:dataType=i4\r\n 4:flags=\r\n" },
+                out client, clientCert, rootCert);
+            if (device == null)
+                return null;
+            device.Values[0] = "0";
+            device.OnAction = (service, action, inArgs, outArgs) =>
+            {
+                int amount = int.Parse(inArgs[0].Value.GetValueAsString);
+                if (amount < 0)
+                    throw new XDOPDeviceException(new XDOPErrorCode(123, "negative amount"));
+                device.Values[0] = (int.Parse(device.Values[0]) + amount).ToString();
+                outArgs.Add(new XDOP.Level1.Level1Argument(1, Encoding.UTF8.GetBytes(device.Values[0])));
+            };
+            return device;
+        }
+
+        private static IDevice Find(ITransport transport)
+        {
+            return DeviceFinder.GetInstance.FindByType(new Uri(DeviceType), new List<ITransport> { transport }, new ProtocolOptions()).Single();
+        }
+
         public class Link : IDisposable
         {
-            internal CounterDevice Device;
+            internal DescribedDevice Device;
             public IDevice Client;
             public IService Counter;
 
             public Link()
             {
                 TCPTransport transport;
-                Device = CounterDevice.StartOnLoopback(out transport);
-                IDevices found = DeviceFinder.GetInstance.FindByType(new Uri(CounterDevice.DeviceType), new List<ITransport> { transport }, new ProtocolOptions());
-                Client = found.Single();
-                Counter = Client.Services[CounterDevice.ServiceId];
+                Device = StartCounter(out transport);
+                Client = Find(transport);
+                Counter = Client.Services[ServiceId];
             }
 
             public void Dispose()
@@ -52,12 +88,12 @@ namespace Embedded.Tests.Xdop
         [Fact]
         public void FindByTypeLoadsTheDeviceAndOnlyMatchesItsType()
         {
-            Assert.Equal(CounterDevice.DeviceType, link.Client.Type);
+            Assert.Equal(DeviceType, link.Client.Type);
             Assert.Equal(ConnectionStatus.ConnectionStatusFlag.Connected, link.Client.CurrentConnectionStatus.Status);
             Assert.Equal("Add", link.Counter.ServiceDescription.ActionList.Single().Name);
 
             TCPTransport other;
-            using (CounterDevice device = CounterDevice.StartOnLoopback(out other))
+            using (DescribedDevice device = StartCounter(out other))
             {
                 IDevices none = DeviceFinder.GetInstance.FindByType(new Uri("urn:schemas-galdevia-org:device:Other:1"), new List<ITransport> { other }, new ProtocolOptions());
                 Assert.Equal(0, none.Count);
@@ -69,7 +105,7 @@ namespace Embedded.Tests.Xdop
         public void ActionsQueriesAndUpdatesReachTheDevice()
         {
             link.Counter.UpdateVariable("Total", 5);
-            Assert.Equal(5, link.Device.Total);
+            Assert.Equal("5", link.Device.Values[0]);
 
             Dictionary<string, object> result = new Dictionary<string, object>();
             link.Counter.InvokeAction("Add", new Dictionary<string, object> { { "Amount", 3 } }, ref result);
@@ -88,17 +124,34 @@ namespace Embedded.Tests.Xdop
         }
 
         [Fact]
+        public void DeviceThatClosesTheLinkAbortsTheConnection()
+        {
+            TCPTransport transport;
+            DescribedDevice device = StartCounter(out transport);
+            IDevice client = Find(transport);
+            ManualResetEventSlim aborted = new ManualResetEventSlim();
+            client.CurrentConnectionStatus.ConnectionStatusFlagChanged += (sender, e) =>
+            {
+                if (e.NewStatus == ConnectionStatus.ConnectionStatusFlag.Aborted)
+                    aborted.Set();
+            };
+            device.Dispose();
+            Assert.True(aborted.Wait(5000));
+            client.Dispose();
+        }
+
+        [Fact]
         public void SubscribedVariableChangesArriveAsEvents()
         {
             object received = null;
             ManualResetEventSlim arrived = new ManualResetEventSlim();
             IServiceCallback callback = (service, name, value) => { received = value; arrived.Set(); };
 
-            link.Device.ChangeTotal(41);
+            link.Device.SendEvent(0, 0, "41");
             Assert.False(arrived.Wait(300));
 
             link.Counter.AddEventCallback(callback, "Total");
-            link.Device.ChangeTotal(42);
+            link.Device.SendEvent(0, 0, "42");
             Assert.True(arrived.Wait(5000));
             Assert.Equal(42, received);
             link.Counter.RemoveEventCallback(callback, "Total");
@@ -136,18 +189,18 @@ namespace Embedded.Tests.Xdop
             X509Certificate2 root = Certificate("Test Root", null);
             TCPServerTransport.SetCertificate(Certificate("Device", root), root);
             TCPTransport transport;
-            using (CounterDevice device = CounterDevice.StartOnLoopback(out transport, Certificate("Client", root), root))
+            using (DescribedDevice device = StartCounter(out transport, Certificate("Client", root), root))
             {
-                IDevice client = DeviceFinder.GetInstance.FindByType(new Uri(CounterDevice.DeviceType), new List<ITransport> { transport }, new ProtocolOptions()).Single();
-                device.Total = 7;
-                Assert.Equal(7, client.Services[CounterDevice.ServiceId].QueryVariable("Total"));
+                IDevice client = Find(transport);
+                device.Values[0] = "7";
+                Assert.Equal(7, client.Services[ServiceId].QueryVariable("Total"));
                 client.Dispose();
             }
             X509Certificate2 foreignRoot = Certificate("Foreign Root", null);
             TCPServerTransport.SetCertificate(Certificate("Device", root), root);
-            Assert.Null(CounterDevice.StartOnLoopback(out transport, Certificate("Client", foreignRoot), foreignRoot));
+            Assert.Null(StartCounter(out transport, Certificate("Client", foreignRoot), foreignRoot));
             // The certificate served one accept only: the next link is plain.
-            using (CounterDevice plain = CounterDevice.StartOnLoopback(out transport))
+            using (DescribedDevice plain = StartCounter(out transport))
                 Assert.True(plain.IsRunning);
         }
     }

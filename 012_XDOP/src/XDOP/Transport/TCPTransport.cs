@@ -164,7 +164,7 @@ namespace XDOP.Transport
                 byte[] buffer = new byte[4096];
                 int read = MySslStream.Read(buffer, 0, buffer.Length);
                 if (read <= 0)
-                    return new byte[0];
+                    throw new ConnectionException("Connection closed by the device");
                 return Received(buffer.Take(read).ToArray());
             }
 
@@ -174,9 +174,11 @@ namespace XDOP.Transport
             if (available == 0)
             {
                 int x = MyClient.GetStream().ReadByte();
-                if (x == -1) // keine weiteren daten vorhanden
+                // The read blocks until data comes, so -1 is the end of the stream: the device
+                // closed the link, and the receiver reports it as aborted.
+                if (x == -1)
                 {
-                    return new byte[0];
+                    throw new ConnectionException("Connection closed by the device");
                 }
                
                 return Received(new byte[]{(byte)x});
