@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Embedded.Tests.Xdop;
 using XDOP.Core;
 using XDOP.Level1;
 using XDOP.Transport;
@@ -15,13 +16,12 @@ namespace Embedded.Tests.Devices
     /// The BLE gateway HPC_NRFBLE_1 found over XDOP: its Connection service sends a connect request
     /// and hands the gateway's ConnectEvent callback to the registered delegate.
     /// </summary>
-    [Collection("XDOP devices")]
     public class HPC_NRFBLE_1Tests
     {
         private const string Type = "urn:schemas-galdevia-org:service:Connection:1";
         private const string Id = "urn:schemas-galdevia-org:serviceId:Connection";
 
-        private static DescribedDevice StartGateway(out ITransport client)
+        private static DescribedDevice StartGateway(out TCPTransport client)
         {
             return DescribedDevice.Start(HPC_NRFBLE_1.ClassDeviceType,
                 " 0:X_ServiceIndex=0\r\n 1:serviceType=" + Type + "\r\n 2:serviceId=" + Id + "\r\n",
@@ -37,7 +37,7 @@ namespace Embedded.Tests.Devices
         [Fact]
         public void ConnectionServiceCallsTheGatewayAndReceivesItsConnectEvent()
         {
-            ITransport transport;
+            TCPTransport transport;
             using (DescribedDevice gateway = StartGateway(out transport))
             {
                 HPC_NRFBLE_1 device = new HPC_NRFBLE_1();

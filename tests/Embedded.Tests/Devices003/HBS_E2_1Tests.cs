@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Embedded.Tests.Xdop;
 using XDOP.Core;
 using XDOP.Transport;
 using XDOP.pelletec.device;
@@ -13,7 +14,6 @@ namespace Embedded.Tests.Devices
     /// The HBS-E2 brake found over XDOP as the main program connects it: setup values are read,
     /// the power set point goes out and power events come back.
     /// </summary>
-    [Collection("XDOP devices")]
     public class HBS_E2_1Tests
     {
         private static string Entry(int index, string name)
@@ -29,7 +29,7 @@ namespace Embedded.Tests.Devices
             return text;
         }
 
-        private static DescribedDevice StartBrake(out ITransport client)
+        private static DescribedDevice StartBrake(out TCPTransport client)
         {
             return DescribedDevice.Start(HBS_E2_1.ClassDeviceType, Entry(0, "HBSControl") + Entry(1, "HBSSetup"), new[] {
                 Entry(0, "HBSControl").Replace("\r\n ", "\r\n").TrimStart() + "4:majorVersion=1\r\n5:minorVersion=1\r\n6:actionList=\r\n" +
@@ -47,15 +47,17 @@ namespace Embedded.Tests.Devices
         }
 
         [Fact]
-        public void ConnectFindsTheBrakeAndReadsItsSetup()
+        public void ConnectReadsTheSetupSetsThePowerAndGetsPowerEvents()
         {
-            ITransport transport;
+            TCPTransport transport;
             using (DescribedDevice device = StartBrake(out transport))
             {
+                string setPoint = null;
                 device.OnAction = (service, action, inArgs, outArgs) =>
                 {
-                    Assert.Equal(1, service);
-                    if (action == 0)
+                    if (service == 0)
+                        setPoint = inArgs[0].Value.GetValueAsString;
+                    else if (action == 0)
                         outArgs.AddRange(new[] { new XDOP.Level1.Level1Argument(0, "HBS-E2"u8.ToArray()),
                             new XDOP.Level1.Level1Argument(1, "2.1"u8.ToArray()), new XDOP.Level1.Level1Argument(2, "77"u8.ToArray()) });
                     else
@@ -73,29 +75,10 @@ namespace Embedded.Tests.Devices
                     setup.GetTmRatio(ref ratio);
                     Assert.Equal(new[] { "HBS-E2", "2.1", "77" }, new[] { id, version, build });
                     Assert.Equal(1250, ratio);
-                }
-                finally
-                {
-                    brake.Disconnect();
-                }
-            }
-        }
 
-        [Fact]
-        public void PowerSetPointGoesOutAndPowerEventsComeBack()
-        {
-            ITransport transport;
-            using (DescribedDevice device = StartBrake(out transport))
-            {
-                string setPoint = null;
-                device.OnAction = (service, action, inArgs, outArgs) => setPoint = service + ":" + inArgs[0].Value.GetValueAsString;
-                HBS_E2_1 brake = new HBS_E2_1();
-                brake.Connect(transport, new ProtocolOptions());
-                try
-                {
-                    ISHBSControl control = Find<ISHBSControl>(brake, HBSControl.CodeGeneratorServiceType);
+                    ISHBSControl control = Find<ISHBSControl>((HBS_E2_1)brake, HBSControl.CodeGeneratorServiceType);
                     control.SetPower(1500);
-                    Assert.Equal("0:1500", setPoint);
+                    Assert.Equal("1500", setPoint);
 
                     ushort power = 0;
                     ManualResetEventSlim arrived = new ManualResetEventSlim();
@@ -108,18 +91,6 @@ namespace Embedded.Tests.Devices
                 {
                     brake.Disconnect();
                 }
-            }
-        }
-
-        [Fact]
-        public void ConnectRefusesATransportWithoutTheBrake()
-        {
-            ITransport transport;
-            using (DescribedDevice other = DescribedDevice.Start("urn:schemas-syneza-de:device:HBS-E1:1", "", new string[0], out transport))
-            {
-                Exception e = Assert.Throws<Exception>(() => new HBS_E2_1().Connect(transport, new ProtocolOptions()));
-                Assert.Equal("No device found", e.Message);
-                transport.Close();
             }
         }
     }

@@ -1,5 +1,5 @@
 using System.Linq;
-using Embedded.Tests.Devices002;
+using Embedded.Tests.Xdop;
 using XDOP.Core;
 using XDOP.quasano_com.device;
 using XDOP.schemas_galdevia_org.service;
@@ -8,28 +8,42 @@ using Xunit;
 
 namespace Embedded.Tests.Devices008
 {
-    [Collection(LoopbackCollection.Name)]
     public class InternalMCU6Tests
     {
+        private const string ServiceEntry = "0:X_ServiceIndex=0\r\n1:serviceType=urn:schemas-galdevia-org:service:InternalControl:1\r\n2:serviceId=urn:schemas-galdevia-org:serviceId:Control\r\n";
+
         /// <summary>
         /// InternalMCU6_1 finds the MCU6-MSR device over loopback and drives it through its
-        /// InternalControl service.
+        /// InternalControl service: SetSpeed (action 0) and GetTotalUpTime (action 1).
         /// </summary>
         [Fact]
         public void ConnectFindsTheMSRAndControlCallsReachIt()
         {
             TCPTransport client;
-            using (MSRDevice device = Loopback.Start(transport => new MSRDevice(transport), out client))
+            using (DescribedDevice device = DescribedDevice.Start("urn:schemas-galdevia-org:device:MCU6-MSR:1", " " + ServiceEntry.Replace("\r\n", "\r\n ").TrimEnd(' '),
+                new[] { ServiceEntry + "4:majorVersion=1\r\n5:minorVersion=1\r\n6:actionList=\r\n" +
+                    " 0:X_ActionIndex=0\r\n 1:name=SetSpeed\r\n 2:argumentList=\r\n" +
+                    "  0:X_ArgumentIndex=0\r\n  1:name=speed\r\n  2:direction=in\r\n  5:dataType=r4\r\n" +
+                    "  0:X_ArgumentIndex=1\r\n  1:name=acceleration\r\n  2:direction=in\r\n  5:dataType=r4\r\n" +
+                    " 0:X_ActionIndex=1\r\n 1:name=GetTotalUpTime\r\n 2:argumentList=\r\n" +
+                    "  0:X_ArgumentIndex=0\r\n  1:name=totalUpTime\r\n  2:direction=out\r\n  5:dataType=ui4\r\n" },
+                out client))
             {
+                string speed = null;
+                device.OnAction = (service, action, inArgs, outArgs) =>
+                {
+                    if (action == 0)
+                        speed = string.Join(" ", inArgs.Select(a => a.Index + "=" + a.Value.GetValueAsString));
+                    else
+                        outArgs.Add(new XDOP.Level1.Level1Argument(0, "1234"u8.ToArray()));
+                };
                 InternalMCU6_1 msr = new InternalMCU6_1();
                 msr.Connect(client, new ProtocolOptions());
                 ISInternalControl control = (ISInternalControl)msr.Services.Single(s => s.ServiceType == InternalControl.CodeGeneratorServiceType);
 
                 control.SetSpeed(1.5f, 0.25f);
-                Assert.Equal(1.5f, device.Speed);
-                Assert.Equal(0.25f, device.Acceleration);
+                Assert.Equal("0=1.50 1=0.25", speed);
 
-                device.TotalUpTime = 1234;
                 uint totalUpTime = 0;
                 control.GetTotalUpTime(ref totalUpTime);
                 Assert.Equal(1234u, totalUpTime);

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using XDOP.Core;
@@ -11,51 +13,63 @@ using XDOP.Level1;
 using XDOP.Transport;
 using Xunit;
 
-namespace Embedded.Tests.Devices
+namespace Embedded.Tests.Xdop
 {
     /// <summary>
-    /// The XDOP core and the TLS setting of its server transport are process-wide, so these tests
-    /// run on their own, after the parallel ones.
-    /// </summary>
-    [CollectionDefinition("XDOP devices", DisableParallelization = true)]
-    public class XdopDevicesCollection { }
-
-    /// <summary>
-    /// A test device on DeviceCore serving the description texts it is given, over loopback TCP.
-    /// Actions go to OnAction, queries read Values; events and device callbacks are sent on demand.
+    /// The test device of all XDOP tests: a device on DeviceCore serving the description texts it
+    /// is given, over loopback TCP. Actions go to OnAction, queries and updates to Values (keyed
+    /// service index * 100 + variable index); events and device callbacks are sent on demand.
     /// </summary>
     internal class DescribedDevice : DeviceCore
     {
         private readonly string Root;
         private readonly string DeviceText;
-        private readonly string[] ServiceTexts;
+        private readonly Dictionary<int, string> ServiceTexts;
         public Action<int, int, List<Level1Argument>, List<Level1Argument>> OnAction = (s, a, i, o) => { };
         public Dictionary<int, string> Values = new Dictionary<int, string>();
 
-        private DescribedDevice(ITransport transport, string deviceType, string deviceText, string[] serviceTexts) : base(transport)
+        private DescribedDevice(ITransport transport, string root, string deviceText, Dictionary<int, string> serviceTexts) : base(transport)
         {
-            Root = "0:descriptionType=simple\r\n1:majorVersion=1\r\n2:minorVersion=0\r\n4:rootDevice=\r\n" +
-                " 0:X_DeviceIndex=0\r\n 1:deviceType=" + deviceType + "\r\n 2:UDN=uuid:test-1\r\n";
-            DeviceText = "0:X_DeviceIndex=0\r\n1:deviceType=" + deviceType + "\r\n2:UDN=uuid:test-1\r\n" +
-                "3:friendlyName=Test\r\n4:manufacturer=Tests\r\n6:modelName=Test\r\n12:serviceList=\r\n" + deviceText;
+            Root = root;
+            DeviceText = deviceText;
             ServiceTexts = serviceTexts;
         }
 
         /// <summary>
-        /// Starts the device on one loopback connection and gives the client end of it.
+        /// Starts a device of the type whose device description lists the services of serviceList
+        /// and whose service descriptions are serviceTexts, in the order of their indices 0, 1, ...
         /// </summary>
-        public static DescribedDevice Start(string deviceType, string deviceText, string[] serviceTexts, out ITransport client)
+        public static DescribedDevice Start(string deviceType, string serviceList, string[] serviceTexts, out TCPTransport client,
+            X509Certificate2 clientCert = null, X509Certificate2 rootCert = null)
+        {
+            return Start("0:descriptionType=simple\r\n1:majorVersion=1\r\n2:minorVersion=0\r\n4:rootDevice=\r\n" +
+                    " 0:X_DeviceIndex=0\r\n 1:deviceType=" + deviceType + "\r\n 2:UDN=uuid:test-1\r\n",
+                "0:X_DeviceIndex=0\r\n1:deviceType=" + deviceType + "\r\n2:UDN=uuid:test-1\r\n" +
+                    "3:friendlyName=Test\r\n4:manufacturer=Tests\r\n6:modelName=Test\r\n12:serviceList=\r\n" + serviceList,
+                serviceTexts.Select((text, index) => (text, index)).ToDictionary(s => s.index, s => s.text), out client, clientCert, rootCert);
+        }
+
+        /// <summary>
+        /// Accepts one loopback client and starts the device on it; gives the client transport, set
+        /// up for TLS when a client certificate is given. Null when the client couldn't connect.
+        /// </summary>
+        public static DescribedDevice Start(string root, string deviceText, Dictionary<int, string> serviceTexts, out TCPTransport client,
+            X509Certificate2 clientCert = null, X509Certificate2 rootCert = null)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             try
             {
-                TCPTransport transport = new TCPTransport(new TCPTransportParameter("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port.ToString()));
-                Task<bool> open = Task.Run(transport.Open);
-                DescribedDevice device = new DescribedDevice(TCPServerTransport.StartAcceptNewConnection(listener, 5000), deviceType, deviceText, serviceTexts);
-                Assert.True(open.Result);
+                client = new TCPTransport(new TCPTransportParameter("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port.ToString()));
+                if (clientCert != null)
+                    client.SetTLS(clientCert, rootCert);
+                // With TLS both ends take part in the handshake, so the client opens meanwhile.
+                Task<bool> open = Task.Run(client.Open);
+                TCPServerTransport server = TCPServerTransport.StartAcceptNewConnection(listener, 5000);
+                if (!open.Result)
+                    return null;
+                DescribedDevice device = new DescribedDevice(server, root, deviceText, serviceTexts);
                 Assert.True(device.Start(new ProtocolOptions()));
-                client = transport;
                 return device;
             }
             finally
@@ -106,6 +120,6 @@ namespace Embedded.Tests.Devices
 
         protected override int GetDeviceCount() { return 1; }
 
-        protected override int GetServiceCount(int deviceIndex) { return ServiceTexts.Length; }
+        protected override int GetServiceCount(int deviceIndex) { return ServiceTexts.Count; }
     }
 }
