@@ -388,25 +388,6 @@ namespace XDOP.pelletec.service {
     }
 
     ///<summary>
-    /// This method invokes the action EnterFlashUpdateMode.
-    ///</summary>
-    public void EnterFlashUpdateMode() {
-      System.Collections.Generic.Dictionary<string,object> actionInArguments = new System.Collections.Generic.Dictionary<string,object>();
-      System.Collections.Generic.Dictionary<string,object> actionOutArguments = new System.Collections.Generic.Dictionary<string,object>();
-      MyService.InvokeAction("EnterFlashUpdateMode", actionInArguments, ref actionOutArguments);
-    }
-    ///<summary>
-    /// This method invokes the action WriteFlash.
-    ///</summary>
-    public void WriteFlash(uint subpage, System.Byte[] data) {
-      System.Collections.Generic.Dictionary<string,object> actionInArguments = new System.Collections.Generic.Dictionary<string,object>();
-      System.Collections.Generic.Dictionary<string,object> actionOutArguments = new System.Collections.Generic.Dictionary<string,object>();
-      actionInArguments.Add("subpage", subpage);
-      actionInArguments.Add("data", data);
-      MyService.InvokeAction("WriteFlash", actionInArguments, ref actionOutArguments);
-    }
-
-    ///<summary>
     /// This method invokes the action UpdateInit.
     ///</summary>
     public void UpdateInit() {

@@ -22,11 +22,6 @@ namespace XDOP.pelletec.service {
 		void SetIsoPID( float scale, float pValue, float iValue, float dValue );
 		void Reset();
 		/// <summary>
-		/// Prepares the device for the WriteFlash sequence; WriteFlash writes one flash sub page.
-		/// </summary>
-		void EnterFlashUpdateMode();
-		void WriteFlash( uint subpage, byte[] data );
-		/// <summary>
 		/// UpdateInit, UpdateData and UpdateEnd form one update sequence; UpdateData takes the data
 		/// to send.
 		/// </summary>
