@@ -1,7 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.IO.Ports;
 using System.Text;
 
 namespace PLCcom
@@ -41,7 +39,6 @@ namespace PLCcom
         private bool autoConnect = true;
         private long autoConnectIdleTimespan = 10000;
         private bool connected;
-        private int pduSize;
 
         internal PLCcomDevice(eTypeOfCommunication CommunicationType, ePLCType PLCType)
         {
@@ -58,14 +55,6 @@ namespace PLCcom
         }
 
         /// <summary>
-        /// Negotiated PDU size; 0 while not connected.
-        /// </summary>
-        public int PDUSize
-        {
-            get { return pduSize; }
-        }
-
-        /// <summary>
         /// With auto-connect on (the default) a job connects when needed, and the connection is
         /// closed after the idle timespan without a job.
         /// </summary>
@@ -74,19 +63,9 @@ namespace PLCcom
             return autoConnect;
         }
 
-        public void setAutoConnectState(bool value)
-        {
-            autoConnect = value;
-        }
-
         public long getAutoConnectIdleTimespan()
         {
             return autoConnectIdleTimespan;
-        }
-
-        public void setAutoConnectIdleTimespan(long milliseconds)
-        {
-            autoConnectIdleTimespan = milliseconds;
         }
 
         public OperationResult Connect()
@@ -235,15 +214,6 @@ namespace PLCcom
 
         internal abstract void CloseTransport();
 
-        internal static SerialPort OpenSerialPort(string name, eBaudrate baudrate, int timeout)
-        {
-            SerialPort port = new SerialPort(name, (int)baudrate, Parity.Even, 8, StopBits.One);
-            port.ReadTimeout = timeout;
-            port.WriteTimeout = timeout;
-            port.Open();
-            return port;
-        }
-
         /// <summary>
         /// Connects when needed (under ajj) and restarts the idle time; returns the status code.
         /// </summary>
@@ -275,7 +245,6 @@ namespace PLCcom
                     SendConnectionStateChange(eConnectionState.closed);
                     return code;
                 }
-                pduSize = ByteReader.fd(answer, header + 18);
                 connected = true;
                 SendConnectionStateChange(eConnectionState.connected);
                 return 0;
@@ -296,7 +265,6 @@ namespace PLCcom
             SendConnectionStateChange(eConnectionState.closing);
             CloseTransport();
             connected = false;
-            pduSize = 0;
             SendConnectionStateChange(eConnectionState.closed);
         }
 
