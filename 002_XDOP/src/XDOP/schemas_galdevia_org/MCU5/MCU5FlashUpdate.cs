@@ -10,7 +10,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// bytes are written and read back through a buffer, each call keyed by a random byte and the
     /// key built from it.
     /// </summary>
-    public interface ISMCU5FlashUpdate : CodeGenerator.IServiceObject
+    public interface ISMCU5FlashUpdate : CodeGenerator.IServiceObjectV4
     {
         /// <summary>
         /// The pages still to be programmed once the update is started.

@@ -12,7 +12,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// built, invokes actions and queries variables by name, and hands the variable changes the
     /// device reports to the typed events of the derived service.
     /// </summary>
-    public abstract class MCU5ServiceObject : CodeGenerator.IServiceObject
+    public abstract class MCU5ServiceObject : CodeGenerator.IServiceObjectV4
     {
         private readonly IService MyService;
         // Handlers per variable name; a variable is subscribed at the device while it has any.

@@ -19,7 +19,7 @@ namespace XDOP.schemas_galdevia_org.device
         /// </summary>
         void Connect(ITransport transportObject, ProtocolOptions protocolParameter);
 
-        ICollection<CodeGenerator.IServiceObject> Services { get; }
+        ICollection<CodeGenerator.IServiceObjectV4> Services { get; }
 
         ConnectionStatus ConnectionStatus { get; }
 
@@ -36,8 +36,8 @@ namespace XDOP.schemas_galdevia_org.device
     {
         // The wrapper of each service, by the part of its id after "serviceId:"; the device's
         // other services (logger, profile editor, blood pressure bridge) get none.
-        private static readonly Dictionary<string, Func<IService, CodeGenerator.IServiceObject>> ServiceObjectFactories =
-            new Dictionary<string, Func<IService, CodeGenerator.IServiceObject>>
+        private static readonly Dictionary<string, Func<IService, CodeGenerator.IServiceObjectV4>> ServiceObjectFactories =
+            new Dictionary<string, Func<IService, CodeGenerator.IServiceObjectV4>>
             {
                 { "GeneralConfig", service => new TreadmillGeneralConfig(service) },
                 { "Terminal", service => new TerminalLCD6x4Panel(service) },
@@ -49,7 +49,7 @@ namespace XDOP.schemas_galdevia_org.device
             };
 
         private IDevice MyXDOPDevice;
-        private Dictionary<string, CodeGenerator.IServiceObject> MyServiceObjects = new Dictionary<string, CodeGenerator.IServiceObject>();
+        private Dictionary<string, CodeGenerator.IServiceObjectV4> MyServiceObjects = new Dictionary<string, CodeGenerator.IServiceObjectV4>();
 
         public static string ClassDeviceType
         {
@@ -72,7 +72,7 @@ namespace XDOP.schemas_galdevia_org.device
             foreach (IService service in MyXDOPDevice.Services)
             {
                 int pos = service.Id.IndexOf("serviceId:");
-                Func<IService, CodeGenerator.IServiceObject> factory;
+                Func<IService, CodeGenerator.IServiceObjectV4> factory;
                 if (pos >= 0 && ServiceObjectFactories.TryGetValue(service.Id.Substring(pos + "serviceId:".Length), out factory))
                 {
                     MyServiceObjects.Add(service.Id, factory(service));
@@ -83,9 +83,9 @@ namespace XDOP.schemas_galdevia_org.device
         /// <summary>
         /// A snapshot copy, so a later connect does not change a list already handed out.
         /// </summary>
-        public ICollection<CodeGenerator.IServiceObject> Services
+        public ICollection<CodeGenerator.IServiceObjectV4> Services
         {
-            get { return new ReadOnlyCollection<CodeGenerator.IServiceObject>(new List<CodeGenerator.IServiceObject>(MyServiceObjects.Values)); }
+            get { return new ReadOnlyCollection<CodeGenerator.IServiceObjectV4>(new List<CodeGenerator.IServiceObjectV4>(MyServiceObjects.Values)); }
         }
 
         public ConnectionStatus ConnectionStatus

@@ -8,7 +8,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// <summary>
     /// The terminal's keys and buzzer (service 1 of the MCU5 treadmill).
     /// </summary>
-    public interface ISTerminalLCD6x4Panel : CodeGenerator.IServiceObject
+    public interface ISTerminalLCD6x4Panel : CodeGenerator.IServiceObjectV4
     {
         /// <summary>
         /// One bit a key that is held down.

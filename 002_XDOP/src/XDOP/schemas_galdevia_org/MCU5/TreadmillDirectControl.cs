@@ -13,7 +13,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// Direct control of the belt drive and the elevator (service 4 of the MCU5 treadmill).
     /// Speeds are in m/s, grades in percent.
     /// </summary>
-    public interface ISTreadmillDirectControl : CodeGenerator.IServiceObject
+    public interface ISTreadmillDirectControl : CodeGenerator.IServiceObjectV4
     {
         float ActualSpeed { get; }
         event OnChangeTreadmillDirectControlActualSpeed ActualSpeedChanged;

@@ -7,7 +7,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// Firmware, serial number, fail safe, lock and error state of the controller (service 0 of
     /// the MCU5 treadmill).
     /// </summary>
-    public interface ISTreadmillGeneralConfig : CodeGenerator.IServiceObject
+    public interface ISTreadmillGeneralConfig : CodeGenerator.IServiceObjectV4
     {
         void SetProtocolParams(bool processChecksum, bool appendCRLF, bool outputDescNames);
 

@@ -8,7 +8,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// Measured values of the treadmill (service 2 of the MCU5 treadmill); the program uses the
     /// heart rate.
     /// </summary>
-    public interface ISTreadmillMeasures : CodeGenerator.IServiceObject
+    public interface ISTreadmillMeasures : CodeGenerator.IServiceObjectV4
     {
         byte HeartRate { get; }
         event OnChangeTreadmillMeasuresHeartRate HeartRateChanged;

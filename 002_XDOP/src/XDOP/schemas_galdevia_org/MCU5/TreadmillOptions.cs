@@ -7,7 +7,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// The controller's option table (service 5 of the MCU5 treadmill): an option is named by its
     /// level character and number.
     /// </summary>
-    public interface ISTreadmillOptions : CodeGenerator.IServiceObject
+    public interface ISTreadmillOptions : CodeGenerator.IServiceObjectV4
     {
         void GetVersion(ref string version);
 

@@ -7,7 +7,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// <summary>
     /// The controls a user has at the terminal (service 3 of the MCU5 treadmill).
     /// </summary>
-    public interface ISTreadmillUserControl : CodeGenerator.IServiceObject
+    public interface ISTreadmillUserControl : CodeGenerator.IServiceObjectV4
     {
         /// <summary>
         /// Raised when the device reports a new control status (the ControlStatus variable).
