@@ -38,7 +38,7 @@ namespace XDOP.schemas_galdevia_org.service
         void SoftReset();
     }
 
-    public class MCU5FlashUpdate : MCU5ServiceObject, ISMCU5FlashUpdate
+    public class MCU5FlashUpdate : ServiceObjectBase, ISMCU5FlashUpdate
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:MCU5FlashUpdate:1"; } }
 

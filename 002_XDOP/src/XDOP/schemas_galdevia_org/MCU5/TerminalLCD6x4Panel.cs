@@ -27,7 +27,7 @@ namespace XDOP.schemas_galdevia_org.service
         void Beep(byte duration);
     }
 
-    public class TerminalLCD6x4Panel : MCU5ServiceObject, ISTerminalLCD6x4Panel
+    public class TerminalLCD6x4Panel : ServiceObjectBase, ISTerminalLCD6x4Panel
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TerminalLCD6x4Panel:1"; } }
 

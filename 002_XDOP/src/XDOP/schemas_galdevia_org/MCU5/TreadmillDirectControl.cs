@@ -41,7 +41,7 @@ namespace XDOP.schemas_galdevia_org.service
         void GetDriveAccelDecelRange(ref byte minIndex, ref byte maxIndex, ref float minValue, ref float maxValue);
     }
 
-    public class TreadmillDirectControl : MCU5ServiceObject, ISTreadmillDirectControl
+    public class TreadmillDirectControl : ServiceObjectBase, ISTreadmillDirectControl
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillDirectControl:1"; } }
 

@@ -31,7 +31,7 @@ namespace XDOP.schemas_galdevia_org.service
         void GetErrors(ref byte controlError, ref byte driveError, ref byte elevatorError);
     }
 
-    public class TreadmillGeneralConfig : MCU5ServiceObject, ISTreadmillGeneralConfig
+    public class TreadmillGeneralConfig : ServiceObjectBase, ISTreadmillGeneralConfig
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillGeneralConfig:1"; } }
 

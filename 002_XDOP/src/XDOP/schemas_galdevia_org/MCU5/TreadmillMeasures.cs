@@ -24,7 +24,7 @@ namespace XDOP.schemas_galdevia_org.service
         void SetHeartRate(byte heartRate);
     }
 
-    public class TreadmillMeasures : MCU5ServiceObject, ISTreadmillMeasures
+    public class TreadmillMeasures : ServiceObjectBase, ISTreadmillMeasures
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillMeasures:1"; } }
 

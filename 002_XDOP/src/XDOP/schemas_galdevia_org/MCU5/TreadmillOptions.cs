@@ -23,7 +23,7 @@ namespace XDOP.schemas_galdevia_org.service
         void GetListEntry(char level, byte number, byte index, ref int value);
     }
 
-    public class TreadmillOptions : MCU5ServiceObject, ISTreadmillOptions
+    public class TreadmillOptions : ServiceObjectBase, ISTreadmillOptions
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillOptions:1"; } }
 

@@ -23,7 +23,7 @@ namespace XDOP.schemas_galdevia_org.service
         void Stop();
     }
 
-    public class TreadmillUserControl : MCU5ServiceObject, ISTreadmillUserControl
+    public class TreadmillUserControl : ServiceObjectBase, ISTreadmillUserControl
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillUserControl:1"; } }
 

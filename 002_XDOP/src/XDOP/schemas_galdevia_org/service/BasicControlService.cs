@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CodeGenerator;
 
 namespace XDOP.schemas_galdevia_org.service
 {
@@ -8,131 +7,14 @@ namespace XDOP.schemas_galdevia_org.service
     /// Service object of the BasicControl service: actions by name, attributes queried from the
     /// device, and change events that subscribe to the device while they have handlers.
     /// </summary>
-    public class BasicControlService : ISBasicControlService, IServiceObjectV4
+    public class BasicControlService : ServiceObjectBase, ISBasicControlService
     {
-        private XDOP.Level2.IService MyService;
         public static String CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:BasicControl:1"; } }
-        public String ServiceType { get { return MyService.ServiceTypeIdentifier; } }
-        public String ServiceId { get { return MyService.Id; } }
-
-        /// <summary>
-        /// Compares the type name without its version, so any version of BasicControl matches.
-        /// </summary>
-        public bool IsServiceOfType(String serviceType)
-        {
-            int index = serviceType.LastIndexOf(":");
-            if (index < 0)
-                return false;
-            return MyService.ServiceTypeIdentifier.StartsWith(serviceType.Substring(0, index));
-        }
-
-        public void LoadService()
-        {
-            MyService.LoadService();
-        }
-
-        public bool ServiceLoaded { get { return MyService.ServiceLoaded; } }
-        public int MajorVersion { get { return (1); } }
-        public int MinorVersion { get { return (1); } }
-
-        /// <summary>
-        /// Handlers per variable name; a name is subscribed at the device while it has handlers.
-        /// </summary>
-        private Dictionary<String, Delegate> EventStorage = new Dictionary<String, Delegate>();
-        private object LockSubscribedToServiceEvents = new object();
-        private Dictionary<String, object> MyVariableValues = new Dictionary<String, object>();
 
         /// <summary>
         /// Accepts BasicControl of major version 1 or later, else throws XDOPException 1062.
         /// </summary>
-        public BasicControlService(XDOP.Level2.IService service)
-        {
-            int MajorServiceVersion;
-            int index = service.ServiceTypeIdentifier.LastIndexOf(":");
-            if (index < 0 || !service.ServiceTypeIdentifier.Substring(0, index).Equals("urn:schemas-galdevia-org:service:BasicControl"))
-                throw new XDOP.Core.Exception.XDOPException("1062");
-            if (!int.TryParse(service.ServiceTypeIdentifier.Substring(index + 1), out MajorServiceVersion) || MajorServiceVersion < 1)
-                throw new XDOP.Core.Exception.XDOPException("1062");
-            MyService = service;
-        }
-
-        /// <summary>
-        /// Caches the new value and raises the event of the variable with it.
-        /// </summary>
-        private void XDOPServiceCallback(XDOP.Level2.IService service, String varName, object value)
-        {
-            Delegate handlers;
-            if (!service.Equals(MyService)) return;
-            lock (LockSubscribedToServiceEvents)
-            {
-                MyVariableValues[varName] = value;
-                EventStorage.TryGetValue(varName, out handlers);
-            }
-            if (handlers != null)
-                Raise(handlers, value);
-        }
-
-        /// <summary>
-        /// Calls the handlers; an exception of a handler reaches the caller as it was thrown.
-        /// </summary>
-        private static void Raise(Delegate handlers, object value)
-        {
-            try
-            {
-                handlers.DynamicInvoke(value);
-            }
-            catch (System.Reflection.TargetInvocationException e)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
-        }
-
-        /// <summary>
-        /// The first handler subscribes at the device; later ones get the cached value at once.
-        /// </summary>
-        private void AddHandler(String varName, Delegate handler)
-        {
-            lock (LockSubscribedToServiceEvents)
-            {
-                Delegate handlers;
-                EventStorage.TryGetValue(varName, out handlers);
-                if (handlers == null)
-                    MyService.AddEventCallback(new XDOP.Level2.IServiceCallback(XDOPServiceCallback), varName);
-                else if (MyVariableValues.ContainsKey(varName))
-                    Raise(handler, MyVariableValues[varName]);
-                EventStorage[varName] = Delegate.Combine(handlers, handler);
-            }
-        }
-
-        /// <summary>
-        /// The device subscription is dropped with the last handler.
-        /// </summary>
-        private void RemoveHandler(String varName, Delegate handler)
-        {
-            lock (LockSubscribedToServiceEvents)
-            {
-                Delegate handlers;
-                if (!EventStorage.TryGetValue(varName, out handlers) || handlers == null)
-                    return;
-                EventStorage[varName] = Delegate.Remove(handlers, handler);
-                if (EventStorage[varName] == null)
-                    MyService.RemoveEventCallback(new XDOP.Level2.IServiceCallback(XDOPServiceCallback), varName);
-            }
-        }
-
-        /// <summary>
-        /// Invokes an action with its in arguments given as name, value pairs and returns its out
-        /// arguments by name.
-        /// </summary>
-        private Dictionary<String, object> Invoke(String action, params object[] nameValuePairs)
-        {
-            Dictionary<String, object> inVariables = new Dictionary<String, object>();
-            Dictionary<String, object> outVariables = new Dictionary<String, object>();
-            for (int i = 0; i < nameValuePairs.Length; i += 2)
-                inVariables.Add((String)nameValuePairs[i], nameValuePairs[i + 1]);
-            MyService.InvokeAction(action, inVariables, ref outVariables);
-            return outVariables;
-        }
+        public BasicControlService(XDOP.Level2.IService service) : base(service, CodeGeneratorServiceType) { }
 
         private static object Out(Dictionary<String, object> outVariables, String action, String argument)
         {
@@ -191,47 +73,47 @@ namespace XDOP.schemas_galdevia_org.service
         public void Beep(Byte Duration) { Invoke("Beep", "Duration", Duration); }
 
         // Attributes read the device on every access; their events follow the device's changes.
-        public Byte ControlStatus { get { return (Byte)MyService.QueryVariable("ControlStatus"); } }
+        public Byte ControlStatus { get { return (Byte)Query("ControlStatus"); } }
         public event OnChangeBasicRemoteServiceControlStatus ControlStatusChanged { add { AddHandler("ControlStatus", value); } remove { RemoveHandler("ControlStatus", value); } }
-        public Byte ControlAllowed { get { return (Byte)MyService.QueryVariable("ControlAllowed"); } }
+        public Byte ControlAllowed { get { return (Byte)Query("ControlAllowed"); } }
         public event OnChangeBasicRemoteServiceControlAllowed ControlAllowedChanged { add { AddHandler("ControlAllowed", value); } remove { RemoveHandler("ControlAllowed", value); } }
-        public Double ActualSpeed { get { return (Double)MyService.QueryVariable("ActualSpeed"); } }
+        public Double ActualSpeed { get { return (Double)Query("ActualSpeed"); } }
         public event OnChangeBasicRemoteServiceActualSpeed ActualSpeedChanged { add { AddHandler("ActualSpeed", value); } remove { RemoveHandler("ActualSpeed", value); } }
-        public Double TargetSpeed { get { return (Double)MyService.QueryVariable("TargetSpeed"); } }
+        public Double TargetSpeed { get { return (Double)Query("TargetSpeed"); } }
         public event OnChangeBasicRemoteServiceTargetSpeed TargetSpeedChanged { add { AddHandler("TargetSpeed", value); } remove { RemoveHandler("TargetSpeed", value); } }
-        public Double ActualElevation { get { return (Double)MyService.QueryVariable("ActualElevation"); } }
+        public Double ActualElevation { get { return (Double)Query("ActualElevation"); } }
         public event OnChangeBasicRemoteServiceActualElevation ActualElevationChanged { add { AddHandler("ActualElevation", value); } remove { RemoveHandler("ActualElevation", value); } }
-        public Double TargetElevation { get { return (Double)MyService.QueryVariable("TargetElevation"); } }
+        public Double TargetElevation { get { return (Double)Query("TargetElevation"); } }
         public event OnChangeBasicRemoteServiceTargetElevation TargetElevationChanged { add { AddHandler("TargetElevation", value); } remove { RemoveHandler("TargetElevation", value); } }
-        public Int32 ActualPower { get { return (Int32)MyService.QueryVariable("ActualPower"); } }
+        public Int32 ActualPower { get { return (Int32)Query("ActualPower"); } }
         public event OnChangeBasicRemoteServiceActualPower ActualPowerChanged { add { AddHandler("ActualPower", value); } remove { RemoveHandler("ActualPower", value); } }
-        public Int32 TargetPower { get { return (Int32)MyService.QueryVariable("TargetPower"); } }
+        public Int32 TargetPower { get { return (Int32)Query("TargetPower"); } }
         public event OnChangeBasicRemoteServiceTargetPower TargetPowerChanged { add { AddHandler("TargetPower", value); } remove { RemoveHandler("TargetPower", value); } }
-        public Double EnergyConsumption { get { return (Double)MyService.QueryVariable("EnergyConsumption"); } }
+        public Double EnergyConsumption { get { return (Double)Query("EnergyConsumption"); } }
         public event OnChangeBasicRemoteServiceEnergyConsumption EnergyConsumptionChanged { add { AddHandler("EnergyConsumption", value); } remove { RemoveHandler("EnergyConsumption", value); } }
-        public Double MET { get { return (Double)MyService.QueryVariable("MET"); } }
+        public Double MET { get { return (Double)Query("MET"); } }
         public event OnChangeBasicRemoteServiceMET METChanged { add { AddHandler("MET", value); } remove { RemoveHandler("MET", value); } }
-        public Int32 Time { get { return (Int32)MyService.QueryVariable("Time"); } }
+        public Int32 Time { get { return (Int32)Query("Time"); } }
         public event OnChangeBasicRemoteServiceTime TimeChanged { add { AddHandler("Time", value); } remove { RemoveHandler("Time", value); } }
-        public Double Distance { get { return (Double)MyService.QueryVariable("Distance"); } }
+        public Double Distance { get { return (Double)Query("Distance"); } }
         public event OnChangeBasicRemoteServiceDistance DistanceChanged { add { AddHandler("Distance", value); } remove { RemoveHandler("Distance", value); } }
-        public Int32 ActualCadence { get { return (Int32)MyService.QueryVariable("ActualCadence"); } }
+        public Int32 ActualCadence { get { return (Int32)Query("ActualCadence"); } }
         public event OnChangeBasicRemoteServiceActualCadence ActualCadenceChanged { add { AddHandler("ActualCadence", value); } remove { RemoveHandler("ActualCadence", value); } }
-        public Double Height { get { return (Double)MyService.QueryVariable("Height"); } }
+        public Double Height { get { return (Double)Query("Height"); } }
         public event OnChangeBasicRemoteServiceHeight HeightChanged { add { AddHandler("Height", value); } remove { RemoveHandler("Height", value); } }
-        public UInt32 HeartRate { get { return (UInt32)MyService.QueryVariable("HeartRate"); } }
+        public UInt32 HeartRate { get { return (UInt32)Query("HeartRate"); } }
         public event OnChangeBasicRemoteServiceHeartRate HeartRateChanged { add { AddHandler("HeartRate", value); } remove { RemoveHandler("HeartRate", value); } }
-        public UInt32 RRInterval { get { return (UInt32)MyService.QueryVariable("RRInterval"); } }
+        public UInt32 RRInterval { get { return (UInt32)Query("RRInterval"); } }
         public event OnChangeBasicRemoteServiceRRInterval RRIntervalChanged { add { AddHandler("RRInterval", value); } remove { RemoveHandler("RRInterval", value); } }
-        public String Errors { get { return (String)MyService.QueryVariable("Errors"); } }
+        public String Errors { get { return (String)Query("Errors"); } }
         public event OnChangeBasicRemoteServiceErrors ErrorsChanged { add { AddHandler("Errors", value); } remove { RemoveHandler("Errors", value); } }
-        public Double ActualTorque { get { return (Double)MyService.QueryVariable("ActualTorque"); } }
+        public Double ActualTorque { get { return (Double)Query("ActualTorque"); } }
         public event OnChangeBasicRemoteServiceActualTorque ActualTorqueChanged { add { AddHandler("ActualTorque", value); } remove { RemoveHandler("ActualTorque", value); } }
-        public Double TargetTorque { get { return (Double)MyService.QueryVariable("TargetTorque"); } }
+        public Double TargetTorque { get { return (Double)Query("TargetTorque"); } }
         public event OnChangeBasicRemoteServiceTargetTorque TargetTorqueChanged { add { AddHandler("TargetTorque", value); } remove { RemoveHandler("TargetTorque", value); } }
-        public Int32 StepHeight { get { return (Int32)MyService.QueryVariable("StepHeight"); } }
+        public Int32 StepHeight { get { return (Int32)Query("StepHeight"); } }
         public event OnChangeBasicRemoteServiceStepHeight StepHeightChanged { add { AddHandler("StepHeight", value); } remove { RemoveHandler("StepHeight", value); } }
-        public Int32 TargetCadence { get { return (Int32)MyService.QueryVariable("TargetCadence"); } }
+        public Int32 TargetCadence { get { return (Int32)Query("TargetCadence"); } }
         public event OnChangeBasicRemoteServiceTargetCadence TargetCadenceChanged { add { AddHandler("TargetCadence", value); } remove { RemoveHandler("TargetCadence", value); } }
     }
 }

@@ -8,11 +8,12 @@ namespace XDOP.schemas_galdevia_org.service
     using XDOP.Level2;
 
     /// <summary>
-    /// Common part of the MCU5 treadmill service objects: checks the service type when it is
-    /// built, invokes actions and queries variables by name, and hands the variable changes the
-    /// device reports to the typed events of the derived service.
+    /// Common part of the service objects written here (BasicControl and the MCU5 treadmill
+    /// services): checks the service type when it is built, invokes actions and queries variables
+    /// by name, and hands the variable changes the device reports to the typed events of the
+    /// derived service.
     /// </summary>
-    public abstract class MCU5ServiceObject : CodeGenerator.IServiceObjectV4
+    public abstract class ServiceObjectBase : CodeGenerator.IServiceObjectV4
     {
         private readonly IService MyService;
         // Handlers per variable name; a variable is subscribed at the device while it has any.
@@ -26,7 +27,7 @@ namespace XDOP.schemas_galdevia_org.service
         /// version, e.g. code ":TreadmillMeasures:1" takes ":TreadmillMeasures:1" or ":2" but not
         /// another name; otherwise error 1062 is thrown.
         /// </summary>
-        protected MCU5ServiceObject(IService service, string codeServiceType)
+        protected ServiceObjectBase(IService service, string codeServiceType)
         {
             string type = service.ServiceTypeIdentifier;
             int pos = type.LastIndexOf(":");
