@@ -8,7 +8,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// <summary>
     /// The terminal's keys and buzzer (service 1 of the MCU5 treadmill).
     /// </summary>
-    public interface ISTerminalLCD6x4Panel : CodeGenerator.IServiceObject
+    public interface ISTerminalLCD6x4Panel : CodeGenerator.IServiceObjectV4
     {
         /// <summary>
         /// One bit a key that is held down.
@@ -27,7 +27,7 @@ namespace XDOP.schemas_galdevia_org.service
         void Beep(byte duration);
     }
 
-    public class TerminalLCD6x4Panel : MCU5ServiceObject, ISTerminalLCD6x4Panel
+    public class TerminalLCD6x4Panel : ServiceObjectBase, ISTerminalLCD6x4Panel
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TerminalLCD6x4Panel:1"; } }
 

@@ -13,7 +13,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// Direct control of the belt drive and the elevator (service 4 of the MCU5 treadmill).
     /// Speeds are in m/s, grades in percent.
     /// </summary>
-    public interface ISTreadmillDirectControl : CodeGenerator.IServiceObject
+    public interface ISTreadmillDirectControl : CodeGenerator.IServiceObjectV4
     {
         float ActualSpeed { get; }
         event OnChangeTreadmillDirectControlActualSpeed ActualSpeedChanged;
@@ -41,7 +41,7 @@ namespace XDOP.schemas_galdevia_org.service
         void GetDriveAccelDecelRange(ref byte minIndex, ref byte maxIndex, ref float minValue, ref float maxValue);
     }
 
-    public class TreadmillDirectControl : MCU5ServiceObject, ISTreadmillDirectControl
+    public class TreadmillDirectControl : ServiceObjectBase, ISTreadmillDirectControl
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillDirectControl:1"; } }
 

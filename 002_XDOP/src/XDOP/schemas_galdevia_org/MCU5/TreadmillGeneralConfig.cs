@@ -7,7 +7,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// Firmware, serial number, fail safe, lock and error state of the controller (service 0 of
     /// the MCU5 treadmill).
     /// </summary>
-    public interface ISTreadmillGeneralConfig : CodeGenerator.IServiceObject
+    public interface ISTreadmillGeneralConfig : CodeGenerator.IServiceObjectV4
     {
         void SetProtocolParams(bool processChecksum, bool appendCRLF, bool outputDescNames);
 
@@ -31,7 +31,7 @@ namespace XDOP.schemas_galdevia_org.service
         void GetErrors(ref byte controlError, ref byte driveError, ref byte elevatorError);
     }
 
-    public class TreadmillGeneralConfig : MCU5ServiceObject, ISTreadmillGeneralConfig
+    public class TreadmillGeneralConfig : ServiceObjectBase, ISTreadmillGeneralConfig
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillGeneralConfig:1"; } }
 

@@ -8,7 +8,7 @@ namespace XDOP.schemas_galdevia_org.service
     /// Measured values of the treadmill (service 2 of the MCU5 treadmill); the program uses the
     /// heart rate.
     /// </summary>
-    public interface ISTreadmillMeasures : CodeGenerator.IServiceObject
+    public interface ISTreadmillMeasures : CodeGenerator.IServiceObjectV4
     {
         byte HeartRate { get; }
         event OnChangeTreadmillMeasuresHeartRate HeartRateChanged;
@@ -24,7 +24,7 @@ namespace XDOP.schemas_galdevia_org.service
         void SetHeartRate(byte heartRate);
     }
 
-    public class TreadmillMeasures : MCU5ServiceObject, ISTreadmillMeasures
+    public class TreadmillMeasures : ServiceObjectBase, ISTreadmillMeasures
     {
         public static string CodeGeneratorServiceType { get { return "urn:schemas-galdevia-org:service:TreadmillMeasures:1"; } }
 
