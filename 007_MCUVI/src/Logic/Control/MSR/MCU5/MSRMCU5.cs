@@ -1150,7 +1150,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                     return false;
                 }
                 MyDevice.ConnectionStatus.ConnectionStatusFlagChanged += ConnectionStatus_ConnectionStatusFlagChanged;
-                foreach (CodeGenerator.IServiceObject sobj in MyDevice.Services)
+                foreach (CodeGenerator.IServiceObjectV4 sobj in MyDevice.Services)
                 {
                     if (sobj.ServiceType == XDOP.schemas_galdevia_org.service.TreadmillDirectControl.CodeGeneratorServiceType)
                     {
