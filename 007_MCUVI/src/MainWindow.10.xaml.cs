@@ -111,7 +111,7 @@ namespace MCU_VI
             MainGrid.Children.Add(ParameterRibbon);
             MainGrid.Children.Add(WarningHR);
 
-            MyExtRemotePopup = new ExtendedRemotePopup();
+            MyExtRemotePopup = new ExtendedRemotePopup { Visibility = Visibility.Hidden };
 
             ShortPopupText = new TextBlock();
             PopupUpdateText = new TextBlock();

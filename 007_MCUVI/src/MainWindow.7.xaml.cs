@@ -127,7 +127,7 @@ namespace MCU_VI
 
             // The run screen only takes touch input in the Run state with no popup open. This uses
             // the popup count as it stands before the popups of this change are added or removed.
-            MyRun.IsHitTestVisible = (Popups.Children.Count == 0 && GuiState.TheInstance.CurrentState == State.Run) ? true : false;
+            MyRun.IsHitTestVisible = (MyPopups.Count == 0 && GuiState.TheInstance.CurrentState == State.Run) ? true : false;
 
             // Each case below adds its own screen, so only one screen is ever shown in
             // MainContent.

@@ -604,7 +604,7 @@ namespace MCU_VI
         #endregion TouchEvents/Handler
         #region Popups
         /// <summary>
-        /// Raised when Popups.Children goes from empty to holding one popup, or back to empty. It
+        /// Raised when MyPopups goes from empty to holding one popup, or back to empty. It
         /// is not raised for every add or remove.
         /// </summary>
         public static event EventHandler PopupCountChanged;
@@ -753,7 +753,7 @@ namespace MCU_VI
 
             // Count is 1 right after the add when this was the first popup. It is also 1 when
             // re-adding the only popup, so the event can fire again in that case.
-            if (Popups.Children.Count == 1)
+            if (MyPopups.Count == 1)
             {
                 PopupCountChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -786,12 +786,12 @@ namespace MCU_VI
 
             // MyRun takes hit tests again only when no popup remains and the state is Run. In any
             // other state it stays disabled.
-            if ((Popups.Children.Count == 0) && (GuiState.TheInstance.CurrentState == State.Run))
+            if ((MyPopups.Count == 0) && (GuiState.TheInstance.CurrentState == State.Run))
             {
                 MyRun.IsHitTestVisible = true;
             }
 
-            if (Popups.Children.Count == 0)
+            if (MyPopups.Count == 0)
             {
                 PopupCountChanged?.Invoke(this, EventArgs.Empty);
             }

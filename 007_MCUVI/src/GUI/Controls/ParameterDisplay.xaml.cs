@@ -195,7 +195,8 @@ namespace MCU_VI.GUI.Controls
         }
 
         /// <summary>
-        /// The device's own speed and elevation keys: the tile shows pressed while one is held.
+        /// The device's own speed and elevation keys: a key down drives the speed or elevation up
+        /// or down, the release holds it; the tile shows pressed while one is held.
         /// </summary>
         public void ExternalKeysChanged(KeyboardKeyChangedEventArgs er)
         {
@@ -203,6 +204,26 @@ namespace MCU_VI.GUI.Controls
             {
                 bool isDown = keyEvent.IsDown;
                 Dispatcher.InvokeAsync(() => Opacity = isDown ? 0.7 : 1);
+                if (keyEvent.Key == KeyboardKey.SpeedPlus || keyEvent.Key == KeyboardKey.SpeedMinus)
+                {
+                    AccelerationValue acceleration = ((OptionAcceleration)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.RM_StandardAccelerationLevel_248, typeof(OptionAcceleration))).Value;
+                    if (!isDown)
+                        MSRInterface.GetInstance.HoldSpeed();
+                    else if (keyEvent.Key == KeyboardKey.SpeedPlus)
+                        MSRInterface.GetInstance.IncrementSpeed(acceleration);
+                    else
+                        MSRInterface.GetInstance.DecrementSpeed(acceleration);
+                }
+                else if (keyEvent.Key == KeyboardKey.ElevationUp || keyEvent.Key == KeyboardKey.ElevationDown)
+                {
+                    ElevationSpeed elevationSpeed = new ElevationSpeed(OptionsManagement.GetInstance.GetOptionDoubleValue(OptionsManagement.AvailableOptions.RM_DefaultElevationSpeed_221));
+                    if (!isDown)
+                        MSRInterface.GetInstance.HoldElevation();
+                    else if (keyEvent.Key == KeyboardKey.ElevationUp)
+                        MSRInterface.GetInstance.IncrementElevation(elevationSpeed);
+                    else
+                        MSRInterface.GetInstance.DecrementElevation(elevationSpeed);
+                }
             }
         }
     }

@@ -366,7 +366,7 @@ namespace MCU_VI.Logic.Control
         /// <summary>
         /// Pauses the profile.
         /// </summary>
-        void PauseProfile(bool stopLoad = false);
+        void PauseProfile(bool stopLoad = true);
         /// <summary>
         /// Starts the reference elevation.
         /// </summary>

@@ -225,10 +225,10 @@ internal class Test_UKK
 	}
 
 	/// <summary>
-	/// Unset heart rates count as 0 in the average. Height is in centimetres, so the weight term
-	/// stays tiny. Constants such as 2.5999999046325684 are float values widened to double.
-	/// Example, male, 177 cm, 3.0 kg, age 32, average heart rate 120, Time2000 1000: 0.00025 + 67.2
-	/// + 193.38 = 260.58, and 420 + 6.4 - 260.58 = 165.82.
+	/// Unset heart rates count as 0 in the average. The weight term is the BMI, kg over the height
+	/// in metres squared. Constants such as 2.5999999046325684 are float values widened to double.
+	/// Example, male, 177 cm, 3.0 kg, age 32, average heart rate 120, Time2000 1000: 2.49 + 67.2
+	/// + 193.38 = 263.07, and 420 + 6.4 - 263.07 = 163.33.
 	/// </summary>
 	private void test_ukk_calculate()
 	{
@@ -239,7 +239,7 @@ internal class Test_UKK
 		num += (double)HeartRate1500;
 		num += (double)HeartRate2000;
 		num /= 4.0;
-		Index = (float)UKKBodyHeightInCm;
+		Index = (float)UKKBodyHeightInCm / 100.0;
 		Index *= Index;
 		Index = UKKWeightinKg / Index;
 		if (UKKIsMale)

@@ -273,9 +273,9 @@ namespace MCU_VI.Logic.Control.MSR
             MyCurrentState.Add(KeyboardKey.Stop, false);
 
             XDOP.Core.Description.DescriptionCache.GetInstance.UseCache = true;
-            // These register the device and the three service descriptions, indexed 0 to 2, in the
+            // These register the root and the three service descriptions, indexed 0 to 2, in the
             // XDOP description cache.
-            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.DeviceDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
+            XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.RootDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.RootDescriptionText);
             XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 0, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextBasicControlService);
             XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 1, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextUpdateService);
             XDOP.Core.Description.DescriptionCache.GetInstance.AddDescription(XDOP.Core.Description.Description.DescriptionTypes.ServiceDescription, 2, StaticMSRTexts.DeviceType, StaticMSRTexts.ServiceDescriptionTextDiagService);

@@ -158,7 +158,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
             }
         }
 
-        public bool StartProfile(byte ProfileIndex, int ID = -1)
+        public bool StartProfile(byte ProfileIndex, int ID = InternalPerturbationIndex)
         {
             // Reads the dictionary without taking the profile lock. A missing index throws instead
             // of returning false.
@@ -901,7 +901,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
                     }
                     catch (Exception)
                     {
-                        continue;
+                        break;
                     }
                 }
             }
