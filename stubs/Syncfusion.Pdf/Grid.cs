@@ -228,6 +228,7 @@ namespace Syncfusion.Pdf.Grid
         /// Draws the grid with its top left corner at the point of the page's drawing area. Rows
         /// that pass the end of the page go on to the next page (added when there is none), from its
         /// top, after the header rows. The result holds the last page and the grid's bounds there.
+        /// When the header rows and the first row don't fit below the point, the grid starts on the next page.
         /// </summary>
         public PdfLayoutResult Draw(PdfPage page, PointF location, PdfLayoutFormat format)
         {
@@ -235,6 +236,16 @@ namespace Syncfusion.Pdf.Grid
             float top = location.Y;
             float y = top;
             bool rowOnPage = false;
+            float first = Rows.All.Count > 0 ? RowHeight(Rows.All[0], widths) : 0;
+            foreach (PdfGridRow header in Headers.All)
+            {
+                first += RowHeight(header, widths);
+            }
+            if (y > 0 && y + first > page.ClientArea.Height)
+            {
+                page = page.NextPage();
+                top = y = 0;
+            }
             foreach (PdfGridRow header in Headers.All)
             {
                 y += DrawRow(page, header, location.X, y, widths);

@@ -108,9 +108,9 @@ namespace MCU_VI.Logic.Communication.NFC
 
         public void SetExtRFID(string id)
         {
-            // External IDs are only taken for the Window control type (IDs sent by a remote terminal) and are otherwise
-            // ignored.
-            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Window)
+            // External IDs are only taken for the Remote control type (the terminal: IDs entered by hand or sent by the
+            // remote client) and are otherwise ignored.
+            if (OptionsManagement.GetInstance.ParaControlType == OptionsManagement.ParaControlTypeEnum.Remote)
             {
                 MyCurrentID = id;
                 NewRFID(this, new RFIDChangedEventArgs(CardTypeEnum.dd, id));

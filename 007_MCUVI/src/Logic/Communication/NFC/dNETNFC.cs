@@ -134,9 +134,9 @@ namespace MCU_VI.Logic.Communication.NFC
 
         public void SetExtRFID(string id)
         {
-            // An external ID is accepted only when ParaControlType is Window (the IDs a remote terminal sends) or the MSR interface is
-            // MSRSimulation; otherwise the call is ignored.
-            if (Service.OptionsManagement.GetInstance.ParaControlType == Service.OptionsManagement.ParaControlTypeEnum.Window)
+            // An external ID is accepted only when ParaControlType is Remote (the terminal: IDs entered by hand or sent by the
+            // remote client) or the MSR interface is MSRSimulation; otherwise the call is ignored.
+            if (Service.OptionsManagement.GetInstance.ParaControlType == Service.OptionsManagement.ParaControlTypeEnum.Remote)
             {
                 this.MyCurrentID = id;
                 this.NewRFID.Invoke(this, new RFIDChangedEventArgs(NFC.CardTypeEnum.dd, id));

@@ -100,6 +100,10 @@ namespace MCU_VI.Logic.HeartRate.NRF
                 if (HeartRateManager.ActiveInstance != this)
                 {
                     HeartRateManager.SetActiveInstance(this);
+                    if (((OptionSelection)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_HeartRateSourceIDSetting_213, typeof(OptionSelection))).SelectedIndex == OptionsManagement.HR_213_AUTO_HR)
+                    {
+                        HeartRateManager.Instance.SetSource(null);
+                    }
                 }
                 HeartRateAvailibilityChanged?.Invoke(this, new AvailableChangedEventArgs(true));
             }

@@ -8,7 +8,7 @@ namespace MCU_VI.Logic.Service.MCU5
 {
     /// <summary>
     /// The options of an MCU5 controller: their descriptions and categories come from the options
-    /// map (MCU5OptionsMap.xml beside the program), their values from the controller. Option sets
+    /// map (the "MCU4-5 Options Map" file beside the program), their values from the controller. Option sets
     /// are exported to and imported from XML files holding the categories and one Property element
     /// per option.
     /// </summary>
@@ -16,7 +16,7 @@ namespace MCU_VI.Logic.Service.MCU5
     {
         public const string IMPORTSUCCESS = "ImportSuccess";
 
-        internal static string MapFileName = "MCU5OptionsMap.xml";
+        internal static string MapFileName = "MCU4-5 Options Map";
 
         private const int FileVersion = 1;
 
@@ -93,7 +93,7 @@ namespace MCU_VI.Logic.Service.MCU5
         {
             try
             {
-                XmlDocument doc = Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, MapFileName));
+                XmlDocument doc = Load(Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*" + MapFileName + "*")[0]);
                 int version = int.Parse(doc.DocumentElement.GetAttribute("Version"));
                 ReadCategoriesAndOptions(doc, version, true, CurrentMCU5Options);
                 NoOfOptionsChanged?.Invoke(this, new EventArgsInt(CurrentMCU5Options.Count));
