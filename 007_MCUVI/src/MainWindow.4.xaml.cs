@@ -332,7 +332,7 @@ namespace MCU_VI
                 // follow it.
                 try
                 {
-                    Perturbation.Instance.Stop(true);
+                    Perturbation.Instance.Stop();
                     // Bicycle ergometer setups send no belt or elevation commands.
                     if (!OptionsManagement.IsBicycleErgometer)
                     {
@@ -381,7 +381,7 @@ namespace MCU_VI
                 }
                 try
                 {
-                    Logger.Instance.Close(true);
+                    Logger.Instance.Close();
 
 
                     try

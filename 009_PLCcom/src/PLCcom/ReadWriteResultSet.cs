@@ -131,6 +131,19 @@ namespace PLCcom
          return this.m_writeOptimizationMode;
       }
 
+      public eWriteOptimizationMode WriteOptimizationMode
+      {
+         get
+         {
+            return this.m_writeOptimizationMode;
+         }
+      }
+
+      private void SetWriteOptimizationMode(eWriteOptimizationMode e)
+      {
+         this.m_writeOptimizationMode = e;
+      }
+
       private void SetReadOptimizationMode(eReadOptimizationMode request)
       {
          this.m_readOptimizationMode = request;

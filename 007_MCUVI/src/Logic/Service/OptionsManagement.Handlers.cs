@@ -21,11 +21,6 @@ namespace MCU_VI.Logic.Service
         private static string[] LTProtocolNames => new[] { PROTOCOL_off, PROTOCOL_coscomv4, PROTOCOL_paracontrol, PROTOCOL_TMX, PROTOCOL_MAX1, PROTOCOL_TMX_KMH };
 
         /// <summary>
-        /// True while speeds are shown in a metric unit, false with miles per hour.
-        /// </summary>
-        public bool IsStandardUnit_km => DisplayOptionsManagement.GetInstance.CurrentSpeedUnit != SpeedValue.UnitType.mph;
-
-        /// <summary>
         /// The option with its expected type; see GetOption(AvailableOptions, Type).
         /// </summary>
         internal T GetOption<T>(AvailableOptions op) where T : Option

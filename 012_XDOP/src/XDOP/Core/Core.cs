@@ -23,7 +23,6 @@ namespace XDOP.Core
     {
         private static Core MyInstance = null;
         private static object MyLock = new object();
-        private static List<string> MyNoLogNames = new List<string>();
 
         /// <summary>
         /// Time a reset request gets before the link is used again. Frames arriving meanwhile are
@@ -55,35 +54,13 @@ namespace XDOP.Core
 
         private Core() { }
 
-        /// <summary>
-        /// Log lines that contain this name are no longer raised.
-        /// </summary>
-        public static void DontWriteLogForX(string name)
-        {
-            lock (MyNoLogNames)
-            {
-                if (!MyNoLogNames.Contains(name))
-                    MyNoLogNames.Add(name);
-            }
-        }
-
         #region Events and log
 
         public event EventHandler<LogEventArgs> LogMessage;
         public event EventHandler InvalidMessagesChanged;
-        /// <summary>
-        /// Raised for every variable of an incoming event message, before its subscribers.
-        /// </summary>
-        public event EventHandler<VariableChangedEventArgs> VariableChanged;
 
         public void FireLogMessage(LogEventArgs.eLevel level, string message)
         {
-            lock (MyNoLogNames)
-            {
-                foreach (string name in MyNoLogNames)
-                    if (message != null && message.Contains(name))
-                        return;
-            }
             if (LogMessage != null)
                 LogMessage(this, new LogEventArgs(level, message));
         }
@@ -128,8 +105,6 @@ namespace XDOP.Core
 
         public void FireEvent(int transportId, int serviceIndex, int variableIndex, XDOPValue value)
         {
-            if (VariableChanged != null)
-                VariableChanged(this, new VariableChangedEventArgs(transportId, serviceIndex, variableIndex, value));
         }
 
         #endregion
