@@ -131,6 +131,10 @@ namespace PLCcom
          return this.m_writeOptimizationMode;
       }
 
+      /// <summary>
+      /// Gets the write operation mode that was performed
+      /// </summary>
+      /// <returns></returns>
       public eWriteOptimizationMode WriteOptimizationMode
       {
          get
@@ -139,6 +143,10 @@ namespace PLCcom
          }
       }
 
+      /// <summary>
+      ///  Sets the write operation mode that was performed
+      /// </summary>
+      /// <returns></returns>
       private void SetWriteOptimizationMode(eWriteOptimizationMode e)
       {
          this.m_writeOptimizationMode = e;
