@@ -131,6 +131,27 @@ namespace PLCcom
          return this.m_writeOptimizationMode;
       }
 
+      /// <summary>
+      /// Gets the write operation mode that was performed
+      /// </summary>
+      /// <returns></returns>
+      public eWriteOptimizationMode WriteOptimizationMode
+      {
+         get
+         {
+            return this.m_writeOptimizationMode;
+         }
+      }
+
+      /// <summary>
+      ///  Sets the write operation mode that was performed
+      /// </summary>
+      /// <returns></returns>
+      private void SetWriteOptimizationMode(eWriteOptimizationMode e)
+      {
+         this.m_writeOptimizationMode = e;
+      }
+
       private void SetReadOptimizationMode(eReadOptimizationMode request)
       {
          this.m_readOptimizationMode = request;
