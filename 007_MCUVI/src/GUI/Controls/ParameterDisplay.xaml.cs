@@ -216,13 +216,12 @@ namespace MCU_VI.GUI.Controls
                 }
                 else if (keyEvent.Key == KeyboardKey.ElevationUp || keyEvent.Key == KeyboardKey.ElevationDown)
                 {
-                    ElevationSpeed elevationSpeed = new ElevationSpeed(OptionsManagement.GetInstance.GetOptionDoubleValue(OptionsManagement.AvailableOptions.RM_DefaultElevationSpeed_221));
                     if (!isDown)
                         MSRInterface.GetInstance.HoldElevation();
                     else if (keyEvent.Key == KeyboardKey.ElevationUp)
-                        MSRInterface.GetInstance.IncrementElevation(elevationSpeed);
+                        MSRInterface.GetInstance.IncrementElevation(null);
                     else
-                        MSRInterface.GetInstance.DecrementElevation(elevationSpeed);
+                        MSRInterface.GetInstance.DecrementElevation(null);
                 }
             }
         }
