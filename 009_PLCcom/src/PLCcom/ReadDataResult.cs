@@ -243,6 +243,12 @@ namespace PLCcom
     {
         private string orderCode = string.Empty;
 
+        /// <summary>
+        /// The controller's order number (MLFB).
+        /// </summary>
+        public string OrderCode
+        { get { return orderCode; } }
+
         internal void SetOrderCode(string value)
         {
             orderCode = value;

@@ -14,7 +14,7 @@ namespace Embedded.Tests.Devices008
 
         /// <summary>
         /// InternalMCU6_1 finds the MCU6-MSR device over loopback and drives it through its
-        /// InternalControl service: SetSpeed (action 0) and GetTotalUpTime (action 1).
+        /// InternalControl service: SetSpeed (action 0), GetTotalUpTime (action 1) and the Time reset.
         /// </summary>
         [Fact]
         public void ConnectFindsTheMSRAndControlCallsReachIt()
@@ -26,7 +26,8 @@ namespace Embedded.Tests.Devices008
                     "  0:X_ArgumentIndex=0\r\n  1:name=speed\r\n  2:direction=in\r\n  5:dataType=r4\r\n" +
                     "  0:X_ArgumentIndex=1\r\n  1:name=acceleration\r\n  2:direction=in\r\n  5:dataType=r4\r\n" +
                     " 0:X_ActionIndex=1\r\n 1:name=GetTotalUpTime\r\n 2:argumentList=\r\n" +
-                    "  0:X_ArgumentIndex=0\r\n  1:name=totalUpTime\r\n  2:direction=out\r\n  5:dataType=ui4\r\n" },
+                    "  0:X_ArgumentIndex=0\r\n  1:name=totalUpTime\r\n  2:direction=out\r\n  5:dataType=ui4\r\n" +
+                    "7:variableList=\r\n 0:X_VariableIndex=0\r\n 1:name=Time\r\n 2:dataType=i4\r\n 4:flags=\r\n" },
                 out client))
             {
                 string speed = null;
@@ -47,6 +48,9 @@ namespace Embedded.Tests.Devices008
                 uint totalUpTime = 0;
                 control.GetTotalUpTime(ref totalUpTime);
                 Assert.Equal(1234u, totalUpTime);
+
+                control.Time = 0;
+                Assert.Equal("0", device.Values[0]);
                 msr.Disconnect();
             }
         }

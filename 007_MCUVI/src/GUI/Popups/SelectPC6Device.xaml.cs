@@ -420,7 +420,8 @@ namespace MCU_VI.GUI.Popups
                     // coscom v4 bike and 5 ergoline bike.
                     if (dev.isCoscomV4 == UDPBroadcast.UDPDevice.Type.CoscomV4_Bicycle)
                     {
-                        coscomv4HBS.Instance.PortToConnect = dev.IP;
+                        coscomv4HBS.Instance.PortToConnect = dev.IP.Split(' ')[0];
+                        HBSInterface.SetActiveInstance(HBSInterface.InstanceType.coscomv4);
                         ((OptionSelection)(OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.pc6_Intern_Last_pc_connection_was_MCU5_688, typeof(OptionSelection)))).SelectedIndex = 4;
                         RMControl.SetActiveInstance(RMControl.InstanceType.BEControl);
                         OptionsManagement.GetInstance.SetDeviceTypeOption(1);
@@ -428,6 +429,7 @@ namespace MCU_VI.GUI.Popups
                     else if (dev.isCoscomV4 == UDPBroadcast.UDPDevice.Type.Ergoline_Bicycle)
                     {
                         ErgolineHBS.Instance.PortName = dev.IP;
+                        HBSInterface.SetActiveInstance(HBSInterface.InstanceType.ergoline);
                         ((OptionSelection)(OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.pc6_Intern_Last_pc_connection_was_MCU5_688, typeof(OptionSelection)))).SelectedIndex = 5;
                         RMControl.SetActiveInstance(RMControl.InstanceType.BEControl);
                         OptionsManagement.GetInstance.SetDeviceTypeOption(1);

@@ -983,9 +983,7 @@ namespace XDOP.schemas_galdevia_org.service
             }
             set
             {
-                // This writes the lowercase name "time", while the getter and the callback use
-                // "Time".
-                MyService.UpdateVariable("time", value);
+                MyService.UpdateVariable("Time", value);
             }
         }
         #endregion
