@@ -346,7 +346,8 @@ namespace XDOP.schemas_galdevia_org.device
                 {
 
                 }
-                // Service objects already added to the map stay there.
+                // Service objects already added to the map are removed as well.
+                this.MyServiceObjects.Clear();
                 throw new Exception("No device found: Basic service not available");
             }
 
