@@ -1183,7 +1183,7 @@ namespace XDOP.schemas_galdevia_org.service
                             {
                                 if (MyVariableValues.ContainsKey("Beep"))
                                 {
-                                    value((byte)MyVariableValues["Beep"]);
+                                    value((uint)MyVariableValues["Beep"]);
                                 }
                             }
                             SubscribedToServiceEvents["Beep"]=true;
@@ -2250,7 +2250,7 @@ namespace XDOP.schemas_galdevia_org.service
                 if (EventStorageMCU6coscomV4ParaControlServiceBeep != null)
                 {
                     // The cached value is unboxed as uint here. The add accessor of
-                    // BeepValueChanged unboxes the same cache entry as byte.
+                    // BeepValueChanged unboxes the same cache entry as uint.
                     EventStorageMCU6coscomV4ParaControlServiceBeep((uint)value);
                 }
             }
