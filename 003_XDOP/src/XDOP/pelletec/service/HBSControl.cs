@@ -114,10 +114,12 @@ namespace XDOP.pelletec.service {
 			if(!service.Equals(this.MyService)) return;
 
 			// Remove first, because Dictionary.Add throws on a duplicate key.
-			if(this.MyVariableValues.ContainsKey(varName)) {
-				this.MyVariableValues.Remove(varName);
+			lock(this.LockSubscribedToServiceEvents) {
+				if(this.MyVariableValues.ContainsKey(varName)) {
+					this.MyVariableValues.Remove(varName);
+				}
+				this.MyVariableValues.Add(varName,value);
 			}
-			this.MyVariableValues.Add(varName,value);
 
 
 			if(varName.Equals("Power") && this.EventStoragePower!=null) {
