@@ -228,10 +228,12 @@ namespace XDOP.pelletec.service {
       }
       // Remove followed by Add replaces any older value. The cache keeps only the latest value per
       // variable, which the add accessors replay to late subscribers.
-      if(MyVariableValues.ContainsKey(varName)) {
-        MyVariableValues.Remove(varName);
+      lock(LockSubscribedToServiceEvents) {
+        if(MyVariableValues.ContainsKey(varName)) {
+          MyVariableValues.Remove(varName);
+        }
+        MyVariableValues.Add(varName, value);
       }
-      MyVariableValues.Add(varName, value);
       //check if QiState was subscribed
       if(varName.Equals("QiState") && !object.ReferenceEquals(EventStorageQiState, null)) {
         // This is an unboxing cast. The value must be boxed exactly as Byte, or it throws
