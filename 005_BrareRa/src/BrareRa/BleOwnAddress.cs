@@ -45,6 +45,7 @@ namespace BrareRa
 			if (current != null)
 			{
 				global::BleOwnAddress* nativeAddress = current;
+				this.m_bleOwnAddress = (global::BleOwnAddress*)0L;
 				Module1.ResetOwnAddress(nativeAddress);
 				Module1.delete((void*)nativeAddress, 0x28);
 			}
