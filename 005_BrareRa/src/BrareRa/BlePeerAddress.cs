@@ -48,6 +48,7 @@ namespace BrareRa
 				global::BlePeerAddress* nativeAddress = current;
 				Module1.ResetPeerAddress(nativeAddress);
 				Module1.delete((void*)nativeAddress, 0x28);
+				this.m_blePeerAddress = (global::BlePeerAddress*)0L;
 			}
 		}
 
