@@ -20,6 +20,7 @@ namespace BrareRa
 			if (current != null)
 			{
 				global::StressRecord* nativeStressRecord = current;
+				this.m_nativStressRecord = null;
 				Module1.ResetStressRecord(nativeStressRecord);
 				Module1.delete((void*)nativeStressRecord, 0x10);
 			}
