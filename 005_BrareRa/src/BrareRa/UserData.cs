@@ -116,6 +116,7 @@ namespace BrareRa
 				global::UserData* nativeUserData = current;
 				Module1.ResetUserData(nativeUserData);
 				Module1.delete((void*)nativeUserData, 0x10);
+				this.m_nativeUserData = null;
 			}
 		}
 
