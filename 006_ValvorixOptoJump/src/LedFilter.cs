@@ -100,9 +100,9 @@ namespace Valvorix.OptoJump
                         else
                             statusList.RemoveAt(offIdx);
 
-                        // Resumes right after the edited run, because the indices after offIdx
+                        // Resumes at offIdx, because the indices after offIdx
                         // shifted when entries were removed.
-                        idx = offIdx + 1;
+                        idx = offIdx;
 
                         continue;
                     }
