@@ -159,17 +159,32 @@ namespace Valvorix.OptoJump.Transport
 
         public void Close()
         {
+            Thread reader;
             lock (ftdiLock)
             {
-                if (ftdi == null)
+                if ((ftdi == null) || (this.threadReader == null))
                 {
                     return;
                 }
 
                 // Exit working thread
                 this.threadExitEvent.Set();
-                this.threadReader.Join();
+                reader = this.threadReader;
                 this.threadReader = null;
+            }
+
+            // Joined outside the lock, since the reader may need ftdiLock or may be the caller
+            if (reader != Thread.CurrentThread)
+            {
+                reader.Join();
+            }
+
+            lock (ftdiLock)
+            {
+                if (ftdi == null)
+                {
+                    return;
+                }
 
                 // Shutdown port
                 this.ftdi.Close();
