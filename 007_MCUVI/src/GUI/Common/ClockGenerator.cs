@@ -79,6 +79,8 @@ namespace MCU_VI.GUI.Common
 
         private Thread TaskTargetLoadControl;
 
+        private Thread TaskMemoryStickSearch;
+
         /// <summary>
         /// Raises ToSlowChanged only on a real change, so DoTimer can set it on every pass without
         /// flooding subscribers. Raised on the timer thread.
@@ -110,7 +112,7 @@ namespace MCU_VI.GUI.Common
         {
             DateTime loopStart = DateTime.Now;
 
-            while (!this.Abort)
+            while (!this.Abort && Thread.CurrentThread == this.TaskTargetLoadControl)
             {
                 try
                 {
@@ -188,7 +190,7 @@ namespace MCU_VI.GUI.Common
             DateTime loopStart = DateTime.Now;
             double loopCounter = 1;
 
-            while (!this.Abort)
+            while (!this.Abort && Thread.CurrentThread == this.TaskSecondsTimer)
             {
                 try
                 {
@@ -319,7 +321,7 @@ namespace MCU_VI.GUI.Common
         /// </summary>
         private void DoMemoryStickSearch()
         {
-            while (!this.Abort)
+            while (!this.Abort && Thread.CurrentThread == this.TaskMemoryStickSearch)
             {
                 var map = CommonFunctions.GetStickPaths();
 
@@ -369,7 +371,7 @@ namespace MCU_VI.GUI.Common
 
             Logger.Instance.Log(Logger.LogLevel.Internal, "Start Session Task");
 
-            while (!this.Abort)
+            while (!this.Abort && Thread.CurrentThread == this.TaskSession)
             {
                 try
                 {
@@ -459,8 +461,8 @@ namespace MCU_VI.GUI.Common
         }
 
         /// <summary>
-        /// Does nothing in the designer, or when already running (Abort false). The memory stick
-        /// thread is not stored and ends through Abort like the others.
+        /// Does nothing in the designer, or when already running (Abort false). Each thread ends
+        /// through Abort, or when a later Start has replaced its stored thread.
         /// </summary>
         public void Start()
         {
@@ -490,6 +492,7 @@ namespace MCU_VI.GUI.Common
                 }
                 Thread mem = new Thread(DoMemoryStickSearch);
                 mem.Priority = ThreadPriority.BelowNormal;
+                this.TaskMemoryStickSearch = mem;
                 mem.Start();
             }
         }
