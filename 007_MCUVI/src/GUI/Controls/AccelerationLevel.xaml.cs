@@ -49,7 +49,14 @@ namespace MCU_VI.GUI.Controls
             MyCurrentAccelerationIndex = MyCurrentHighAccelerationLevelToBeSet;
             MyCurrentHighAccelerationLevelToBeSet = 1;
             ActualAccelerationBlock.Margin = new Thickness(MyBlockPositions[MyCurrentAccelerationIndex - 1], 45, 0, 0);
-            ActualAcceleration.Text = AccelerationValue.GetValueString(MyCurrentAccelerationIndex, AccelerationValue.AccelerationUnitEnum.Level, AccelerationValue.AccelerationUnitEnum.Exact, 1);
+            if (IsElevationMode)
+            {
+                ActualAcceleration.Text = ElevationSpeed.GetElevationSpeed(MyCurrentAccelerationIndex).ToString("N3", DisplayOptionsManagement.GetInstance.CurrentNumberIfo);
+            }
+            else
+            {
+                ActualAcceleration.Text = AccelerationValue.GetValueString((double)MyCurrentAccelerationIndex, AccelerationValue.AccelerationUnitEnum.Level, AccelerationValue.AccelerationUnitEnum.Exact, 2);
+            }
             if (AccelerationChanged != null) AccelerationChanged(this, MyCurrentAccelerationIndex);
         }
 
