@@ -200,7 +200,7 @@ namespace MCU_VI.GUI.Controls
             // GetFromPC6Sync.
             if (array.Length > 3)
             {
-                this.CurrentGoal = Logic.Control.RMParameterGoal.GetFromPC6Sync(s);
+                ReplaceGoal(Logic.Control.RMParameterGoal.GetFromPC6Sync(s));
             }
             var newCParam = (ChangeableDisplay.ChangeableDisplayParameter)Enum.Parse(typeof(ChangeableDisplay.ChangeableDisplayParameter), array[1]);
             // The parameter is only reapplied when it differs, so a sync with an unchanged
@@ -267,12 +267,13 @@ namespace MCU_VI.GUI.Controls
             Unit.FontSize = 28;
 
             UnitLeft.Visibility = ValueTextLeft.Visibility= HeaderLeft.Visibility = HeaderRight.Visibility = System.Windows.Visibility.Collapsed;
-            // HBSInterface is only touched on a bicycle ergometer, matching where ErgoTorque
-            // subscribes.
+            // HBSInterface and BEControl are only touched on a bicycle ergometer, matching where
+            // ErgoTorque and Gear subscribe.
             if (MCU_VI.Logic.Service.OptionsManagement.IsBicycleErgometer)
             {
                 HBSInterface.Instance.ActualTorqueChanged -= HBSInterface_ActualTorqueChanged;
                 HBSInterface.Instance.TargetTorqueChanged -= HBSInterface_TargetTorqueChanged;
+                BEControl.GetInstance.TargetGearChanged -= new EventHandler<IntEventArgs>(GetInstance_TargetGearChanged);
             }
             // Goal variants are not stored as the tile's saved choice. isChangeV is cleared for
             // TimeGoal, DistanceGoal and EnergyConsumptionGoal.
@@ -538,7 +539,8 @@ namespace MCU_VI.GUI.Controls
         /// <summary>
         /// Off the UI thread, the call is queued asynchronously and the caller returns before the
         /// goal is set. CurrentGoal is assigned before the parameter changes, so the goal variant's
-        /// redraw finds it. Each call adds GoalReached and Update handlers to the goal passed in.
+        /// redraw finds it. A different earlier goal is stopped, and only the goal passed in keeps
+        /// the GoalReached and Update handlers.
         /// </summary>
         internal void SetCountdown(Logic.Control.RMParameterGoal goal)
         {
@@ -550,12 +552,7 @@ namespace MCU_VI.GUI.Controls
                 }), System.Windows.Threading.DispatcherPriority.Normal);
                 return;
             }
-            lock (this)
-            {
-                CurrentGoal = goal;
-                CurrentGoal.GoalReached += new EventHandler(CurrentGoal_GoalReached);
-                CurrentGoal.Update += new EventHandler(CurrentGoal_Update);
-            }
+            ReplaceGoal(goal);
             // Other goal kinds leave the parameter as it is. If that parameter is Time, Distance,
             // EnergyConsumption or TimeLeftProfileStep, the redraw below stops and drops the goal
             // just set.
@@ -609,6 +606,28 @@ namespace MCU_VI.GUI.Controls
                     this.CurrentParameter = ChangeableDisplayParameter.EnergyConsumption;
                     UpdateDisplay_SecondTimer(this, new EventArgs());
                     break;
+            }
+        }
+
+        private void ReplaceGoal(Logic.Control.RMParameterGoal goal)
+        {
+            lock (this)
+            {
+                if (CurrentGoal != null)
+                {
+                    CurrentGoal.GoalReached -= new EventHandler(CurrentGoal_GoalReached);
+                    CurrentGoal.Update -= new EventHandler(CurrentGoal_Update);
+                    if (CurrentGoal != goal)
+                    {
+                        CurrentGoal.Stop();
+                    }
+                }
+                CurrentGoal = goal;
+                if (CurrentGoal != null)
+                {
+                    CurrentGoal.GoalReached += new EventHandler(CurrentGoal_GoalReached);
+                    CurrentGoal.Update += new EventHandler(CurrentGoal_Update);
+                }
             }
         }
 
@@ -695,7 +714,7 @@ namespace MCU_VI.GUI.Controls
         /// This touches controls and must run on the UI thread, which every shown caller arranges
         /// through the dispatcher. Time, Distance, EnergyConsumption and TimeLeftProfileStep stop
         /// and drop any goal on each redraw. A goal therefore only survives while its goal variant
-        /// is shown, and those variants read CurrentGoal expecting it to be set.
+        /// is shown, and those variants leave the goal line as it is while CurrentGoal is not set.
         /// </summary>
         private void DoUpdateDisplay()
         {
@@ -795,9 +814,12 @@ namespace MCU_VI.GUI.Controls
                             }
                         }
 
-                        TargetValueText.Text = "(" + MCU_VI.GUI.Common.GuiHelper.GetString("LeftInStep") + ": " +
-                        TimeValueConverter.FormatTime(CurrentGoal.TimeLeft) + " " + TimeValueConverter.GetUnitStringForTime((uint)CurrentGoal.TimeLeft) + ")";
-                        Unit.Text = TimeValueConverter.GetUnitStringForTime((uint)CurrentGoal.TimeLeft);
+                        if (CurrentGoal != null)
+                        {
+                            TargetValueText.Text = "(" + MCU_VI.GUI.Common.GuiHelper.GetString("LeftInStep") + ": " +
+                            TimeValueConverter.FormatTime(CurrentGoal.TimeLeft) + " " + TimeValueConverter.GetUnitStringForTime((uint)CurrentGoal.TimeLeft) + ")";
+                            Unit.Text = TimeValueConverter.GetUnitStringForTime((uint)CurrentGoal.TimeLeft);
+                        }
 
                         if (ParameterOrGoalChanged != null)
                         {
@@ -937,7 +959,7 @@ namespace MCU_VI.GUI.Controls
                             CurrentGoal = null;
                         }
                     }
-                    else
+                    else if (CurrentGoal != null)
                     {
                         double distLeft = CurrentGoal.DistanceLeft.GetValue(MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.CurrentDistanceUnit);
                         // Below 0.1 in the current unit, two decimals are always shown, whatever
@@ -1011,13 +1033,16 @@ namespace MCU_VI.GUI.Controls
                     ValueText.Text = MCU_VI.Logic.Control.BasicControl.GetInstance.CurrentEnergyConsumption.GetValueString(
                         Logic.Service.DisplayOptionsManagement.GetInstance.CurrentEnergyConsumptionUnit,
                         Logic.Service.DisplayOptionsManagement.GetInstance.CurrentEnergyConsumptionUnit == Logic.BaseUnits.EnergyValue.EnergyUnitEnum.kcal ? 1 : 0);
-                    TargetValueText.Text = "(" + MCU_VI.GUI.Common.GuiHelper.GetString("LeftInStep") + ": " + CurrentGoal.EnergyLeft.GetValueString(
-                        Logic.Service.DisplayOptionsManagement.GetInstance.CurrentEnergyConsumptionUnit,
-                        Logic.Service.DisplayOptionsManagement.GetInstance.CurrentEnergyConsumptionUnit == Logic.BaseUnits.EnergyValue.EnergyUnitEnum.kcal ? 1 : 0) + " " +
-                                Logic.BaseUnits.EnergyValue.GetCurrentUnitString() + ")";
+                    if (CurrentGoal != null)
+                    {
+                        TargetValueText.Text = "(" + MCU_VI.GUI.Common.GuiHelper.GetString("LeftInStep") + ": " + CurrentGoal.EnergyLeft.GetValueString(
+                            Logic.Service.DisplayOptionsManagement.GetInstance.CurrentEnergyConsumptionUnit,
+                            Logic.Service.DisplayOptionsManagement.GetInstance.CurrentEnergyConsumptionUnit == Logic.BaseUnits.EnergyValue.EnergyUnitEnum.kcal ? 1 : 0) + " " +
+                                    Logic.BaseUnits.EnergyValue.GetCurrentUnitString() + ")";
+                    }
                     // The red warning threshold is 5 kcal, always measured in kcal, whatever
                     // energy unit is displayed.
-                    if (CurrentGoal.EnergyLeft.GetValue(Logic.BaseUnits.EnergyValue.EnergyUnitEnum.kcal) < 5)
+                    if (CurrentGoal != null && CurrentGoal.EnergyLeft.GetValue(Logic.BaseUnits.EnergyValue.EnergyUnitEnum.kcal) < 5)
                     {
                         TargetValueText.Foreground = RedBrush;
                     }
@@ -1194,6 +1219,20 @@ namespace MCU_VI.GUI.Controls
 
         public void Dispose()
         {
+            MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.LanguageChanged -= this.HandleLanguageChanged;
+            MCU_VI.GUI.Common.ClockGenerator.GetInstance.SecondTimer -= new EventHandler<MCU_VI.GUI.Common.ClockGenerator.EventArgsCallback>(UpdateDisplay_SecondTimer);
+            MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.EnergyUnitChanged -= new EventHandler<EventArgs>(OptionsManagement_EnergyUnitChanged);
+            MCU_VI.Logic.Service.DisplayOptionsManagement.GetInstance.DistanceUnitChanged -= new EventHandler<EventArgs>(OptionsManagement_DistanceUnitChanged);
+            MCU_VI.Logic.Control.Basic.WorkoutSteps.Instance.StepsChanged -= WorkoutSteps_StepsChanged;
+            MCU_VI.Logic.Control.Basic.WorkoutSteps.Instance.InvalidStep -= Instance_InvalidStep;
+            if (MCU_VI.Logic.Service.OptionsManagement.IsBicycleErgometer)
+            {
+                MCU_VI.Logic.Control.RMControl.GetInstance.CurrentProfileStateChanged -=
+                    new EventHandler<Logic.Control.ProfileStateChangedEventArgs>(GetInstance_CurrentProfileStateChanged);
+                HBSInterface.Instance.ActualTorqueChanged -= HBSInterface_ActualTorqueChanged;
+                HBSInterface.Instance.TargetTorqueChanged -= HBSInterface_TargetTorqueChanged;
+                BEControl.GetInstance.TargetGearChanged -= new EventHandler<IntEventArgs>(GetInstance_TargetGearChanged);
+            }
             if (DisableTargetTimer != null)
             {
                 DisableTargetTimer.Dispose();
