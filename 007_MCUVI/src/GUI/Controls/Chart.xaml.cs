@@ -149,8 +149,7 @@ namespace MCU_VI.GUI.Controls
             for (int i = 0; i < LineGreen.Points.Count; ++i)
             {
                 double alterPointToPower = (NullLineY - LineGreen.Points[i].Y) / ScalePower;
-                LineGreen.Points[i] = new Point(LineGreen.Points[i].X, LineGreen.Points[i].Y / ScalePower * NewScalePower);
-                LineGreen.Points[i] = new Point(LineGreen.Points[i].X, NullLineY - LineGreen.Points[i].Y * ScalePower);
+                LineGreen.Points[i] = new Point(LineGreen.Points[i].X, NullLineY - alterPointToPower * NewScalePower);
             }
             ScalePower = NewScalePower;
         }
@@ -1351,7 +1350,7 @@ namespace MCU_VI.GUI.Controls
                                 }
                                 else
                                 {
-                                    var tmpBike = lastBikeValue + calculatedBikeBefore;
+                                    var tmpBike = lastBikeValue - calculatedBikeBefore;
                                     lastBikeValue = tmpBike;
                                 }
                                 var calculatedBike = lastBikeValue;
