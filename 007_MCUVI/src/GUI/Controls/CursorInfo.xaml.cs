@@ -495,6 +495,16 @@ namespace MCU_VI.GUI.Controls
                 this.tbStepLengthValueOverlay.Text = "(" + (Overlay.Instance.CurrentOverlayRecords[time].StepLengths.Length > 0 ? (Overlay.Instance.CurrentOverlayRecords[time].StepLengths.Last().ToString() + " cm") : "-") + ")";
                 this.tbCadenceValueOverlay.Text = "(" + Overlay.Instance.CurrentOverlayRecords[time].Cadence.ToString() + " 1/min)";
             }
+            else
+            {
+                this.tbSpeedValueOverlay.Text = "";
+                this.tbElevationValueOverlay.Text = "";
+                this.tbDistanceValueOverlay.Text = "";
+                this.tbHRValueOverlay.Text = "";
+                this.tbStepCountValueOverlay.Text = "";
+                this.tbStepLengthValueOverlay.Text = "";
+                this.tbCadenceValueOverlay.Text = "";
+            }
 
             MyTimeModel.SetValue(time);
             MyTimeModel.SetActualUnitStringTimeMode();
