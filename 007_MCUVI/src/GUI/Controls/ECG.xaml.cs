@@ -7,6 +7,7 @@ namespace MCU_VI.GUI.Controls
     {
         double x, y;
         Random rnd = new Random();
+        System.Threading.Thread pointThread;
 
         public ECG()
         {
@@ -17,6 +18,8 @@ namespace MCU_VI.GUI.Controls
         {
             // Posts AddPoint to the UI thread every 25 ms, since the Polyline may only be changed
             // there. The loop never ends.
+            if (pointThread != null)
+                return;
             System.Threading.Thread t = new System.Threading.Thread(() =>
             {
                 while (true)
@@ -30,6 +33,8 @@ namespace MCU_VI.GUI.Controls
                     System.Threading.Thread.Sleep(25);
                 }
             });
+            t.IsBackground = true;
+            pointThread = t;
             t.Start();
         }
 
