@@ -107,7 +107,7 @@ namespace MCU_VI.GUI.Controls
 				 		}
 	  					// pos skips the three-character marker. The toggle flips only after the
 	  					// font of the current run has been chosen.
-	  					pos=newPos+3; newPos=body.IndexOf("xxx",newPos+2);
+	  					pos=newPos+3; newPos=body.IndexOf("xxx",pos);
 	  					isHpcfont=!isHpcfont;
 	        			this.BodyText.Inlines.Add(r);
 	        		}
