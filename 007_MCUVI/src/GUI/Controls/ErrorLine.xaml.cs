@@ -70,9 +70,12 @@ namespace MCU_VI.GUI.Controls
 		
 		public void HandleLanguageChanged(object sender,System.EventArgs e)
 		{
-			// Redraws through the two-argument overload with the stored error and style, so all
-			// texts come from the new language.
-			SetError(CurrentError, IsError);
+			// Redraws with the stored error and style, through the MCU5 overload when an MCU5 error
+			// is shown, so all texts come from the new language.
+			if (CurrentError == MCU_VI.Logic.Service.ErrorManagement.RunningMachineError.E999_MCU5_Error)
+				SetError(CurrentErrorMCU5);
+			else
+				SetError(CurrentError, IsError);
 		}
 		
 		internal void SetError(Logic.Service.ErrorManagement.RunningMachineErrorMCU5 error)
@@ -118,6 +121,7 @@ namespace MCU_VI.GUI.Controls
 			// The countdown is driven only for errors that have an auto-reset time.
 			if(MCU_VI.Logic.Service.ErrorManagement.GetInstance.HasAutoResetTime(this.CurrentError))
 			{
+				MCU_VI.GUI.Common.ClockGenerator.GetInstance.SecondTimer -= GetInstance_SecondTimer;
 				MCU_VI.GUI.Common.ClockGenerator.GetInstance.SecondTimer += GetInstance_SecondTimer;
 			}
 			
