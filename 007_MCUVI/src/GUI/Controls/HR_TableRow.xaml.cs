@@ -272,14 +272,15 @@ namespace MCU_VI.GUI.Controls
         private void UpdateRSSI(object o)
         {
             //only check connected sensors
-            if (MySender != null && MySender.ConnectionState == HeartRateSender.ConnectionStateEnum.Connected)
+            var currentSender = MySender;
+            if (currentSender != null && currentSender.ConnectionState == HeartRateSender.ConnectionStateEnum.Connected)
             {
                 //this returns -1 if sender has disconnected.
-                var rssi = BLED112_API.Instance(BLED112_API.InstanceType.Sensor).GetRSSI(MySender.connectionHandle);
+                var rssi = BLED112_API.Instance(BLED112_API.InstanceType.Sensor).GetRSSI(currentSender.connectionHandle);
                 // Readings of -1 and 127 are not added to the sender's RSSI history.
                 if (rssi != -1 && rssi != 127)
                 {
-                    MySender.AddRSSI((sbyte) rssi, true);
+                    currentSender.AddRSSI((sbyte) rssi, true);
                 }
             }
 
@@ -593,7 +594,14 @@ namespace MCU_VI.GUI.Controls
         public void HandleLanguageChanged(object sender, EventArgs e)
         {
             Sender_IsConnectedChanged(sender, e);
-            ID.Text = GuiHelper.GetString("analog5khz");
+            if (MySender != null && !MySender.Equals(HeartRateManager.Instance.FiveKHzSender))
+            {
+                ID.Text = "digital / " + MySender.DisplayName;
+            }
+            else
+            {
+                ID.Text = GuiHelper.GetString("analog5khz");
+            }
         }
 
         public void KeyboardInput(Key key, bool isDown = true)
