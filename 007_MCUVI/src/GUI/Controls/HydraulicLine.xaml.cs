@@ -70,7 +70,7 @@ namespace MCU_VI.GUI.Controls
 			// their dispatcher thread.
 			if (Dispatcher.Thread != System.Threading.Thread.CurrentThread)
 			{
-				Dispatcher.InvokeAsync(() => { SetOptionValue(MyOption); }, DispatcherPriority.Normal);
+				Dispatcher.InvokeAsync(() => { if (MyOption != null) SetOptionValue(MyOption); }, DispatcherPriority.Normal);
 			}
 			else
 			{
