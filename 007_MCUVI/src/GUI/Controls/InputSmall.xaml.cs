@@ -215,7 +215,7 @@ namespace MCU_VI.GUI.Controls
                 // that is then clamped raises the change events once for the step and once more
                 // for each clamp.
                 CurrentValue -= 0.1;
-                if (CurrentValue < 0)
+                if (CurrentValue < 0 && (!IsSpeed || MCU_VI.Logic.Service.OptionsManagement.GetInstance.RunningDirectionIsForward))
                 {
                     CurrentValue = 0;
                 }
