@@ -216,37 +216,46 @@ namespace MCU_VI.GUI.Controls
                 // realistically overflow.
                 foreach (ushort RRIntervall in e.NewHeartRate.RRIntervalls)
                 {
-                    //set the minimum value
-                    if (RRIntervall < MinValue)
-                    {
-                        // MinValue starts at Int32.MaxValue and MaxValue at Int32.MinValue, so the
-                        // first interval sets both.
-                        MinValue = RRIntervall;
-                    }
-
-                    //set the maximum value
-                    if (RRIntervall > MaxValue)
-                    {
-                        MaxValue = RRIntervall;
-                    }
-
-                    //add to the sum of all values
-                    AVGSum += RRIntervall;
-
-                    //add to the number of looped values
-                    AVGValues++;
+                    int x = 0;
+                    bool hasPair;
 
                     //lock the periods to avoid any threading problems
                     lock (MyPeriods)
                     {
+                        //set the minimum value
+                        if (RRIntervall < MinValue)
+                        {
+                            // MinValue starts at Int32.MaxValue and MaxValue at Int32.MinValue, so the
+                            // first interval sets both.
+                            MinValue = RRIntervall;
+                        }
+
+                        //set the maximum value
+                        if (RRIntervall > MaxValue)
+                        {
+                            MaxValue = RRIntervall;
+                        }
+
+                        //add to the sum of all values
+                        AVGSum += RRIntervall;
+
+                        //add to the number of looped values
+                        AVGValues++;
+
                         MyPeriods.Add(RRIntervall);
+
+                        hasPair = MyPeriods.Count > 1;
+                        if (hasPair)
+                        {
+                            //set x
+                            x = MyPeriods[MyPeriods.Count - 2];
+                        }
                     }
 
                     //only add a point to the diagram if the length of the Period is greater than 1
-                    if (MyPeriods.Count > 1)
+                    if (hasPair)
                     {
-                        //set x and y
-                        int x = MyPeriods[MyPeriods.Count - 2];
+                        //set y
                         // The pair is read now, not on the UI thread, so intervals added before
                         // the queued action runs cannot shift it.
                         int y = RRIntervall;
