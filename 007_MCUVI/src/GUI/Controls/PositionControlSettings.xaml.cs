@@ -402,9 +402,8 @@ namespace MCU_VI.GUI.Controls
             // below it, so neither neighbouring height can go negative.
             if (ControlToMove == B1)
             {
-                // B1's floor is 0, not the belt top of 22. Z1's height is clamped to 0 below for
-                // that reason.
-                if (p.Y < 0) p.Y = 0;
+                // B1's floor is the belt top, which is Z1's top of 22.
+                if (p.Y < Z1.Margin.Top) p.Y = Z1.Margin.Top;
                 if (p.Y > Z2.Margin.Top + Z2.Height) p.Y = Z2.Margin.Top + Z2.Height;
             }
             else if (ControlToMove == B2)
