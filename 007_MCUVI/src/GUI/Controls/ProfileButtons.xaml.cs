@@ -64,9 +64,9 @@ namespace MCU_VI.GUI.Controls
                 return;
             }
 
-            // && binds before ||, so this is (profile set and Profile mode) or Test mode.
-            if(BasicControl.GetInstance.CurrentProfile != null && BasicControl.GetInstance.CurrentMode == ProfileMode.Profile
-                               || BasicControl.GetInstance.CurrentMode == ProfileMode.Test)
+            // A profile must be set, and the mode must be Profile or Test.
+            if(BasicControl.GetInstance.CurrentProfile != null && (BasicControl.GetInstance.CurrentMode == ProfileMode.Profile
+                               || BasicControl.GetInstance.CurrentMode == ProfileMode.Test))
             {
                 DisplayOptionsManagement.GetLanguageCode(DisplayOptionsManagement.GetInstance.CurrentLanguage);
                 // The step index is zero-based, so index 0 of 5 steps reads "1 of 5".
