@@ -640,6 +640,7 @@ namespace MCU_VI.GUI.Controls
         public void Stop()
         {
             IsRunning = false;
+            MyTimer.Stop();
         }
 
         public void SetSize(bool maximize)
