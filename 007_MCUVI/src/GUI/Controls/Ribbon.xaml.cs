@@ -116,16 +116,23 @@ namespace MCU_VI.GUI.Controls
 			//Own Logo
 			if (System.IO.File.Exists(PersonalisationSettings.PathOwnerLogo))
 			{
-				BitmapImage bitmap = new BitmapImage();
-				bitmap.BeginInit();
-				// OnLoad decodes the whole stream during EndInit. Freeze makes the image immutable
-				// and usable from any thread.
-				bitmap.CacheOption = BitmapCacheOption.OnLoad;
-				bitmap.StreamSource = PersonalisationSettings.GetOwnerLogoStream;
-				bitmap.EndInit();
-				bitmap.Freeze();
-				Logo.Source = bitmap;
-				this.UpdateLayout();
+				try
+				{
+					BitmapImage bitmap = new BitmapImage();
+					bitmap.BeginInit();
+					// OnLoad decodes the whole stream during EndInit. Freeze makes the image immutable
+					// and usable from any thread.
+					bitmap.CacheOption = BitmapCacheOption.OnLoad;
+					bitmap.StreamSource = PersonalisationSettings.GetOwnerLogoStream;
+					bitmap.EndInit();
+					bitmap.Freeze();
+					Logo.Source = bitmap;
+					this.UpdateLayout();
+				}
+				catch (Exception)
+				{
+					// An unreadable logo leaves the logo with its previous image.
+				}
 			}
 			//Register for changes
 			PersonalisationSettings.LogoChanged += new EventHandler(Personalisation_LogoChanged);
@@ -792,8 +799,8 @@ namespace MCU_VI.GUI.Controls
 					ScreenHeader.Text = BasicControl.GetInstance.CurrentModeString;
 					//If profile, add name
 					if (BasicControl.GetInstance.CurrentProfile != null
-						&& BasicControl.GetInstance.CurrentMode == ProfileMode.Profile
-						|| BasicControl.GetInstance.CurrentMode == ProfileMode.Test
+						&& (BasicControl.GetInstance.CurrentMode == ProfileMode.Profile
+						|| BasicControl.GetInstance.CurrentMode == ProfileMode.Test)
 						)
 					{
 						// The profile name is looked up by the current language code. A missing
