@@ -184,7 +184,7 @@ namespace MCU_VI.GUI.Controls
 
                         if (MyLoadPresets.Count > 0)
                         {
-                            val = (int)Math.Round(MyLoadPresets.Last().Speed.GetValue(SpeedValue.UnitType.kmh));
+                            val = (int)Math.Round(Math.Abs(MyLoadPresets.Last().Speed.GetValue(SpeedValue.UnitType.kmh)));
                             val += 2;
                         }
 
@@ -566,11 +566,11 @@ namespace MCU_VI.GUI.Controls
                     tr.WriteAttributeString("Type", preset.Type.ToString());
                     // Numbers are written in SerializeCulture, the same culture LoadPresets parses
                     // them with.
-                    tr.WriteAttributeString("AccelValue", preset.Acceleration.Value.ToString("N6", Option.SerializeCulture));
-                    tr.WriteAttributeString("AccelType", preset.Acceleration.AccelerationType.ToString());
-                    tr.WriteAttributeString("SpeedUnit", preset.Speed.Unit.ToString());
+                    tr.WriteAttributeString("AccelValue", preset.Type == LoadPreset.PresetType.Speed ? preset.Acceleration.Value.ToString("N6", Option.SerializeCulture) : 0d.ToString("N6", Option.SerializeCulture));
                     if (preset.Type == LoadPreset.PresetType.Speed)
                     {
+                        tr.WriteAttributeString("AccelType", preset.Acceleration.AccelerationType.ToString());
+                        tr.WriteAttributeString("SpeedUnit", SpeedValue.UnitType.kmh.ToString());
                         tr.WriteValue(preset.Speed.GetValue(SpeedValue.UnitType.kmh).ToString("N6", Option.SerializeCulture));
                     }
                     else
