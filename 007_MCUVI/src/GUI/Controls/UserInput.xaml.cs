@@ -242,10 +242,11 @@ namespace MCU_VI.GUI.Controls
                     }
                     else if (cnt == 1) //mm
                     {
-                        // With one colon, the field before it is scaled as minutes. If this key's
-                        // digit triggered the auto colon, idxColon is still 0 and the trailing
-                        // colon is dropped, e.g. "12:" gives 720 and "12:34" gives 754.
-                        dblCurrentValue = double.Parse(CurrentValueString.Substring(0,idxColon==0? CurrentValueString.Length-1 : idxColon), DisplayOptionsManagement.MyCurrentCulture)*60;
+                        // With one colon, the field before it is scaled as hours when the range has
+                        // hours, else as minutes. If this key's digit triggered the auto colon,
+                        // idxColon is still 0 and the trailing colon is dropped, e.g. without hours
+                        // "12:" gives 720 and "12:34" gives 754.
+                        dblCurrentValue = double.Parse(CurrentValueString.Substring(0,idxColon==0? CurrentValueString.Length-1 : idxColon), DisplayOptionsManagement.MyCurrentCulture)*(hasHours ? 3600 : 60);
                         if (idxColon>0 && CurrentValueString.Length > idxColon+1)
                         {
                             double ss = double.Parse(CurrentValueString.Substring(idxColon+1), DisplayOptionsManagement.MyCurrentCulture);
@@ -255,7 +256,7 @@ namespace MCU_VI.GUI.Controls
                                 CurrentValue = null;
                                 return;
                             }
-                            dblCurrentValue += ss;
+                            dblCurrentValue += ss * (hasHours ? 60 : 1);
                         }
                         CurrentValue = dblCurrentValue;
                     }
