@@ -99,6 +99,7 @@ namespace MCU_VI.GUI.Controls
         public void Stop()
         {
             IsRunning = false;
+            MyTimer.Stop();
         }
 
         /// <summary>
