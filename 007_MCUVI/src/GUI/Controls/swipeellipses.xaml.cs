@@ -78,6 +78,8 @@ namespace MCU_VI.GUI.Controls
             
             Myswipes = swipes;
             CountEllipses = count;
+            if (ActiveIndex >= count || ActiveIndex >= Myswipes.Count)
+                ActiveIndex = 0;
             //if error occur
             if (Myswipes.Count != count)
             {
