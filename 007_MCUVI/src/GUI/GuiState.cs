@@ -95,7 +95,7 @@ namespace MCU_VI.GUI
             get
             {
                 if (PopupStack.Count == 0) return Popup.None;
-                else return PopupStack.Last();
+                else return PopupStack.Peek();
             }
             // Setting pushes the new popup. The earlier popup stays on the stack beneath it.
             set
@@ -115,7 +115,7 @@ namespace MCU_VI.GUI
             if (ActivePopupChanged != null)
             {
                 if (PopupStack.Count == 0) ActivePopupChanged(this, new ActivePopupChangedEventArgs(Popup.None));
-                else ActivePopupChanged(this, new ActivePopupChangedEventArgs(PopupStack.Last()));
+                else ActivePopupChanged(this, new ActivePopupChangedEventArgs(PopupStack.Peek()));
             }
         }
         #endregion POPUP
