@@ -151,7 +151,7 @@ namespace MCU_VI.GUI.Popups
                     return;
                 }
 
-                if (GuiHelper.IsPointInControl(p, this.bForward, false) && this.WaitForHold.Visibility == Visibility.Collapsed)
+                if (GuiHelper.IsPointInControl(p, this.bForward, false) && this.WaitForHold.Visibility == Visibility.Collapsed && this.WaitForKeySwitch.Visibility == Visibility.Collapsed)
                 {
                     // The flag is cleared before each attempt so an earlier abort doesn't cancel
                     // this one. The blocking call runs on a worker so the UI and the abort button
@@ -196,7 +196,7 @@ namespace MCU_VI.GUI.Popups
                 }
 
                 // Mirrors the forward branch, with false as the direction.
-                if (GuiHelper.IsPointInControl(p, this.bBackward, false) && this.WaitForHold.Visibility == Visibility.Collapsed)
+                if (GuiHelper.IsPointInControl(p, this.bBackward, false) && this.WaitForHold.Visibility == Visibility.Collapsed && this.WaitForKeySwitch.Visibility == Visibility.Collapsed)
                 {
                     if (MSRInterface.GetInstance is MSRMCU5)
                     {
