@@ -574,6 +574,8 @@ namespace MCU_VI.GUI.Popups
         private void DoFreezePress()
         {
             BasicControl.GetInstance.FreezeProfile(false);
+            DoCountdownInSync = false;
+            MyTimer.Change(-1, -1);
             CountdownHeaderText2.Text = GuiHelper.GetString("StepFreezed");
             MyCountdown.Header2 = GuiHelper.GetString("StepFreezed");
             MyCountdown.ShowFreeze = false;
