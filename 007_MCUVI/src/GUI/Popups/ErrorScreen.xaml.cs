@@ -134,10 +134,6 @@ namespace MCU_VI.GUI.Popups
         private void EnterPassword_Apply(object sender, EventArgs e)
         {
             this.bEnterPB.Visibility = this.EnterPassword.Visibility = Visibility.Collapsed;
-            if (this.LineToReset != null)
-            {
-                LineToReset.ShowTryReset();
-            }
             SetHitTestVisible(true);
 
             // The PIN is accepted in three cases: the owner PIN in Owner mode, the personal owner
@@ -163,6 +159,7 @@ namespace MCU_VI.GUI.Popups
                         // keeps its target even if AbortInput or Reset later sets LineToReset to
                         // null.
                         ErrorLine tLineToReset = LineToReset;
+                        tLineToReset.ShowTryReset();
                         // The reset runs on its own thread so the UI thread is not blocked. Any
                         // exception is reported to the line as a failed reset.
                         System.Threading.Thread aThread = new System.Threading.Thread(() =>
@@ -190,6 +187,13 @@ namespace MCU_VI.GUI.Popups
                         });
                         aThread.Start();
                     }
+                }
+            }
+            else
+            {
+                lock (this)
+                {
+                    LineToReset = null;
                 }
             }
         }
