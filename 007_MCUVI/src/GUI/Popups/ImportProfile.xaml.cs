@@ -25,6 +25,7 @@ namespace MCU_VI.GUI.Popups {
         #region Private member
         private bool MyUSBDriveFound;
         private int MyCurrentProfileIndex;
+        private int MyResetCount;
         private List<BasicProfile> CurrentProfiles = new List<BasicProfile>();
         /// <summary>
         /// Stays the default until a profile is loaded, so the chart always has a profile for the
@@ -297,6 +298,8 @@ namespace MCU_VI.GUI.Popups {
         }
 
         public async void Reset() {
+            int resetId = ++MyResetCount;
+            List<BasicProfile> found = new List<BasicProfile>();
             CurrentProfiles.Clear();
             InvalidFileGrid.Visibility = Visibility.Hidden;
             // File selection is offered only on a ParaControl that is not a UT.
@@ -314,7 +317,7 @@ namespace MCU_VI.GUI.Popups {
                             try {
                                 BasicProfile profile = BasicProfile.Load(file.FullName);
                                 if (profile != null) {
-                                    CurrentProfiles.Add(profile);
+                                    found.Add(profile);
                                 }
                             } catch (Exception) {
 
@@ -324,6 +327,9 @@ namespace MCU_VI.GUI.Popups {
                     }
                 }
             });
+            if (resetId != MyResetCount)
+                return;
+            CurrentProfiles.AddRange(found);
             if (CurrentProfiles.Count > 0) {
                 this.CurrentProfileIndex = 0;
             } else {
