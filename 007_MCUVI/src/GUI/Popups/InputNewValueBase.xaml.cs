@@ -751,10 +751,10 @@ namespace MCU_VI.GUI.Popups
                     else
                     if (cnt == 1)
                     {
-                        // With one colon, the part before it is taken as minutes. "12:" right
-                        // after the automatic colon (ix2 still 0) gives 720, and "12:30" gives
-                        // 750.
-                        tmp = double.Parse(CurrentValueString.Substring(0, ix2 == 0 ? CurrentValueString.Length - 1 : ix2), DisplayOptionsManagement.MyCurrentCulture) * 60;
+                        // With one colon, the part before it is taken as hours when an hour field
+                        // exists, otherwise as minutes. "12:" right after the automatic colon (ix2
+                        // still 0) gives 720 without hours, and "12:30" gives 750.
+                        tmp = double.Parse(CurrentValueString.Substring(0, ix2 == 0 ? CurrentValueString.Length - 1 : ix2), DisplayOptionsManagement.MyCurrentCulture) * (needsHours ? 3600 : 60);
                         if (ix2 > 0 && CurrentValueString.Length > ix2 + 1)
                         {
                             double j = double.Parse(CurrentValueString.Substring(ix2 + 1), DisplayOptionsManagement.MyCurrentCulture);
@@ -764,7 +764,7 @@ namespace MCU_VI.GUI.Popups
                                 this.CurrentValue = null;
                                 return;
                             }
-                            tmp += j;
+                            tmp += needsHours ? j * 60 : j;
                         }
                         CurrentValue = tmp;
                     }
