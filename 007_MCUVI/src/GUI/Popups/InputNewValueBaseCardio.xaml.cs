@@ -573,7 +573,7 @@ namespace MCU_VI.GUI.Popups
                 bool min = MaxValue > 60;
                 // The decimal key acts as a manual colon in time mode, but only where a colon is
                 // allowed: after the first part when MaxValue exceeds a minute, after the second
-                // when it exceeds an hour.
+                // when it exceeds an hour. Otherwise the key is dropped.
                 if (s == "." && IsTimeMode)
                 {
 
@@ -582,11 +582,12 @@ namespace MCU_VI.GUI.Popups
                         CurrentValueString += ":";
                         return;
                     }
-                    if (timeCount == 1 && CurrentValueString.Length > 1 && hour)
+                    if (timeCount == 1 && CurrentValueString.Length > CurrentValueString.IndexOf(":") + 1 && hour)
                     {
                         CurrentValueString += ":";
                         return;
                     }
+                    return;
                 }
 
                 // firstIndexOfTime is taken before the key is appended, so the parsing below still
@@ -642,7 +643,7 @@ namespace MCU_VI.GUI.Popups
                 {
                     f = double.Parse(CurrentValueString.Substring(0, firstIndexOfTime), DisplayOptionsManagement.MyCurrentCulture) * 3600;
                     int idx2 = CurrentValueString.IndexOf(":") + 1;
-                    double ss = double.Parse(CurrentValueString.Substring(idx2, 2), DisplayOptionsManagement.MyCurrentCulture);
+                    double ss = double.Parse(CurrentValueString.Substring(idx2, CurrentValueString.IndexOf(":", idx2) - idx2), DisplayOptionsManagement.MyCurrentCulture);
                     // Minutes and seconds above 59 mark the entry wrong and clear CurrentValue
                     // even when the total would be in range.
                     if (ss > 59)
@@ -672,7 +673,7 @@ namespace MCU_VI.GUI.Popups
                 }
                 else if (timeCount == 1)
                 {
-                    f = double.Parse(CurrentValueString.Substring(0, firstIndexOfTime == 0 ? CurrentValueString.Length - 1 : firstIndexOfTime), DisplayOptionsManagement.MyCurrentCulture) * 60;
+                    f = double.Parse(CurrentValueString.Substring(0, firstIndexOfTime == 0 ? CurrentValueString.Length - 1 : firstIndexOfTime), DisplayOptionsManagement.MyCurrentCulture) * (hour ? 3600 : 60);
                     if (firstIndexOfTime > 0 && CurrentValueString.Length > (firstIndexOfTime + 1))
                     {
                         double ss2 = double.Parse(CurrentValueString.Substring(firstIndexOfTime + 1), DisplayOptionsManagement.MyCurrentCulture);
@@ -682,7 +683,7 @@ namespace MCU_VI.GUI.Popups
                             CurrentValue = null;
                             return;
                         }
-                        f += ss2;
+                        f += hour ? ss2 * 60 : ss2;
                     }
                     CurrentValue = f;
                 }
