@@ -365,7 +365,7 @@ namespace MCU_VI.GUI.Popups
                 AbortConnect?.Invoke(this, new EventArgs());
             } else if (GuiHelper.IsPointInControl(p, bChange) && StackSuccess.Visibility == Visibility.Collapsed)
             {
-                if (Logic.Service.OptionsManagement.GetInstance.GetOptionSelectionValue(Logic.Service.OptionsManagement.AvailableOptions.Basic_IsParaControl_992) == 2 && Logic.Service.OptionsManagement.GetInstance.IsUT)
+                if (Logic.Service.OptionsManagement.GetInstance.GetOptionSelectionValue(Logic.Service.OptionsManagement.AvailableOptions.Basic_IsParaControl_992) != 2 && Logic.Service.OptionsManagement.GetInstance.IsUT)
                 {
                     NewSerialPortInput.Visibility = Visibility.Visible;
                     NewSerialPortInput.SetOption(Logic.Service.OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialPort_MCU5_157, typeof(OptionSelection)) as Logic.Service.OptionSelection);
