@@ -149,6 +149,10 @@ namespace MCU_VI.GUI.Popups
             int CurrentLine = cbEditLine.SelectedIndex + 1;
 
             string[] lines = OwnerReportHeader.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            if (lines.Length > 0 && lines[lines.Length - 1] == "")
+            {
+                Array.Resize(ref lines, lines.Length - 1);
+            }
 
             string ValueString = "";
 
@@ -979,7 +983,8 @@ namespace MCU_VI.GUI.Popups
             }
             if (EnterPassword.Visibility == Visibility.Visible)
             {
-                EnterPassword.Visibility = Visibility.Collapsed;
+                gEnterPassword.Visibility = EnterPassword.Visibility = Visibility.Collapsed;
+                MyOptionsContainer.IsHitTestVisible = true;
                 return true;
             }
             return false;
