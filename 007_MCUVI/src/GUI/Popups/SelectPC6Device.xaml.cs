@@ -347,7 +347,7 @@ namespace MCU_VI.GUI.Popups
                     {
                         comName = ip;
                         dev = new UDPBroadcast.UDPDevice(ip, false, "MCU6", "", "", "", "-", UDPBroadcast.UDPDevice.Type.None, false);
-                        IsInConnecting = false;
+                        IsInConnecting = true;
                         return;
                     }
                     else
