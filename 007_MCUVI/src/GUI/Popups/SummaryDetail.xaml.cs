@@ -95,16 +95,16 @@ namespace MCU_VI.GUI.Popups
 
 				case WorkoutRecording.DetailToShow.Speed:
 					{
-						// The y1 to y3 labels are this span split in quarters, e.g. a span of 20
-						// gives 5, 10 and 15. y0 and y4 show the configured min and max directly.
+						// The y1 to y3 labels split this span in quarters above the minimum, e.g. 2 to
+						// 22 gives 7, 12 and 17. y0 and y4 show the configured min and max directly.
 						double differenceDoubleTmp1 = OptionsManagement.GetInstance.MaxSpeed.GetValueForCurrentUnit() - OptionsManagement.GetInstance.MinSpeed.GetValueForCurrentUnit();
 
 						SpeedValue.UnitType speedTypeTmp = DisplayOptionsManagement.GetInstance.CurrentSpeedUnit;
 
 						y0.Text = OptionsManagement.GetInstance.MinSpeed.GetValueStringForCurrentUnit(1) + " " + SpeedValue.GetCurrentUnitString();
-						y1.Text = SpeedValue.GetValueString(differenceDoubleTmp1 / 4 + 0, speedTypeTmp, speedTypeTmp, 1) + " " + SpeedValue.GetCurrentUnitString();
-						y2.Text = SpeedValue.GetValueString(differenceDoubleTmp1 / 4 * 2 + 0, speedTypeTmp, speedTypeTmp, 1) + " " + SpeedValue.GetCurrentUnitString();
-						y3.Text = SpeedValue.GetValueString(differenceDoubleTmp1 / 4 * 3 + 0, speedTypeTmp, speedTypeTmp, 1) + " " + SpeedValue.GetCurrentUnitString();
+						y1.Text = SpeedValue.GetValueString(differenceDoubleTmp1 / 4 + OptionsManagement.GetInstance.MinSpeed.GetValueForCurrentUnit(), speedTypeTmp, speedTypeTmp, 1) + " " + SpeedValue.GetCurrentUnitString();
+						y2.Text = SpeedValue.GetValueString(differenceDoubleTmp1 / 4 * 2 + OptionsManagement.GetInstance.MinSpeed.GetValueForCurrentUnit(), speedTypeTmp, speedTypeTmp, 1) + " " + SpeedValue.GetCurrentUnitString();
+						y3.Text = SpeedValue.GetValueString(differenceDoubleTmp1 / 4 * 3 + OptionsManagement.GetInstance.MinSpeed.GetValueForCurrentUnit(), speedTypeTmp, speedTypeTmp, 1) + " " + SpeedValue.GetCurrentUnitString();
 						y4.Text = OptionsManagement.GetInstance.MaxSpeed.GetValueStringForCurrentUnit(1) + " " + SpeedValue.GetCurrentUnitString();
 
 						AverageText.Text = GuiHelper.GetString("AverageSpeed");
