@@ -105,9 +105,9 @@ namespace MCU_VI.GUI.Popups
 
         public void KeyboardInput(Key key, bool isDown = true)
         {
-            // Keys and presses reach only the password entry, and only while it is shown.
-            // Otherwise they are ignored.
-            if (vbPassword.Visibility == Visibility.Visible)
+            // Key presses reach only the password entry, and only while it is shown.
+            // Otherwise they are ignored, as are key releases.
+            if (vbPassword.Visibility == Visibility.Visible && isDown)
                 EnterPassword.KeyboardInput(key);
         }
 
