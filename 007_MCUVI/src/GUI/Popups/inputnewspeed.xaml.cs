@@ -92,7 +92,7 @@ namespace MCU_VI.GUI.Popups
         {
             get
             {
-                if (MyBase.CurrentInputMode != InputNewValueBase.Mode.Gear && MyBase.CurrentInputMode != InputNewValueBase.Mode.Quickstart && MyBase.CurrentValue == null)
+                if (MyBase.CurrentValue == null || (MyBase.CurrentInputMode != InputNewValueBase.Mode.Gear && MyBase.CurrentInputMode != InputNewValueBase.Mode.StartGear && MyBase.CurrentInputMode != InputNewValueBase.Mode.Quickstart))
                     return null;
                 return (byte)MyBase.CurrentValue.Value;
             }
