@@ -344,6 +344,8 @@ namespace MCU_VI.GUI.Screens.Extern
           SerialSettings.Children.Clear();
           Task.Run(() =>
           {
+            try
+            {
             ProtocolManagement.Instance.RefreshRS232Interfaces();
             foreach (InterfaceSettings ifs in ProtocolManagement.Instance.GetCurrentParaControlInterfaceSettings)
             {
@@ -367,6 +369,11 @@ namespace MCU_VI.GUI.Screens.Extern
                 ecl.Margin = new Thickness(10, SerialSettings.Children.Count == 0 ? 0 : 20, 0, 0);
                 SerialSettings.Children.Add(ecl);
               });
+            }
+            }
+            catch (Exception ex)
+            {
+              Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Error listing paracontrol interfaces: " + ex.Message);
             }
             this.Dispatcher.Invoke(() =>
             {
