@@ -149,7 +149,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                         // back. The earlier state is restored afterwards.
                         bool LastShowDisclaimer = ShowDisclaimer;
                         ShowDisclaimer = false;
-                        cbOptionValue.SelectedIndex = LastIndex;
+                        cbOptionValue.SelectedItem = cbOptionValue.Items.Cast<ComboBoxItem>().FirstOrDefault(it => (int)it.Tag == LastIndex);
                         ShowDisclaimer = LastShowDisclaimer;
                     }
                 }
