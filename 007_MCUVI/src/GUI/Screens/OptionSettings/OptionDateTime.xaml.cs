@@ -189,10 +189,10 @@ namespace MCU_VI.GUI.Screens.OptionSettings
             if (key == Key.Return)
             {
                 // Each field is only range-checked on its own, and a field may be empty or "0".
-                // int.Parse throws on an empty field, and the DateTime constructor throws for
-                // month or day 0 or for combinations such as 31 April.
-                CurrentSetTime = new DateTime(int.Parse(tbYear.Text), int.Parse(tbMonth.Text), int.Parse(tbDay.Text),
-                                                int.Parse(tbHour.Text), int.Parse(tbMinute.Text), int.Parse(tbSecond.Text));
+                // An empty field, month or day 0 or a combination such as 31 April is not
+                // applied, and the dialog stays open.
+                if (!TryReadInput())
+                    return;
                 if (Apply != null)
                     Apply(this, new EventArgs());
                 return;
@@ -211,6 +211,24 @@ namespace MCU_VI.GUI.Screens.OptionSettings
 
         public void Press(Point p)
         {
+        }
+
+        private bool TryReadInput()
+        {
+            try
+            {
+                CurrentSetTime = new DateTime(int.Parse(tbYear.Text), int.Parse(tbMonth.Text), int.Parse(tbDay.Text),
+                                                int.Parse(tbHour.Text), int.Parse(tbMinute.Text), int.Parse(tbSecond.Text));
+                return true;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return false;
+            }
         }
 
         public void Release(Point p)
@@ -286,8 +304,8 @@ namespace MCU_VI.GUI.Screens.OptionSettings
             }
             else if (GuiHelper.IsPointInControl(p, OK))
             {
-                CurrentSetTime = new DateTime(int.Parse(tbYear.Text), int.Parse(tbMonth.Text), int.Parse(tbDay.Text),
-                                                int.Parse(tbHour.Text), int.Parse(tbMinute.Text), int.Parse(tbSecond.Text));
+                if (!TryReadInput())
+                    return;
                 if (Apply != null)
                     Apply(this, new EventArgs());
 
