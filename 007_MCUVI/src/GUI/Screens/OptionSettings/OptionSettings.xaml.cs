@@ -650,7 +650,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                 return;
             }
 
-            this.IsManufacturer = true;
+            this.IsManufacturer = MyIsManufacturer;
         }
 
 
