@@ -597,7 +597,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                         }
                     }
                     // Check for default PW in case that a personal PW is not defined or is reset
-                    if (!PersonalisationSettings.IsPersonalPasswordDefined(this.CurrentPasswordMode))
+                    if (this.IsPWReset || !PersonalisationSettings.IsPersonalPasswordDefined(this.CurrentPasswordMode))
                     {
                         if (this.CurrentValueString != this.ExpectedPassword)
                         {
