@@ -159,7 +159,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                 {
                     // These != checks compare references, not string contents. They match because
                     // SetCombobox stores the CatAll and CatFaulty fields themselves as tags.
-                    if (T.Tag != null && T.Tag != (object)HydraulicOption.CatAll && T.Tag != (object)HydraulicOption.CatFaulty)
+                    if (T.Tag is string && T.Tag != (object)HydraulicOption.CatAll && T.Tag != (object)HydraulicOption.CatFaulty)
                     {
                         // Categories with no recorded option keep whatever background they already
                         // have.
@@ -497,7 +497,14 @@ namespace MCU_VI.GUI.Screens.OptionSettings
             SetCombobox();
             if (!IsMCU5)
             {
-                SelectedCategory = Option.Category.All;
+                if (IsHydraulic)
+                {
+                    SelectecHydraulicCategory = HydraulicOption.CatAll;
+                }
+                else
+                {
+                    SelectedCategory = Option.Category.All;
+                }
             }
             if (IsMCU5)
             {
