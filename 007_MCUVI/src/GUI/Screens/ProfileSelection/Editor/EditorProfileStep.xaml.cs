@@ -583,7 +583,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
 
                 ElevationNow.Visibility = Visibility.Hidden;
 
-                if (MyLastStep != null && MyLastStep is ProfileStepPerturbation)
+                if (MyLastStep != null && MyLastStep is ProfileStepPerturbation lastStepP && (lastStepP.MinSpeedValue != null || lastStepP.SpeedValue != null))
                 {
                     SpeedLast.X1 = SpeedLast.X2 = 0;
                     // The previous perturbation step's level uses its minimum speed when that is
@@ -706,18 +706,27 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                     SpeedLast.X1 = SpeedLast.X2 = 0;
                     SpeedLast.Y1 = Height - MarginBottom - 1 - speed * lastStepStandard.SpeedValue.GetValueForCurrentUnit();
                     SpeedLast.Y2 = SpeedNow.Y1 + 1;
-                    ElevationLast.X1 = ElevationLast.X2 = 0;
-                    ElevationLast.Y1 = Height - 1 - MarginBottom - elevation * lastStepStandard.ElevationValue.GetValueForCurrentUnit();
-                    ElevationLast.Y2 = ElevationNow.Y1 + 1;
+                    if (lastStepStandard.ElevationValue != null)
+                    {
+                        ElevationLast.X1 = ElevationLast.X2 = 0;
+                        ElevationLast.Y1 = Height - 1 - MarginBottom - elevation * lastStepStandard.ElevationValue.GetValueForCurrentUnit();
+                        ElevationLast.Y2 = ElevationNow.Y1 + 1;
+                    }
                 }
                 else if (MyLastStep != null && MyLastStep is RMProfileStepHeartRate lastStepHr)
                 {
-                    SpeedLast.X1 = SpeedLast.X2 = 0;
-                    SpeedLast.Y1 = Height - MarginBottom - 1 - speed * lastStepHr.MaxSpeedValue.GetValueForCurrentUnit();
-                    SpeedLast.Y2 = SpeedNow.Y1 + 1;
-                    ElevationLast.X1 = ElevationLast.X2 = 0;
-                    ElevationLast.Y1 = Height - 1 - MarginBottom - elevation * lastStepHr.MinElevationValue.GetValueForCurrentUnit();
-                    ElevationLast.Y2 = ElevationNow.Y1 + 1;
+                    if (lastStepHr.MaxSpeedValue != null)
+                    {
+                        SpeedLast.X1 = SpeedLast.X2 = 0;
+                        SpeedLast.Y1 = Height - MarginBottom - 1 - speed * lastStepHr.MaxSpeedValue.GetValueForCurrentUnit();
+                        SpeedLast.Y2 = SpeedNow.Y1 + 1;
+                    }
+                    if (lastStepHr.MinElevationValue != null)
+                    {
+                        ElevationLast.X1 = ElevationLast.X2 = 0;
+                        ElevationLast.Y1 = Height - 1 - MarginBottom - elevation * lastStepHr.MinElevationValue.GetValueForCurrentUnit();
+                        ElevationLast.Y2 = ElevationNow.Y1 + 1;
+                    }
                 }
 
                 if (hrStep.MaxSpeedValue == null)
