@@ -404,6 +404,8 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
             }
             catch (Exception e)
             {
+                Logger.Instance.Log(Logger.LogLevel.LongTerm, "error saving profile: " + fileName + ", message: " + e.Message);
+                GuiHelper.SetPopup(GuiHelper.GetString("AddUserProfileError"), 5);
             }
         }
 
@@ -692,7 +694,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
             // dialog.
             if (SelectShortCut.Visibility == Visibility.Visible)
             {
-                BasicProfile p = CurrentProfile;
+                BasicProfile p = IndexToSetShortCut == (byte)CurrentProfile.PerturbationIndex ? CurrentProfile : Perturbation.Instance.GetProfile(IndexToSetShortCut);
                 if (p.PerturbationShortCut == key)
                     Popups.Visibility = SelectShortCut.Visibility = Visibility.Hidden;
                 else if (Perturbation.Instance.IsShortCutTaken(key))
