@@ -137,8 +137,8 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
 
         public void Reset()
         {
-            MyModel.MinValue = Math.Round(OptionsManagement.GetInstance.MinSpeed.GetValueForCurrentUnit(), 2);
-            MyModel.MaxValue = Math.Round(OptionsManagement.GetInstance.MaxSpeed.GetValueForCurrentUnit(), 2);
+            MyModel.MinValue = 1;
+            MyModel.MaxValue = 230;
         }
         #endregion
         public void HandleLanguageChanged(object sender, EventArgs e)
