@@ -111,7 +111,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                 // allows 0.001 up to 3,599,000.
                 MyModelValue.MinValue = mode == StepParameterModel.ModeEnum.Time_ms ? 0.001 : (mode == StepParameterModel.ModeEnum.Time ? 1 : (DisplayOptionsManagement.GetInstance.CurrentDistanceUnit == DistanceValue.DistanceUnitEnum.m ? 1 : 0.001));
                 MyModelValue.MaxValue = mode == StepParameterModel.ModeEnum.Time_ms ? 3599 * 1000 : (mode == StepParameterModel.ModeEnum.Time ? 3599 : DistanceValue.GetValue(100, DistanceValue.DistanceUnitEnum.km, DisplayOptionsManagement.GetInstance.CurrentDistanceUnit));
-                MyModelValue.DecimalDigits = mode == StepParameterModel.ModeEnum.Time ? 1 : (DisplayOptionsManagement.GetInstance.CurrentDistanceUnit == DistanceValue.DistanceUnitEnum.m ? 0 : 3);
+                MyModelValue.DecimalDigits = (mode == StepParameterModel.ModeEnum.Time || mode == StepParameterModel.ModeEnum.Time_ms) ? 1 : (DisplayOptionsManagement.GetInstance.CurrentDistanceUnit == DistanceValue.DistanceUnitEnum.m ? 0 : 3);
 
                 MyModelValue.ResetInput();
 
