@@ -211,6 +211,9 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
         {
             // The layout follows MaxValue, not secs, so both ends of the range share one shape.
             // With MaxValue 5400, 90 gives "0:01:30"; with MaxValue 600 it gives "01:30".
+            // Milliseconds in Time_ms and Random take the value field's layout, "mm:ss:msmsms".
+            if (Mode == ModeEnum.Time_ms || Mode == ModeEnum.Random)
+                return TimeValueConverter.FormatTimeMilliSeconds((int)secs);
             int mins = (int)(secs / 60.0);
             int ss = (int)(secs % 60.0);
             int h = (int)(mins / 60.0);
@@ -256,11 +259,11 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                 return;
             }
 
-            double mins = MaxValue / 60;
+            double mins = (Mode == ModeEnum.Time_ms || Mode == ModeEnum.Random ? MaxValue / 1000 : MaxValue) / 60;
             double h = mins / 60;
             if (Mode == ModeEnum.Time_ms || Mode == ModeEnum.Random)
             {
-                // MaxValue 5400 gives mins 90 and h 1.5, so the unit string starts with "h:mm:".
+                // MaxValue 5400000 gives mins 90 and h 1.5, so the unit string starts with "h:mm:".
                 UnitString = (h >= 10 ? "hh:" : h >= 1 ? "h:" : "") + (mins >= 1 ? "mm:" : "") + "ss:msmsms";
             }
             else
@@ -482,7 +485,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                     if (dots == 0)
                     {
                         //auto add :
-                        if ((CurrentValueString.Length == (hourmode ? (((int)MaxValue) / 3600).ToString().Length : 2)))
+                        if ((minutemode || isTimeMode_ms) && (CurrentValueString.Length == (hourmode ? (((int)MaxValue) / 3600).ToString().Length : 2)))
                         {
                             CurrentValueString = CurrentValueString + ":";
                         }
@@ -605,14 +608,15 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                     else
                     {
                         // Digits without a colon are read as minutes with the default culture. "5"
-                        // gives 300 s, or 300000 ms in the ms modes.
+                        // gives 300 s, or 300000 ms in the ms modes. In Time mode without a minute
+                        // field they are read as seconds.
                         if (!Double.TryParse(CurrentValueString, out value))
                         {
                             CurrentValue = null;
                         }
                         else
                         {
-                            value = (Mode == ModeEnum.Time_ms || Mode == ModeEnum.Random) ? (value * 60 * 1000) : value * 60;
+                            value = (Mode == ModeEnum.Time_ms || Mode == ModeEnum.Random) ? (value * 60 * 1000) : minutemode ? value * 60 : value;
                             CurrentValue = value;
                         }
                     }
@@ -726,9 +730,11 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
                         //hours input avaliable
                         if (hasMM)
                         {
-                            // Two colons are read as hours, minutes and seconds.
-                            newValue = double.Parse(CurrentValueString.Substring(0, posDot), DisplayOptionsManagement.MyCurrentCulture) * 60 * 60;
-                            newValue += double.Parse(CurrentValueString.Substring(posDot + 1, posDot2 - posDot - 1), DisplayOptionsManagement.MyCurrentCulture) * 60;
+                            // Two colons are read as hours, minutes and seconds, or as minutes,
+                            // seconds and milliseconds in Time_ms and Random.
+                            bool msFields = Mode == ModeEnum.Time_ms || Mode == ModeEnum.Random;
+                            newValue = double.Parse(CurrentValueString.Substring(0, posDot), DisplayOptionsManagement.MyCurrentCulture) * (msFields ? 60000 : 60 * 60);
+                            newValue += double.Parse(CurrentValueString.Substring(posDot + 1, posDot2 - posDot - 1), DisplayOptionsManagement.MyCurrentCulture) * (msFields ? 1000 : 60);
                             if (CurrentValueString.Length > posDot2 + 1)
                             {
                                 newValue += double.Parse(CurrentValueString.Substring(posDot2 + 1), DisplayOptionsManagement.MyCurrentCulture);
