@@ -84,7 +84,15 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
                     if (GuiHelper.IsPointInControl(p, item))
                         {
                         // Tag holds the FileInfo stored by SetFilesFound.
-                        SetFile(((FileInfo)item.Tag).FullName);
+                        try
+                            {
+                            SetFile(((FileInfo)item.Tag).FullName);
+                            }
+                        catch (Exception)
+                            {
+                            Settings.Visibility = ProfileContainer.Visibility = Visibility.Hidden;
+                            ShowPopup?.Invoke(this, new EventArgsString(GuiHelper.GetString("InvalidGPXFile")));
+                            }
                         GPXFileSelection.Visibility = Visibility.Hidden;
                         }
                     }
@@ -198,6 +206,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
             Settings.Visibility = ProfileContainer.Visibility = Visibility.Hidden;
             OriginalProfile = null;
             NewBaseProfile = null;
+            NewTargetProfile = null;
             selectedFile = "";
             tbFile.Text = GuiHelper.GetString("SelectFile");
 
@@ -216,8 +225,8 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
                 {
                 foreach (var file in path.GetFiles())
                     {
-                    // The test is a case-sensitive substring match on the extension.
-                    if (file.Extension.Contains("gpx"))
+                    // The test is a case-insensitive substring match on the extension.
+                    if (file.Extension.IndexOf("gpx", StringComparison.OrdinalIgnoreCase) >= 0)
                         {
 
                         Border b = new Border
