@@ -158,8 +158,8 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
         #region private
 
         /// <summary>
-        /// Points either at a list built by the CurrentMode setter or at AvailableProfiles or
-        /// AvailableTests themselves.
+        /// Points either at a list built by the CurrentMode setter or AddProfiles, or at
+        /// AvailableTests itself.
         /// </summary>
         private List<BasicProfile> CurrentProfiles = null;
 
@@ -591,7 +591,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
                 }
             }
 
-            CurrentProfiles = this.AvailableProfiles;
+            CurrentProfiles = new List<BasicProfile>(this.AvailableProfiles);
 
             if (addUserProfiles)
             {
@@ -1159,7 +1159,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
                         {
                             return;
                         }
-                        CheckPositionStart();
+                        StartSelectedProfile();
                     }
 
                 }
@@ -1295,7 +1295,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
         {
             if (CurrentMode != SelectMode.test)
             {
-                if (this.MyCurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.Perturbation || this.MyCurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.HighAcceleration)
+                if (this.MyCurrentSelectedProfile == null || this.MyCurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.Perturbation || this.MyCurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.HighAcceleration)
                 {
                     this.EditProfileOrTest.Visibility = Visibility.Hidden;
                     this.DeleteUserProfile.Visibility = Visibility.Hidden;
@@ -1530,75 +1530,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
             }
             else if (GuiHelper.IsPointInControl(p, this.bStart))
             {
-                // PWC, Conconi, UKK, graded and iso tests first ask for parameters, and the
-                // dialog's Start handler builds the real profile and starts. Perturbation and high
-                // acceleration go through a warning and then PIN entry.
-                if (this.CurrentSelectedProfile == BEStandardProfiles.Instance.PWCTest.MyProfile)
-                {
-                    this.MyPWCParameters.Reset();
-                    this.TestParameterGrid.Visibility = Visibility.Visible;
-
-                    this.MyPWCParameters.Visibility = Visibility.Visible;
-                    this.ChartGrid.IsHitTestVisible = false;
-                }
-                else if (this.CurrentSelectedProfile == BasicProfile.PerturbationProfile)
-                {
-                    MyPerturbationWarning.SetMode(false);
-                    this.MyPerturbationWarning.Visibility = Visibility.Visible;
-                    this.ChartGrid.IsHitTestVisible = false;
-                }
-                else if (this.CurrentSelectedProfile == BasicProfile.HighAccelerationProfile)
-                {
-                    MyPerturbationWarning.SetMode(true);
-                    this.MyPerturbationWarning.Visibility = Visibility.Visible;
-                    this.ChartGrid.IsHitTestVisible = false;
-                }
-                else if (this.CurrentSelectedProfile == RMStandardTests.ConconiProfileDummy)
-                {
-                    this.MyConconi.Reset();
-                    this.TestParameterGrid.Visibility = Visibility.Visible;
-                    this.MyConconi.Visibility = Visibility.Visible;
-                    this.ChartGrid.IsHitTestVisible = false;
-                }
-                else
-                {
-                    // A ramp is rebuilt from the scale controls. Target speed comes from the speed
-                    // scale in the current unit, and duration from the time scale, where 100
-                    // percent gives 10. The result replaces the selection and then takes the
-                    // ordinary start path below.
-                    if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.Ramp)
-                    {
-                        int duration = (int)(ScaleTime.CurrentScale / 100 * 10);
-                        var profile = RMStandardProfiles.GetRampProfile(new SpeedValue(this.ScaleSpeed.CurrentValue, DisplayOptionsManagement.GetInstance.CurrentSpeedUnit), duration, true);
-                        this.CurrentSelectedProfile = profile;
-                    }
-
-                    if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.UKK)
-                    {
-                        this.MyUKKParameters.Reset();
-                        this.TestParameterGrid.Visibility = Visibility.Visible;
-                        this.MyUKKParameters.Visibility = Visibility.Visible;
-                        this.ChartGrid.IsHitTestVisible = false;
-                    }
-                    else if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.Graded)
-                    {
-                        this.MyGradedTestParameters.Reset();
-                        this.TestParameterGrid.Visibility = Visibility.Visible;
-                        this.ChartGrid.IsHitTestVisible = false;
-                        this.MyGradedTestParameters.Visibility = Visibility.Visible;
-                    }
-                    else if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.BikeIso)
-                    {
-                        this.MyIsoParameters.Reset();
-                        this.TestParameterGrid.Visibility = Visibility.Visible;
-                        this.ChartGrid.IsHitTestVisible = false;
-                        this.MyIsoParameters.Visibility = Visibility.Visible;
-                    }
-                    else
-                    {
-                        CheckPositionStart();
-                    }
-                }
+                StartSelectedProfile();
             }
             else if (GuiHelper.IsPointInControl(p, this.bImport))
             {
@@ -1613,6 +1545,82 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
             else if (GuiHelper.IsPointInControl(p, this.NextProfile))
             {
                 this.CurrentProfileIndex++;
+            }
+        }
+
+        /// <summary>
+        /// Shared by the touch Start button and the hardware Start key.
+        /// </summary>
+        private void StartSelectedProfile()
+        {
+            // PWC, Conconi, UKK, graded and iso tests first ask for parameters, and the
+            // dialog's Start handler builds the real profile and starts. Perturbation and high
+            // acceleration go through a warning and then PIN entry.
+            if (this.CurrentSelectedProfile == BEStandardProfiles.Instance.PWCTest.MyProfile)
+            {
+                this.MyPWCParameters.Reset();
+                this.TestParameterGrid.Visibility = Visibility.Visible;
+
+                this.MyPWCParameters.Visibility = Visibility.Visible;
+                this.ChartGrid.IsHitTestVisible = false;
+            }
+            else if (this.CurrentSelectedProfile == BasicProfile.PerturbationProfile)
+            {
+                MyPerturbationWarning.SetMode(false);
+                this.MyPerturbationWarning.Visibility = Visibility.Visible;
+                this.ChartGrid.IsHitTestVisible = false;
+            }
+            else if (this.CurrentSelectedProfile == BasicProfile.HighAccelerationProfile)
+            {
+                MyPerturbationWarning.SetMode(true);
+                this.MyPerturbationWarning.Visibility = Visibility.Visible;
+                this.ChartGrid.IsHitTestVisible = false;
+            }
+            else if (this.CurrentSelectedProfile == RMStandardTests.ConconiProfileDummy)
+            {
+                this.MyConconi.Reset();
+                this.TestParameterGrid.Visibility = Visibility.Visible;
+                this.MyConconi.Visibility = Visibility.Visible;
+                this.ChartGrid.IsHitTestVisible = false;
+            }
+            else
+            {
+                // A ramp is rebuilt from the scale controls. Target speed comes from the speed
+                // scale in the current unit, and duration from the time scale, where 100
+                // percent gives 10. The result replaces the selection and then takes the
+                // ordinary start path below.
+                if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.Ramp)
+                {
+                    int duration = (int)(ScaleTime.CurrentScale / 100 * 10);
+                    var profile = RMStandardProfiles.GetRampProfile(new SpeedValue(this.ScaleSpeed.CurrentValue, DisplayOptionsManagement.GetInstance.CurrentSpeedUnit), duration, true);
+                    this.CurrentSelectedProfile = profile;
+                }
+
+                if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.UKK)
+                {
+                    this.MyUKKParameters.Reset();
+                    this.TestParameterGrid.Visibility = Visibility.Visible;
+                    this.MyUKKParameters.Visibility = Visibility.Visible;
+                    this.ChartGrid.IsHitTestVisible = false;
+                }
+                else if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.Graded)
+                {
+                    this.MyGradedTestParameters.Reset();
+                    this.TestParameterGrid.Visibility = Visibility.Visible;
+                    this.ChartGrid.IsHitTestVisible = false;
+                    this.MyGradedTestParameters.Visibility = Visibility.Visible;
+                }
+                else if (this.CurrentSelectedProfile.SpecialProfileIndicator == BasicProfile.SpecialProfile.BikeIso)
+                {
+                    this.MyIsoParameters.Reset();
+                    this.TestParameterGrid.Visibility = Visibility.Visible;
+                    this.ChartGrid.IsHitTestVisible = false;
+                    this.MyIsoParameters.Visibility = Visibility.Visible;
+                }
+                else
+                {
+                    CheckPositionStart();
+                }
             }
         }
 
