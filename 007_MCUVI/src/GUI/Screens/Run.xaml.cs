@@ -1699,7 +1699,7 @@ namespace MCU_VI.GUI.Screens
 
             if (Popups.Children.LastOrDefault() == MyPerturbationWarning && GuiHelper.IsPointInControl(p, MyPerturbationWarning))
             {
-                MyPerturbation.Press(p);
+                MyPerturbationWarning.Press(p);
                 return;
             }
 
