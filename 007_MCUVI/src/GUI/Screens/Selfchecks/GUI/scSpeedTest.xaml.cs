@@ -252,6 +252,7 @@ namespace MCU_VI.GUI.Screens.SelfChecks.GUI
       if (MyNumPad.IsVisible && GuiHelper.IsPointInControl(p, MyNumPad, false))
       {
         MyNumPad.Release(p);
+        return;
       }
 
       if (bStart.IsVisible && GuiHelper.IsPointInControl(p, bStart, false))
