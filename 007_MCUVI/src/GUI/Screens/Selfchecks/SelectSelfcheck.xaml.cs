@@ -49,7 +49,7 @@ namespace MCU_VI.GUI.Screens.Selfchecks
             LineSpeedTest.CheckChanged += Test_CheckChanged;
 
             LineDisplayTest = new SettingsLine();
-            LineDisplayTest.SetSelectable(true, true);
+            LineDisplayTest.SetSelectable(true, OptionsManagement.GetInstance.IsUT);
             LineDisplayTest.CheckChanged += Test_CheckChanged;
 
             LineElevationTest = new SettingsLine();
@@ -61,11 +61,11 @@ namespace MCU_VI.GUI.Screens.Selfchecks
             LineEStoppTest.CheckChanged += Test_CheckChanged;
 
             LineKeysTest = new SettingsLine();
-            LineKeysTest.SetSelectable(true, true);
+            LineKeysTest.SetSelectable(true, OptionsManagement.GetInstance.IsUT);
             LineKeysTest.CheckChanged += Test_CheckChanged;
 
             LineTouchTest = new SettingsLine();
-            LineTouchTest.SetSelectable(true, true);
+            LineTouchTest.SetSelectable(true, OptionsManagement.GetInstance.IsUT);
             LineTouchTest.CheckChanged += Test_CheckChanged;
 
             // Speed, emergency stop and elevation are on by default; display, keys and touch only
@@ -164,7 +164,7 @@ namespace MCU_VI.GUI.Screens.Selfchecks
             MyEnterFileName.Visibility = Visibility.Collapsed;
 
             LogExportResult.SetText(GuiHelper.GetString("PleaseWait"), GuiHelper.GetString("CopyingFiles"));
-            if (await Logger.Instance.StartCopyToUSB(CommonFunctions.SelectedUSBStick) == false)
+            if (await SelfCheckManagement.Instance.CopyPDFs(CommonFunctions.SelectedUSBStick.FullName) == false)
             {
                 LogExportResult.SetText(GuiHelper.GetString("Failure"), GuiHelper.GetString("LogCopyFailure"));
                 LogExportResult.SetButtonVisible(true);
