@@ -357,8 +357,9 @@ namespace MCU_VI.GUI.Screens.Summary
                                     this.Dispatcher.BeginInvoke(new VoidDelegate(() =>
                                     {
                                         this.CSVResultText.Text = "Error, file not found";
-                                        this.bCSVAbort.Visibility = this.bCSVRetry.Visibility = Visibility.Hidden;
+                                        this.bCSVAbort.Visibility = this.bCSVRetry.Visibility = Visibility.Visible;
                                     }));
+                                    return;
                                 }
                             }
                         }
@@ -918,9 +919,9 @@ namespace MCU_VI.GUI.Screens.Summary
             {
                 // The target goes out as one tab-separated string: the speed in m/s with four
                 // decimals in GuiHelper.ifo format, the acceleration level, the word "Level", and
-                // then the skip-countdowns option as a byte. This path dereferences resumeSpeed
-                // and sac directly.
-                MSRRemote.Instance.SetNewTarget("Summary", resumeSpeed.GetValue(SpeedValue.UnitType.ms).ToString("N4", GuiHelper.ifo) + "\t" + sac.GetValue(AccelerationValue.AccelerationUnitEnum.Level).ToString() + "\tLevel", (byte)OptionsManagement.GetInstance.GetIntOptionValue(OptionsManagement.AvailableOptions.Basic_SkipCountdowns_138));
+                // then the skip-countdowns option as a byte. A speed or acceleration that is not
+                // set leaves its field empty.
+                MSRRemote.Instance.SetNewTarget("Summary", resumeSpeed?.GetValue(SpeedValue.UnitType.ms).ToString("N4", GuiHelper.ifo) + "\t" + sac?.GetValue(AccelerationValue.AccelerationUnitEnum.Level).ToString() + "\tLevel", (byte)OptionsManagement.GetInstance.GetIntOptionValue(OptionsManagement.AvailableOptions.Basic_SkipCountdowns_138));
             }
             else
             {
