@@ -898,6 +898,7 @@ namespace MCU_VI.GUI.Screens.Update
                     {
                         if (ImageUpdate.AbortUpdate)
                         {
+                            File.Delete(@"c:\quasano\update\" + @"BootPE.txt");
                             this.HeaderText.Text = GuiHelper.GetString("UpdateAborted");
                             this.CurrentState = State.UpdateAborted;
                         }
@@ -918,6 +919,7 @@ namespace MCU_VI.GUI.Screens.Update
                 else
                 {
                     this.MCU5UpdateKey.Release(p);
+                    return;
                 }
             }
             else if (this.SelectUSBSpace.Visibility == Visibility.Visible)
