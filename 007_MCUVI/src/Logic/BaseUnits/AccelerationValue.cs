@@ -98,11 +98,11 @@ namespace MCU_VI.Logic.BaseUnits
             }
             else if (source == AccelerationUnitEnum.Exact)
             {
-                // Upper bounds per level: below 0.05 is 1, up to 0.11 is 2, and so on, with
+                // Upper bounds per level: up to 0.05 is 1, up to 0.11 is 2, and so on, with
                 // anything above 1.39 giving 7. For example, 0.3 gives 4.
                 if (destination == AccelerationUnitEnum.Level)
                 {
-                    if (value < 0.05)
+                    if (value <= 0.05)
                         return 1;
                     if (value <= 0.11)
                         return 2;
