@@ -36,8 +36,8 @@ namespace MCU_VI.Logic.Communication
             var iip = nwi.GetIPProperties();
             var ip = iip.UnicastAddresses.FirstOrDefault(address => address.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
 
-            var currentIP = ip.Address.ToString();
-            var currentMask = ip.IPv4Mask.ToString();
+            var currentIP = ip?.Address.ToString();
+            var currentMask = ip?.IPv4Mask.ToString();
 
             // The adapter is already static with the wanted address and mask, so netsh is not run.
             // Only the first IPv4 address is compared.
