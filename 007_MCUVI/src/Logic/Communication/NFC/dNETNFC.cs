@@ -48,6 +48,12 @@ namespace MCU_VI.Logic.Communication.NFC
         #region Function to handle tool behavior
         public void Close()
         {
+            foreach (var reader in MyReaders)
+            {
+                reader.CardAdded -= Reader_CardAdded;
+                reader.CardRemoved -= Reader_CardRemoved;
+            }
+            MyReaders.Clear();
             IsOpen = false;
 
         }
@@ -124,6 +130,7 @@ namespace MCU_VI.Logic.Communication.NFC
             }
             catch (Exception)
             {
+                Close();
                 Open();
 
                 return;
