@@ -1480,6 +1480,7 @@ namespace MCU_VI.Logic.Communication
                 // already cleared by then, so close handlers triggered by Dispose find nothing
                 // left to remove.
                 List<Protocols.coscomv4_Service_DeviceImplementation> toDispose = new List<Protocols.coscomv4_Service_DeviceImplementation>();
+                lock (this.ActiveIds)
                 lock (this.MyMCU6Interfaces)
                 {
                     foreach (string comport in this.MyMCU6Interfaces.Keys.ToArray())
