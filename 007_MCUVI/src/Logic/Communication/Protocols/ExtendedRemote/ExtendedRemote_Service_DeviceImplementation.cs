@@ -62,6 +62,14 @@ namespace MCU_VI.Logic.Communication.Protocols.ExtendedRemote
             string permissions = "";
             if ((CurrenEventMask & (uint)VariableIndices.iPermissions) == (uint)VariableIndices.iPermissions)
             {
+                if (!ProtocolManagement.Instance.ExtendedRemoteServiceTrustedIPs.ContainsKey(GetRemoteIP()))
+                {
+                    for (int i = 0; i < Enum.GetNames(typeof(ExtendedRemoteServicePermissionsFlag)).Length; i++)
+                    {
+                        permissions += "0";
+                    }
+                }
+                else
                 foreach (ProtocolManagement.ExtendedRemoteServicePermissions permission in ProtocolManagement.Instance.ExtendedRemoteServiceTrustedIPs[GetRemoteIP()])
                 {
                     permissions += ((permission.FlagValue == ProtocolManagement.ExtendedRemoteServicePermissionsFlagValue.Allowed) ? "2" :
