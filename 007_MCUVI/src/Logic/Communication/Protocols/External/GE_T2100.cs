@@ -146,7 +146,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
         private void Process()
         {
             int i = 0;
-            while (i > -1)
+            while (i > -1 && i < MyData.Count)
             {
                 char cmd = Convert.ToChar(MyData[i]);
 
@@ -382,7 +382,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                 // Discards the handled byte or line. Parsing continues only while another carriage
                 // return (13) is buffered.
                 MyData.RemoveRange(0, i + 1);
-                i = MyData.IndexOf(13);
+                i = MyData.IndexOf(13) > -1 ? 0 : -1;
             }
         }
 
