@@ -391,7 +391,7 @@ namespace MCU_VI.Logic.Communication.Protocols.External
         {
             var Message = MessageFactory.createResponseMessage(message, 0);
 
-            if (Message is ActionResponseMessage)
+            if (Message is ActionResponseMessage || Message is ErrorResponseMessage || Message is QueryResponseMessage)
             {
                 lock (LockSendAndReceive)
                 {
