@@ -509,7 +509,11 @@ namespace MCU_VI.Logic.Communication.Protocols.External
                             if (RMControl.GetInstance.CurrentProfileState == ProfileState.Running)
                             {
                                 if (!ProtocolManagement.Instance.Get_ControlAllowed(this.Id))
+                                {
                                     this.SendBytes(new byte[1] { 191 });
+                                    this.SendAcks(1);
+                                    continue;
+                                }
                                 else if (this.startSpeed > OptionsManagement.GetInstance.MaxSpeed 
                                         || this.startSpeed < OptionsManagement.GetInstance.MinSpeed 
                                         || this.startAccel > OptionsManagement.GetInstance.MaxAcceleration 
