@@ -150,7 +150,7 @@ namespace MCU_VI.Logic.Communication.Protocols
             if (ProfileIndex > 19) throw new XDOPDeviceException(new XDOP.Core.Exception.XDOPErrorCode(123, "profile index to high. max: 19"));
             if (ProfileIndex < 0) throw new XDOPDeviceException(new XDOP.Core.Exception.XDOPErrorCode(123, "profile index to low. min: 0"));
 
-            if(!Control.Treadmill.HighPerformance.Perturbation.Instance.HasProfileIndex((Byte)ProfileIndex)) new XDOPDeviceException(new XDOP.Core.Exception.XDOPErrorCode(123, "Profile with given index is not valid"));
+            if(!Control.Treadmill.HighPerformance.Perturbation.Instance.HasProfileIndex((Byte)(ProfileIndex + 20))) throw new XDOPDeviceException(new XDOP.Core.Exception.XDOPErrorCode(123, "Profile with given index is not valid"));
 
             try
             {
@@ -159,9 +159,9 @@ namespace MCU_VI.Logic.Communication.Protocols
                     throw new XDOP.Core.Exception.XDOPDeviceException(100, "Perturbation already running");
                 }
             }
-            catch (Exception)
+            catch (Exception e) when (!(e is XDOPDeviceException))
             {
-                new XDOPDeviceException(new XDOP.Core.Exception.XDOPErrorCode(111, "internal error occured"));
+                throw new XDOPDeviceException(new XDOP.Core.Exception.XDOPErrorCode(111, "internal error occured"));
             }
         }
 
