@@ -61,7 +61,8 @@ namespace MCU_VI.Logic.Communication.Protocols
             if (!(e.NewInstance is MSRInterface) && 
                 !(e.NewInstance is Control.MSR.MCU5.MSRMCU5) && 
                 !MSRMini.GetInstance.IsOnline) return;
-            e.NewInstance.ConnectionChanged += NewInstance_ConnectionChanged;
+            if (e.NewInstance != null)
+                e.NewInstance.ConnectionChanged += NewInstance_ConnectionChanged;
             NewInstance_ConnectionChanged(this, new ConnectionChangedEventArgs(false));
         }
 
@@ -83,6 +84,8 @@ namespace MCU_VI.Logic.Communication.Protocols
                 }
                 catch { }
                 MyInternalService = null;
+                var closedHandler = TransportClosed;
+                if (closedHandler != null) closedHandler(this, EventArgs.Empty);
                 lock (RxBuffer)
                 {
                     RxBuffer.Clear();
@@ -104,6 +107,7 @@ namespace MCU_VI.Logic.Communication.Protocols
 
                 }
                 catch { }
+                MyInternalService = null;
                 return; 
             } 
 
