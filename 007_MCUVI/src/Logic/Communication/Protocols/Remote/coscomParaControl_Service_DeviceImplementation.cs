@@ -879,6 +879,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             }
             catch (Exception)
             {
+                throw new XDOPDeviceException(new XDOPErrorCode((ErrorCodeEnum)111, "error setting quickstops"));
             }
         }
 
@@ -2049,7 +2050,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
         /// <param name="isRunning"></param>
         public override void coscomParaControl_Get_SummaryTimeoutRunning(ref bool isRunning)
         {
-            isRunning = Summary.Instance.SummaryTimeoutIsDisabled;
+            isRunning = !Summary.Instance.SummaryTimeoutIsDisabled;
         }
 
         /// <summary>
@@ -2285,7 +2286,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
             data = new byte[0];
             state = 0;
 
-            if (currentTransferFile == null || fileEnum != LastFileEnum)  //if we must create a new file 
+            if (currentTransferFile == null || fileEnum != LastFileEnum || sent >= currentTransferFile.Length)  //if we must create a new file 
             {
                 currentTransferFile = null;
                 LastFileEnum = fileEnum;
@@ -2584,16 +2585,16 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
         {
             while (!Abort)
             {
-                String s = RMControl.GetInstance.CurrentWorkoutInfo.GetInfo(false, ref lastProfileSend);
                 try
                 {
+                    String s = RMControl.GetInstance.CurrentWorkoutInfo.GetInfo(false, ref lastProfileSend);
                     Update_coscomParaControl_WorkoutInfo(s);
-                    Thread.Sleep(333);
                 }
                 catch (Exception eee)
                 {
 
                 }
+                Thread.Sleep(333);
             }
             lock (this)
             {
