@@ -24,6 +24,7 @@ namespace MCU_VI.Logic.Communication.Protocols
         {
             lock (this)
             {
+                Logic.Control.MSRInterface.ActiveInstanceChanged -= MSRInterface_ActiveInstanceChanged;
                 Logic.Control.MSRInterface.GetInstance.ActualSpeedChanged -= MSRInterface_ActualSpeedChanged;
                 Logic.Control.MSRInterface.GetInstance.DisplayMeasuredSpeedChanged -= GetInstance_DisplayMeasuredSpeedChanged;
                 Logic.Control.MSRInterface.GetInstance.TargetSpeedChanged -= MSRInterface_TargetSpeedChanged;
@@ -1152,7 +1153,11 @@ namespace MCU_VI.Logic.Communication.Protocols
                 {
                     foreach (var er in Service.ErrorManagement.GetInstance.CurrentErrors)
                     {
-                        result += (result.Length > 0 ? ";" : "") + er.ToString();
+                        result += (result.Length > 0 ? ";" : "") + er.ToString().Substring(0, 4);
+                    }
+                    foreach (var er in Service.ErrorManagement.GetInstance.CurrentServiceNotes)
+                    {
+                        result += (result.Length > 0 ? ";" : "") + er.ToString().Substring(0, 4);
                     }
                 }
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iErrors,
