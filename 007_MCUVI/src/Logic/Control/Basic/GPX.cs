@@ -46,6 +46,9 @@ namespace MCU_VI.Logic.Control.Basic
                 }
             }
 
+            if (dist > 0)
+                steps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Distance, dist), BasicProfileStep.PhaseEnum.Main, false, null, new ElevationValue(elevationPercent), null, null, false));
+
             return new BasicProfile(profile.Name, profile.Description, steps, profile.Creator, profile.CreationDate, profile.SpecialProfileIndicator,
                 profile.PerturbationIndex, profile.PerturbationShortCut, profile.CurrentRunningDirectionIsForward, profile.IsFavorite);
         }
@@ -273,7 +276,7 @@ namespace MCU_VI.Logic.Control.Basic
                 deltaLng = (2 * Math.PI) - deltaLng;
             }
 
-            double angleCalculation = Math.Acos(Math.Sin(lat2) * Math.Sin(lat1) + Math.Cos(lat2) * Math.Cos(lat1) * Math.Cos(deltaLng));
+            double angleCalculation = Math.Acos(Math.Min(1.0, Math.Max(-1.0, Math.Sin(lat2) * Math.Sin(lat1) + Math.Cos(lat2) * Math.Cos(lat1) * Math.Cos(deltaLng))));
 
             // This uses the spherical law of cosines on a 40000 km circumference, so 1° of arc is
             // about 111.1 km.
