@@ -157,6 +157,10 @@ namespace MCU_VI.Logic.Control.Basic
 
                                 SetLogState(LogState.OFF, GuiHelper.GetString("LogCaptured"));
                             }
+                            else
+                            {
+                                SetLogState(LogState.OFF, "");
+                            }
                         }
                         catch (Exception exc)
                         {
