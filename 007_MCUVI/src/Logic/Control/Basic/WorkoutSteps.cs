@@ -43,6 +43,7 @@ namespace MCU_VI.Logic.Control.Basic
         {
             // Passes the current instance as both old and new to subscribe at start-up. Removing a
             // handler that was never added does nothing, so the first call only subscribes.
+            MSRInterface.ActiveInstanceChanged += MSRInterface_ActiveInstanceChanged;
             MSRInterface_ActiveInstanceChanged(this, new MSRInterface.EventArgsInstanceChanged(MSRInterface.GetInstance, MSRInterface.GetInstance));
             RMControl.ActiveInstanceChanged += RMControl_ActiveInstanceChanged;
             RMControl_ActiveInstanceChanged(this, new RMControl.EventArgsInstanceChanged(RMControl.GetInstance, RMControl.GetInstance));
