@@ -107,31 +107,36 @@ namespace MCU_VI.Logic.Control.Bicycle
         public void Dispose()
         {
             Abort = true;
+            MyStoppedTask = MyDoThingsTask;
             MyDoThingsTask = null;
         }
 
         /// <summary>
-        /// Gives a previous loop up to 2 s to finish and ignores any fault it ended with. Abort is
-        /// then reset so the new loop runs.
+        /// Signals a previous loop to stop, gives it up to 2 s to finish and ignores any fault it
+        /// ended with. Abort is then reset so the new loop runs.
         /// </summary>
         private void StartDoThings()
         {
-            if (MyDoThingsTask != null)
+            Task previousTask = MyDoThingsTask ?? MyStoppedTask;
+            Abort = true;
+            if (previousTask != null)
             {
                 try
                 {
-                    MyDoThingsTask.Wait(2000);
+                    previousTask.Wait(2000);
                 }
                 catch (Exception)
                 {
 
                 }
             }
+            MyStoppedTask = null;
             Abort = false;
             MyDoThingsTask = Task.Run(() => { DoActionCommunication(); });
         }
         bool Abort = false;
         Task MyDoThingsTask;
+        Task MyStoppedTask;
 
         /// <summary>
         /// describes the possible action
