@@ -108,11 +108,11 @@ namespace MCU_VI.Logic.Control.Bicycle
       {
          double targetHR = 0;
 
-         if (HRlastStep <= 140)
+         if (HRlastStep < 140)
          {
             targetHR = 130;
          }
-         else if (HRlastStep <= 160)
+         else if (HRlastStep < 160)
          {
             targetHR = 150;
          }
