@@ -642,6 +642,7 @@ namespace MCU_VI.Logic.Control.Bicycle
 
                         }
                     }
+                    MyBasicControl = null;
 
                     if (ConnectionChanged != null)
                     {
@@ -746,6 +747,7 @@ namespace MCU_VI.Logic.Control.Bicycle
                 lock(this)
                 {
                     MyDevice = null;
+                    MyBasicControl = null;
                 }
                 if (ConnectionChanged != null)
                 {
@@ -836,9 +838,9 @@ namespace MCU_VI.Logic.Control.Bicycle
                 return found;
             }
             transports.Clear();
-            transports.Add(SerialTransport.getIXDOPComs(new SerialTransportParameter(port, 115200u))[0]);
             try
             {
+                transports.Add(SerialTransport.getIXDOPComs(new SerialTransportParameter(port, 115200u))[0]);
                 IDevices devices = DeviceFinder.GetInstance.FindByType(new System.Uri("urn:schemas-galdevia-org:device:MCU6Treadmill:1"), transports, new ProtocolOptions());
                 // Cancellation is checked only before and after the blocking FindByType call.
                 // Devices found by then are disposed.
@@ -976,8 +978,7 @@ namespace MCU_VI.Logic.Control.Bicycle
 
 
             // Bluetooth ports are skipped, as are ports used by the NFC reader, the NRF adapter
-            // and both BLED112 instances. These are matched by substring, so an excluded COM1 also
-            // skips COM10 and COM11.
+            // and both BLED112 instances. These are matched by exact port name.
             foreach (string port in ports)
             {
                 if (NativeMethods.IsBluetoothPort(port))
@@ -986,14 +987,14 @@ namespace MCU_VI.Logic.Control.Bicycle
                 }
                 if (twn4port != null && twn4port != "")
                 {
-                    if (port.Contains(twn4port))
+                    if (port == twn4port)
                     {
                         continue;
                     }
                 }
                 if (NRF_Port != null && NRF_Port != "")
                 {
-                    if (port.Contains(NRF_Port))
+                    if (port == NRF_Port)
                     {
                         continue;
                     }
@@ -1002,7 +1003,7 @@ namespace MCU_VI.Logic.Control.Bicycle
                 if (BLEport != null && BLEport.PortName != "")
                 {
                     string BPort = BLEport.PortName;
-                    if (BPort != null && port.Contains(BPort))
+                    if (BPort != null && port == BPort)
                     {
                         continue;
                     }
@@ -1011,7 +1012,7 @@ namespace MCU_VI.Logic.Control.Bicycle
                 if (BLEportFTMS != null && BLEportFTMS.PortName != "")
                 {
                     string BPortFTMS = BLEportFTMS.PortName;
-                    if (BPortFTMS != null && port.Contains(BPortFTMS))
+                    if (BPortFTMS != null && port == BPortFTMS)
                     {
                         continue;
                     }
@@ -1268,6 +1269,7 @@ namespace MCU_VI.Logic.Control.Bicycle
 
                 }
             }
+            MyBasicControl = null;
         }
 
         /// <summary>
