@@ -268,7 +268,7 @@ namespace MCU_VI.Logic.Control
                     if (percent > Gaitway3D_170_Keys.ToList().ElementAt(Gaitway3D_170_Keys.Count - 2))
                         counter = Gaitway3D_170_Keys.Count - 2;
                     else
-                        while (percent > Gaitway3D_170_Keys.ToList().ElementAt(counter))
+                        while (percent > Gaitway3D_170_Keys.ToList().ElementAt(counter + 1))
                             counter++;
 
 
@@ -438,7 +438,7 @@ namespace MCU_VI.Logic.Control
                     if (increments > Gaitway3D_170_Increments.ToList().ElementAt(Gaitway3D_170_Increments.Count - 2))
                         counter = Gaitway3D_170_Increments.Count - 2;
                     else
-                        while (increments > Gaitway3D_170_Increments.ToList().ElementAt(counter))
+                        while (increments > Gaitway3D_170_Increments.ToList().ElementAt(counter + 1))
                             counter++;
 
 
