@@ -416,7 +416,7 @@ namespace MCU_VI.Logic.Control
             ret = ret + (Speed != null ? "cSP;" + Speed.GetValue(SpeedValue.UnitType.ms).ToString("N4", GuiHelper.ifo) + "\r\n" : "");
             // cACT precedes cACV because the reader needs the unit before the value.
             ret = ret + (Accel != null ? "cACT;" + Accel.AccelerationType.ToString() + "\r\n" : "");
-            ret = ret + (Accel != null ? "cACV;" + Accel.GetValue(DisplayOptionsManagement.GetInstance.CurrentAccelerationUnit).ToString("N4", GuiHelper.ifo) +"\r\n" : "");
+            ret = ret + (Accel != null ? "cACV;" + Accel.GetValue(Accel.AccelerationType).ToString("N4", GuiHelper.ifo) +"\r\n" : "");
             ret = ret + (Elevation != null ? "cEL;" + Elevation.GetValue(ElevationValue.ElevationUnitEnum.Percent).ToString("N4", GuiHelper.ifo) + "\r\n" : "");
             ret = ret + "cSO;" + ShowOk.ToString() + "\r\n";
             ret = ret + "cSA;" + ShowAbort.ToString() + "\r\n";
@@ -432,10 +432,9 @@ namespace MCU_VI.Logic.Control
         /// </summary>
         public void SetValues (CountdownType type, bool isRemote, byte prio, string header1, string header2, int countdownSecs, string countdownUnit, SpeedValue speed, AccelerationValue accel, ElevationValue elevation, PowerValue powerValue, double? torqueValue, int? intValue, string opTargetUnit, bool showOk, bool showAbort, bool showFreeze, bool showSeconds, HoldHandRailsEnum showHoldHandRails)
         {
-            // Every call draws a new ID, so the ID after SetValues differs from the one before.
+            // The ID is kept, so the ID after SetValues is the same as the one before.
             // Unlike the constructor, SetValues does not force the start handrail hint for
             // StartIn.
-            ID = NextID;
             HoldHandRails = showHoldHandRails;
             MyCountdownType = type;
             IsRemote = isRemote;
