@@ -4366,6 +4366,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                                 if (service == null)
                                 {
                                     MyAvailableDevice.Dispose();
+                                    transports[0].Close();
                                     continue;
                                 }
 
@@ -4445,6 +4446,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                             }
                         }
                     }
+                    transports[0].Close();
                 }
                 catch (Exception)
                 {
