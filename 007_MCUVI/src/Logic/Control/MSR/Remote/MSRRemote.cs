@@ -2939,8 +2939,8 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                 BasicRemote.GetDeviceInformation(ref rServerResponse, ref deviceType, ref transportInfo, ref serialNumber);
                 ParaControl.GetSWFWVersion(out SWversion, out serialNumber);
 
-                BasicRemote.ControlAllowedChanged += MyBasicRemote_ControlAllowedChanged;
-                MyControlAllowedState = Control.ControlAllowedState.NotAllowed;
+                Control.ControlAllowedState updateControlState = Control.ControlAllowedState.NotAllowed;
+                BasicRemote.ControlAllowedChanged += (newValue) => { updateControlState = (Control.ControlAllowedState)newValue; };
                 int para1 = 0;
                 int para2 = 0;
 
@@ -2967,7 +2967,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                 ParaControl.LegalizeParaControl(para2);
                 lock (this)
                 {
-                    ControlAllowedState = Control.ControlAllowedState.Pending;
+                    updateControlState = Control.ControlAllowedState.Pending;
                     BasicRemote.RequestControl("");
                 }
                 // The same 60 s wait as in TryConnect, but here ResetFailsafe is called every
@@ -2984,17 +2984,17 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                     catch (Exception)
                     {
                     }
-                    if (ControlAllowedState == Control.ControlAllowedState.Allowed || ControlAllowedState == Control.ControlAllowedState.NotAllowed)
+                    if (updateControlState == Control.ControlAllowedState.Allowed || updateControlState == Control.ControlAllowedState.NotAllowed)
                     {
                         break;
                     }
                     if (MyAbortConnect)
                     {
-                        ControlAllowedState = Control.ControlAllowedState.NotAllowed;
+                        updateControlState = Control.ControlAllowedState.NotAllowed;
                         break;
                     }
                 }
-                if (ControlAllowedState != Control.ControlAllowedState.Allowed)
+                if (updateControlState != Control.ControlAllowedState.Allowed)
                 {
                     try
                     {
@@ -3037,6 +3037,10 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                 {
                     if (MyDevice != null)
                     {
+                        if (MyDevice.ConnectionStatus != null)
+                        {
+                            MyDevice.ConnectionStatus.ConnectionStatusFlagChanged -= ConnectionStatus_ConnectionStatusFlagChanged;
+                        }
                         MyDevice.Disconnect();
                         MyDevice.DisposeDevice();
                         MyDevice = null;
