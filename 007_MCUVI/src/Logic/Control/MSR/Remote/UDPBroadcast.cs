@@ -597,10 +597,17 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             Byte[] sendBytes = Encoding.UTF8.GetBytes("galnera discovery service\r\n");
             try
             {
-                // The catch is outside the loop, so a failed send skips the remaining sockets.
+                // Each send has its own catch, so a failed send does not skip the remaining sockets.
                 foreach (var udpClient in udpClient)
                 {
-                    udpClient.Send(sendBytes, sendBytes.Length, "255.255.255.255", PORT);
+                    try
+                    {
+                        udpClient.Send(sendBytes, sendBytes.Length, "255.255.255.255", PORT);
+                    }
+                    catch (System.Exception ee)
+                    {
+                        MCU_VI.Logic.Service.Logger.Instance.Log(MCU_VI.Logic.Service.Logger.LogLevel.ShortTerm, "udp: " + ee.Message + ee.StackTrace);
+                    }
                 }
             }
             catch(System.Exception)
@@ -849,9 +856,10 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             /// <summary>
             /// This is never true for devices of a non-None type, MCU5 devices, internal devices,
             /// or a firmware string identical to ours. Otherwise the first three dot-separated
-            /// fields are compared one at a time. The result is true as soon as one of our fields
-            /// is lower than the other device's. For example, ours "1.2.3." against "1.3.0." gives
-            /// true at the second field. A field is only compared if a '.' follows it, so "1.2.3"
+            /// fields are compared one at a time, and the first field that differs decides: true if
+            /// ours is lower than the other device's, false if higher. For example, ours "1.2.3."
+            /// against "1.3.0." gives true at the second field, and "2.0.0." against "1.5.0."
+            /// false at the first. A field is only compared if a '.' follows it, so "1.2.3"
             /// against "1.2.4" gives false. A non-numeric field makes int.Parse throw from this
             /// getter.
             /// </summary>
@@ -894,6 +902,10 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                     {
                         return true;
                     }
+                    if (int.Parse(ourVersion.Substring(0, index1)) > int.Parse(otherDeviceVersion.Substring(0, index2)))
+                    {
+                        return false;
+                    }
 
                     int index1a = ourVersion.IndexOf(".", index1 + 1);
                     int index2a = otherDeviceVersion.IndexOf(".", index2 + 1);
@@ -906,6 +918,10 @@ namespace MCU_VI.Logic.Control.MSR.Remote
                     if (int.Parse(ourVersion.Substring(index1 + 1, index1a - index1 - 1)) < int.Parse(otherDeviceVersion.Substring(index2 + 1, index2a - index2 - 1)))
                     {
                         return true;
+                    }
+                    if (int.Parse(ourVersion.Substring(index1 + 1, index1a - index1 - 1)) > int.Parse(otherDeviceVersion.Substring(index2 + 1, index2a - index2 - 1)))
+                    {
+                        return false;
                     }
 
                     int index1b = ourVersion.IndexOf(".", index1a + 1);
