@@ -5,6 +5,7 @@ using MCU_VI.Logic.Control.Treadmill.PositionControl;
 using MCU_VI.Logic.Service;
 using MCU_VI.Logic.Service.Hydraulic;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -508,6 +509,8 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
 			e.Handled = false;
 
 			Point p = e.GetPosition(Window.GetWindow(this));
+			p.X /= GuiHelper.ScaleFactor;
+			p.Y /= GuiHelper.ScaleFactor;
 
 			if (IsPointInControl(p, Minus, false))
 			{
@@ -550,10 +553,10 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
 		private void TotalDistance_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			uint kmAll;
-			if (uint.TryParse(TotalDistance.Text, out kmAll))
+			if (uint.TryParse(TotalDistance.Text, NumberStyles.Integer | NumberStyles.AllowThousands, GuiHelper.ifo, out kmAll))
 			{
-				// Km from the box is sent as metres. Text that is not a plain unsigned integer,
-				// e.g. with group separators, is ignored. Above 4,294,967 km the product wraps
+				// Km from the box is sent as metres. Group separators are accepted; other text
+				// that is not an unsigned integer is ignored. Above 4,294,967 km the product wraps
 				// unless overflow checking is on.
 				MSRSimulation.Instance.SetTotalDistance(kmAll*1000);
 			}
@@ -688,8 +691,12 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
 			try
 			{
 				// Entered in km/h and sent in m/s: 18 km/h becomes 5. Only device errors are shown
-				// in coscomv4State. Text that double.Parse cannot read throws out of this handler.
+				// in coscomv4State. Text that double.Parse cannot read is shown there too.
 				CoscomV4Simulation.BasicRemoteService_SetSpeed(double.Parse(NewExtSpeed.Text, DisplayOptionsManagement.MyCurrentCulture) / 3.6, 0.1);
+			}
+			catch (FormatException formatException)
+			{
+				coscomv4State.Text = formatException.Message;
 			}
 			catch (XDOPDeviceException deviceException)
 			{
@@ -708,9 +715,10 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
 			{
 				FailsafeRunning = true;
 				StartStopFailsafe.Content = "Stop Failsafe";
-				// Threads are foreground by default, so this worker keeps the process alive until
-				// FailsafeRunning is cleared.
+				// The worker runs as a background thread, so it does not keep the process alive
+				// after the app closes.
 				System.Threading.Thread newFailsafe = new System.Threading.Thread(new System.Threading.ThreadStart(DoResetFailsafe));
+				newFailsafe.IsBackground = true;
 				newFailsafe.Name = "Simu reset failsafe";
 				newFailsafe.Start();
 			}
