@@ -1502,9 +1502,9 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
             // QS is true when any one of the three quick stops is active.
             MyInternalQuickStopsAndEStop.QS = MyInternalQuickStopsAndEStop.QS1 | MyInternalQuickStopsAndEStop.QS2 | MyInternalQuickStopsAndEStop.QS3;
 
-            // This reads the private copy as of its last refresh, which is before this call's
-            // values are applied. E151 is reset through bit 0x10 of ResetSystemErrors.
-            if (!MyPrivateQuickStopsAndEStop.QS && ErrorManagement.GetInstance.CurrentErrors.Contains(ErrorManagement.RunningMachineError.E151_FU_Error))
+            // This refreshes the private copy with this call's values before reading it. E151 is
+            // reset through bit 0x10 of ResetSystemErrors.
+            if (!MyNewQuickStopsAndEStop.QS && ErrorManagement.GetInstance.CurrentErrors.Contains(ErrorManagement.RunningMachineError.E151_FU_Error))
             {
                 uint ni;
                 if (!ResetSystemErrors(0x10, out ni))
