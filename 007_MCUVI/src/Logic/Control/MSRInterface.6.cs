@@ -255,11 +255,10 @@ namespace MCU_VI.Logic.Control
                     {
                         AccelerationSpeedValue = new AccelerationValue(actualAcc);
                     }
-                    NewTarget?.Invoke(this, new NewTargetEventArgs(new SpeedValue(target, SpeedValue.UnitType.ms), acceleration, null, null));
                     Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Increment speed (forward): " + target.ToString() + " m/s, acceleration: " + actualAcc.ToString() + " m/s²");
 
                     CurrentDriveState.SetState(SystemStateEnum.Incrementing);
-                    NewTarget?.Invoke(this, new NewTargetEventArgs(OptionsManagement.GetInstance.MaxSpeed, acceleration, null, null));
+                    NewTarget?.Invoke(this, new NewTargetEventArgs(new SpeedValue(target, SpeedValue.UnitType.ms), acceleration, null, null));
 
                 }
                 else
