@@ -544,7 +544,7 @@ namespace MCU_VI.Logic.Control
             }
             set
             {
-                RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime = 0;
+                RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime = value;
                 try
                 {
                     if (MyInternalControlService != null)
