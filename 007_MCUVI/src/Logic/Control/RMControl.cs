@@ -1612,7 +1612,7 @@ namespace MCU_VI.Logic.Control
                                     if (controlPhaseValue.SpeedChange < 0)
                                     {
                                         //max speed reached and speed change negative -> change elevation only
-                                        if (elevation > 0 && (profileStep.MinElevationValue == null || System.Math.Round(elevation, 2) > System.Math.Round(profileStep.MinElevationValue.GetValue(ElevationValue.ElevationUnitEnum.Percent))))
+                                        if (elevation > 0 && (profileStep.MinElevationValue == null || System.Math.Round(elevation, 2) > System.Math.Round(profileStep.MinElevationValue.GetValue(ElevationValue.ElevationUnitEnum.Percent), 2)))
                                         {
                                             // ElevationChange is negative in every too-high phase,
                                             // so this lowers the grade. For example, 6 % with the
