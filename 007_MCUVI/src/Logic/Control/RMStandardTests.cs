@@ -480,14 +480,16 @@ namespace MCU_VI.Logic.Control
                 else
                 {
                     // Same rule as the forward branch, with MinSpeed as the bound and the
-                    // comparisons turned round.
-                    if ((numberOfSteps == 999) && (Math.Round(speed,1) <= Math.Round(OptionsManagement.GetInstance.MinSpeed.GetValue(SpeedValue.UnitType.ms),1)))
+                    // comparisons turned round. The speed is compared as a negative value whatever
+                    // sign it was passed with, and the loop is left with break so that the reverse
+                    // pass below still runs.
+                    if ((numberOfSteps == 999) && (Math.Round(-Math.Abs(speed),1) <= Math.Round(OptionsManagement.GetInstance.MinSpeed.GetValue(SpeedValue.UnitType.ms),1)))
                     {
-                        return aSteps;
+                        break;
                     }
-                    if (speed < OptionsManagement.GetInstance.MinSpeed.GetValue(SpeedValue.UnitType.ms))
+                    if (-Math.Abs(speed) < OptionsManagement.GetInstance.MinSpeed.GetValue(SpeedValue.UnitType.ms))
                     {
-                        speed = OptionsManagement.GetInstance.MinSpeed.GetValue(SpeedValue.UnitType.ms);
+                        speed = Math.Sign(speed) * Math.Abs(OptionsManagement.GetInstance.MinSpeed.GetValue(SpeedValue.UnitType.ms));
                     }
                 }
             }
@@ -496,7 +498,10 @@ namespace MCU_VI.Logic.Control
             {
                 foreach (RMProfileStepStandard step in aSteps)
                 {
-                    step.SpeedValue.SetValue(step.SpeedValue.Value * -1);
+                    if (step.SpeedValue.Value > 0)
+                    {
+                        step.SpeedValue.SetValue(step.SpeedValue.Value * -1);
+                    }
                     if (step.SpeedValue < OptionsManagement.GetInstance.GetOptionSpeedValue(OptionsManagement.AvailableOptions.RM_MaxSpeedReverse_140))
                     {
                         step.SpeedValue = OptionsManagement.GetInstance.GetOptionSpeedValue(OptionsManagement.AvailableOptions.RM_MaxSpeedReverse_140).Copy();
@@ -751,6 +756,17 @@ namespace MCU_VI.Logic.Control
             aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 180), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue(11.26, SpeedValue.UnitType.kmh),  ((MaxSpeed < (double)(26)) ? new ElevationValue(MaxSpeed) : new ElevationValue(26)), new AccelerationValue(2)));
             aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 180), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue(12.07, SpeedValue.UnitType.kmh),  ((MaxSpeed < (double)(28)) ? new ElevationValue(MaxSpeed) : new ElevationValue(28)), new AccelerationValue(2)));
 
+            if (!OptionsManagement.GetInstance.RunningDirectionIsForward)
+            {
+                foreach (RMProfileStepStandard step in aSteps)
+                {
+                    step.SpeedValue.SetValue(step.SpeedValue.Value * -1);
+                    if (step.SpeedValue < OptionsManagement.GetInstance.GetOptionSpeedValue(OptionsManagement.AvailableOptions.RM_MaxSpeedReverse_140))
+                    {
+                        step.SpeedValue = OptionsManagement.GetInstance.GetOptionSpeedValue(OptionsManagement.AvailableOptions.RM_MaxSpeedReverse_140).Copy();
+                    }
+                }
+            }
             BasicProfile profile = new BasicProfile(new Dictionary<string, string>() { { "en", "Bruce protocol" }, { "de", "Bruce Protokoll" } }, GetEKGShorts(), aSteps, "galnera", "2021", BasicProfile.SpecialProfile.Bruce);
             profile.InternalID = (int)RMStandardTests.AvailableTests.Bruce;
             profile.IsFavorite = ProfileManagement.Instance.GetIsFavorite(profile);
@@ -778,6 +794,17 @@ namespace MCU_VI.Logic.Control
             aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 180), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue(10.46, SpeedValue.UnitType.kmh), ((MaxSpeed < (double)(24)) ? new ElevationValue(MaxSpeed) : new ElevationValue(24)), new AccelerationValue(2)));
             aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 180), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue(11.26, SpeedValue.UnitType.kmh), ((MaxSpeed < (double)(26)) ? new ElevationValue(MaxSpeed) : new ElevationValue(26)), new AccelerationValue(2)));
             aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 180), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue(12.07, SpeedValue.UnitType.kmh), ((MaxSpeed < (double)(28)) ? new ElevationValue(MaxSpeed) : new ElevationValue(28)), new AccelerationValue(2)));
+            if (!OptionsManagement.GetInstance.RunningDirectionIsForward)
+            {
+                foreach (RMProfileStepStandard step in aSteps)
+                {
+                    step.SpeedValue.SetValue(step.SpeedValue.Value * -1);
+                    if (step.SpeedValue < OptionsManagement.GetInstance.GetOptionSpeedValue(OptionsManagement.AvailableOptions.RM_MaxSpeedReverse_140))
+                    {
+                        step.SpeedValue = OptionsManagement.GetInstance.GetOptionSpeedValue(OptionsManagement.AvailableOptions.RM_MaxSpeedReverse_140).Copy();
+                    }
+                }
+            }
             BasicProfile profile = new BasicProfile(new Dictionary<string, string>() { { "en", "Modified Bruce protocol" }, { "de", "Modifiziertes Bruce Protokoll" } }, GetEKGShorts(), aSteps, "galnera", "2021", BasicProfile.SpecialProfile.modifiedBruce);
             profile.InternalID = (int)RMStandardTests.AvailableTests.ModifiedBruce;
             profile.IsFavorite = ProfileManagement.Instance.GetIsFavorite(profile);
@@ -1120,9 +1147,9 @@ namespace MCU_VI.Logic.Control
                     }
                 }
 
-                // Last stage distance = 180 s × its speed in m/s, truncated to int. Example: 18
-                // km/h = 5 m/s gives 900 m.
-                aSteps.Last().Interval.Value =(int)(180 * ((RMProfileStepStandard)aSteps.Last()).SpeedValue.GetValue(SpeedValue.UnitType.ms));
+                // Last stage distance = 180 s × the magnitude of its speed in m/s, truncated to
+                // int. Example: 18 km/h = 5 m/s gives 900 m.
+                aSteps.Last().Interval.Value =(int)(180 * Math.Abs(((RMProfileStepStandard)aSteps.Last()).SpeedValue.GetValue(SpeedValue.UnitType.ms)));
             }
 
             Dictionary<string, string> aShortDescriptions = new Dictionary<string, string>();
