@@ -1168,10 +1168,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
 
         public void DisablePertrubation(int id)
         {
-            lock (LockRun)
-            {
-                SetPerturbationState(PerturbationStateEnum.NotAllowed, id, false);
-            }
+            SetPerturbationState(PerturbationStateEnum.NotAllowed, id, false);
         }
 
         public void EnableHighAcceleration(int id)
