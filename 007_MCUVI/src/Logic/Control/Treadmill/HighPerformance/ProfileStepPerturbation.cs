@@ -115,10 +115,10 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance {
             if (SpeedValue != null) {
                 newSpeed = new SpeedValue(SpeedValue.Value * speed, SpeedValue.Unit);
                 if(newSpeed.GetValueForCurrentUnit() > OptionsManagement.GetInstance.MaxSpeedWithPerturbationLimit.GetValueForCurrentUnit()) {
-                    newSpeed = OptionsManagement.GetInstance.MaxSpeed.Copy();
+                    newSpeed = OptionsManagement.GetInstance.MaxSpeedWithPerturbationLimit.Copy();
                 }
                 if (newSpeed.GetValueForCurrentUnit() < OptionsManagement.GetInstance.MinSpeedWithPerturbationLimit.GetValueForCurrentUnit()) {
-                    newSpeed = OptionsManagement.GetInstance.MinSpeed.Copy();
+                    newSpeed = OptionsManagement.GetInstance.MinSpeedWithPerturbationLimit.Copy();
                 }
             }
             // Limits are compared in the current unit, so steps stored in other units are checked
