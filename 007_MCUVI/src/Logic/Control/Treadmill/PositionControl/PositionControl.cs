@@ -736,7 +736,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
                     Abort = false;
                     Task.Run(() =>
                     {
-                        if (OptoTask == null)
+                        if (OptoTask == null || OptoTask.IsCompleted)
                             OptoTask = StartLookupd();
                     });
                 }
@@ -853,6 +853,11 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
                                 if (needWait)
                                 {
                                     await Task.Delay(15000);
+                                    if (Abort)
+                                    {
+                                        OptoTask = null;
+                                        return;
+                                    }
                                 }
                             }
                             else
@@ -886,6 +891,8 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
                         {
 
                         }
+                        MyOptoJump = null;
+                        transport = null;
                         await Task.Delay(8000);
                     }
 
