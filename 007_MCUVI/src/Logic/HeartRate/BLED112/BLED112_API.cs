@@ -2488,7 +2488,7 @@ namespace MCU_VI.Logic.HeartRate.BLED112
         public HeartRateSender GetNearestSender()
         {
             HeartRateSender nearestsender = null;
-            // Considers only devices with a heart rate service and keeps the one with the lowest
+            // Considers only devices with a heart rate service and keeps the one with the highest
             // RSSI value. Returns null when there is none.
             lock (MyDevicesInRange)
             {
@@ -2500,7 +2500,7 @@ namespace MCU_VI.Logic.HeartRate.BLED112
                             nearestsender = MyDevicesInRange[r];
                         else
                         {
-                            if (MyDevicesInRange[r].RSSI < nearestsender.RSSI)
+                            if (MyDevicesInRange[r].RSSI > nearestsender.RSSI)
                                 nearestsender = MyDevicesInRange[r];
                         }
                     }
