@@ -213,7 +213,7 @@ namespace MCU_VI.Logic.HeartRate
         {
             MCU_VI.Logic.HeartRate.BLED112.BLED112_API.Instance(MCU_VI.Logic.HeartRate.BLED112.BLED112_API.InstanceType.Sensor);
             MCU_VI.Logic.HeartRate.NRF.NRF_BLE_API.GetInstance.Init();
-            return null;
+            return Task.FromResult(0);
         }
 
         public void SetFiveKHzHeartRate(SingleHeartRate newHR)
