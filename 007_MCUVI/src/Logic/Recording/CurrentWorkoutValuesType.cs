@@ -76,7 +76,7 @@ namespace MCU_VI.Logic.Recording
     uint MyAvgCadence;
 
     // min cadence
-    uint MyMinCadence;
+    uint MyMinCadence = 10000;
 
     // max cadence
     uint MyMaxCadence;
