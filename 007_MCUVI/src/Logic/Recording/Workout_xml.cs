@@ -216,7 +216,7 @@ namespace MCU_VI.Logic.Recording
                     data.records.Add(WorkoutRecord.FromParaControl(recnode.InnerText, !loadDataOnly));
                     // Height per record = speed in m/s × grade in % / 100. For example, 3 m/s at 5
                     // % gives 0.15 m. Records without a speed are skipped.
-                    if (data.records.Last().Speed != null && data.records.Last().Speed.Value > 0)
+                    if (data.records.Last().Speed != null && data.records.Last().ElevationGrade.GetValue(ElevationValue.ElevationUnitEnum.Percent) > 0)
                         altitudeDiffFile += Math.Abs(data.records.Last().Speed.GetValue(SpeedValue.UnitType.ms) * data.records.Last().ElevationGrade.GetValue(ElevationValue.ElevationUnitEnum.Percent) / 100.0);
                     else if (data.records.Last().Speed != null)
                         altitudeDiffFile -= Math.Abs(data.records.Last().Speed.GetValue(SpeedValue.UnitType.ms) * data.records.Last().ElevationGrade.GetValue(ElevationValue.ElevationUnitEnum.Percent) / 100.0);
