@@ -291,7 +291,8 @@ namespace MCU_VI.Logic.Service
             }
             // MSRInterface_InstanceCreated passes the same instance as old and new. Removing
             // before adding keeps exactly one subscription in that case.
-            e.OldInstance.SystemErrorsChanged -= MSRInterface_SystemErrorsChanged;
+            if (e.OldInstance != null)
+                e.OldInstance.SystemErrorsChanged -= MSRInterface_SystemErrorsChanged;
             e.NewInstance.SystemErrorsChanged += MSRInterface_SystemErrorsChanged;
 
             if (!(e.OldInstance is MCU_VI.Logic.Control.MSR.MSRMini) && e.OldInstance != null)
@@ -888,13 +889,16 @@ namespace MCU_VI.Logic.Service
                                     Logger.Instance.Log(Logger.LogLevel.ShortTerm, "try reset e160, coscomv4hbs");
                                     if (coscomv4HBS.Instance.TryConnect())
                                     {
-                                        if (CurrentErrors.Contains(error))
+                                        lock (CurrentErrors)
                                         {
-                                            CurrentErrors.Remove(error);
-                                        }
-                                        if (CurrentErrorInformations.ContainsKey(error))
-                                        {
-                                            CurrentErrorInformations.Remove(error);
+                                            if (CurrentErrors.Contains(error))
+                                            {
+                                                CurrentErrors.Remove(error);
+                                            }
+                                            if (CurrentErrorInformations.ContainsKey(error))
+                                            {
+                                                CurrentErrorInformations.Remove(error);
+                                            }
                                         }
                                         success = true;
                                         if (CurrentErrorsChanged != null)
@@ -909,13 +913,16 @@ namespace MCU_VI.Logic.Service
                                     Logger.Instance.Log(Logger.LogLevel.ShortTerm, "try reset e160, ergoline hbs");
                                     if (ErgolineHBS.Instance.TryConnect())
                                     {
-                                        if (CurrentErrors.Contains(error))
+                                        lock (CurrentErrors)
                                         {
-                                            CurrentErrors.Remove(error);
-                                        }
-                                        if (CurrentErrorInformations.ContainsKey(error))
-                                        {
-                                            CurrentErrorInformations.Remove(error);
+                                            if (CurrentErrors.Contains(error))
+                                            {
+                                                CurrentErrors.Remove(error);
+                                            }
+                                            if (CurrentErrorInformations.ContainsKey(error))
+                                            {
+                                                CurrentErrorInformations.Remove(error);
+                                            }
                                         }
                                         success = true;
                                         if (CurrentErrorsChanged != null)
@@ -1404,7 +1411,7 @@ namespace MCU_VI.Logic.Service
                     }
                     if (error.StartsWith("MCU5E"))
                     {
-                        CurrentErrors.Add((RunningMachineError)Enum.Parse(typeof(RunningMachineError), error.Substring(4)));
+                        CurrentErrorMCU5 = (RunningMachineErrorMCU5)Enum.Parse(typeof(RunningMachineErrorMCU5), error.Substring(4));
                     }
                     else if (error.StartsWith("E"))
                     {
