@@ -33,7 +33,9 @@ namespace MCU_VI.Logic.Service.Hydraulic.Debug
 
         private void SetButton_Click(object sender, RoutedEventArgs e)
         {
-            MyOption.SetNewValue(int.Parse (SetValue.Text));
+            int newValue;
+            if (int.TryParse (SetValue.Text, out newValue))
+                MyOption.SetNewValue(newValue);
         }
     }
 }
