@@ -120,7 +120,10 @@ namespace MCU_VI.Logic.Service.Hydraulic
             if (MyCommunication == null)
             {
                 MyCommunication = PLCCom.Instance;
-                return MyCommunication.Open(ip);
+                if (MyCommunication.Open(ip))
+                    return true;
+                MyCommunication = null;
+                return false;
             }
             else
                 return true;
