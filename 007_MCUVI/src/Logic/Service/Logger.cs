@@ -49,6 +49,8 @@ namespace MCU_VI.Logic.Service
         internal bool IsLogging = false;
         internal bool TempLogFileReady = false;
         private Thread MyLoggingTask = null;
+        private Timer MyPingTimer = null;
+        private Timer MySpeedElevationTimer = null;
         private StringBuilder sbShort = new StringBuilder();
         private StringBuilder sbLong = new StringBuilder();
         private StringBuilder sbLife = new StringBuilder();
@@ -137,8 +139,10 @@ namespace MCU_VI.Logic.Service
             this.MyLoggingTask = new Thread(new ThreadStart(this.ActualLoggingTask));
             this.MyLoggingTask.Priority = ThreadPriority.BelowNormal;
             this.MyLoggingTask.Start();
-            new Timer(new TimerCallback(this.LogPingEntry)).Change(60000, 60000);
-            new Timer(new TimerCallback(this.WriteSpeedAndElevation)).Change(20000, 5000);
+            this.MyPingTimer = new Timer(new TimerCallback(this.LogPingEntry));
+            this.MyPingTimer.Change(60000, 60000);
+            this.MySpeedElevationTimer = new Timer(new TimerCallback(this.WriteSpeedAndElevation));
+            this.MySpeedElevationTimer.Change(20000, 5000);
         }
 
         private void MSRInterface_InstanceCreated(object sender, EventArgs e)
