@@ -66,7 +66,7 @@ namespace MCU_VI.Logic.Service.MCU5
         }
         public void Serialize(XmlWriter writer)
         {
-            NumberFormatInfo nfi = new CultureInfo(System.Threading.Thread.CurrentThread.CurrentUICulture.IetfLanguageTag, false).NumberFormat;
+            NumberFormatInfo nfi = new CultureInfo("en-US", false).NumberFormat;
             // The group separator is removed so that the step is written as one unbroken number.
             nfi.NumberGroupSeparator = "";
             writer.WriteStartElement("Format");
