@@ -11,7 +11,7 @@ namespace MCU_VI.Logic.Service.MCU5
         public int Compare(MCU5Option x, MCU5Option y)
         {
             if (x == null)
-                return -1;
+                return y == null ? 0 : -1;
             if (y == null)
                 return 1;
             if (x.BaseOption.Priority == y.BaseOption.Priority)
