@@ -148,7 +148,7 @@ namespace MCU_VI.Logic.Service
         {
             MSROptionToSet = msrOptionToSet;
             MSROptionFirstRead = msrOptionFirstRead;
-            DependingOptions = dependingOptions;
+            MyDependingOptions = dependingOptions;
             if (dependingOptions != null)
             {
                 foreach (Option o in dependingOptions)
