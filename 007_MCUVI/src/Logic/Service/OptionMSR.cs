@@ -267,7 +267,10 @@ namespace MCU_VI.Logic.Service
                     }
                     break;
                 case OptionsManagement.AvailableOptions.RM_MSR_TotallUpNUC_111:
-                    setMSRLog += value.ToString();
+                    if (setMSR == true)
+                    {
+                        setMSRLog += value.ToString();
+                    }
 
                     // The value is a boxed Int32 or Double. A Double is truncated to uint when
                     // stored, so 3600.7 becomes 3600.
@@ -275,7 +278,7 @@ namespace MCU_VI.Logic.Service
                     {
                         // MCU5 boards are not written. The cached value alone shows the new total
                         // for up to 15 seconds, after which the board value is read again.
-                        if (!(MSRInterface.GetInstance is MSRMCU5))
+                        if (setMSR == true && !(MSRInterface.GetInstance is MSRMCU5))
                         {
                             MSRInterface.GetInstance.SetTotalUpTime((uint)(Int32)value);
                         }
@@ -283,7 +286,7 @@ namespace MCU_VI.Logic.Service
                     }
                     else
                     {
-                        if (!(MSRInterface.GetInstance is MSRMCU5))
+                        if (setMSR == true && !(MSRInterface.GetInstance is MSRMCU5))
                         {
                             MSRInterface.GetInstance.SetTotalUpTime((uint)(double)value);
                         }
