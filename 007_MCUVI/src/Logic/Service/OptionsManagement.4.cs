@@ -896,7 +896,7 @@ namespace MCU_VI.Logic.Service
                 }, DispatcherPriority.Normal);
                 return;
             }
-            AvailableOptions indexToReplace = AvailableOptions.Basic_Beep_208;
+            AvailableOptions? indexToReplace = null;
             if (newOption.Hierarchy == Option.HierarchyEnum.Free)
             {
                 foreach (AvailableOptions item in OptionsFree.Keys)
@@ -907,7 +907,7 @@ namespace MCU_VI.Logic.Service
                         break;
                     }
                 }
-                OptionsFree[indexToReplace].Replace(newOption, internalReplacement);
+                if (indexToReplace.HasValue) OptionsFree[indexToReplace.Value].Replace(newOption, internalReplacement);
             }
             if (newOption.Hierarchy == Option.HierarchyEnum.Owner)
             {
@@ -919,7 +919,7 @@ namespace MCU_VI.Logic.Service
                         break;
                     }
                 }
-                OptionsOwner[indexToReplace].Replace(newOption, internalReplacement);
+                if (indexToReplace.HasValue) OptionsOwner[indexToReplace.Value].Replace(newOption, internalReplacement);
             }
             if (newOption.Hierarchy == Option.HierarchyEnum.Manufacturer)
             {
@@ -931,7 +931,7 @@ namespace MCU_VI.Logic.Service
                         break;
                     }
                 }
-                OptionsManufacturer[indexToReplace].Replace(newOption, internalReplacement);
+                if (indexToReplace.HasValue) OptionsManufacturer[indexToReplace.Value].Replace(newOption, internalReplacement);
             }
         }
         #endregion
