@@ -70,7 +70,7 @@ namespace MCU_VI.Logic.Service
 
         /// <summary>
         /// Holds the run report most recently built by PrintRun. PrintRun replaces the stream
-        /// object through its out parameter, and GetPDFBytes reads it.
+        /// object after a successful build, and GetPDFBytes reads it.
         /// </summary>
         System.IO.MemoryStream PDFStream = new System.IO.MemoryStream();
 
@@ -1740,6 +1740,10 @@ namespace MCU_VI.Logic.Service
                 {
                     record = records[time];
                 }
+                else
+                {
+                    continue;
+                }
                 RatingValue value = ratingValues[time];
 
                 PdfGridRow row1 = ratingGrid.Rows.Add();
@@ -1815,11 +1819,13 @@ namespace MCU_VI.Logic.Service
             AbortPDF abortSettings = new AbortPDF();
 
             // Create PDF content
-            bool res = CreateRunPDFFromXML(ResultXML, abortSettings, out PDFStream, true);
-            if (!res || PDFStream == null)
+            System.IO.MemoryStream pdfStream;
+            bool res = CreateRunPDFFromXML(ResultXML, abortSettings, out pdfStream, true);
+            if (!res || pdfStream == null)
             {
                 return false;
             }
+            PDFStream = pdfStream;
 
             // can not create file and there is no pdf to save to directory
             if (await Save(PDFStream, fileName, usbPath) == "")
