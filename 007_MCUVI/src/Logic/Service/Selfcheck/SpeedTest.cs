@@ -200,8 +200,10 @@ namespace MCU_VI.Logic.Service.Selfcheck
             }
             else if (TestState == TestStateEnum.WaitingForInputSpeed || TestState == TestStateEnum.WaitingForInputBelt)
             {
-                // CurrentInputValue has to be set by the caller before this call.
-                MeasuredSpeeds.Add(CurrentSpeedValue.Copy(), new SpeedInput(new SpeedValue(this.CurrentInputValue, SpeedValue.UnitType.kmh), true));
+                // For the belt check, CurrentInputValue has to be set by the caller before this call.
+                // Readings at 8, 10 and 12 km/h are recorded in SetNextSpeed from the speed argument.
+                if (TestState == TestStateEnum.WaitingForInputBelt)
+                    MeasuredSpeeds.Add(CurrentSpeedValue.Copy(), new SpeedInput(new SpeedValue(this.CurrentInputValue, SpeedValue.UnitType.kmh), true));
                 SetNextSpeed(speed);
             }
             else if (TestState == TestStateEnum.FinalSummary)
