@@ -65,7 +65,7 @@ namespace MCU_VI.Logic.Service
 
         /// <summary>
         /// This is the package chosen by CheckForUpdate, null when none was found. StartUpdateHBS
-        /// and the decryption in StartUpdateMSR read it, so CheckForUpdate must succeed first.
+        /// and StartUpdateMSR without an explicit file read it, so CheckForUpdate must succeed first.
         /// </summary>
         string UpdateFilePath = null;
 
@@ -609,7 +609,10 @@ namespace MCU_VI.Logic.Service
                     {
                         //the update file does not contain a valid msr software version: do not perform an update
                         if (UpdateProgress != null) UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.SW));
-
+                        lock (this)
+                        {
+                            IsRunning = false;
+                        }
                         return;
                     }
 
@@ -619,6 +622,12 @@ namespace MCU_VI.Logic.Service
                         // DoUpdateMSR fills 0..50 % on a bicycle ergometer, so the HBS pages below
                         // take 50..100 %.
                         await DoUpdateMSR(false);
+
+                        // DoUpdateMSR clears IsRunning after an error or abort it has reported.
+                        lock (this)
+                        {
+                            if (!IsRunning) return;
+                        }
                     }
 
                     if (HBSInterface.Instance.IsOnline)
@@ -673,6 +682,10 @@ namespace MCU_VI.Logic.Service
                         HBSInterface.Instance.Reset();
                     }
                     if (UpdateProgress != null) UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.SW));
+                    lock (this)
+                    {
+                        IsRunning = false;
+                    }
                 }
                 );
             }
@@ -688,7 +701,6 @@ namespace MCU_VI.Logic.Service
 
             lock (this)
             {
-                IsRunning = false;
             }
 
             return true;
@@ -702,8 +714,8 @@ namespace MCU_VI.Logic.Service
         {
             // Starts the controller update in a background task and returns true as soon as the
             // task is started. A non-null fileToUpdate replaces UpdateFilePath for the existence
-            // check, the remote transfer and the saved copy, but decryption below always reads
-            // UpdateFilePath. On a para-control terminal with updateParaControl false the package
+            // check, the decryption, the remote transfer and the saved copy. On a para-control
+            // terminal with updateParaControl false the package
             // goes to the remote terminal; otherwise a local or mini controller is flashed.
             try
             {
@@ -769,7 +781,7 @@ namespace MCU_VI.Logic.Service
 
                         //check file (extract zip and bin)
                         MemoryStream dec = null;
-                        if (!Security.FileDecrypt(UpdateFilePath, out dec))
+                        if (!Security.FileDecrypt(realFile, out dec))
                         {
                             if (UpdateProgress != null) UpdateProgress(this, new UpdateProgressEventArgs(100, "Error!", UpdateProgressEventArgs.UpdateMode.SW, 0, true));
                             lock (this)
@@ -819,6 +831,7 @@ namespace MCU_VI.Logic.Service
                                     // extract the update application
                                     zae.ExtractToFile(Path.Combine(@"C:\quasano", zae.FullName), true);
 
+                                    Directory.CreateDirectory(@"C:\quasano\update");
                                     ZipArchive ar = ZipFile.OpenRead(Path.Combine(@"C:\quasano", zae.FullName));
                                     foreach (ZipArchiveEntry zae2 in ar.Entries)
                                     {
@@ -950,12 +963,12 @@ namespace MCU_VI.Logic.Service
 
 
                     // MCU5 controllers and para-control updates flash through DoUpdateMSR(false),
-                    // and this branch is gated on MSRMini.IsOnline for both. Every other case goes
+                    // and this branch is gated on the controller DoUpdateMSR writes to. Every other case goes
                     // through DoUpdateMSR(true), which on a para-control terminal only starts the
                     // remote update.
                     if (MSRInterface.GetInstance is MSRMCU5 || ((OptionsManagement.GetInstance.IsParaControl || OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.Basic_IsParaControl_992) == 3) && updateParaControl))
                     {
-                        if (MSRMini.GetInstance.IsOnline)
+                        if ((OptionsManagement.GetInstance.IsParaControl || OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.Basic_IsParaControl_992) == 3) ? MSRMini.GetInstance.IsOnline : MSRInterface.GetInstance.IsOnline)
                         {
                             await DoUpdateMSR(false);
                         }
@@ -1376,7 +1389,6 @@ namespace MCU_VI.Logic.Service
                         if (!MSRInterface.GetInstance.SetFiPassThrough(false))
                         {
                             Logger.Instance.Log(Logger.LogLevel.ShortTerm, "read FI failed. Not able to set pass through");
-                            return;
                         }
 
                         if (UpdateProgress != null) UpdateProgress(this, new UpdateProgressEventArgs(100, "Error!", UpdateProgressEventArgs.UpdateMode.FI_Read, 0, true));
