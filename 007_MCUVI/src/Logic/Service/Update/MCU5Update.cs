@@ -46,6 +46,13 @@ namespace MCU_VI.Logic.Service.Update
             return bytes[128] == checksum;
         }
 
+        private void RestoreDefectFWOptions()
+        {
+            int resultint;
+            MSRMCU5.Instance.setOption('A', (int)49, mcu5DefctFW_FIcon, out resultint);
+            MSRMCU5.Instance.setOption('U', (int)23, mcu5DefctFW_Com3, out resultint);
+        }
+
         private void AddCheckSum(ref byte[] bytes)
         {
             byte check = 0;
@@ -236,12 +243,14 @@ namespace MCU_VI.Logic.Service.Update
                                 }
                                 catch (Exception exx)
                                 {
+                                    RestoreDefectFWOptions();
                                     MyUpdateRunning = false;
                                     return false;
                                 }
                             }
                             else
                             {
+                                RestoreDefectFWOptions();
                                 MyUpdateRunning = false;
                                 return false;
                             }
@@ -387,7 +396,8 @@ namespace MCU_VI.Logic.Service.Update
                         if (Abort)
                             return false;
 
-                        repeated = 0;
+                        if ((page.PageNumber & 0x01) != 0)
+                            repeated = 0;
                         this.MyWriteCounter++;
 
                         this.UpdateProgressChanged?.Invoke(this,
