@@ -76,7 +76,7 @@ namespace MCU_VI.Logic.Service.Update
 
                 using (ZipArchive archive =
                      new ZipArchive(
-                         new FileStream(fileName, FileMode.Open),
+                         new FileStream(fileName, FileMode.Open, FileAccess.Read),
                          ZipArchiveMode.Read
                      )
                 )
@@ -146,7 +146,7 @@ namespace MCU_VI.Logic.Service.Update
             {
                 using (ZipArchive archive =
                     new ZipArchive(
-                        new FileStream(fileName, FileMode.Open),
+                        new FileStream(fileName, FileMode.Open, FileAccess.Read),
                         ZipArchiveMode.Read
                     )
                 )
@@ -328,7 +328,7 @@ namespace MCU_VI.Logic.Service.Update
 
                 using (ZipArchive archive =
                     new ZipArchive(
-                        new FileStream(fileName, FileMode.Open),
+                        new FileStream(fileName, FileMode.Open, FileAccess.Read),
                         ZipArchiveMode.Read
                     )
                 )
