@@ -469,7 +469,7 @@ namespace MCU_VI.Logic.Service.Update
                         lock (LockUpdateFiles)
                         {
                             MemoryStream ms;
-                            if (!Security.FileDecrypt(UpdateFilePath, out ms, null))
+                            if (!Security.FileDecrypt(realFile, out ms, null))
                             {
                                 if (UpdateProgress != null)
                                 {
@@ -650,7 +650,7 @@ namespace MCU_VI.Logic.Service.Update
                             archive.Dispose();
                         }
 
-                        if (MSRInterface.GetInstance is MSRRemote && updateParaControl)
+                        if (MSRInterface.GetInstance is MSRRemote && !updateParaControl)
                         {
                             //transfer file
                             TransferUpdateFile(realFile);
@@ -673,6 +673,10 @@ namespace MCU_VI.Logic.Service.Update
                             if (UpdateProgress != null)
                             {
                                 UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.SW, 0, false));
+                            }
+                            lock (this)
+                            {
+                                IsRunning = false;
                             }
                             return;
                         }
@@ -802,6 +806,10 @@ namespace MCU_VI.Logic.Service.Update
                     {
                         UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.SW));
                     }
+                    lock (this)
+                    {
+                        IsRunning = false;
+                    }
                 });
 
             }
@@ -815,7 +823,6 @@ namespace MCU_VI.Logic.Service.Update
             }
             lock (this)
             {
-                IsRunning = false;
             }
             return true;
         }
@@ -890,7 +897,7 @@ namespace MCU_VI.Logic.Service.Update
                         // This is cleared on every run, so a package without nrf_ble.bin cannot
                         // flash a Bluetooth image left over from an earlier package.
                         MyBufferNRF = null;
-                        if (!Security.FileDecrypt(UpdateFilePath, out ms, null))
+                        if (!Security.FileDecrypt(realFile, out ms, null))
                         {
                             if (UpdateProgress != null)
                             {
@@ -930,7 +937,12 @@ namespace MCU_VI.Logic.Service.Update
                                 {
                                     Stream stream = entry.Open();
                                     MyBufferNRF = new byte[entry.Length];
-                                    int i = stream.Read(MyBufferNRF, 0, MyBufferNRF.Length);
+                                    int i = 0;
+                                    int n;
+                                    while (i < MyBufferNRF.Length && (n = stream.Read(MyBufferNRF, i, MyBufferNRF.Length - i)) > 0)
+                                    {
+                                        i += n;
+                                    }
                                 }
                                 if (entry.FullName.Equals("App.zip"))
                                 {
@@ -1138,7 +1150,18 @@ namespace MCU_VI.Logic.Service.Update
                     {
                         IsRunning = false;
                     }
-                });
+                }).ContinueWith(t =>
+                {
+                    Logger.Instance.Log(Logger.LogLevel.ShortTermError, "Update error: " + t.Exception.GetBaseException().Message);
+                    lock (this)
+                    {
+                        IsRunning = false;
+                    }
+                    if (UpdateProgress != null)
+                    {
+                        UpdateProgress(this, new UpdateProgressEventArgs(100, "Error!", UpdateProgressEventArgs.UpdateMode.SW, 0, true));
+                    }
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception)
             {
@@ -1289,6 +1312,10 @@ namespace MCU_VI.Logic.Service.Update
                 if (UpdateProgress != null)
                 {
                     UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.FI_Verify, 0, false));
+                }
+                lock (this)
+                {
+                    IsRunning = false;
                 }
                 return true;
             }
@@ -1487,13 +1514,21 @@ namespace MCU_VI.Logic.Service.Update
 
             //Store
             ushort oldSetting = 0; retryCount = 0;
-            bool res = ATV_FU_Update.Instance.ReadParam(8504, out oldSetting);
-            // This is an "if", not a loop, so the read gets exactly one retry, two attempts in
-            // total. The write of 8504 below and the verify reads follow the same pattern.
-            if (!res && retryCount < 3)
+            bool res = false;
+            try
             {
                 res = ATV_FU_Update.Instance.ReadParam(8504, out oldSetting);
-                retryCount++;
+                // This is an "if", not a loop, so the read gets exactly one retry, two attempts in
+                // total. The write of 8504 below and the verify reads follow the same pattern.
+                if (!res && retryCount < 3)
+                {
+                    res = ATV_FU_Update.Instance.ReadParam(8504, out oldSetting);
+                    retryCount++;
+                }
+            }
+            catch (Exception)
+            {
+                res = false;
             }
 
             if (!res)
@@ -1799,7 +1834,6 @@ namespace MCU_VI.Logic.Service.Update
                         if (!MSRInterface.GetInstance.SetFiPassThrough(false))
                         {
                             Logger.Instance.Log(Logger.LogLevel.ShortTerm, "read FI failed. Not able to set pass through");
-                            return;
                         }
                         if (UpdateProgress != null)
                         {
