@@ -456,7 +456,7 @@ namespace MCU_VI
                 {
                     GuiState.TheInstance.CurrentState = GUI.State.TreadmillLocked;
                 }
-                if (GuiState.TheInstance.OldState == GUI.State.SelfCheck)
+                else if (GuiState.TheInstance.OldState == GUI.State.SelfCheck)
                 {
                     GuiState.TheInstance.CurrentState = GUI.State.SelfCheck;
                 }
