@@ -244,7 +244,7 @@ namespace MCU_VI
                         if (!emergency)
                         {
                             System.Windows.Controls.Button btnEmergencyStop = (System.Windows.Controls.Button)MyRibbon.btnEmergencyStop;
-                            if (btnEmergencyStop.IsEnabled)
+                            if (Dispatcher.Invoke(() => btnEmergencyStop.IsEnabled))
                             {
                                 MSRInterface.GetInstance.EnableStop(false);
                             }
