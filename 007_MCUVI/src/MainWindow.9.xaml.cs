@@ -338,8 +338,7 @@ namespace MCU_VI
                     }
 
                     // This check uses the visual order of Popups.Children rather than MyPopups.
-                    // Re-adding a popup moves it to the end of Children but leaves its place in
-                    // MyPopups unchanged, so the two can disagree.
+                    // Re-adding a popup moves it to the end of both Children and MyPopups.
                     if ((Popups.Visibility == Visibility.Visible) &&
                         (GuiHelper.LastOrDefault(Popups.Children) == this.MyEnterHeartRate) &&
                         GuiHelper.IsPointInControl(releasePoint, this.MyEnterHeartRate))
@@ -737,10 +736,12 @@ namespace MCU_VI
 
             #endregion
             // A popup that is already tracked is removed from Children and appended again, so it
-            // is drawn on top. MyPopups keeps its first-add position and gets no duplicate.
+            // is drawn on top. It is also moved to the end of MyPopups, without a duplicate.
             if (MyPopups.Contains(uControl))
             {
                 Popups.Children.Remove(uControl);
+                MyPopups.Remove(uControl);
+                MyPopups.Add(uControl);
             }
             else
             {
