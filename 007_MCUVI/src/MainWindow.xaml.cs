@@ -712,6 +712,7 @@ namespace MCU_VI
 
 
             MyMainMenu.ServiceIntervallNotOk += new EventHandler(MyMainMenu_ServiceIntervallNotOk);
+            Popups.Children.Remove(MyHelp);
             MainContent.Children.Add(MyHelp);
 
             MyPersonalisation.Done += MyPersonalisation_Done;
