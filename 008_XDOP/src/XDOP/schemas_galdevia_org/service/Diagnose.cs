@@ -80,18 +80,18 @@ namespace XDOP.schemas_galdevia_org.service
             {
                 return false;
             }
-            // The text after the last colon is treated as the version and dropped.
-            // "urn:schemas-galdevia-org:service:Diagnose:1" becomes
+            // The text after the last colon is treated as the version and dropped when it is a
+            // number. "urn:schemas-galdevia-org:service:Diagnose:1" becomes
             // "urn:schemas-galdevia-org:service:Diagnose".
-            // "urn:schemas-galdevia-org:service:Diagnose", with no version, becomes
-            // "urn:schemas-galdevia-org:service".
+            // "urn:schemas-galdevia-org:service:Diagnose", with no version, is kept as it is.
             int pos = serviceType.LastIndexOf(":");
             if (pos < 0)
             {
                 return false;
             }
 
-            string sType = serviceType.Substring(0, pos);
+            int version;
+            string sType = int.TryParse(serviceType.Substring(pos + 1), out version) ? serviceType.Substring(0, pos) : serviceType;
 
             // This is a prefix test, not an equality test. A shorter type such as
             // "urn:schemas-galdevia-org:service" also matches, as does any type whose identifier
