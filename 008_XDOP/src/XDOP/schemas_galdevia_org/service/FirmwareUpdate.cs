@@ -183,16 +183,20 @@ namespace XDOP.schemas_galdevia_org.service
 			var outParms = new Dictionary<string, object>();
 			this.MyService.InvokeAction("GetHardwareRevision", inParms, ref outParms);
 
-			// A missing Hardware out argument is replaced with 65 rather than raising an error,
-			// unlike GetFirmwareVersion.
+			// A missing Hardware out argument is treated as a failed action, as in
+			// GetFirmwareVersion.
 			if (!outParms.ContainsKey("Hardware"))
-				Hardware = 65;
+				throw new Exception("An out argument couldn't be mapped, " +
+					"action was: GetHardwareRevision, " +
+					"Argument: Hardware");
 			else
 				Hardware = (byte)outParms["Hardware"];
 
-			// A missing Revision out argument is replaced with 67 rather than raising an error.
+			// A missing Revision out argument is treated as a failed action.
 			if (!outParms.ContainsKey("Revision"))
-				Revision = 67;
+				throw new Exception("An out argument couldn't be mapped, " +
+					"action was: GetHardwareRevision, " +
+					"Argument: Revision");
 			else
 				Revision = (byte)outParms["Revision"];
 		}
