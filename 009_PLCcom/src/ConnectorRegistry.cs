@@ -129,9 +129,12 @@ internal sealed class ConnectorRegistry: IDisposable
 	/// <param name="valueItem">The external logging item with the log data.</param>
 	internal void Broadcast(PLCcom.ExternalLogging.Value valueItem)
 	{
-		foreach (var LogObject in this.activeLoggings.Values)
+		lock(lockLoggingList)
 		{
-			LogObject.EnqueueValue(valueItem);
+			foreach (var LogObject in this.activeLoggings.Values)
+			{
+				LogObject.EnqueueValue(valueItem);
+			}
 		}
 	}
 	/// <summary>
@@ -140,9 +143,12 @@ internal sealed class ConnectorRegistry: IDisposable
 	/// <param name="valueItem">The external logging values list with the log data.</param>
 	internal void BroadcastRange(System.Collections.Generic.List<PLCcom.ExternalLogging.Value> valueItem)
 	{
-		foreach (var LogObject in this.activeLoggings.Values)
+		lock(lockLoggingList)
 		{
-			LogObject.EnqueueValues(valueItem);
+			foreach (var LogObject in this.activeLoggings.Values)
+			{
+				LogObject.EnqueueValues(valueItem);
+			}
 		}
 	}
 
