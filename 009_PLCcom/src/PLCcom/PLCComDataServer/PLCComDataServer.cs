@@ -470,16 +470,19 @@ namespace PLCcom.PLCComDataServer
         {
             // An unknown key returns a placeholder with quality BAD_OBJECT_DOES_NOT_EXIST instead
             // of null.
-            if (ReadDataResultDatabase.ContainsKey(ItemKey))
+            lock (this)
             {
-                return ReadDataResultDatabase[ItemKey];
-            }
-            else
-            {
-                ReadDataResult result = new ReadDataResult((ReadDataRequest)null);
-                result.SetItemKey(ItemKey);
-                result.SetQuality(OperationResult.eQuality.BAD_OBJECT_DOES_NOT_EXIST);
-                return result;
+                if (ReadDataResultDatabase.ContainsKey(ItemKey))
+                {
+                    return ReadDataResultDatabase[ItemKey];
+                }
+                else
+                {
+                    ReadDataResult result = new ReadDataResult((ReadDataRequest)null);
+                    result.SetItemKey(ItemKey);
+                    result.SetQuality(OperationResult.eQuality.BAD_OBJECT_DOES_NOT_EXIST);
+                    return result;
+                }
             }
         }
 
