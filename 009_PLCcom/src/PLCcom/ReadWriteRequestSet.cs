@@ -365,9 +365,9 @@ namespace PLCcom
                System.Threading.Monitor.Enter(LockReadWriteRequestObject);
                SetOptimizationSuspended(false);
 
-               // The optimized collection is keyed by Guid.ToString(), so the string must match
+               // The optimized collection is keyed by Guid.ToString(), so the key is converted to
                // that form for this removal to hit.
-               m_optimizedReadRequests.RemoveReadDataRequest(requestKey.ToString());
+               m_optimizedReadRequests.RemoveReadDataRequest(new Guid(requestKey).ToString());
 
                int guidIndex = 0;
 
@@ -380,10 +380,9 @@ namespace PLCcom
 
                foreach (var t_readDataRequest in tmp_readDataRequests)
                {
-                  // Compares strings, not Guids, so a key given in another accepted format
-                  // (braces, upper case) matches the map lookup but not this test and the entry is
-                  // kept.
-                  if (!requestKey.Equals(t_readDataRequest.GetRequestGuid().ToString()))
+                  // Compares Guids, so a key given in another accepted format (braces, upper case)
+                  // matches here as it does in the map lookup.
+                  if (!new Guid(requestKey).Equals(t_readDataRequest.GetRequestGuid()))
                   {
                      m_readRequestKeyLUT.Add(t_readDataRequest.GetRequestGuid(), guidIndex);
                      m_readDataRequests.Add(t_readDataRequest);
@@ -415,7 +414,7 @@ namespace PLCcom
 
                foreach (var t_writeDataRequest in tmp_writeRequets)
                {
-                  if (!requestKey.Equals(t_writeDataRequest.GetRequestGuid().ToString()))
+                  if (!new Guid(requestKey).Equals(t_writeDataRequest.GetRequestGuid()))
                   {
                      m_writeTrequestKeyLUT.Add(t_writeDataRequest.GetRequestGuid(), guidIndex);
                      m_writeDataRequests.Add(t_writeDataRequest);
