@@ -1227,10 +1227,9 @@ namespace PLCcom
             // The limit of 254 is checked on the character count, not on the encoded byte count.
             if (value.Length > 254)
                 throw new ArgumentException("String zu lang");
-            // Both header bytes are written as 0 here. They are not filled from the string's
-            // length.
-            bytebuffer.Add((byte)0);
-            bytebuffer.Add((byte)0);
+            // Both header bytes are filled from the encoded length of the string.
+            bytebuffer.Add((byte)bytes.Length);
+            bytebuffer.Add((byte)bytes.Length);
             bytebuffer.AddRange(bytes);
             // Locks the buffer. From here on every add method and setBuffer throws.
             newS7String = true;
@@ -1269,8 +1268,8 @@ namespace PLCcom
                     throw new InvalidOperationException("Paßt nicht in 4 Buffer von Typ Counter oder Timer");
             if (value.Length > 254)
                 throw new ArgumentException("String zu lang");
-            bytebuffer.Add((byte)0);
-            bytebuffer.Add((byte)0);
+            bytebuffer.Add((byte)bytes.Length);
+            bytebuffer.Add((byte)bytes.Length);
             bytebuffer.AddRange(bytes);
             newS7String = true;
         }
@@ -1310,8 +1309,8 @@ namespace PLCcom
                     throw new InvalidOperationException("Paßt nicht in 4 Buffer von Typ Counter oder Timer");
             if (value.Length > 254)
                 throw new ArgumentException("String zu lang");
-            bytebuffer.Add((byte)0);
-            bytebuffer.Add((byte)0);
+            bytebuffer.Add((byte)bytes.Length);
+            bytebuffer.Add((byte)bytes.Length);
             bytebuffer.AddRange(bytes);
             newS7String = true;
         }
@@ -1349,8 +1348,8 @@ namespace PLCcom
                     throw new InvalidOperationException("Paßt nicht in 4 Buffer von Typ Counter oder Timer");
             if (value.Length > 254)
                 throw new ArgumentException("String zu lang");
-            bytebuffer.Add((byte)0);
-            bytebuffer.Add((byte)0);
+            bytebuffer.Add((byte)bytes.Length);
+            bytebuffer.Add((byte)bytes.Length);
             bytebuffer.AddRange(bytes);
             newS7String = true;
         }
