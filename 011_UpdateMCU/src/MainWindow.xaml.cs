@@ -291,7 +291,7 @@ namespace UpdateMCU
                     }
                     else
                     {
-                        BasicUserDataFolderPath = System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"../mcuvi/BasicUserFolder.txt"));
+                        BasicUserDataFolderPath = System.IO.File.ReadAllText(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"../mcuvi/BasicUserFolder.txt")).TrimEnd('\r', '\n');
                     }
                     // A relative path read from the file is resolved against the current working
                     // directory, not the executable's directory.
