@@ -458,6 +458,7 @@ namespace UpdateMCU
                             }
                             else
                             {
+                                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, entry2.FullName)));
                                 entry2.ExtractToFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, entry2.FullName), true);
                             }
                         }
