@@ -247,9 +247,10 @@ namespace XDOP.Core
                 case SimpleType.dt_ui4:
                     return UInt32.Parse(Encoding.UTF8.GetString(newValue));
                 case SimpleType.dt_ui1:
-                case SimpleType.dt_i1:
-                    // i1 is parsed as Byte too, so a negative wire value throws here.
                     return Byte.Parse(Encoding.UTF8.GetString(newValue));
+                case SimpleType.dt_i1:
+                    // i1 is parsed as SByte, so a negative wire value is accepted here.
+                    return SByte.Parse(Encoding.UTF8.GetString(newValue));
                 case SimpleType.dt_float:
                     return Encoding.UTF8.GetString(newValue);
                 case SimpleType.dt_r8:
@@ -377,8 +378,8 @@ namespace XDOP.Core
                 case SimpleType.dt_char:
                     return new byte[] { (byte)(char)newValue };
                 case SimpleType.dt_i1:
-                    // The value must be boxed as byte even for i1; a boxed sbyte throws
-                    // InvalidCastException on unboxing.
+                    // The value may be boxed as sbyte or as byte for i1.
+                    if (newValue is sbyte) return Encoding.UTF8.GetBytes(((sbyte)newValue).ToString(ifo));
                     return Encoding.UTF8.GetBytes(((byte)newValue).ToString(ifo));
                 case SimpleType.dt_ui1:
                     return Encoding.UTF8.GetBytes(((byte)newValue).ToString(ifo));
@@ -396,8 +397,9 @@ namespace XDOP.Core
                     return Encoding.UTF8.GetBytes(((Double)newValue).ToString("N", ifo));
                 case SimpleType.dt_r4:
                 case SimpleType.dt_float:
-                    // float values must be boxed as Single here, although ValueFromString returns
-                    // dt_float as a string.
+                    // float values may be boxed as Single or given as the string that
+                    // ValueFromString returns for dt_float.
+                    if (newValue is string) return Encoding.UTF8.GetBytes((string)newValue);
                     return Encoding.UTF8.GetBytes(((Single)newValue).ToString("N", ifo));
                 case SimpleType.dt_string:
                     return Encoding.UTF8.GetBytes((String)newValue);
