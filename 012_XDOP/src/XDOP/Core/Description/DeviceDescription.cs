@@ -353,6 +353,8 @@ namespace XDOP.Core.Description
                         }
                     }
                 }
+                else
+                    throw new Exception.XDOPException(Exception.ErrorCodeEnum.DescriptionParsingError, line.RawLine);
 
                 return new DeviceDescription(deviceindex, devicetype, udn, friendlyname, manufacturer, manufacturerURL
                     , modelName, modelURL, modelNumber, modelDescription, serialNumber, epc, services, message);
