@@ -106,6 +106,10 @@ namespace XDOP.Core.Description
             try
             {
                 Description.DescriptionLine line;
+                if (message.StartsWith("\r\n", StringComparison.Ordinal))
+                    message = message.Substring(2);
+                else if (message.StartsWith("\n", StringComparison.Ordinal) || message.StartsWith("\r", StringComparison.Ordinal))
+                    message = message.Substring(1);
                 System.IO.StringReader reader = new System.IO.StringReader(message);
                 var descriptionType = "";
                 var majorVersion = "";
