@@ -75,7 +75,8 @@ namespace XDOP.Core.Helper
 					}
 
 					//Cast Message
-					myEventMessage = (EventMessage)QueueMessage;					
+					myEventMessage = QueueMessage as EventMessage;
+					if (myEventMessage == null) continue;
 					
           //UpdateVariableValues
           foreach(UpdatedVariable u in myEventMessage.UpdatedVariables)
@@ -139,11 +140,12 @@ namespace XDOP.Core.Helper
 
 							try{
 								// TargetInvocationException marks the subscription for removal.
-								// Any other exception leaves the loop through the outer catch and
-								// ends the worker.
+								// Any other exception is ignored so the remaining subscribers and
+								// later events are still delivered.
 								s.CallbackPointer(this,new XDOP.Level1.VariableChangedEventArgs(myTransportIdentifier,(int)s.ServiceIndex,u.NewValue.Index,u.NewValue.Value));
 							}catch(System.Reflection.TargetInvocationException) {
 								l.Add(s);
+							}catch(System.Exception) {
 							}
             }
 
