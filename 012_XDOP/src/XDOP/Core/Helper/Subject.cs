@@ -14,9 +14,9 @@ namespace XDOP.Core.Helper
         /// </summary>
         public Subject()
         {
-            // The lock object is per instance, but the observer table it guards is static and
-            // shared by every Subject, so two instances can touch the table under different locks.
-            this.syncob = new object();
+            // The lock object is the static observer table itself, so every Subject guards the
+            // shared table under the same lock.
+            this.syncob = ObserverArrayLists;
         }
 
         // function Subjects - Attach()
