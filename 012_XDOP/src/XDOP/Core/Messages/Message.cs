@@ -73,8 +73,9 @@ namespace XDOP.Core.Messages
 
         /// <summary>
         /// Verifies a "*Y0:hh" part. The sum starts at the first '*' followed by a known upper-case
-        /// letter and covers all bytes up to the "*Y0:". Example: "*A1*Y0:9C*Z" checks against
-        /// 0x9C. With removeChecksum set, the six bytes "*Y0:hh" are cut out.
+        /// letter other than 'X', as in AddChecksum, and covers all bytes up to the "*Y0:".
+        /// Example: "*A1*Y0:9C*Z" checks against 0x9C. With removeChecksum set, the six bytes
+        /// "*Y0:hh" are cut out.
         /// </summary>
         public static bool CheckChecksum(ref byte[] bmessage, ref string errorCode, bool removeChecksum,int transportID)
         {
@@ -94,6 +95,7 @@ namespace XDOP.Core.Messages
             {
                 if (lastCharAsterisk
                     && mainCharPos == -1
+                    && bmessage[i] != 'X'
                     && Enum.IsDefined(typeof(KnownUpperChars), (int) bmessage[i]))
                 {
                     mainCharPos = i;
