@@ -16,8 +16,8 @@ namespace XDOP.Core.Messages.Responses
         }
 
         /// <summary>
-        /// A framed message "*D1:...*Z" has its 4-byte prefix and 2-byte "*Z" removed; anything
-        /// else is taken as the bare text. Empty input throws.
+        /// A framed message "*D1:...*Z" has its 4-byte prefix (plus a following "\r\n", if present)
+        /// and 2-byte "*Z" removed; anything else is taken as the bare text. Empty input throws.
         /// </summary>
         internal static Message makeMessage(byte[] message)
         {
@@ -25,7 +25,8 @@ namespace XDOP.Core.Messages.Responses
             {
                 // For example, "*D1:ab*Z" has length 8, so the text starts at 4 with length
                 // 8-4-2=2, giving "ab".
-                return new DeviceDescriptionResponseMessage(Common.GetSubArray(message, 4, message.Length - 4 - 2));
+                int start = (message.Length >= 8 && message[4] == '\r' && message[5] == '\n') ? 6 : 4;
+                return new DeviceDescriptionResponseMessage(Common.GetSubArray(message, start, message.Length - start - 2));
 
             }
             else
@@ -33,8 +34,7 @@ namespace XDOP.Core.Messages.Responses
         }
 
         /// <summary>
-        /// The output adds "\r\n" after the colon, which makefMessage does not strip, so the text
-        /// gains a leading CRLF on each round trip.
+        /// The output adds "\r\n" after the colon, which makeMessage strips when parsing.
         /// </summary>
         public override byte[] GetBytes(bool sendDefaultIndices)
         {
