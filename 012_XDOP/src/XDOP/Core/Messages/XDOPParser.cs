@@ -167,8 +167,8 @@ namespace XDOP.Core.Messages
 							if (serviceIdentifierExpected)
 							{
 								// after a digit expect a 's' or * or :
-								if (currentChar == 's')
-									parseServiceIndex(message, ref currentChar, ref i, ref errorMessage);
+								if (currentChar == 's' && !parseServiceIndex(message, ref currentChar, ref i, ref errorMessage))
+									return false;
 								if (currentChar == '*')
 									state = 6;
 								else if (currentChar == ':')
@@ -220,7 +220,8 @@ namespace XDOP.Core.Messages
 		/// <summary>
 		/// Reads "s" followed by one or more hex digits. A 'd' after at least one digit starts
 		/// another digit group, so "s1d2*" is accepted. The routine must start on the 's'. On
-		/// success it returns true with actualPosition and currentChar on the terminating "*".
+		/// success it returns true with actualPosition and currentChar on the terminating "*" or
+		/// ":"; the caller checks which of the two its message allows.
 		/// </summary>
 		static bool parseServiceIndex(byte[] message, ref byte currentChar, ref int actualPosition, ref string errorMessage)
 		{
@@ -263,7 +264,7 @@ namespace XDOP.Core.Messages
 							{
 								stateMachine = 1;
 							}
-							else if (currentChar == '*')
+							else if (currentChar == '*' || currentChar == ':')
 							{
 								return true;
 							}
@@ -527,8 +528,8 @@ namespace XDOP.Core.Messages
 						break;
 					case 4:
 						// ... optionally followed by a service index
-						if (currentChar == 's')
-							parseServiceIndex(message, ref currentChar, ref i, ref errorMessage);
+						if (currentChar == 's' && !parseServiceIndex(message, ref currentChar, ref i, ref errorMessage))
+							return false;
 						// message index? case
 						if (currentChar == '*')
 							state = 7;
@@ -853,7 +854,7 @@ namespace XDOP.Core.Messages
 						}
 						else
 						{
-							if (currentChar < '0' && currentChar > '9')
+							if (currentChar < '0' || currentChar > '9')
 							{
 								errorMessage = "Only digits are allowed in errorcode";
 								return false;
