@@ -161,7 +161,7 @@ namespace XDOP.Level2 {
             rtnValue = ((Int32)this.Value).ToString("");
             break;
           case SimpleType.dt_i8:
-            rtnValue = ((Int32)this.Value).ToString("");
+            rtnValue = ((Int64)this.Value).ToString("");
             break;
           case SimpleType.dt_int:
           case SimpleType.dt_float:
