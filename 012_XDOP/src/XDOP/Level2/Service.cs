@@ -175,9 +175,11 @@ namespace XDOP.Level2
                 {
                     if (Subscriptions[variable.VariableIndex].Contains(callback))
                         Subscriptions[variable.VariableIndex].Remove(callback);
+                    if (Subscriptions[variable.VariableIndex].Count == 0)
+                        Subscriptions.Remove(variable.VariableIndex);
                 }
                 // The device subscription is dropped only when no variable has an entry at all; an
-                // emptied callback list still counts as an entry.
+                // emptied callback list removes its entry.
                 if (Subscriptions.Count == 0)
                 {
                     XDOP.Core.Core.GetInstance.UnSubscribeFromEvents(MyTransportIdentifier, MyServiceIndex, variableIndices, new EventHandler<VariableChangedEventArgs>(EventCallbackXDOP));
@@ -190,6 +192,7 @@ namespace XDOP.Level2
             if (!ServiceLoaded)
                 LoadService();
             bool variableCollectionexists = true;
+            bool subscribe = false;
             int varindex = -1;
             // Every variable index of the service is sent, so a single device subscription covers
             // all variables.
@@ -213,6 +216,7 @@ namespace XDOP.Level2
                 if (!Subscriptions.ContainsKey(varindex))
                 {
                     variableCollectionexists = false;
+                    subscribe = Subscriptions.Count == 0;
                     Subscriptions.Add(varindex, new List<IServiceCallback>());
                 }
             }
@@ -226,7 +230,7 @@ namespace XDOP.Level2
                 {
                     // Only the first variable entry triggers a device subscription; later ones
                     // reuse it.
-                    if (Subscriptions.Count == 1)
+                    if (subscribe)
                         XDOP.Core.Core.GetInstance.SubscribeToEvents(MyTransportIdentifier, MyServiceIndex, variableIndices, new EventHandler<VariableChangedEventArgs>(EventCallbackXDOP));
                 }
             }
@@ -264,10 +268,10 @@ namespace XDOP.Level2
             {
                 if (!argumentsIn.ContainsKey(arg.Name))
                     throw new XDOPException("inarg not found: name: '" + arg.Name + "'");
-                // The value is stored on the shared argument object held by the action, so
-                // concurrent calls of one action write the same object.
-                arg.Value = argumentsIn[arg.Name];
-                Level1Argument larg = new Level1Argument(arg.Index, arg.GetByteValue());
+                // The value is stored on a per-call copy of the argument, so concurrent calls of
+                // one action do not write the same object.
+                Level2Argument callArg = new Level2Argument(arg.Name, arg.Index, argumentsIn[arg.Name], arg.DataType);
+                Level1Argument larg = new Level1Argument(arg.Index, callArg.GetByteValue());
                 argumentsInList.Add(larg);
             }
             List<Level1Argument> argumentsOutList = XDOP.Core.Core.GetInstance.InvokeAction(MyTransportIdentifier, MyServiceIndex, currentAction.Index, argumentsInList);
@@ -348,7 +352,7 @@ namespace XDOP.Level2
                 {
                     if (i == e.VarIndex)
                     {
-                        allCallbacks = Subscriptions[i];
+                        allCallbacks = new List<IServiceCallback>(Subscriptions[i]);
                     }
                 }
             }
@@ -390,7 +394,8 @@ namespace XDOP.Level2
                     // and must not change meanwhile.
                     lock (Subscriptions)
                     {
-                        Subscriptions[e.VarIndex].Remove(failedCallback);
+                        if (Subscriptions.ContainsKey(e.VarIndex))
+                            Subscriptions[e.VarIndex].Remove(failedCallback);
                     }
                 }
                 failedCallbacks.Clear();
