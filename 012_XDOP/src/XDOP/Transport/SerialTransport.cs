@@ -382,9 +382,10 @@ namespace XDOP.Transport
                 MySerialPort.Handshake = Handshake.None;
                 MySerialPort.StopBits = StopBits.One;
                 MySerialPort.Parity = Parity.None;
-                // Asserts DTR and RTS while no handshake is in use.
-                MySerialPort.DtrEnable = true;
-                MySerialPort.RtsEnable = true;
+                // Sets DTR and RTS as the parameters ask (both on by default) while no handshake
+                // is in use.
+                MySerialPort.DtrEnable = parameter.DtrEnabled;
+                MySerialPort.RtsEnable = parameter.RtsEnabled;
                 MySerialPort.WriteTimeout = 1000;
                 MySerialPort.ReadTimeout = 1000;
 

@@ -22,6 +22,8 @@ namespace XDOP.Transport
         private string MyPort;
         private uint MyBaudrate;
         private ushort myDataBits;
+        private bool myRtsEnabled = true;
+        private bool myDtrEnabled = true;
 
         /// <summary>
         /// Only the constructor taking a buffer size changes this, so every other constructor
@@ -39,6 +41,24 @@ namespace XDOP.Transport
         {
             get { return myDataBits; }
             set { myDataBits = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets whether Ready to Send is used
+        /// </summary>
+        public bool RtsEnabled
+        {
+            get { return myRtsEnabled; }
+            set { myRtsEnabled = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets whether Data Terminal Ready is used
+        /// </summary>
+        public bool DtrEnabled
+        {
+            get { return myDtrEnabled; }
+            set { myDtrEnabled = value; }
         }
         /// <summary>
         /// Gets or sets the port
@@ -111,6 +131,8 @@ namespace XDOP.Transport
         public SerialTransportParameter(string port, uint baudrate, bool rtsEnabled, bool dtrEnabled)
         {
             MyPort = port;
+            myRtsEnabled = rtsEnabled;
+            myDtrEnabled = dtrEnabled;
             MyBaudrate = baudrate;
             myDataBits = 8;
         }
