@@ -95,9 +95,12 @@ namespace XDOP.schemas_galdevia_org.service
             if (!service.Equals(MyService)) return;
             // Replaces any earlier value. Calling Add without this removal would throw on the
             // second change of the same variable.
-            if (MyVariableValues.ContainsKey(varName))
-                MyVariableValues.Remove(varName);
-            MyVariableValues.Add(varName, value);
+            lock (LockSubscribedToServiceEvents)
+            {
+                if (MyVariableValues.ContainsKey(varName))
+                    MyVariableValues.Remove(varName);
+                MyVariableValues.Add(varName, value);
+            }
             // Each cast must match the variable's device type, or the handler call throws
             // InvalidCastException.
             if (varName.Equals("RFID"))
@@ -441,9 +444,12 @@ namespace XDOP.schemas_galdevia_org.service
         private void XDOPServiceCallback(XDOP.Level2.IService service, String varName, object value)
         {
             if (!service.Equals(MyService)) return;
-            if (MyVariableValues.ContainsKey(varName))
-                MyVariableValues.Remove(varName);
-            MyVariableValues.Add(varName, value);
+            lock (LockSubscribedToServiceEvents)
+            {
+                if (MyVariableValues.ContainsKey(varName))
+                    MyVariableValues.Remove(varName);
+                MyVariableValues.Add(varName, value);
+            }
             if (varName.Equals("HighAccelerationState"))
                 if (EventStorageHighAccelerationState != null)
                     EventStorageHighAccelerationState((System.Byte)value);

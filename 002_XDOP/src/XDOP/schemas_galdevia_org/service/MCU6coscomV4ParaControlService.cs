@@ -2079,14 +2079,17 @@ namespace XDOP.schemas_galdevia_org.service
             }
             // Removing the entry and then adding it keeps exactly one cached value per name. A
             // bare Add would throw ArgumentException the second time a name arrives.
-            if (MyVariableValues.ContainsKey(varName))
+            lock (LockSubscribedToServiceEvents)
             {
-                MyVariableValues.Remove(varName);
+                if (MyVariableValues.ContainsKey(varName))
+                {
+                    MyVariableValues.Remove(varName);
+                }
+                // The boxed value is stored as received. The casts in the event add accessors and
+                // below assume it holds the type declared for that event; any other type throws
+                // InvalidCastException.
+                MyVariableValues.Add(varName, value);
             }
-            // The boxed value is stored as received. The casts in the event add accessors and
-            // below assume it holds the type declared for that event; any other type throws
-            // InvalidCastException.
-            MyVariableValues.Add(varName, value);
             // Each name is tested independently rather than with else-if, so a name matches at
             // most one block and the rest are skipped.
             if (varName == "HighAccelerationState")

@@ -189,10 +189,13 @@ namespace XDOP.pelletec.service
             if (!service.Equals(this.MyService)) return;
 
             // remember values
-            if (MyVariableValues.ContainsKey(varName)) MyVariableValues.Remove(varName);
-            // The value is stored before the handlers run, so a handler added later gets this
-            // value replayed to it.
-            MyVariableValues.Add(varName, value);
+            lock (LockSubscribedToServiceEvents)
+            {
+                if (MyVariableValues.ContainsKey(varName)) MyVariableValues.Remove(varName);
+                // The value is stored before the handlers run, so a handler added later gets this
+                // value replayed to it.
+                MyVariableValues.Add(varName, value);
+            }
 
 
             // call registered event handles

@@ -255,13 +255,16 @@ namespace XDOP.schemas_galdevia_org.service
             // The last value is kept per variable name so that a later subscriber can have it
             // replayed in the add accessors. Removing before Add prevents the ArgumentException
             // that Add would throw on a duplicate key.
-            if (MyVariableValues.ContainsKey(varName))
+            lock (LockSubscribedToServiceEvents)
             {
-                MyVariableValues.Remove(varName);
+                if (MyVariableValues.ContainsKey(varName))
+                {
+                    MyVariableValues.Remove(varName);
+                }
+                // The value is stored even when no handler is attached. A subscriber added later
+                // can then still receive it.
+                MyVariableValues.Add(varName, value);
             }
-            // The value is stored even when no handler is attached. A subscriber added later can
-            // then still receive it.
-            MyVariableValues.Add(varName, value);
 
             // Each name matches at most one branch. A name that matches none is stored but raises
             // no event.

@@ -143,11 +143,14 @@ namespace XDOP.schemas_galdevia_org.service
                 return;
 
             // Variable value grsichert mitschreiben damit bei Eventregistrierungen zur√ºckgegeben werden kann
-            if (this.MyVariableValues.ContainsKey(varName))
-                this.MyVariableValues.Remove(varName);
-            // Keeps the latest value of each variable so late subscribers can be given it when
-            // they register.
-            this.MyVariableValues.Add(varName, value);
+            lock (this.LockSubscribedToServiceEvents)
+            {
+                if (this.MyVariableValues.ContainsKey(varName))
+                    this.MyVariableValues.Remove(varName);
+                // Keeps the latest value of each variable so late subscribers can be given it when
+                // they register.
+                this.MyVariableValues.Add(varName, value);
+            }
 
             // Handle Events
             if (varName.Equals("UpdateStatus") && this.EventStorageUpdateStatus != null)

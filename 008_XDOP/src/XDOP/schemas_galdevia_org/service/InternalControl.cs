@@ -301,7 +301,7 @@ namespace XDOP.schemas_galdevia_org.service
             }
             // The value is cached before any handler runs. A handler subscribed later can then
             // receive the latest pushed value from MyVariableValues without querying the service.
-            lock (this) //Make sure there is consistency with the received values from the server.
+            lock (LockSubscribedToServiceEvents) //Make sure there is consistency with the received values from the server.
             {
                 //These will be overwritten if specified by user.
                 if (MyVariableValues.ContainsKey(varName))
