@@ -1716,9 +1716,9 @@ namespace XDOP.schemas_galdevia_org.service
                         //If a value has arleady been pushed from the callback, take this one (the newer one). Otherwise query it. (Query could be expensive, so check if possible to reduce traffic)
                         if (MyVariableValues.ContainsKey("HeartRate")) 
                         {
-                            // A cached HeartRate is unboxed as Byte, so this path needs the pushed
-                            // value to have been a byte. The query path instead supplies a uint.
-                            value((Byte)MyVariableValues["HeartRate"]);
+                            // A cached HeartRate may be a byte or a uint, as in the callback, so it
+                            // is converted rather than unboxed.
+                            value(Convert.ToUInt32(MyVariableValues["HeartRate"]));
                         }
                         else
                         {
@@ -1762,9 +1762,8 @@ namespace XDOP.schemas_galdevia_org.service
         {
             get
             {
-                // This reads HeartRateBeat as ushort, the subscribe path unboxes UInt16, and the
-                // callback dispatch unboxes uint. Each path needs the service to box the type that
-                // path uses.
+                // This reads HeartRateBeat as ushort, while the subscribe path and the callback
+                // dispatch unbox uint. Each path needs the service to box the type that path uses.
                 return (ushort)MyService.QueryVariable("HeartRateBeat");
             }
         }
@@ -1787,7 +1786,7 @@ namespace XDOP.schemas_galdevia_org.service
                         //If already subscribed and a value has been pushed from the callback, pass it on.
                         else if (MyVariableValues.ContainsKey("HeartRateBeat")) 
                         {
-                            value((System.UInt16)MyVariableValues["HeartRateBeat"]);
+                            value((System.UInt32)MyVariableValues["HeartRateBeat"]);
                         }            
 
                         SubscribedToServiceEvents["HeartRateBeat"] = true;
