@@ -24,6 +24,7 @@ namespace BrareRa
 				global::TreadmillExerciseRecord* nativeRecord = current;
 				Module1.ResetTreadmillRecord(nativeRecord);
 				Module1.delete((void*)nativeRecord, 0x28);
+				this.m_nativeB2bTreadmill = null;
 			}
 		}
 
