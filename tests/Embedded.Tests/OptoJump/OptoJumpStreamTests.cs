@@ -68,6 +68,19 @@ namespace Embedded.Tests.OptoJump
         }
 
         [Fact]
+        public void FilterRemovesEachInterruptedRunInsideItsRange()
+        {
+            List<RxBarStatus> filtered = null;
+            oj.LedFilter.Add(new LedFilterRange { StartLED = 10, EndLED = 30 });
+            oj.RxBarStatusFiltered += (s, t, h, l) => filtered = l;
+
+            // LEDs 12 to 19 and 22 to 25 interrupted, inside the range; LEDs 40 to 44 outside it.
+            transport.Feed(Bytes(0x8A94, 0x0005, 0x400C, 0x0014, 0x4016, 0x001A, 0x4028, 0x002D, 0x8000));
+
+            Assert.Equal(new[] { (true, (ushort)40), (false, (ushort)45) }, filtered.Select(r => (r.State, r.Position)));
+        }
+
+        [Fact]
         public void HeaderAndLowBatteryEventsFireOnChangesOnly()
         {
             int headerChanges = 0, batteryChanges = 0;
