@@ -61,6 +61,16 @@ namespace Embedded.Tests.Devices002
                     int challenge;
                     paraControl.GetChallenge(true, out challenge);
                     Assert.Equal(4711, challenge);
+
+                    // Beep (service 50, variable 25, ui4): a handler added after a pushed value
+                    // gets that value at once.
+                    ManualResetEventSlim beeped = new ManualResetEventSlim();
+                    paraControl.BeepValueChanged += ms => beeped.Set();
+                    device.SendEvent(50, 25, "300");
+                    Assert.True(beeped.Wait(5000));
+                    uint replayed = 0;
+                    paraControl.BeepValueChanged += ms => replayed = ms;
+                    Assert.Equal(300u, replayed);
                 }
                 finally
                 {
