@@ -333,10 +333,8 @@ namespace XDOP.Core.Messages
 							if (serviceIdentifierExpected)
 							{
 								// after a digit expect a 's' or *
-								if (currentChar == 's')
-								{
-									parseServiceIndex(message, ref currentChar, ref i, ref errorMessage);
-								}
+								if (currentChar == 's' && !parseServiceIndex(message, ref currentChar, ref i, ref errorMessage))
+									return false;
 								if (currentChar == '*')
 									state = 6;
 								else
@@ -741,10 +739,8 @@ namespace XDOP.Core.Messages
 							if (serviceIdentifierExpected)
 							{
 								// after a digit expect a 's' or * or :
-								if (currentChar == 's')
-								{
-									parseServiceIndex(message, ref currentChar, ref i, ref errorMessage);
-								}
+								if (currentChar == 's' && !parseServiceIndex(message, ref currentChar, ref i, ref errorMessage))
+									return false;
 
 								if (currentChar == '*')
 									state = 6;
@@ -1076,10 +1072,8 @@ namespace XDOP.Core.Messages
 							if (serviceIdentifierExpected)
 							{
 								// after a digit expect a 's' or *
-								if (currentChar == 's')
-								{
-									parseServiceIndex(message, ref currentChar, ref i, ref errorMessage);
-								}
+								if (currentChar == 's' && !parseServiceIndex(message, ref currentChar, ref i, ref errorMessage))
+									return false;
 								if (currentChar == '*')
 								{
 									state = 6;
