@@ -31,13 +31,15 @@ namespace XDOP.Core.Messages.Responses
         }
 
         /// <summary>
-        /// A framed message "*D0:...*Z" loses its 4-byte prefix and its "*Z", as in the device
-        /// description response; anything else is taken as the bare text.
+        /// A framed message "*D0:...*Z" loses its 4-byte prefix (plus a following "\r\n", if
+        /// present) and its "*Z", as in the device description response; anything else is taken
+        /// as the bare text.
         /// </summary>
         internal static Message makeMessage(byte[] message)
         {
+            int start = (message.Length >= 8 && message[4] == '\r' && message[5] == '\n') ? 6 : 4;
             if (message[0] == '*')
-                return new RootDescriptionResponseMessage(Common.GetSubArray(message, 4, message.Length - 4 - 2));
+                return new RootDescriptionResponseMessage(Common.GetSubArray(message, start, message.Length - start - 2));
             return new RootDescriptionResponseMessage(message);
         }
     }
