@@ -362,7 +362,7 @@ namespace PLCcom.PLCComDataServer
                 {
                     // The cached result is dropped too, so a request added again under this key is
                     // reported as new on its first read.
-                    ReadDataResultDatabase.Remove(requestKey);
+                    ReadDataResultDatabase.Remove(new Guid(requestKey).ToString());
                 }
                 return res;
             }
