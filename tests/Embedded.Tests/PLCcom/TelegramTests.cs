@@ -18,8 +18,12 @@ namespace Embedded.Tests.PLCcomLibrary
             bytes.addByte(7);
             WriteDataRequest bit = new WriteDataRequest(eRegion.DataBlock, 6, 4, 3);
             bit.addBit(true);
+            WriteDataRequest text = new WriteDataRequest(eRegion.DataBlock, 6, 10);
+            text.addS7String("AB");
 
             Assert.Equal(new byte[] { 0xFF, 0xFE, 0x07 }, bytes.GetByteValues());
+            // An S7 string: maximum length, actual length, then the characters.
+            Assert.Equal(new byte[] { 2, 2, (byte)'A', (byte)'B' }, text.GetByteValues());
             Assert.Equal(new[] { true }, bit.GetBitValues());
             Assert.Throws<InvalidOperationException>(() => bit.addBit(false));
             Assert.Throws<InvalidOperationException>(() => bit.addByte(1));
