@@ -53,6 +53,17 @@ namespace Embedded.Tests.PLCcomLibrary
             Assert.Null(missing.Buffer);
         }
 
+        [Fact]
+        public void RequestRemovedByItsGuidInUpperCaseIsGone()
+        {
+            ReadDataRequest request = new ReadDataRequest(eRegion.DataBlock, 6, 0, eDataType.RAWDATA, 4);
+            ReadWriteRequestSet requests = new ReadWriteRequestSet();
+            requests.AddRequest(request);
+
+            Assert.True(requests.RemoveRequest(request.GetRequestGuid().ToString().ToUpperInvariant()));
+            Assert.Empty(requests.GetReadDataRequests());
+        }
+
         /// <summary>
         /// TPKT, COTP and an S7 read answer with one item.
         /// </summary>
