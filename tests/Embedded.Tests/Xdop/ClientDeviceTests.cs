@@ -166,6 +166,10 @@ namespace Embedded.Tests.Xdop
             string error = "";
             Assert.True(Message.CheckChecksum(ref frame, ref error, true, -1));
             Assert.Equal("*A1*Z", Encoding.ASCII.GetString(frame));
+            // A leading X part is left out of the sum on both sides.
+            byte[] tagged = Encoding.ASCII.GetBytes("*Xab*A1*Z");
+            Assert.True(Message.AddChecksum(ref tagged));
+            Assert.True(Message.CheckChecksum(ref tagged, ref error, true, -1));
             byte[] corrupted = Encoding.ASCII.GetBytes("*A2*Y0:9C*Z");
             Assert.False(Message.CheckChecksum(ref corrupted, ref error, true, -1));
         }
