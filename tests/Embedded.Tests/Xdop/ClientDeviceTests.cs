@@ -158,6 +158,32 @@ namespace Embedded.Tests.Xdop
         }
 
         [Fact]
+        public void EventsStillArriveAfterACallbackThrows()
+        {
+            TCPTransport transport;
+            using (DescribedDevice device = StartCounter(out transport))
+            {
+                IDevice client = Find(transport);
+                object received = null;
+                ManualResetEventSlim arrived = new ManualResetEventSlim();
+                client.Services[ServiceId].AddEventCallback((service, name, value) =>
+                {
+                    bool first = received == null;
+                    received = value;
+                    if (first)
+                        throw new InvalidOperationException("callback failed");
+                    arrived.Set();
+                }, "Total");
+
+                device.SendEvent(0, 0, "1");
+                device.SendEvent(0, 0, "2");
+                Assert.True(arrived.Wait(5000));
+                Assert.Equal(2, received);
+                client.Dispose();
+            }
+        }
+
+        [Fact]
         public void ChecksumGuardsEveryFrame()
         {
             byte[] frame = Encoding.ASCII.GetBytes("*A1*Z");
