@@ -1107,7 +1107,7 @@ namespace MCU_VI.GUI.Controls
                                 }
                                 else
                                 {
-                                    var tmpBike = lastBikeValue + calculatedBikeBefore;
+                                    var tmpBike = lastBikeValue - calculatedBikeBefore;
                                     lastBikeValue = tmpBike;
                                 }
                                 var calculatedBike = lastBikeValue;
