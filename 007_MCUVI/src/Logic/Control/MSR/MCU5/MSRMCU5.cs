@@ -4318,16 +4318,16 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                     continue;
                 }
                 transports.Clear();
-                if (port == ProtocolManagement.InternalX900)
-                {
-                    transports.Add(new Communication.Protocols.RS232InternalTransport(i == 0 ? 115200 : 9600));
-                }
-                else
-                {
-                    transports.Add(SerialTransport.getIXDOPComs(new SerialTransportParameter(port, (uint)(i == 0 ? 115200 : 9600))).ToArray()[0]);
-                }
                 try
                 {
+                    if (port == ProtocolManagement.InternalX900)
+                    {
+                        transports.Add(new Communication.Protocols.RS232InternalTransport(i == 0 ? 115200 : 9600));
+                    }
+                    else
+                    {
+                        transports.Add(SerialTransport.getIXDOPComs(new SerialTransportParameter(port, (uint)(i == 0 ? 115200 : 9600))).ToArray()[0]);
+                    }
                     IDevices Device = DeviceFinder.GetInstance.FindByType(new Uri("urn:schemas-galdevia-org:device:MCU5Treadmill:1"), transports, new ProtocolOptions());
                     if (tk.IsCancellationRequested)
                     {
