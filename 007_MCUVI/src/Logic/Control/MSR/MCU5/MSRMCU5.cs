@@ -4238,20 +4238,20 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                         continue;
                     }
 
-                    if (twn4Port != null && twn4Port != "" && port.Contains(twn4Port))
+                    if (twn4Port != null && twn4Port != "" && port == twn4Port)
                     {
                         continue;
                     }
-                    if (portNRF != null && portNRF != "" && port.Contains(portNRF))
+                    if (portNRF != null && portNRF != "" && port == portNRF)
                     {
                         continue;
                     }
-                    if (portBLE != null && portBLE.PortName != "" && portBLE.PortName != null && port.Contains(portBLE.PortName))
+                    if (portBLE != null && portBLE.PortName != "" && portBLE.PortName != null && port == portBLE.PortName)
                     {
                         continue;
                     }
 
-                    if (portBLEFTMS != null && portBLEFTMS.PortName != "" && portBLEFTMS.PortName != null && port.Contains(portBLEFTMS.PortName))
+                    if (portBLEFTMS != null && portBLEFTMS.PortName != "" && portBLEFTMS.PortName != null && port == portBLEFTMS.PortName)
                     {
                         continue;
                     }
