@@ -2063,7 +2063,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
 
             set
             {
-                RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime = 0;
+                RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime = value;
             }
         }
 
