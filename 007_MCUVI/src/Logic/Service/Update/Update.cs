@@ -659,9 +659,9 @@ namespace MCU_VI.Logic.Service.Update
                         {
                             // The started package is copied to LatestUpdate.zip, which
                             // CheckForUpdate reads when savedInternalFileForStartup is set.
-                            if (UpdateFilePath != LatestUpdateFilePath)
+                            if (realFile != LatestUpdateFilePath)
                             {
-                                File.Copy(UpdateFilePath, LatestUpdateFilePath, true);
+                                File.Copy(realFile, LatestUpdateFilePath, true);
                             }
                         }
 
