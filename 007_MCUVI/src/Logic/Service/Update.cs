@@ -524,6 +524,7 @@ namespace MCU_VI.Logic.Service
 
                             // UpdateMCU.zip is unpacked into the update subfolder, and
                             // GetEntryTargetPath throws for any entry that would land outside it.
+                            Directory.CreateDirectory(@"C:\quasano\update");
                             foreach (ZipArchiveEntry zae2 in ZipFile.OpenRead(Path.Combine(@"C:\quasano", zae.FullName)).Entries)
                             {
                                 zae2.ExtractToFile(GetEntryTargetPath(@"C:\quasano\update", zae2.FullName), true);

@@ -538,6 +538,7 @@ namespace MCU_VI.Logic.Service.Update
                                         Directory.CreateDirectory(@"C:\quasano");
                                     }
                                     entry.ExtractToFile(Path.Combine(@"C:\quasano", entry.FullName), true);
+                                    Directory.CreateDirectory(@"C:\quasano\update");
                                     ZipArchive x = ZipFile.OpenRead(Path.Combine(@"C:\quasano", entry.FullName));
                                     foreach (ZipArchiveEntry entr in x.Entries)
                                     {
@@ -974,6 +975,7 @@ namespace MCU_VI.Logic.Service.Update
                                     if (OptionsManagement.GetInstance.IsParaControl(false) == false || updateParaControl)
                                     {
                                         entry.ExtractToFile(Path.Combine(@"C:\quasano", entry.FullName), true);
+                                        Directory.CreateDirectory(@"C:\quasano\update");
                                         ZipArchive x = ZipFile.OpenRead(Path.Combine(@"C:\quasano", entry.FullName));
                                         foreach (ZipArchiveEntry entr in x.Entries)
                                         {
