@@ -718,6 +718,11 @@ namespace MCU_VI.Logic.Service.Update
                             }
 
                         }
+                        // DoUpdateMSR clears IsRunning after an error or abort it has reported.
+                        lock (this)
+                        {
+                            if (!IsRunning) return;
+                        }
                         //!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!
                         //HBS Update
                         //!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!
