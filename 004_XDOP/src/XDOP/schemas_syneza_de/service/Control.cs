@@ -396,8 +396,10 @@ namespace XDOP.schemas_syneza_de.service {
         
             // Removing and then adding replaces the cached value, because Dictionary.Add would
             // throw on an existing key.
-            if (MyVariableValues.ContainsKey(varName)) MyVariableValues.Remove(varName);
-            MyVariableValues.Add(varName, value);
+            lock (LockSubscribedToServiceEvents) {
+                if (MyVariableValues.ContainsKey(varName)) MyVariableValues.Remove(varName);
+                MyVariableValues.Add(varName, value);
+            }
             // The notification is passed on by variable name. A name with no subscribers is cached
             // but not passed on.
             if (varName.Equals("Power") &&(EventStoragePower != null)) EventStoragePower((ushort) value);
