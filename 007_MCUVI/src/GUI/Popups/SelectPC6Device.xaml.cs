@@ -947,8 +947,8 @@ namespace MCU_VI.GUI.Popups
         }
 
         /// <summary>
-        /// Skips Bluetooth ports, the TWN4 port and both BLED112 ports. Contains matches
-        /// substrings, so a BLED112 port "COM1" also skips "COM10".
+        /// Skips Bluetooth ports, the TWN4 port and both BLED112 ports, matched by exact port
+        /// name.
         /// </summary>
         private void SearchAllSerial()
         {
@@ -967,7 +967,7 @@ namespace MCU_VI.GUI.Popups
                     continue;
                 if (TWNPort != null && TWNPort != "")
                 {
-                    if (port.Contains(TWNPort))
+                    if (port == TWNPort)
                     {
                         continue;
                     }
@@ -979,7 +979,7 @@ namespace MCU_VI.GUI.Popups
                         var w = BLE112SPsensor.PortName;
                         if (w != null)
                         {
-                            if (port.Contains(w))
+                            if (port == w)
                             {
                                 continue;
                             }
@@ -993,7 +993,7 @@ namespace MCU_VI.GUI.Popups
                         var r = BLE112SPFTMSMaster.PortName;
                         if (r != null)
                         {
-                            if (port.Contains(r))
+                            if (port == r)
                             {
                                 continue;
                             }
