@@ -158,6 +158,32 @@ namespace Embedded.Tests.Xdop
         }
 
         [Fact]
+        public void EventsStillArriveAfterACallbackThrows()
+        {
+            TCPTransport transport;
+            using (DescribedDevice device = StartCounter(out transport))
+            {
+                IDevice client = Find(transport);
+                object received = null;
+                ManualResetEventSlim arrived = new ManualResetEventSlim();
+                client.Services[ServiceId].AddEventCallback((service, name, value) =>
+                {
+                    bool first = received == null;
+                    received = value;
+                    if (first)
+                        throw new InvalidOperationException("callback failed");
+                    arrived.Set();
+                }, "Total");
+
+                device.SendEvent(0, 0, "1");
+                device.SendEvent(0, 0, "2");
+                Assert.True(arrived.Wait(5000));
+                Assert.Equal(2, received);
+                client.Dispose();
+            }
+        }
+
+        [Fact]
         public void ChecksumGuardsEveryFrame()
         {
             byte[] frame = Encoding.ASCII.GetBytes("*A1*Z");
@@ -166,6 +192,10 @@ namespace Embedded.Tests.Xdop
             string error = "";
             Assert.True(Message.CheckChecksum(ref frame, ref error, true, -1));
             Assert.Equal("*A1*Z", Encoding.ASCII.GetString(frame));
+            // A leading X part is left out of the sum on both sides.
+            byte[] tagged = Encoding.ASCII.GetBytes("*Xab*A1*Z");
+            Assert.True(Message.AddChecksum(ref tagged));
+            Assert.True(Message.CheckChecksum(ref tagged, ref error, true, -1));
             byte[] corrupted = Encoding.ASCII.GetBytes("*A2*Y0:9C*Z");
             Assert.False(Message.CheckChecksum(ref corrupted, ref error, true, -1));
         }

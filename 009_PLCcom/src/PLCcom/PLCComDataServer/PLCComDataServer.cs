@@ -362,7 +362,7 @@ namespace PLCcom.PLCComDataServer
                 {
                     // The cached result is dropped too, so a request added again under this key is
                     // reported as new on its first read.
-                    ReadDataResultDatabase.Remove(requestKey);
+                    ReadDataResultDatabase.Remove(new Guid(requestKey).ToString());
                 }
                 return res;
             }
@@ -470,16 +470,19 @@ namespace PLCcom.PLCComDataServer
         {
             // An unknown key returns a placeholder with quality BAD_OBJECT_DOES_NOT_EXIST instead
             // of null.
-            if (ReadDataResultDatabase.ContainsKey(ItemKey))
+            lock (this)
             {
-                return ReadDataResultDatabase[ItemKey];
-            }
-            else
-            {
-                ReadDataResult result = new ReadDataResult((ReadDataRequest)null);
-                result.SetItemKey(ItemKey);
-                result.SetQuality(OperationResult.eQuality.BAD_OBJECT_DOES_NOT_EXIST);
-                return result;
+                if (ReadDataResultDatabase.ContainsKey(ItemKey))
+                {
+                    return ReadDataResultDatabase[ItemKey];
+                }
+                else
+                {
+                    ReadDataResult result = new ReadDataResult((ReadDataRequest)null);
+                    result.SetItemKey(ItemKey);
+                    result.SetQuality(OperationResult.eQuality.BAD_OBJECT_DOES_NOT_EXIST);
+                    return result;
+                }
             }
         }
 

@@ -1183,7 +1183,7 @@ namespace XDOP.schemas_galdevia_org.service
                             {
                                 if (MyVariableValues.ContainsKey("Beep"))
                                 {
-                                    value((byte)MyVariableValues["Beep"]);
+                                    value((uint)MyVariableValues["Beep"]);
                                 }
                             }
                             SubscribedToServiceEvents["Beep"]=true;
@@ -2079,14 +2079,17 @@ namespace XDOP.schemas_galdevia_org.service
             }
             // Removing the entry and then adding it keeps exactly one cached value per name. A
             // bare Add would throw ArgumentException the second time a name arrives.
-            if (MyVariableValues.ContainsKey(varName))
+            lock (LockSubscribedToServiceEvents)
             {
-                MyVariableValues.Remove(varName);
+                if (MyVariableValues.ContainsKey(varName))
+                {
+                    MyVariableValues.Remove(varName);
+                }
+                // The boxed value is stored as received. The casts in the event add accessors and
+                // below assume it holds the type declared for that event; any other type throws
+                // InvalidCastException.
+                MyVariableValues.Add(varName, value);
             }
-            // The boxed value is stored as received. The casts in the event add accessors and
-            // below assume it holds the type declared for that event; any other type throws
-            // InvalidCastException.
-            MyVariableValues.Add(varName, value);
             // Each name is tested independently rather than with else-if, so a name matches at
             // most one block and the rest are skipped.
             if (varName == "HighAccelerationState")
@@ -2250,7 +2253,7 @@ namespace XDOP.schemas_galdevia_org.service
                 if (EventStorageMCU6coscomV4ParaControlServiceBeep != null)
                 {
                     // The cached value is unboxed as uint here. The add accessor of
-                    // BeepValueChanged unboxes the same cache entry as byte.
+                    // BeepValueChanged unboxes the same cache entry as uint.
                     EventStorageMCU6coscomV4ParaControlServiceBeep((uint)value);
                 }
             }

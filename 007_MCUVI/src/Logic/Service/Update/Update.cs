@@ -469,7 +469,7 @@ namespace MCU_VI.Logic.Service.Update
                         lock (LockUpdateFiles)
                         {
                             MemoryStream ms;
-                            if (!Security.FileDecrypt(UpdateFilePath, out ms, null))
+                            if (!Security.FileDecrypt(realFile, out ms, null))
                             {
                                 if (UpdateProgress != null)
                                 {
@@ -538,6 +538,7 @@ namespace MCU_VI.Logic.Service.Update
                                         Directory.CreateDirectory(@"C:\quasano");
                                     }
                                     entry.ExtractToFile(Path.Combine(@"C:\quasano", entry.FullName), true);
+                                    Directory.CreateDirectory(@"C:\quasano\update");
                                     ZipArchive x = ZipFile.OpenRead(Path.Combine(@"C:\quasano", entry.FullName));
                                     foreach (ZipArchiveEntry entr in x.Entries)
                                     {
@@ -650,7 +651,7 @@ namespace MCU_VI.Logic.Service.Update
                             archive.Dispose();
                         }
 
-                        if (MSRInterface.GetInstance is MSRRemote && updateParaControl)
+                        if (MSRInterface.GetInstance is MSRRemote && !updateParaControl)
                         {
                             //transfer file
                             TransferUpdateFile(realFile);
@@ -659,9 +660,9 @@ namespace MCU_VI.Logic.Service.Update
                         {
                             // The started package is copied to LatestUpdate.zip, which
                             // CheckForUpdate reads when savedInternalFileForStartup is set.
-                            if (UpdateFilePath != LatestUpdateFilePath)
+                            if (realFile != LatestUpdateFilePath)
                             {
-                                File.Copy(UpdateFilePath, LatestUpdateFilePath, true);
+                                File.Copy(realFile, LatestUpdateFilePath, true);
                             }
                         }
 
@@ -673,6 +674,10 @@ namespace MCU_VI.Logic.Service.Update
                             if (UpdateProgress != null)
                             {
                                 UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.SW, 0, false));
+                            }
+                            lock (this)
+                            {
+                                IsRunning = false;
                             }
                             return;
                         }
@@ -712,6 +717,11 @@ namespace MCU_VI.Logic.Service.Update
                                 UpdateProgress(this, new UpdateProgressEventArgs(100, "not online", UpdateProgressEventArgs.UpdateMode.SW, 0, (!updateParaControl && ((MSRInterface.GetInstance is MSRSimulation) == false))));
                             }
 
+                        }
+                        // DoUpdateMSR clears IsRunning after an error or abort it has reported.
+                        lock (this)
+                        {
+                            if (!IsRunning) return;
                         }
                         //!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!
                         //HBS Update
@@ -802,6 +812,10 @@ namespace MCU_VI.Logic.Service.Update
                     {
                         UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.SW));
                     }
+                    lock (this)
+                    {
+                        IsRunning = false;
+                    }
                 });
 
             }
@@ -815,7 +829,6 @@ namespace MCU_VI.Logic.Service.Update
             }
             lock (this)
             {
-                IsRunning = false;
             }
             return true;
         }
@@ -890,7 +903,7 @@ namespace MCU_VI.Logic.Service.Update
                         // This is cleared on every run, so a package without nrf_ble.bin cannot
                         // flash a Bluetooth image left over from an earlier package.
                         MyBufferNRF = null;
-                        if (!Security.FileDecrypt(UpdateFilePath, out ms, null))
+                        if (!Security.FileDecrypt(realFile, out ms, null))
                         {
                             if (UpdateProgress != null)
                             {
@@ -930,7 +943,12 @@ namespace MCU_VI.Logic.Service.Update
                                 {
                                     Stream stream = entry.Open();
                                     MyBufferNRF = new byte[entry.Length];
-                                    int i = stream.Read(MyBufferNRF, 0, MyBufferNRF.Length);
+                                    int i = 0;
+                                    int n;
+                                    while (i < MyBufferNRF.Length && (n = stream.Read(MyBufferNRF, i, MyBufferNRF.Length - i)) > 0)
+                                    {
+                                        i += n;
+                                    }
                                 }
                                 if (entry.FullName.Equals("App.zip"))
                                 {
@@ -962,6 +980,7 @@ namespace MCU_VI.Logic.Service.Update
                                     if (OptionsManagement.GetInstance.IsParaControl(false) == false || updateParaControl)
                                     {
                                         entry.ExtractToFile(Path.Combine(@"C:\quasano", entry.FullName), true);
+                                        Directory.CreateDirectory(@"C:\quasano\update");
                                         ZipArchive x = ZipFile.OpenRead(Path.Combine(@"C:\quasano", entry.FullName));
                                         foreach (ZipArchiveEntry entr in x.Entries)
                                         {
@@ -1138,7 +1157,18 @@ namespace MCU_VI.Logic.Service.Update
                     {
                         IsRunning = false;
                     }
-                });
+                }).ContinueWith(t =>
+                {
+                    Logger.Instance.Log(Logger.LogLevel.ShortTermError, "Update error: " + t.Exception.GetBaseException().Message);
+                    lock (this)
+                    {
+                        IsRunning = false;
+                    }
+                    if (UpdateProgress != null)
+                    {
+                        UpdateProgress(this, new UpdateProgressEventArgs(100, "Error!", UpdateProgressEventArgs.UpdateMode.SW, 0, true));
+                    }
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception)
             {
@@ -1289,6 +1319,10 @@ namespace MCU_VI.Logic.Service.Update
                 if (UpdateProgress != null)
                 {
                     UpdateProgress(this, new UpdateProgressEventArgs(100, "", UpdateProgressEventArgs.UpdateMode.FI_Verify, 0, false));
+                }
+                lock (this)
+                {
+                    IsRunning = false;
                 }
                 return true;
             }
@@ -1487,13 +1521,21 @@ namespace MCU_VI.Logic.Service.Update
 
             //Store
             ushort oldSetting = 0; retryCount = 0;
-            bool res = ATV_FU_Update.Instance.ReadParam(8504, out oldSetting);
-            // This is an "if", not a loop, so the read gets exactly one retry, two attempts in
-            // total. The write of 8504 below and the verify reads follow the same pattern.
-            if (!res && retryCount < 3)
+            bool res = false;
+            try
             {
                 res = ATV_FU_Update.Instance.ReadParam(8504, out oldSetting);
-                retryCount++;
+                // This is an "if", not a loop, so the read gets exactly one retry, two attempts in
+                // total. The write of 8504 below and the verify reads follow the same pattern.
+                if (!res && retryCount < 3)
+                {
+                    res = ATV_FU_Update.Instance.ReadParam(8504, out oldSetting);
+                    retryCount++;
+                }
+            }
+            catch (Exception)
+            {
+                res = false;
             }
 
             if (!res)
@@ -1799,7 +1841,6 @@ namespace MCU_VI.Logic.Service.Update
                         if (!MSRInterface.GetInstance.SetFiPassThrough(false))
                         {
                             Logger.Instance.Log(Logger.LogLevel.ShortTerm, "read FI failed. Not able to set pass through");
-                            return;
                         }
                         if (UpdateProgress != null)
                         {

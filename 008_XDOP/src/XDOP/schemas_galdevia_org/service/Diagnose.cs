@@ -80,18 +80,18 @@ namespace XDOP.schemas_galdevia_org.service
             {
                 return false;
             }
-            // The text after the last colon is treated as the version and dropped.
-            // "urn:schemas-galdevia-org:service:Diagnose:1" becomes
+            // The text after the last colon is treated as the version and dropped when it is a
+            // number. "urn:schemas-galdevia-org:service:Diagnose:1" becomes
             // "urn:schemas-galdevia-org:service:Diagnose".
-            // "urn:schemas-galdevia-org:service:Diagnose", with no version, becomes
-            // "urn:schemas-galdevia-org:service".
+            // "urn:schemas-galdevia-org:service:Diagnose", with no version, is kept as it is.
             int pos = serviceType.LastIndexOf(":");
             if (pos < 0)
             {
                 return false;
             }
 
-            string sType = serviceType.Substring(0, pos);
+            int version;
+            string sType = int.TryParse(serviceType.Substring(pos + 1), out version) ? serviceType.Substring(0, pos) : serviceType;
 
             // This is a prefix test, not an equality test. A shorter type such as
             // "urn:schemas-galdevia-org:service" also matches, as does any type whose identifier
@@ -255,13 +255,16 @@ namespace XDOP.schemas_galdevia_org.service
             // The last value is kept per variable name so that a later subscriber can have it
             // replayed in the add accessors. Removing before Add prevents the ArgumentException
             // that Add would throw on a duplicate key.
-            if (MyVariableValues.ContainsKey(varName))
+            lock (LockSubscribedToServiceEvents)
             {
-                MyVariableValues.Remove(varName);
+                if (MyVariableValues.ContainsKey(varName))
+                {
+                    MyVariableValues.Remove(varName);
+                }
+                // The value is stored even when no handler is attached. A subscriber added later
+                // can then still receive it.
+                MyVariableValues.Add(varName, value);
             }
-            // The value is stored even when no handler is attached. A subscriber added later can
-            // then still receive it.
-            MyVariableValues.Add(varName, value);
 
             // Each name matches at most one branch. A name that matches none is stored but raises
             // no event.

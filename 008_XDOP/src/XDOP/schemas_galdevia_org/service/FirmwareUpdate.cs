@@ -143,11 +143,14 @@ namespace XDOP.schemas_galdevia_org.service
                 return;
 
             // Variable value grsichert mitschreiben damit bei Eventregistrierungen zur√ºckgegeben werden kann
-            if (this.MyVariableValues.ContainsKey(varName))
-                this.MyVariableValues.Remove(varName);
-            // Keeps the latest value of each variable so late subscribers can be given it when
-            // they register.
-            this.MyVariableValues.Add(varName, value);
+            lock (this.LockSubscribedToServiceEvents)
+            {
+                if (this.MyVariableValues.ContainsKey(varName))
+                    this.MyVariableValues.Remove(varName);
+                // Keeps the latest value of each variable so late subscribers can be given it when
+                // they register.
+                this.MyVariableValues.Add(varName, value);
+            }
 
             // Handle Events
             if (varName.Equals("UpdateStatus") && this.EventStorageUpdateStatus != null)
@@ -183,16 +186,20 @@ namespace XDOP.schemas_galdevia_org.service
 			var outParms = new Dictionary<string, object>();
 			this.MyService.InvokeAction("GetHardwareRevision", inParms, ref outParms);
 
-			// A missing Hardware out argument is replaced with 65 rather than raising an error,
-			// unlike GetFirmwareVersion.
+			// A missing Hardware out argument is treated as a failed action, as in
+			// GetFirmwareVersion.
 			if (!outParms.ContainsKey("Hardware"))
-				Hardware = 65;
+				throw new Exception("An out argument couldn't be mapped, " +
+					"action was: GetHardwareRevision, " +
+					"Argument: Hardware");
 			else
 				Hardware = (byte)outParms["Hardware"];
 
-			// A missing Revision out argument is replaced with 67 rather than raising an error.
+			// A missing Revision out argument is treated as a failed action.
 			if (!outParms.ContainsKey("Revision"))
-				Revision = 67;
+				throw new Exception("An out argument couldn't be mapped, " +
+					"action was: GetHardwareRevision, " +
+					"Argument: Revision");
 			else
 				Revision = (byte)outParms["Revision"];
 		}

@@ -2063,7 +2063,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
 
             set
             {
-                RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime = 0;
+                RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime = value;
             }
         }
 
@@ -4238,20 +4238,20 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                         continue;
                     }
 
-                    if (twn4Port != null && twn4Port != "" && port.Contains(twn4Port))
+                    if (twn4Port != null && twn4Port != "" && port == twn4Port)
                     {
                         continue;
                     }
-                    if (portNRF != null && portNRF != "" && port.Contains(portNRF))
+                    if (portNRF != null && portNRF != "" && port == portNRF)
                     {
                         continue;
                     }
-                    if (portBLE != null && portBLE.PortName != "" && portBLE.PortName != null && port.Contains(portBLE.PortName))
+                    if (portBLE != null && portBLE.PortName != "" && portBLE.PortName != null && port == portBLE.PortName)
                     {
                         continue;
                     }
 
-                    if (portBLEFTMS != null && portBLEFTMS.PortName != "" && portBLEFTMS.PortName != null && port.Contains(portBLEFTMS.PortName))
+                    if (portBLEFTMS != null && portBLEFTMS.PortName != "" && portBLEFTMS.PortName != null && port == portBLEFTMS.PortName)
                     {
                         continue;
                     }
@@ -4318,16 +4318,16 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                     continue;
                 }
                 transports.Clear();
-                if (port == ProtocolManagement.InternalX900)
-                {
-                    transports.Add(new Communication.Protocols.RS232InternalTransport(i == 0 ? 115200 : 9600));
-                }
-                else
-                {
-                    transports.Add(SerialTransport.getIXDOPComs(new SerialTransportParameter(port, (uint)(i == 0 ? 115200 : 9600))).ToArray()[0]);
-                }
                 try
                 {
+                    if (port == ProtocolManagement.InternalX900)
+                    {
+                        transports.Add(new Communication.Protocols.RS232InternalTransport(i == 0 ? 115200 : 9600));
+                    }
+                    else
+                    {
+                        transports.Add(SerialTransport.getIXDOPComs(new SerialTransportParameter(port, (uint)(i == 0 ? 115200 : 9600))).ToArray()[0]);
+                    }
                     IDevices Device = DeviceFinder.GetInstance.FindByType(new Uri("urn:schemas-galdevia-org:device:MCU5Treadmill:1"), transports, new ProtocolOptions());
                     if (tk.IsCancellationRequested)
                     {
@@ -4366,6 +4366,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                                 if (service == null)
                                 {
                                     MyAvailableDevice.Dispose();
+                                    transports[0].Close();
                                     continue;
                                 }
 
@@ -4445,6 +4446,7 @@ namespace MCU_VI.Logic.Control.MSR.MCU5
                             }
                         }
                     }
+                    transports[0].Close();
                 }
                 catch (Exception)
                 {
