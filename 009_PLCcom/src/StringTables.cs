@@ -3,7 +3,7 @@
 // given (as digits for a numeric id), and no plain text stands in its place.
 
 /// <summary>
-/// Numeric string table of the internals (bq.cs, ReadWriteRequestSet).
+/// Numeric string table of the internals (TelegramFramingAndTracing.cs, ReadWriteRequestSet).
 /// </summary>
 internal static class MessageResources
 {
