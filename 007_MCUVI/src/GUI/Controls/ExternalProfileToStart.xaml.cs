@@ -479,7 +479,7 @@ namespace MCU_VI.GUI.Controls
             {
                 if (p.TimeLength.HasValue == true)
                 {
-                    XAxis_Factor = YAxis_Width / ((double)p.TimeLength.Value);
+                    XAxis_Factor = YAxis_Width / p.TimeLength.Value;
                 }
                 else if(p != null && p.DistanceLength.HasValue == true)
                 {

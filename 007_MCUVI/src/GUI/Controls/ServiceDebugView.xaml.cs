@@ -365,7 +365,7 @@ namespace MCU_VI.GUI.Controls
                 {
                     // int minus uint is computed as long, so an overdue interval shows as
                     // negative. For example, an interval of 1000 with 1200 km driven gives -200.
-                    OilInterval.SetValueText(((long)(oilIntervall - kmbeforeoil)).ToString("N0"));
+                    OilInterval.SetValueText((oilIntervall - kmbeforeoil).ToString("N0"));
                 }
             }
             else if (GuiHelper.IsPointInControl(p, LogSpeed, true) && LogSpeed.IsEnabled && GridSpeed.Visibility == Visibility.Visible && (MSRInterface.GetInstance is MSRInterface))

@@ -431,7 +431,7 @@ namespace MCU_VI.GUI.Controls
         {
             int mm = (int)(secs / 60);
             int ss = (int)(secs % 60);
-            int hh = (int)(mm / 60);
+            int hh = mm / 60;
             if (MaxValue > 3600)
                 return ((hh >= 10 ? hh.ToString("00") : hh.ToString("0")) + ":" + (mm % 60).ToString("00") + ":" + ss.ToString("00"));
             else if (MaxValue > 60)

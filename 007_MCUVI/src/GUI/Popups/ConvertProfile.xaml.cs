@@ -331,10 +331,10 @@ namespace MCU_VI.GUI.Popups
             {
 				// Pixels per second across the 695-wide canvas, e.g. 695 / 3600 s ≈ 0.19 px/s. A
 				// time length takes precedence over a distance length when both are set.
-				ProfileTimeScale = ((double)visualHeight) / (double)(MyProfile.TimeLength.Value);
+				ProfileTimeScale = ((double)visualHeight) / MyProfile.TimeLength.Value;
 				Scale1.Text = "00:00";
 				// The midpoint label is truncated to whole seconds.
-				uint ss = (uint)(((double)MyProfile.TimeLength.Value / (double)2));
+				uint ss = (uint)(MyProfile.TimeLength.Value / (double)2);
 				Scale2.Text = TimeValueConverter.FormatTime(ss);
 				Scale3.Text = TimeValueConverter.FormatTime((uint)(MyProfile.TimeLength.Value));
 
@@ -349,7 +349,7 @@ namespace MCU_VI.GUI.Popups
 				Scale2.Text = ss.ToString() + " m";
 				Scale3.Text = (MyProfile.DistanceLength.Value).ToString() + " m";
 			}
-			Controls.Chart.SetProfile(MyProfile, LineSpeed, LineElevation, LineDistanceAltitude, (int)maxheightPlus, ProfileTimeScale, speedScaleHeight, speedremain, distanceScaleHeight, distanceremain, BEScaleHeight);
+			Controls.Chart.SetProfile(MyProfile, LineSpeed, LineElevation, LineDistanceAltitude, maxheightPlus, ProfileTimeScale, speedScaleHeight, speedremain, distanceScaleHeight, distanceremain, BEScaleHeight);
 
 			// Only Distance mode reads DistanceLength; every other mode, including Power and
 			// Torque, reads TimeLength.

@@ -28,7 +28,7 @@ namespace MCU_VI.GUI.Popups
             get
             {
                 // In the display unit chosen in Reset, not necessarily kg.
-                return (double)MyBase.CurrentValue.Value;               
+                return MyBase.CurrentValue.Value;               
             }
         }
 

@@ -220,7 +220,7 @@ namespace MCU_VI.GUI.Popups
             // becomes "1:02:05". With MaxValue 120, 90 becomes "01:30".
             int minutes = (int)(secs / 60);
             int seconds = (int)(secs % 60);
-            int hours = (int)(minutes / 60);
+            int hours = minutes / 60;
             if (this.MaxValue > 3600)
             {
                 return (hours >= 10 ? hours.ToString("00") : hours.ToString("0")) + ":" + (minutes % 60).ToString("00") + ":" + seconds.ToString("00");

@@ -249,7 +249,7 @@ namespace MCU_VI.GUI.Popups
         {
             int mins = (int)(secs / 60);
             int sec = (int)(secs % 60);
-            int hr = (int)(mins / 60);
+            int hr = mins / 60;
             if (MaxValue > 3600)
             {
                 return hr.ToString("00") + ":" + (mins % (60)).ToString("00") + ":" + sec.ToString("00");

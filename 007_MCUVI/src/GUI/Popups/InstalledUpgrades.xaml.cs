@@ -47,7 +47,7 @@ namespace MCU_VI.GUI.Popups
                 Point TopLeft = new Point(0, 0);
                 // Container top-left in main-window coordinates, divided by ScaleFactor to match
                 // the units of p.
-                Point TLtransformed = (Point)MyOptionsContainer.TransformToVisual(Application.Current.MainWindow).Transform(TopLeft);
+                Point TLtransformed = MyOptionsContainer.TransformToVisual(Application.Current.MainWindow).Transform(TopLeft);
                 TLtransformed.X = TLtransformed.X / GuiHelper.ScaleFactor;
                 TLtransformed.Y = TLtransformed.Y / GuiHelper.ScaleFactor;
                 // Lower edge of the first row is the container top + 75, and each further visible

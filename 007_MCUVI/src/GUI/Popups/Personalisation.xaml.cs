@@ -548,7 +548,7 @@ namespace MCU_VI.GUI.Popups
                     val = lines[line];
                 }
 
-                MyReportLinesEdit.SetValues(GuiHelper.GetString("ReportLine") + " " + ((int)(line + 1)).ToString(), val, "", 45);
+                MyReportLinesEdit.SetValues(GuiHelper.GetString("ReportLine") + " " + (line + 1).ToString(), val, "", 45);
                 gMyReportLinesEdit.Visibility = Visibility.Visible;
             }
             else if (GuiHelper.IsPointInControl(p, ChangeReportLogo))

@@ -175,7 +175,7 @@ namespace MCU_VI.Logic.BaseUnits
 
             // "N" format with group separators in the current culture, e.g. 1234.5 with 1 decimal
             // gives "1,234.5" in en-US.
-            return ((double)newValue).ToString("N" + decimals, DisplayOptionsManagement.MyCurrentCulture);
+            return newValue.ToString("N" + decimals, DisplayOptionsManagement.MyCurrentCulture);
         }
 
         public PowerValue Copy()

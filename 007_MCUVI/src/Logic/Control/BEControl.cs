@@ -1317,7 +1317,7 @@ public class BEControl : BasicControl, IBEControl, IDControl
 						// the minimum it is measured against the minimum, so the value is
 						// negative. Example: band 120–140, pulse 152 gives +12; pulse 100 gives
 						// -20.
-						int heartRateDifference = (int)((HeartRateManager.Instance.CurrentHeartRate.Value >= heartRateStep.MinHeartRate) ? ((int)(HeartRateManager.Instance.CurrentHeartRate.Value - heartRateStep.MaxHeartRate)) : ((int)(HeartRateManager.Instance.CurrentHeartRate.Value - heartRateStep.MinHeartRate)));
+						int heartRateDifference = (HeartRateManager.Instance.CurrentHeartRate.Value >= heartRateStep.MinHeartRate) ? ((int)(HeartRateManager.Instance.CurrentHeartRate.Value - heartRateStep.MaxHeartRate)) : ((int)(HeartRateManager.Instance.CurrentHeartRate.Value - heartRateStep.MinHeartRate));
 						BEHeartRateControlPhase controlPhase = null;
 						bool phaseFound = false;
 						if (heartRateDifference > 0)

@@ -1235,10 +1235,10 @@ namespace MCU_VI.Logic.Control
                 switch (bic.Interval.Type)
                 {
                     case IntervalType.TypeEnum.Time:
-                        sumDistance += (int)(bic.Interval.Value) * 1000;
+                        sumDistance += bic.Interval.Value * 1000;
                         break;
                     case IntervalType.TypeEnum.Time_ms:
-                        sumDistance += (int)(bic.Interval.Value);
+                        sumDistance += bic.Interval.Value;
                         break;
                     case IntervalType.TypeEnum.Time_ms_variable:
                         sumDistance += bic.Interval.MinValue.HasValue ? bic.Interval.MinValue.Value : 0;

@@ -307,7 +307,7 @@ namespace MCU_VI.Logic.Control
                     return (25);
                 case ElevationSystemEnum._15:
                     // The top Gaitway3D_170 key, 20%.
-                    return ((double)Gaitway3D_170_Keys.Last());
+                    return Gaitway3D_170_Keys.Last();
                 case ElevationSystemEnum._16:
                     // Read from HydraulicManagement on every call, so this limit can change at
                     // runtime.
@@ -443,7 +443,7 @@ namespace MCU_VI.Logic.Control
 
 
 
-                    double elementLow = (double)Gaitway3D_170_Keys.ElementAt(counter);
+                    double elementLow = Gaitway3D_170_Keys.ElementAt(counter);
 
                     // Slope in percent per increment of the segment starting at counter;
                     // offsetSlope3 is its intercept.

@@ -1120,7 +1120,7 @@ namespace MCU_VI.Logic.Control
                 {
                     // Without a run start time the stored whole seconds are used, scaled to
                     // tenths.
-                    return (int)(this.MyCurrentWorkoutInfo.CurrentProfileTimeInThisRun * 10);
+                    return this.MyCurrentWorkoutInfo.CurrentProfileTimeInThisRun * 10;
                 }
                 double interval = DateTime.Now.Subtract(this.MyCurrentWorkoutInfo.StartOfRun.Value).TotalSeconds;
                 // Tenths of a second: the seconds counted in this run plus the fraction by which
@@ -2914,7 +2914,7 @@ namespace MCU_VI.Logic.Control
             {
                 // A copy is stored so that later changes to the target speed object do not alter
                 // it.
-                this.LastSpeedBeforeFreeze = (SpeedValue)MSRInterface.GetInstance.TargetSpeed.Copy();
+                this.LastSpeedBeforeFreeze = MSRInterface.GetInstance.TargetSpeed.Copy();
                 MSRInterface.GetInstance.SetSpeed(new SpeedValue(0, SpeedValue.UnitType.ms), ((OptionAcceleration)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.RM_StandardAccelerationLevel_248)).Value);
             }
             else

@@ -713,7 +713,7 @@ namespace MCU_VI.Logic.Control
             aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 120), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue((float)(5), SpeedValue.UnitType.kmh), new ElevationValue(20), new AccelerationValue(2)));
             // Only this stage and the next, at 22.5 % and 25 %, are capped at the machine's
             // maximum elevation.
-            aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 120), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue((float)(5), SpeedValue.UnitType.kmh), ((MaxSpeed < (double)(22.5)) ? new ElevationValue(MaxSpeed) : new ElevationValue(22.5)), new AccelerationValue(2)));
+            aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 120), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue((float)(5), SpeedValue.UnitType.kmh), ((MaxSpeed < 22.5) ? new ElevationValue(MaxSpeed) : new ElevationValue(22.5)), new AccelerationValue(2)));
             aSteps.Add(new RMProfileStepStandard(new IntervalType(IntervalType.TypeEnum.Time, 120), BasicProfileStep.PhaseEnum.Main, false, new SpeedValue((float)(5), SpeedValue.UnitType.kmh), ((MaxSpeed < (double)(25)) ? new ElevationValue(MaxSpeed) : new ElevationValue(25)), new AccelerationValue(2)));
 
             if (!OptionsManagement.GetInstance.RunningDirectionIsForward)

@@ -95,7 +95,7 @@ namespace MCU_VI.Logic.Recording
 			}
 
 			// The cast truncates, e.g. 12.7 s searches for 12.
-			int timetoSearhFor = (int)BasicControl.GetInstance.CurrentProfileTime;
+			int timetoSearhFor = BasicControl.GetInstance.CurrentProfileTime;
 
 			if (CurrentOverlayRecords.Last().Time < timetoSearhFor)
 			{

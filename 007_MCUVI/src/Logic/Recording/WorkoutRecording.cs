@@ -1147,7 +1147,7 @@ namespace MCU_VI.Logic.Recording
       uint sum = 0;
       int index;
       for (index = 0; index < countSeconds && this.CurrentRecords.Count > index; ++index)
-        sum += (uint) this.CurrentRecords[this.CurrentRecords.Count - 1 - index].HeartRate;
+        sum += this.CurrentRecords[this.CurrentRecords.Count - 1 - index].HeartRate;
       return (int) ((double) sum / (double) index);
     }
 
@@ -1171,9 +1171,9 @@ namespace MCU_VI.Logic.Recording
       }
       int profileTimeInThisRun = BasicControl.GetInstance.CurrentProfileTimeInThisRun;
       if (OptionsManagement.IsBicycleErgometer)
-        this.CurrentRecord = new WorkoutRecord(profileTimeInThisRun, HBSInterface.Instance.ActualPower.Copy(), HBSInterface.Instance.ActualTorque, HBSInterface.Instance.ActualRPM, (uint) HeartRateManager.Instance.CurrentHeartRate.Value, rrIntervals, BasicControl.GetInstance.CurrentMET, BasicControl.GetInstance.CurrentEnergyConsumption.Copy(), BasicControl.GetInstance.CurrentWorkoutDistance, RMControl.GetInstance.CurrentProfileStepIndex, new SpeedValue(BEControl.GetInstance.CurrentWorkoutInfo.BE_CurrentSpeed_ms, SpeedValue.UnitType.ms), RatingScale.Instance.GetPainOrBorg(profileTimeInThisRun), RMControl.GetInstance.CurrentProfileTimeInThisRun1_10s, -1);
+        this.CurrentRecord = new WorkoutRecord(profileTimeInThisRun, HBSInterface.Instance.ActualPower.Copy(), HBSInterface.Instance.ActualTorque, HBSInterface.Instance.ActualRPM, HeartRateManager.Instance.CurrentHeartRate.Value, rrIntervals, BasicControl.GetInstance.CurrentMET, BasicControl.GetInstance.CurrentEnergyConsumption.Copy(), BasicControl.GetInstance.CurrentWorkoutDistance, RMControl.GetInstance.CurrentProfileStepIndex, new SpeedValue(BEControl.GetInstance.CurrentWorkoutInfo.BE_CurrentSpeed_ms, SpeedValue.UnitType.ms), RatingScale.Instance.GetPainOrBorg(profileTimeInThisRun), RMControl.GetInstance.CurrentProfileTimeInThisRun1_10s, -1);
       else
-        this.CurrentRecord = new WorkoutRecord(profileTimeInThisRun, BasicControl.GetInstance.CurrentWorkoutDistance.Copy(), OptionsManagement.IsLadderErgometer ? new ElevationValue((double) ((OptionDouble) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.LE_LadderElevation_370, typeof (OptionDouble))).Value) : MSRInterface.GetInstance.ActualElevationGrade.Copy(), OptionsManagement.GetInstance.GetOptionBoolValue(OptionsManagement.AvailableOptions.RM_SpeedSensor_146) && OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.RM_SpeedIndication_170) == 1 ? MSRInterface.GetInstance.DisplayMeasuredSpeed.Copy() : MSRInterface.GetInstance.ActualSpeed.Copy(), (uint) HeartRateManager.Instance.CurrentHeartRate.Value, rrIntervals, BasicControl.GetInstance.CurrentMET, BasicControl.GetInstance.CurrentEnergyConsumption.Copy(), BasicControl.GetInstance.CurrentPower.GetValue(PowerValue.PowerUnitEnum.W), WorkoutSteps.Instance.Steps, WorkoutSteps.Instance.GetCadence, stepLengths, RMControl.GetInstance.CurrentProfileStepIndex, RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime - RMControl.GetInstance.CurrentWorkoutInfo.StartSecondOfCurrentStep, RatingScale.Instance.GetPainOrBorg(profileTimeInThisRun), RMControl.GetInstance.CurrentProfileTimeInThisRun1_10s);
+        this.CurrentRecord = new WorkoutRecord(profileTimeInThisRun, BasicControl.GetInstance.CurrentWorkoutDistance.Copy(), OptionsManagement.IsLadderErgometer ? new ElevationValue(((OptionDouble) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.LE_LadderElevation_370, typeof (OptionDouble))).Value) : MSRInterface.GetInstance.ActualElevationGrade.Copy(), OptionsManagement.GetInstance.GetOptionBoolValue(OptionsManagement.AvailableOptions.RM_SpeedSensor_146) && OptionsManagement.GetInstance.GetOptionSelectionValue(OptionsManagement.AvailableOptions.RM_SpeedIndication_170) == 1 ? MSRInterface.GetInstance.DisplayMeasuredSpeed.Copy() : MSRInterface.GetInstance.ActualSpeed.Copy(), HeartRateManager.Instance.CurrentHeartRate.Value, rrIntervals, BasicControl.GetInstance.CurrentMET, BasicControl.GetInstance.CurrentEnergyConsumption.Copy(), BasicControl.GetInstance.CurrentPower.GetValue(PowerValue.PowerUnitEnum.W), WorkoutSteps.Instance.Steps, WorkoutSteps.Instance.GetCadence, stepLengths, RMControl.GetInstance.CurrentProfileStepIndex, RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime - RMControl.GetInstance.CurrentWorkoutInfo.StartSecondOfCurrentStep, RatingScale.Instance.GetPainOrBorg(profileTimeInThisRun), RMControl.GetInstance.CurrentProfileTimeInThisRun1_10s);
       // The rating is copied onto the record only on the first stamp of a new second, and only if
       // one exists for that second.
       if (lastTime != profileTimeInThisRun)
@@ -1649,7 +1649,7 @@ namespace MCU_VI.Logic.Recording
               return new PdfGrid();
             PdfGridRow row = pdfGrid.Rows.Add();
             row.Style.BackgroundBrush = lightRow ? brush : pdfBrush;
-            row.Style.TextBrush = lightRow ? (PdfBrush) PdfBrushes.Black : (PdfBrush) PdfBrushes.White;
+            row.Style.TextBrush = lightRow ? PdfBrushes.Black : PdfBrushes.White;
             // In fast mode time is printed in tenths of a second. Missing values print as "-" or
             // "0".
             row.Cells[0].Value = (object) (this.FastRecording ? TimeValueConverter.FormatTime1_10s(workoutRecord.Time_1_10s) : TimeValueConverter.FormatTime(workoutRecord.Time));
@@ -1794,7 +1794,7 @@ namespace MCU_VI.Logic.Recording
               return new PdfGrid();
             PdfGridRow row = pdfGrid.Rows.Add();
             row.Style.BackgroundBrush = lightRow ? brush : pdfBrush;
-            row.Style.TextBrush = lightRow ? (PdfBrush) PdfBrushes.Black : (PdfBrush) PdfBrushes.White;
+            row.Style.TextBrush = lightRow ? PdfBrushes.Black : PdfBrushes.White;
             row.Cells[0].Value = (object) TimeValueConverter.FormatTime(currentRecord.Time);
             row.Cells[0].Style.CellPadding = new PdfPaddings(5f, 0.0f, 0.0f, 0.0f);
             row.Cells[0].Style.Borders.All = pdfPen;

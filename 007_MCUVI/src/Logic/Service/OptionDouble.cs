@@ -158,7 +158,7 @@ namespace MCU_VI.Logic.Service
         internal override void Serialize(System.Xml.XmlWriter wr)
         {
             wr.WriteStartElement("Option");
-            wr.WriteAttributeString("Type", ((Type)this.GetType()).ToString());
+            wr.WriteAttributeString("Type", this.GetType().ToString());
             wr.WriteAttributeString("Number", ((int)OptionNumber).ToString());
 
             wr.WriteAttributeString("DecimalDigits", DecimalPlaces.ToString());

@@ -188,7 +188,7 @@ namespace MCU_VI.Logic.Service
         {
 
             wr.WriteStartElement("Option");
-            wr.WriteAttributeString("Type", ((Type)this.GetType()).ToString());
+            wr.WriteAttributeString("Type", this.GetType().ToString());
             wr.WriteAttributeString("Number", ((int)OptionNumber).ToString());
 
             // Limits and value are written in percent with N2 in SerializeCulture. DeSerialize

@@ -653,7 +653,7 @@ namespace MCU_VI.Logic.Service
                         ErrorManagement.GetInstance.AddE153ErrorIfNotAlreadyActive();
                         return "";
                     }
-                    return TimeValueConverter.FormatTime((uint)time) + " " + TimeValueConverter.GetUnitStringForTime(time);
+                    return TimeValueConverter.FormatTime(time) + " " + TimeValueConverter.GetUnitStringForTime(time);
                 case OptionsManagement.AvailableOptions.RM_MSR_TotalDistance_114:
                     dist = 0;
                     try

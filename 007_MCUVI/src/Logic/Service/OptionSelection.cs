@@ -127,7 +127,7 @@ namespace MCU_VI.Logic.Service
         internal override void Serialize(System.Xml.XmlWriter wr)
         {
             wr.WriteStartElement("Option");
-            wr.WriteAttributeString("Type", ((Type)this.GetType()).ToString());
+            wr.WriteAttributeString("Type", this.GetType().ToString());
             wr.WriteAttributeString("Number", ((int)OptionNumber).ToString());
             // Layout: a Value attribute with the index, then one Index element per key. Each Index
             // element holds its labels as attributes named after the languages and the key as its

@@ -914,7 +914,7 @@ namespace MCU_VI.Logic.Service
         private PdfGrid AddSumGridXML(float pageWidth, int stepIndex, CurrentWorkoutValuesType sum)
         {
             // grid cell width
-            float cellWidth = (float)(pageWidth - 10) / 4f;
+            float cellWidth = (pageWidth - 10) / 4f;
 
             PdfGrid sumGrid = new PdfGrid();
             sumGrid.Columns.Add(5);
@@ -997,7 +997,7 @@ namespace MCU_VI.Logic.Service
         private PdfGrid AddHeaderGridXML(float pageWidth, WorkoutDataXML data)
         {
             // grid cell width
-            float cellWidth = (float)(pageWidth - 10) / 4f;
+            float cellWidth = (pageWidth - 10) / 4f;
 
             PdfGrid HeaderGrid = new PdfGrid();
             HeaderGrid.Columns.Add(5);

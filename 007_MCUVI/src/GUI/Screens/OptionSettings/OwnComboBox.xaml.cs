@@ -39,7 +39,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
         /// Expanded height applied by Release. SetCombobox overwrites it, and Init runs SetCombobox
         /// through HandleLanguageChanged.
         /// </summary>
-        public int SizeToSet = (int) 370;
+        public int SizeToSet = 370;
         #endregion
         public OwnComboBox()
         {

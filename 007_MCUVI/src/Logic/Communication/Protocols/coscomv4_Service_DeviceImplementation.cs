@@ -1195,8 +1195,8 @@ namespace MCU_VI.Logic.Communication.Protocols
             if ((CurrenEventMask & (UInt32)VariableIndices.iTime) == (UInt32)VariableIndices.iTime)
             {
                 UpdatedVariables.Add(new UpdatedVariable(new Level1Argument((byte)CoscomVariableIndices.iTime,
-                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4), (Int32)
-                        (Logic.Control.BasicControl.GetInstance.CurrentProfileTimeInThisRun)))));
+                    DataType.ByteArrayFromValue(new DataType(SimpleType.dt_i4),
+                        Logic.Control.BasicControl.GetInstance.CurrentProfileTimeInThisRun))));
             }
             if (Service.OptionsManagement.IsTreadmill || Service.OptionsManagement.IsLadderErgometer)
             {

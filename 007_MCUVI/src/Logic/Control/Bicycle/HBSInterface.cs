@@ -924,7 +924,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             {
                 uint tmp;
                 // Byte i is the lowest byte of the word, so bytes 01 02 03 04 become 0x04030201.
-                tmp = (uint)(input[i] | (((uint)input[i + 1]) << 8) | (((uint)input[i + 2]) << 16) | (((uint)input[i + 3]) << 24));
+                tmp = input[i] | (((uint)input[i + 1]) << 8) | (((uint)input[i + 2]) << 16) | (((uint)input[i + 3]) << 24);
                 buf[j] = IntReverse(tmp);
                 i += 4;
                 j++;

@@ -1082,7 +1082,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             CurrentControlMode = HBSControlMode.Torque;
             lock (MyActions)
             {
-                MyActions.Enqueue(new XDOPAction(XDOPActionEnum.SETTORQUE, new object[] { (double)torque }));
+                MyActions.Enqueue(new XDOPAction(XDOPActionEnum.SETTORQUE, new object[] { torque }));
                 Monitor.Pulse(MyActions);
             }
         }

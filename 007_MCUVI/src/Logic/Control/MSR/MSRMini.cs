@@ -1441,7 +1441,7 @@ namespace MCU_VI.Logic.Control.MSR
             {
                 if (MyMSRDevice == null)
                     return "";
-                XDOP.Transport.ITransport to = (XDOP.Transport.ITransport)MyMSRDevice.GetTransportObject();
+                XDOP.Transport.ITransport to = MyMSRDevice.GetTransportObject();
                 if (to is XDOP.Transport.SerialTransport)
                 {
                     return ((XDOP.Transport.SerialTransport)MyMSRDevice.GetTransportObject()).Parameter.Port + " " + ((XDOP.Transport.SerialTransport)MyMSRDevice.GetTransportObject()).Parameter.Baudrate.ToString();

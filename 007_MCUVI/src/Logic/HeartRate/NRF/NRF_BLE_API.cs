@@ -182,7 +182,7 @@ namespace MCU_VI.Logic.HeartRate.NRF
                     byte[] next = new byte[size];
                     Array.Copy(data, i, next, 0, size);
 
-                    MyUpdate.fwChunk((uint)i, next, ref offset);
+                    MyUpdate.fwChunk(i, next, ref offset);
                 }
 
 

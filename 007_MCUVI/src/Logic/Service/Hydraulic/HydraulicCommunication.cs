@@ -408,7 +408,7 @@ namespace MCU_VI.Logic.Service.Hydraulic
                         LastPosition = (int)Math.Round(OptionsManagement.GetInstance.MaxElevation.GetValue(BaseUnits.ElevationValue.ElevationUnitEnum.grade), System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalDigits);
                     }
 
-                    double LastGrade2 = (double)ActualAcceleration_GradePerSecond;
+                    double LastGrade2 = ActualAcceleration_GradePerSecond;
                     try
                     {
                         // The hold is sent with the last rate in use, never with the default.

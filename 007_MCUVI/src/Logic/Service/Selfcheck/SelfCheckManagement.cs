@@ -251,7 +251,7 @@ namespace MCU_VI.Logic.Service.Selfcheck
 							// taken from the first remainingLen reported, so the first report is
 							// 0. For example, with FileLen 81920 and remainingLen 40960, the
 							// report is 50.
-							this.CopyLogsProgress?.Invoke(this, new EventArgsProgress((byte)(100 - (byte)((double)(double)remainingLen / (double)(double)FileLen * 100.0))));
+							this.CopyLogsProgress?.Invoke(this, new EventArgsProgress((byte)(100 - (byte)((double)remainingLen / (double)FileLen * 100.0))));
 						}
 						// State 3 carries the final block, which must also be appended before the
 						// file is written. Any other end state raises no CopyLogsDone.
@@ -330,11 +330,11 @@ namespace MCU_VI.Logic.Service.Selfcheck
 			// The logo is 100 points wide, and its height keeps the image's aspect ratio. A
 			// 400×200 bitmap is drawn 50 high. Subtracting the left margin centres it within the
 			// page's drawable area.
-			pdfPage.Graphics.DrawImage(pdfBitmap, (float)pdfPage.Size.Width / 2f - num / 2f - pdfDocument.PageSettings.Margins.Left, 5f, num, num / (float)pdfBitmap.Width * (float)pdfBitmap.Height);
+			pdfPage.Graphics.DrawImage(pdfBitmap, pdfPage.Size.Width / 2f - num / 2f - pdfDocument.PageSettings.Margins.Left, 5f, num, num / pdfBitmap.Width * pdfBitmap.Height);
 			// num2 is the vertical cursor. It starts 10 points below the logo, advances 15 per
 			// text line and 25 after the title, and each table adds 5 above and 10 below.
-			float num2 = 10f + num / (float)pdfBitmap.Width * (float)pdfBitmap.Height;
-			pdfPage.Graphics.DrawString(GuiHelper.GetString("SelfCheck"), titleFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+			float num2 = 10f + num / pdfBitmap.Width * pdfBitmap.Height;
+			pdfPage.Graphics.DrawString(GuiHelper.GetString("SelfCheck"), titleFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 			num2 += 25f;
 			pdfPage.Graphics.DrawString(GuiHelper.GetString("TreadmillSerialNumberAndModelName") + ": " + OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_ModelName_101, typeof(OptionString)).ValueToString() + " sn. " + ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value, font, PdfBrushes.Black, new PointF(0f, num2));
 			num2 += 15f;
@@ -351,9 +351,9 @@ namespace MCU_VI.Logic.Service.Selfcheck
 				{
 				case SelfCheck.SpeedTest:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("SpeedTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("SpeedTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("BeltLength") + ": " + SpeedTest.Instance.BeltLength_mm + " cm", boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("BeltLength") + ": " + SpeedTest.Instance.BeltLength_mm + " cm", boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
@@ -409,14 +409,14 @@ namespace MCU_VI.Logic.Service.Selfcheck
 					break;
 				}
 				case SelfCheck.DisplayTest:
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("DisplayTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("DisplayTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString("Testergebnis: " + (Displaytest.Instance.CheckOK ? GuiHelper.GetString("OK") : GuiHelper.GetString("NOK")), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString("Testergebnis: " + (Displaytest.Instance.CheckOK ? GuiHelper.GetString("OK") : GuiHelper.GetString("NOK")), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					break;
 				case SelfCheck.EStoppTest:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("EStoppTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("EStoppTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
@@ -493,7 +493,7 @@ namespace MCU_VI.Logic.Service.Selfcheck
 				}
 				case SelfCheck.KeysTest:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("KeyTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("KeyTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
@@ -543,7 +543,7 @@ namespace MCU_VI.Logic.Service.Selfcheck
 				}
 				case SelfCheck.TouchText:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("TestTouchHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("TestTouchHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
@@ -618,20 +618,20 @@ namespace MCU_VI.Logic.Service.Selfcheck
 					break;
 				}
 				case SelfCheck.ElevationTest:
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("ElevationTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("ElevationTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("MinElevation") + " " + ElevationTest.Instance.MinElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("MinElevation") + " " + ElevationTest.Instance.MinElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMin") + ": " + ElevationTest.Instance.MinActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMin") + ": " + ElevationTest.Instance.MinActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("MaxElevation") + " " + ElevationTest.Instance.MaxElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("MaxElevation") + " " + ElevationTest.Instance.MaxElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMax") + ": " + ElevationTest.Instance.MaxActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMax") + ": " + ElevationTest.Instance.MaxActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 					num2 += 15f;
 					break;
 				}
 			}
-			pdfPage.Graphics.DrawString(GuiHelper.GetString("Options"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, (float)pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+			pdfPage.Graphics.DrawString(GuiHelper.GetString("Options"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
 			num2 += 15f;
 			List<Option> list = new List<Option>();
 			list.Add(OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.RM_MSR_TotalDistance_114));

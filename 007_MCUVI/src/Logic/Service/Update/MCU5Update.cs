@@ -49,8 +49,8 @@ namespace MCU_VI.Logic.Service.Update
         private void RestoreDefectFWOptions()
         {
             int resultint;
-            MSRMCU5.Instance.setOption('A', (int)49, mcu5DefctFW_FIcon, out resultint);
-            MSRMCU5.Instance.setOption('U', (int)23, mcu5DefctFW_Com3, out resultint);
+            MSRMCU5.Instance.setOption('A', 49, mcu5DefctFW_FIcon, out resultint);
+            MSRMCU5.Instance.setOption('U', 23, mcu5DefctFW_Com3, out resultint);
         }
 
         private void AddCheckSum(ref byte[] bytes)
@@ -166,7 +166,7 @@ namespace MCU_VI.Logic.Service.Update
 
                 this.UpdateProgressChanged?.Invoke(this,
                                                    new UpdateEventArgs(
-                                                       (int)percentWrite,
+                                                       percentWrite,
                                                        (int)((((double)MaxDoneCounter - MyDoneCounter) / (double)MaxDoneCounter * 100) + 0.5),
                                                        false,
                                                        false)
@@ -216,13 +216,13 @@ namespace MCU_VI.Logic.Service.Update
                         TerminalService.KeyUp('S');
 
 
-                        MSRMCU5.Instance.GetOption('A', (int)49, ref error, ref fiIcon, ref set2);
+                        MSRMCU5.Instance.GetOption('A', 49, ref error, ref fiIcon, ref set2);
                         mcu5DefctFW_FIcon = fiIcon;
-                        MSRMCU5.Instance.GetOption('U', (int)23, ref error, ref com3, ref set2);
+                        MSRMCU5.Instance.GetOption('U', 23, ref error, ref com3, ref set2);
                         mcu5DefctFW_Com3 = com3;
                         int resultint;
-                        MSRMCU5.Instance.setOption('U', (int)23, (int)0, out resultint);
-                        MSRMCU5.Instance.setOption('A', (int)49, (int)0, out resultint);
+                        MSRMCU5.Instance.setOption('U', 23, 0, out resultint);
+                        MSRMCU5.Instance.setOption('A', 49, 0, out resultint);
 
 
                         try
@@ -458,13 +458,13 @@ namespace MCU_VI.Logic.Service.Update
             if (DefectMCU5Firmware)
             {
                 int resultint;
-                if (!MSRMCU5.Instance.setOption('A', (int)49, mcu5DefctFW_FIcon, out resultint))
+                if (!MSRMCU5.Instance.setOption('A', 49, mcu5DefctFW_FIcon, out resultint))
                 {
                     Logger.Instance.Log(Logger.LogLevel.LongTermError, "MCU5 update, could not restore fi connection",
                                         "C:\\Entwicklung\\quasano\\MCU6\\WPF\\MCU_VI\\MCU_VI\\MCU_VI\\Logic\\Service\\Update\\MCU5Update.cs");
                 }
 
-                if (!MSRMCU5.Instance.setOption('U', (int)23, mcu5DefctFW_Com3, out resultint))
+                if (!MSRMCU5.Instance.setOption('U', 23, mcu5DefctFW_Com3, out resultint))
                 {
                     Logger.Instance.Log(Logger.LogLevel.LongTermError, "MCU5 update, could not restore com3 setting",
                                         "C:\\Entwicklung\\quasano\\MCU6\\WPF\\MCU_VI\\MCU_VI\\MCU_VI\\Logic\\Service\\Update\\MCU5Update.cs");

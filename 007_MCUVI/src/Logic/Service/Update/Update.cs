@@ -777,7 +777,7 @@ namespace MCU_VI.Logic.Service.Update
                             // provides it.
                             if (((long)length) * chunkSize != MyBufferHBS.Length)
                             {
-                                int lastChunkSize = (int)(MyBufferHBS.Length - (long)(length * chunkSize));
+                                int lastChunkSize = (int)(MyBufferHBS.Length - length * chunkSize);
                                 byte[] lastChunk = new byte[lastChunkSize];
                                 Array.Copy(MyBufferHBS, MyBufferHBS.Length - lastChunkSize, lastChunk, 0, lastChunkSize);
                                 HBSInterface.Instance.UpdateData(lastChunk);
@@ -1906,7 +1906,7 @@ namespace MCU_VI.Logic.Service.Update
                 // The MSR-Mini is flashed only for para-control setups and only when no remote
                 // terminal is being updated. In every other case the firmware goes to the main MSR
                 // interface.
-                IMSRInterface interfaceToUpdate = ((OptionsManagement.GetInstance.IsParaControl(false) || (OptionsManagement.GetInstance.IsParaControl() && OptionsManagement.GetInstance.IsUT)) && !updateRemoteTerminal) ? (IMSRInterface)MSRMini.GetInstance : MSRInterface.GetInstance;
+                IMSRInterface interfaceToUpdate = ((OptionsManagement.GetInstance.IsParaControl(false) || (OptionsManagement.GetInstance.IsParaControl() && OptionsManagement.GetInstance.IsUT)) && !updateRemoteTerminal) ? MSRMini.GetInstance : MSRInterface.GetInstance;
 
                 while (toWrite < MyBufferMSR.Length)
                 {

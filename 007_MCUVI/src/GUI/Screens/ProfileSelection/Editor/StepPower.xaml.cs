@@ -337,7 +337,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
             // All three models share the range from 0 up to the device's maximum power in the
             // current unit, rounded to a whole number. For example, 437.6 becomes an upper limit
             // of 438.
-            MyModelMinValue.MaxValue = MyModelMaxValue.MaxValue = MyModelValue.MaxValue =(double)Math.Round(OptionsManagement.GetInstance.MaxPower.GetValueForCurrentUnit(),0);
+            MyModelMinValue.MaxValue = MyModelMaxValue.MaxValue = MyModelValue.MaxValue =Math.Round(OptionsManagement.GetInstance.MaxPower.GetValueForCurrentUnit(),0);
             // Reset always ends in single-target mode.
             SetMode(false);
         }

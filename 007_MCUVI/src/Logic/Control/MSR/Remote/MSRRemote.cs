@@ -1356,7 +1356,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             try
             {
                 float a = (float)acceleration.GetValue(AccelerationValue.AccelerationUnitEnum.Exact);
-                MyParaControl.ChangeSpeed(true, (float)a);
+                MyParaControl.ChangeSpeed(true, a);
                 Logger.Instance.Log(Logger.LogLevel.ShortTerm, "Increment speed: acceleration: " + a.ToString() + " m/s²");
                 CurrentDriveState.SetState(SystemStateEnum.Incrementing);
             }

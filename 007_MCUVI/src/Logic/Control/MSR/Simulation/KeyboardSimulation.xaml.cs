@@ -621,7 +621,7 @@ namespace MCU_VI.Logic.Control.MSR.Simulation
 				{
 					((MSRSimulation)(MSRInterface.GetInstance)).SetPowerState(PowerStateEventArgs.StateEnum.Standby);
 				}
-				await Task.Delay((int)2000);
+				await Task.Delay(2000);
 				oldDisplayBrightness = MSRInterface.GetInstance.DisplayBrightness;
 				MSRInterface.GetInstance.DisplayBrightness = 0;
 			});

@@ -776,7 +776,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
                     {
                         Stop();
                         System.Threading.Thread.Sleep(200);
-                        transport = (FTDITransport)FTDITransport.LookupDevice(0x963, 0x16d0);
+                        transport = FTDITransport.LookupDevice(0x963, 0x16d0);
 
                         if (transport != null)
                         {
@@ -835,7 +835,7 @@ namespace MCU_VI.Logic.Control.Treadmill.PositionControl
                                 {
                                     if (transport == null)
                                     {
-                                        transport = (FTDITransport)FTDITransport.LookupDevice(0x963, 0x16d0);
+                                        transport = FTDITransport.LookupDevice(0x963, 0x16d0);
 
                                         if (transport != null)
                                         {
