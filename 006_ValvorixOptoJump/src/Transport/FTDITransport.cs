@@ -138,7 +138,7 @@ namespace Valvorix.OptoJump.Transport
                     InitFTDI(ftdi);
 
                     // Set Events
-                    this.ftdi.SetEventNotification((uint)FTDI.FT_EVENTS.FT_EVENT_RXCHAR, this.ftdiRXEvent);
+                    this.ftdi.SetEventNotification(FTDI.FT_EVENTS.FT_EVENT_RXCHAR, this.ftdiRXEvent);
 
                     // New exit event
                     this.threadExitEvent = new ManualResetEvent(false);

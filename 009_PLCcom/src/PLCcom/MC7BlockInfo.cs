@@ -132,7 +132,7 @@ namespace PLCcom
 					throw new Exception("unknow blocktype" + source[5].ToString());
 				}
 				// Block number is big-endian across bytes 6 and 7, e.g. 0x01 0x2C gives 300.
-				this.blockNumber = (int)(source[6] * 256 + source[7]);
+				this.blockNumber = source[6] * 256 + source[7];
 				this.absoluteLength = (int)ByteReader.ReadDWord(8, source);
 				this.lastChangeCodeDate = this.convertS7BytesToDateTime(16, source);
 				this.lastChangeInterfaceDate = this.convertS7BytesToDateTime(22, source);

@@ -277,7 +277,7 @@ namespace PLCcom.ExternalLogging
             // changed LogHand meanwhile. Otherwise the loop retries with the fresh value.
             do
             {
-                previousHandler = (LogHandler)LogHand;
+                previousHandler = LogHand;
                 newEventHandler = (LogHandler)Delegate.Combine(previousHandler, mess);
             } while (!Object.ReferenceEquals(Interlocked.CompareExchange<LogHandler>(ref LogHand, newEventHandler, previousHandler), previousHandler));
         }
@@ -289,7 +289,7 @@ namespace PLCcom.ExternalLogging
 
             do
             {
-                previousHandler = (LogHandler)LogHand;
+                previousHandler = LogHand;
                 // Removing a handler that was never added leaves the list unchanged.
                 newEventHandler = (LogHandler)Delegate.Remove(previousHandler, mess);
             } while (!Object.ReferenceEquals(Interlocked.CompareExchange<LogHandler>(ref LogHand, newEventHandler, previousHandler), previousHandler));

@@ -301,7 +301,7 @@ namespace XDOP.Transport
                         throw new Core.Exception.ConnectionException("Connection must first be opened");
 
                     
-                    int bytesToRead = (int)MySerialPort.BytesToRead;
+                    int bytesToRead = MySerialPort.BytesToRead;
                     if (bytesToRead == 0)
                     {
                         lock (syncObject)

@@ -1087,7 +1087,7 @@ namespace XDOP.schemas_galdevia_org.service
                         {
                             // With nothing cached, the property performs a blocking service query
                             // while both locks are held.
-                            value((float)this.MeasuredSpeed1);
+                            value(this.MeasuredSpeed1);
                         }               
 
                         SubscribedToServiceEvents["MeasuredSpeed1"] = true;
@@ -1149,7 +1149,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((float)this.ActualSpeed);
+                            value(this.ActualSpeed);
                         }               
 
                         SubscribedToServiceEvents["ActualSpeed"] = true;
@@ -1423,7 +1423,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((float)this.TargetSpeed);
+                            value(this.TargetSpeed);
                         }               
 
                         SubscribedToServiceEvents["TargetSpeed"] = true;
@@ -1523,7 +1523,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((float)this.ActualElevation);
+                            value(this.ActualElevation);
                         }               
 
                         SubscribedToServiceEvents["ActualElevation"] = true;
@@ -1588,7 +1588,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((float)this.TargetElevation);
+                            value(this.TargetElevation);
                         }               
 
                         SubscribedToServiceEvents["TargetElevation"] = true;
@@ -1654,7 +1654,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((byte)this.ElevatorStatus);
+                            value(this.ElevatorStatus);
                         }               
 
                         SubscribedToServiceEvents["ElevatorStatus"] = true;
@@ -1852,7 +1852,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((byte)this.QuickStop);
+                            value(this.QuickStop);
                         }               
 
                         SubscribedToServiceEvents["QuickStop"] = true;
@@ -2004,7 +2004,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((bool)this.QuickStopFrozen);
+                            value(this.QuickStopFrozen);
                         }               
 
                         SubscribedToServiceEvents["QuickStopFrozen"] = true;
@@ -2070,7 +2070,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((byte)this.FiState);
+                            value(this.FiState);
                         }               
 
                         SubscribedToServiceEvents["FiState"] = true;
@@ -2125,7 +2125,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((bool)this.EmergencyStop);
+                            value(this.EmergencyStop);
                         }               
 
                         SubscribedToServiceEvents["EmergencyStop"] = true;
@@ -2869,7 +2869,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((bool)this.Shutdown);
+                            value(this.Shutdown);
                         }               
 
                         SubscribedToServiceEvents["Shutdown"] = true;
@@ -2939,7 +2939,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((System.Byte)this.DisplayBrightness);
+                            value(this.DisplayBrightness);
                         }               
 
                         SubscribedToServiceEvents["DisplayBrightness"] = true;
@@ -3005,7 +3005,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((byte)this.ElevationReferenceState);
+                            value(this.ElevationReferenceState);
                         }               
 
                         SubscribedToServiceEvents["ElevationReferenceState"] = true;
@@ -3253,7 +3253,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((uint)this.SystemErrors);
+                            value(this.SystemErrors);
                         }               
 
                         SubscribedToServiceEvents["SystemErrors"] = true;
@@ -3321,7 +3321,7 @@ namespace XDOP.schemas_galdevia_org.service
                         }
                         else
                         {
-                            value((short)this.FiError);
+                            value(this.FiError);
                         }               
 
                         SubscribedToServiceEvents["FiError"] = true;

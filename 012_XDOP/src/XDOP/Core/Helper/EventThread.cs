@@ -86,18 +86,18 @@ namespace XDOP.Core.Helper
             lock (transportParameter.CurrentEventedVariableValues)
             {
               // The inner dictionary for a service is created on the first event that names it.
-              if(transportParameter.CurrentEventedVariableValues.ContainsKey((int)myEventMessage.ServiceIndex))
+              if(transportParameter.CurrentEventedVariableValues.ContainsKey(myEventMessage.ServiceIndex))
               {
-                if(transportParameter.CurrentEventedVariableValues[(int)myEventMessage.ServiceIndex].ContainsKey((int)u.NewValue.Index))
+                if(transportParameter.CurrentEventedVariableValues[myEventMessage.ServiceIndex].ContainsKey(u.NewValue.Index))
                 {
                   // The old entry is removed first because Add throws ArgumentException on an
                   // existing key. The net effect is that the newest value replaces the old one.
-                  transportParameter.CurrentEventedVariableValues[(int)myEventMessage.ServiceIndex].Remove(u.NewValue.Index);
+                  transportParameter.CurrentEventedVariableValues[myEventMessage.ServiceIndex].Remove(u.NewValue.Index);
                 }
 
               }
               else transportParameter.CurrentEventedVariableValues.Add(myEventMessage.ServiceIndex,new Dictionary<int,Level1.XDOPValue>());
-              transportParameter.CurrentEventedVariableValues[(int)myEventMessage.ServiceIndex].Add(u.NewValue.Index,u.NewValue.Value);
+              transportParameter.CurrentEventedVariableValues[myEventMessage.ServiceIndex].Add(u.NewValue.Index,u.NewValue.Value);
 
             }
           }				
@@ -111,7 +111,7 @@ namespace XDOP.Core.Helper
 						// each variable is dispatched.
 						if (AbortRequested == true) return;
             try{
-              Core.GetInstance.FireEvent(myTransportIdentifier,(int)myEventMessage.ServiceIndex,u.NewValue.Index,u.NewValue.Value);
+              Core.GetInstance.FireEvent(myTransportIdentifier,myEventMessage.ServiceIndex,u.NewValue.Index,u.NewValue.Value);
             }catch (System.Exception e){
               // Only cancellation stops the worker here. Any other failure in FireEvent is
               // ignored, and subscribers are still called.
@@ -142,7 +142,7 @@ namespace XDOP.Core.Helper
 								// TargetInvocationException marks the subscription for removal.
 								// Any other exception is ignored so the remaining subscribers and
 								// later events are still delivered.
-								s.CallbackPointer(this,new XDOP.Level1.VariableChangedEventArgs(myTransportIdentifier,(int)s.ServiceIndex,u.NewValue.Index,u.NewValue.Value));
+								s.CallbackPointer(this,new XDOP.Level1.VariableChangedEventArgs(myTransportIdentifier,s.ServiceIndex,u.NewValue.Index,u.NewValue.Value));
 							}catch(System.Reflection.TargetInvocationException) {
 								l.Add(s);
 							}catch(System.Exception) {

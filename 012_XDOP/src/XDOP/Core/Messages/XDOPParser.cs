@@ -921,7 +921,7 @@ namespace XDOP.Core.Messages
 						break;
 					case 8:
 						// look for Z at end
-						if (Char.IsUpper((Char)currentChar))
+						if (Char.IsUpper(currentChar))
 						{
 							return parseMessageEnd(Common.GetSubArray(message, i - 1), ref errorMessage);
 						}
