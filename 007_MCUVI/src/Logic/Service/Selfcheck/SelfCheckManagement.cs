@@ -312,49 +312,49 @@ namespace MCU_VI.Logic.Service.Selfcheck
 			// The footer band is the bottom 30 points of every page. It is attached as the
 			// document's bottom template, so the page number fields resolve per page.
 			PdfPageTemplateElement pdfPageTemplateElement = new PdfPageTemplateElement(new RectangleF(new PointF(0f, pdfDocument.PageSettings.Height - 30f), new SizeF(pdfDocument.PageSettings.Width, 30f)));
-			PdfPageNumberField field = new PdfPageNumberField(font, footerBrush);
-			PdfPageCountField field2 = new PdfPageCountField(font, footerBrush);
-			PdfCompositeField pdfCompositeField = new PdfCompositeField(font, footerBrush, GuiHelper.GetString("Page") + " {0} " + GuiHelper.GetString("of") + " {1}", field, field2);
+			PdfPageNumberField pageNumberField = new PdfPageNumberField(font, footerBrush);
+			PdfPageCountField pageCountField = new PdfPageCountField(font, footerBrush);
+			PdfCompositeField pdfCompositeField = new PdfCompositeField(font, footerBrush, GuiHelper.GetString("Page") + " {0} " + GuiHelper.GetString("of") + " {1}", pageNumberField, pageCountField);
 			((PdfAutomaticField)pdfCompositeField).Bounds = pdfPageTemplateElement.Bounds;
 			pdfCompositeField.Draw(pdfPageTemplateElement.Graphics, new PointF(pdfPageTemplateElement.Width - pdfPageTemplateElement.Width / 4f, 15f));
-			float x = pdfPageTemplateElement.Width / 4f;
+			float columnWidth = pdfPageTemplateElement.Width / 4f;
 			PdfStringFormat pdfStringFormat = new PdfStringFormat(PdfTextAlignment.Center);
-			pdfPageTemplateElement.Graphics.DrawString("© " + DateTime.Now.Year + "Example Devices Ltd", font, footerBrush, new RectangleF(0f, 15f, x, pdfPageTemplateElement.Height - 15f), pdfStringFormat);
-			pdfPageTemplateElement.Graphics.DrawString("service@vendor.example", font, footerBrush, new RectangleF(pdfPageTemplateElement.Width - 3f * (pdfPageTemplateElement.Width / 4f), 15f, x, pdfPageTemplateElement.Height - 15f), pdfStringFormat);
-			pdfPageTemplateElement.Graphics.DrawString(GuiHelper.GetString("created") + " " + DateTime.Now.Day.ToString("00") + "." + DateTime.Now.Month.ToString("00") + "." + DateTime.Now.Year, font, footerBrush, new RectangleF(pdfPageTemplateElement.Width - 2f * (pdfPageTemplateElement.Width / 4f), 15f, x, pdfPageTemplateElement.Height - 15f), pdfStringFormat);
+			pdfPageTemplateElement.Graphics.DrawString("© " + DateTime.Now.Year + "Example Devices Ltd", font, footerBrush, new RectangleF(0f, 15f, columnWidth, pdfPageTemplateElement.Height - 15f), pdfStringFormat);
+			pdfPageTemplateElement.Graphics.DrawString("service@vendor.example", font, footerBrush, new RectangleF(pdfPageTemplateElement.Width - 3f * (pdfPageTemplateElement.Width / 4f), 15f, columnWidth, pdfPageTemplateElement.Height - 15f), pdfStringFormat);
+			pdfPageTemplateElement.Graphics.DrawString(GuiHelper.GetString("created") + " " + DateTime.Now.Day.ToString("00") + "." + DateTime.Now.Month.ToString("00") + "." + DateTime.Now.Year, font, footerBrush, new RectangleF(pdfPageTemplateElement.Width - 2f * (pdfPageTemplateElement.Width / 4f), 15f, columnWidth, pdfPageTemplateElement.Height - 15f), pdfStringFormat);
 			pdfDocument.Template.Bottom = pdfPageTemplateElement;
-			float num = 100f;
+			float logoWidth = 100f;
 			PdfBitmap pdfBitmap = null;
 			Stream stream = Application.GetResourceStream(new Uri("pack://application:,,,/MCU_VI;Component/Files/quasano_logo.jpg")).Stream;
 			pdfBitmap = new PdfBitmap(Image.FromStream(stream));
 			// The logo is 100 points wide, and its height keeps the image's aspect ratio. A
 			// 400×200 bitmap is drawn 50 high. Subtracting the left margin centres it within the
 			// page's drawable area.
-			pdfPage.Graphics.DrawImage(pdfBitmap, pdfPage.Size.Width / 2f - num / 2f - pdfDocument.PageSettings.Margins.Left, 5f, num, num / pdfBitmap.Width * pdfBitmap.Height);
-			// num2 is the vertical cursor. It starts 10 points below the logo, advances 15 per
+			pdfPage.Graphics.DrawImage(pdfBitmap, pdfPage.Size.Width / 2f - logoWidth / 2f - pdfDocument.PageSettings.Margins.Left, 5f, logoWidth, logoWidth / pdfBitmap.Width * pdfBitmap.Height);
+			// cursorY is the vertical cursor. It starts 10 points below the logo, advances 15 per
 			// text line and 25 after the title, and each table adds 5 above and 10 below.
-			float num2 = 10f + num / pdfBitmap.Width * pdfBitmap.Height;
-			pdfPage.Graphics.DrawString(GuiHelper.GetString("SelfCheck"), titleFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-			num2 += 25f;
-			pdfPage.Graphics.DrawString(GuiHelper.GetString("TreadmillSerialNumberAndModelName") + ": " + OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_ModelName_101, typeof(OptionString)).ValueToString() + " sn. " + ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value, font, PdfBrushes.Black, new PointF(0f, num2));
-			num2 += 15f;
-			pdfPage.Graphics.DrawString(GuiHelper.GetString("CreationDate") + " " + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), font, PdfBrushes.Black, new PointF(0f, num2));
-			num2 += 15f;
+			float cursorY = 10f + logoWidth / pdfBitmap.Width * pdfBitmap.Height;
+			pdfPage.Graphics.DrawString(GuiHelper.GetString("SelfCheck"), titleFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+			cursorY += 25f;
+			pdfPage.Graphics.DrawString(GuiHelper.GetString("TreadmillSerialNumberAndModelName") + ": " + OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_ModelName_101, typeof(OptionString)).ValueToString() + " sn. " + ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value, font, PdfBrushes.Black, new PointF(0f, cursorY));
+			cursorY += 15f;
+			pdfPage.Graphics.DrawString(GuiHelper.GetString("CreationDate") + " " + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), font, PdfBrushes.Black, new PointF(0f, cursorY));
+			cursorY += 15f;
 			PdfGrid pdfGrid;
 			bool flag = true;
 			// Sections are written in enum order, whatever order the checks were selected in.
 			MyChecksToDo.Sort();
-			foreach (SelfCheck item2 in MyChecksToDo)
+			foreach (SelfCheck check in MyChecksToDo)
 			{
 				RectangleF bounds;
-				switch (item2)
+				switch (check)
 				{
 				case SelfCheck.SpeedTest:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("SpeedTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("BeltLength") + ": " + SpeedTest.Instance.BeltLength_mm + " cm", boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("SpeedTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("BeltLength") + ": " + SpeedTest.Instance.BeltLength_mm + " cm", boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
 					pdfGrid.Columns[0].Width = 260f;
@@ -399,25 +399,25 @@ namespace MCU_VI.Logic.Service.Selfcheck
 					PdfLightTableLayoutFormat pdfLightTableLayoutFormat = new PdfLightTableLayoutFormat();
 					pdfLightTableLayoutFormat.Break = PdfLayoutBreakType.FitPage;
 					pdfLightTableLayoutFormat.Layout = PdfLayoutType.Paginate;
-					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + num2), pdfLightTableLayoutFormat);
+					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + cursorY), pdfLightTableLayoutFormat);
 					// A paginated grid can run onto new pages. The returned page and bounds become
 					// the new drawing position, so later text lands below the table on its last
 					// page, not on the first page.
 					pdfPage = pdfLayoutResult.Page;
 					bounds = pdfLayoutResult.Bounds;
-					num2 = bounds.Bottom + 10f;
+					cursorY = bounds.Bottom + 10f;
 					break;
 				}
 				case SelfCheck.DisplayTest:
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("DisplayTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
-					pdfPage.Graphics.DrawString("Testergebnis: " + (Displaytest.Instance.CheckOK ? GuiHelper.GetString("OK") : GuiHelper.GetString("NOK")), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("DisplayTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
+					pdfPage.Graphics.DrawString("Testergebnis: " + (Displaytest.Instance.CheckOK ? GuiHelper.GetString("OK") : GuiHelper.GetString("NOK")), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
 					break;
 				case SelfCheck.EStoppTest:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("EStoppTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("EStoppTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
 					pdfGrid.Columns[0].Width = 260f;
@@ -485,16 +485,16 @@ namespace MCU_VI.Logic.Service.Selfcheck
 					PdfLightTableLayoutFormat pdfLightTableLayoutFormat = new PdfLightTableLayoutFormat();
 					pdfLightTableLayoutFormat.Break = PdfLayoutBreakType.FitPage;
 					pdfLightTableLayoutFormat.Layout = PdfLayoutType.Paginate;
-					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + num2), pdfLightTableLayoutFormat);
+					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + cursorY), pdfLightTableLayoutFormat);
 					pdfPage = pdfLayoutResult.Page;
 					bounds = pdfLayoutResult.Bounds;
-					num2 = bounds.Bottom + 10f;
+					cursorY = bounds.Bottom + 10f;
 					break;
 				}
 				case SelfCheck.KeysTest:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("KeyTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("KeyTestHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
 					pdfGrid.Columns[0].Width = 260f;
@@ -535,16 +535,16 @@ namespace MCU_VI.Logic.Service.Selfcheck
 					PdfLightTableLayoutFormat pdfLightTableLayoutFormat = new PdfLightTableLayoutFormat();
 					pdfLightTableLayoutFormat.Break = PdfLayoutBreakType.FitPage;
 					pdfLightTableLayoutFormat.Layout = PdfLayoutType.Paginate;
-					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + num2), pdfLightTableLayoutFormat);
+					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + cursorY), pdfLightTableLayoutFormat);
 					pdfPage = pdfLayoutResult.Page;
 					bounds = pdfLayoutResult.Bounds;
-					num2 = bounds.Bottom + 10f;
+					cursorY = bounds.Bottom + 10f;
 					break;
 				}
 				case SelfCheck.TouchText:
 				{
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("TestTouchHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("TestTouchHeader"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
 					pdfGrid = new PdfGrid();
 					pdfGrid.Columns.Add(2);
 					pdfGrid.Columns[0].Width = 260f;
@@ -561,9 +561,9 @@ namespace MCU_VI.Logic.Service.Selfcheck
 					pdfGridRow.Cells[1].Style.CellPadding = new PdfPaddings(5f, 0f, 0f, 0f);
 					pdfGridRow.Cells[1].Style.Borders.All = pen;
 					flag = true;
-					foreach (object value2 in Enum.GetValues(typeof(TouchTest.TestState)))
+					foreach (object stateValue in Enum.GetValues(typeof(TouchTest.TestState)))
 					{
-						TouchTest.TestState state = (TouchTest.TestState)value2;
+						TouchTest.TestState state = (TouchTest.TestState)stateValue;
 						// Every TouchTest state except Done is a test point. Each needs an entry
 						// in TouchesOk with a value and one in Touches, or the row cannot be
 						// built.
@@ -611,28 +611,28 @@ namespace MCU_VI.Logic.Service.Selfcheck
 					PdfLightTableLayoutFormat pdfLightTableLayoutFormat = new PdfLightTableLayoutFormat();
 					pdfLightTableLayoutFormat.Break = PdfLayoutBreakType.FitPage;
 					pdfLightTableLayoutFormat.Layout = PdfLayoutType.Paginate;
-					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + num2), pdfLightTableLayoutFormat);
+					PdfLayoutResult pdfLayoutResult = pdfGrid.Draw(pdfPage, new PointF(0f, 5f + cursorY), pdfLightTableLayoutFormat);
 					pdfPage = pdfLayoutResult.Page;
 					bounds = pdfLayoutResult.Bounds;
-					num2 = bounds.Bottom + 10f;
+					cursorY = bounds.Bottom + 10f;
 					break;
 				}
 				case SelfCheck.ElevationTest:
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("ElevationTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("MinElevation") + " " + ElevationTest.Instance.MinElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMin") + ": " + ElevationTest.Instance.MinActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("MaxElevation") + " " + ElevationTest.Instance.MaxElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
-					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMax") + ": " + ElevationTest.Instance.MaxActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-					num2 += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("ElevationTest"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("MinElevation") + " " + ElevationTest.Instance.MinElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMin") + ": " + ElevationTest.Instance.MinActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("MaxElevation") + " " + ElevationTest.Instance.MaxElevationValue.ToString("N2") + " " + ((ElevationTest.Instance.ElevationUnit == ElevationTest.ElevationUnitTest.mm) ? "mm" : "%"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
+					pdfPage.Graphics.DrawString(GuiHelper.GetString("IncrementsAtMax") + ": " + ElevationTest.Instance.MaxActualElevationIncrements, boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+					cursorY += 15f;
 					break;
 				}
 			}
-			pdfPage.Graphics.DrawString(GuiHelper.GetString("Options"), boldFont, PdfBrushes.Black, new RectangleF(0f, num2, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
-			num2 += 15f;
+			pdfPage.Graphics.DrawString(GuiHelper.GetString("Options"), boldFont, PdfBrushes.Black, new RectangleF(0f, cursorY, pdfPage.Size.Width - pdfDocument.PageSettings.Margins.Left - pdfDocument.PageSettings.Margins.Right, 25f), pdfStringFormat);
+			cursorY += 15f;
 			List<Option> list = new List<Option>();
 			list.Add(OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.RM_MSR_TotalDistance_114));
 			list.Add(OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.RM_MSR_TotallUpNUC_111));
@@ -687,9 +687,9 @@ namespace MCU_VI.Logic.Service.Selfcheck
 			PdfLightTableLayoutFormat pdfLightTableLayoutFormat2 = new PdfLightTableLayoutFormat();
 			pdfLightTableLayoutFormat2.Break = PdfLayoutBreakType.FitPage;
 			pdfLightTableLayoutFormat2.Layout = PdfLayoutType.Paginate;
-			PdfLayoutResult pdfLayoutResult2 = pdfGrid.Draw(pdfPage, new PointF(0f, num2), pdfLightTableLayoutFormat2);
+			PdfLayoutResult pdfLayoutResult2 = pdfGrid.Draw(pdfPage, new PointF(0f, cursorY), pdfLightTableLayoutFormat2);
 			pdfPage = pdfLayoutResult2.Page;
-			string empty = string.Empty;
+			string savedPath = string.Empty;
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
 				// The document must be saved to the stream before Close(true), which releases the
@@ -698,10 +698,10 @@ namespace MCU_VI.Logic.Service.Selfcheck
 				pdfDocument.Close(completely: true);
 				// Print.Save gives back the saved path. A null or empty result means nothing was
 				// saved, and the transfer and copy are skipped.
-				empty = await Print.Save(memoryStream, fileName, usbPath: true);
+				savedPath = await Print.Save(memoryStream, fileName, usbPath: true);
 				try
 				{
-					if (empty != null && empty != "")
+					if (savedPath != null && savedPath != "")
 					{
 						// When IsUT is false, the PDF goes to the remote unit. When it is true, a
 						// copy is put in the Checks folder instead.
@@ -709,10 +709,10 @@ namespace MCU_VI.Logic.Service.Selfcheck
 						{
 							// The file name goes out first with flag 99, before any data block.
 							// The receiver gets only the name, not the local folder.
-							MSRRemote.Instance.Update_TransferUpdateFile(Encoding.UTF8.GetBytes(new FileInfo(empty).Name), 99, 4, null);
-							byte[] array = memoryStream.ToArray();
-							uint num3 = 0u;
-							byte[] array2 = new byte[102400];
+							MSRRemote.Instance.Update_TransferUpdateFile(Encoding.UTF8.GetBytes(new FileInfo(savedPath).Name), 99, 4, null);
+							byte[] pdfBytes = memoryStream.ToArray();
+							uint offset = 0u;
+							byte[] block = new byte[102400];
 							// The PDF goes to the remote unit in 102400-byte blocks. Each block
 							// carries a flag: 0 for the first, 1 for the middle ones and 2 for the
 							// last. A 250000-byte file is sent as 102400 (flag 0), 102400 (flag 1)
@@ -720,25 +720,25 @@ namespace MCU_VI.Logic.Service.Selfcheck
 							// block with flag 2, so no block with flag 0 is ever sent. If the unit
 							// goes offline, the loop stops and the remaining blocks are never
 							// sent, but the method still returns the local path.
-							while (num3 < array.Length)
+							while (offset < pdfBytes.Length)
 							{
 								if (MSRRemote.Instance.IsOnline)
 								{
-									if (num3 + 102400 >= array.Length)
+									if (offset + 102400 >= pdfBytes.Length)
 									{
 										// The last block gets its own exact-size array. Reusing
 										// the 102400-byte buffer would pad the file with stale
 										// bytes from the previous block.
-										array2 = new byte[array.Length - num3];
-										Array.Copy(array, num3, array2, 0L, array.Length - num3);
-										MSRRemote.Instance.Update_TransferUpdateFile(array2, 2, 4, null);
-										num3 = (uint)array.Length;
+										block = new byte[pdfBytes.Length - offset];
+										Array.Copy(pdfBytes, offset, block, 0L, pdfBytes.Length - offset);
+										MSRRemote.Instance.Update_TransferUpdateFile(block, 2, 4, null);
+										offset = (uint)pdfBytes.Length;
 									}
 									else
 									{
-										Array.Copy(array, num3, array2, 0L, 102400L);
-										MSRRemote.Instance.Update_TransferUpdateFile(array2, (byte)((num3 != 0) ? 1 : 0), 4, null);
-										num3 += 102400;
+										Array.Copy(pdfBytes, offset, block, 0L, 102400L);
+										MSRRemote.Instance.Update_TransferUpdateFile(block, (byte)((offset != 0) ? 1 : 0), 4, null);
+										offset += 102400;
 									}
 									continue;
 								}
@@ -750,14 +750,14 @@ namespace MCU_VI.Logic.Service.Selfcheck
 							// File.Copy does not overwrite, so an existing file with the same name
 							// makes it throw. The empty catch absorbs that, and the saved path is
 							// still returned.
-							File.Copy(empty, Path.Combine(MainFolderPath, new FileInfo(empty).Name));
+							File.Copy(savedPath, Path.Combine(MainFolderPath, new FileInfo(savedPath).Name));
 						}
 					}
 				}
 				catch (Exception)
 				{
 				}
-				return empty;
+				return savedPath;
 			}
 		}
 	}
