@@ -296,30 +296,30 @@ namespace PLCcom
 				else
 				{
 					this.blockHeader = new BlockHeader(source);
-					int num = ByteReader.ReadWord(28, source);
+					int interfaceLength = ByteReader.ReadWord(28, source);
 					this.segmentLength = ByteReader.ReadWord(30, source);
-					int num2 = ByteReader.ReadWord(34, source);
+					int codeOrDataLength = ByteReader.ReadWord(34, source);
 					// The footer starts after the 36-byte header plus the code or data section,
 					// the interface and the segment; e.g. 36 + 100 + 20 + 10 = 166.
-					int num3 = 36 + num2 + num + this.segmentLength;
-					this.interfaceLength = num;
+					int footerOffset = 36 + codeOrDataLength + interfaceLength + this.segmentLength;
+					this.interfaceLength = interfaceLength;
 					// For a DB the word at 34 is the data length and no code length is set; for
 					// other blocks it is the code length and data length comes from offset 32.
 					if (this.blockHeader.BlockType == eBlockType.DB)
 					{
-						this.dataLength = num2;
+						this.dataLength = codeOrDataLength;
 					}
 					else
 					{
 						this.dataLength = ByteReader.ReadWord(32, source);
-						this.codeLength = num2;
+						this.codeLength = codeOrDataLength;
 					}
 					// The footer needs 25 bytes from its start (three 8-byte names plus the
 					// version byte); a shorter source leaves Footer null while the block still
 					// counts as valid.
-					if (source.Length >= num3 + 24)
+					if (source.Length >= footerOffset + 24)
 					{
-						this.blockFooter = new BlockFooter(source, num3);
+						this.blockFooter = new BlockFooter(source, footerOffset);
 					}
 					else
 					{
