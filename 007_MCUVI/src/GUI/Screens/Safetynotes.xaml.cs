@@ -197,8 +197,7 @@ namespace MCU_VI.GUI.Screens
             // Checked separately from OK, so a release over both controls triggers both.
             if (GuiHelper.IsPointInControl(p, ReadManualImage, true))
             {
-                var handler = this.ShowSafetyNotes;
-                if (handler != null) handler(this, new EventArgs());
+                this.ShowSafetyNotes?.Invoke(this, new EventArgs());
             }
         }
 

@@ -118,18 +118,18 @@ namespace MCU_VI.Logic.Service
             {
                 if (!Directory.Exists(this.MainFolderPath))
                     Directory.CreateDirectory(this.MainFolderPath);
-                string path = Path.Combine(this.MainFolderPath, "Error");
-                string str1 = Path.Combine(this.MainFolderPath, "Life");
-                string str2 = Path.Combine(this.MainFolderPath, "LongTerm");
-                string str3 = Path.Combine(this.MainFolderPath, "ShortTerm");
-                if (!Directory.Exists(path))
-                    Directory.CreateDirectory(path);
-                if (!Directory.Exists(str1))
-                    Directory.CreateDirectory(str1);
-                if (!Directory.Exists(str2))
-                    Directory.CreateDirectory(str2);
-                if (!Directory.Exists(str3))
-                    Directory.CreateDirectory(str3);
+                string errorFolder = Path.Combine(this.MainFolderPath, "Error");
+                string lifeFolder = Path.Combine(this.MainFolderPath, "Life");
+                string longTermFolder = Path.Combine(this.MainFolderPath, "LongTerm");
+                string shortTermFolder = Path.Combine(this.MainFolderPath, "ShortTerm");
+                if (!Directory.Exists(errorFolder))
+                    Directory.CreateDirectory(errorFolder);
+                if (!Directory.Exists(lifeFolder))
+                    Directory.CreateDirectory(lifeFolder);
+                if (!Directory.Exists(longTermFolder))
+                    Directory.CreateDirectory(longTermFolder);
+                if (!Directory.Exists(shortTermFolder))
+                    Directory.CreateDirectory(shortTermFolder);
             }
             catch (Exception)
             {
@@ -270,16 +270,14 @@ namespace MCU_VI.Logic.Service
         {
             if (level == Logger.LogLevel.DisplayLog)
             {
-                Logger.StringDelegate logDisplayString = this.LogDisplayString;
-                if (logDisplayString != null)
-                    logDisplayString(message);
+                this.LogDisplayString?.Invoke(message);
                 return;
             }
             if (this.CloseForGood)
                 return;
             if (callerPath.Contains("\\"))
                 callerPath = callerPath.Substring(callerPath.LastIndexOf("\\") + 1);
-            int num = 0;
+            int lineCount = 0;
             int startIndex = message.IndexOf(Environment.NewLine);
             if (startIndex > 0)
             {
@@ -292,19 +290,19 @@ namespace MCU_VI.Logic.Service
             int nextStart = message.IndexOf(Environment.NewLine);
             while (nextStart >= 0)
             {
-                ++num;
-                if (num == 7)
+                ++lineCount;
+                if (lineCount == 7)
                 {
                     message = message.Substring(0, nextStart);
                     break;
                 }
-                int num2 = message.IndexOf(Environment.NewLine, nextStart + 1);
-                if (num2 > 0 && num2 - nextStart < 4)
+                int nextLineBreak = message.IndexOf(Environment.NewLine, nextStart + 1);
+                if (nextLineBreak > 0 && nextLineBreak - nextStart < 4)
                 {
-                    message = message.Remove(nextStart, num2 - nextStart);
-                    num2 = nextStart < message.Length ? message.IndexOf(Environment.NewLine, nextStart + 1) : -1;
+                    message = message.Remove(nextStart, nextLineBreak - nextStart);
+                    nextLineBreak = nextStart < message.Length ? message.IndexOf(Environment.NewLine, nextStart + 1) : -1;
                 }
-                nextStart = num2;
+                nextStart = nextLineBreak;
             }
             string msg = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + level.ToString() + "] [" + callerPath + "]: " + message + Environment.NewLine;
             if (level == Logger.LogLevel.ErrorLog)
@@ -377,13 +375,12 @@ namespace MCU_VI.Logic.Service
                 return "4";
             try
             {
-                string str1 = ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value;
-                str1 = str1.Replace(".", "_").Replace(",", "_");
-                string path1 = ifo.FullName;
+                string serialNumber = ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value;
+                serialNumber = serialNumber.Replace(".", "_").Replace(",", "_");
                 DateTime now = DateTime.Now;
-                string str3 = Path.Combine(path1, now.ToString("yyyy-MM-dd_HH-mm") + "_" + str1 + "_remote_LogFile.log");
-                File.WriteAllBytes(str3, MyData.ToArray());
-                return str3;
+                string fileLocation = Path.Combine(ifo.FullName, now.ToString("yyyy-MM-dd_HH-mm") + "_" + serialNumber + "_remote_LogFile.log");
+                File.WriteAllBytes(fileLocation, MyData.ToArray());
+                return fileLocation;
             }
             catch (Exception)
             {
@@ -411,11 +408,11 @@ namespace MCU_VI.Logic.Service
                 byte[] buffer = new byte[count];
                 while (count > 0)
                 {
-                    int num = fileStream.Read(buffer, offset, count);
-                    if (num == 0)
+                    int bytesRead = fileStream.Read(buffer, offset, count);
+                    if (bytesRead == 0)
                         throw new InvalidOperationException("End of file reached before expected");
-                    offset += num;
-                    count -= num;
+                    offset += bytesRead;
+                    count -= bytesRead;
                 }
                 return buffer;
             }
@@ -447,15 +444,15 @@ namespace MCU_VI.Logic.Service
             {
                 try
                 {
-                    string str1 = (((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value + "_LT_").Replace(".", "_").Replace(",", "_");
-                    string path2 = str1 + "short.txt";
-                    File.WriteAllText(Path.Combine(this.MainFolderPath, path2), shortTerm);
-                    string str2 = str1 + "long.txt";
-                    File.WriteAllText(Path.Combine(this.MainFolderPath, str2), longTerm);
-                    string str3 = str1 + "life.txt";
-                    File.WriteAllText(Path.Combine(this.MainFolderPath, str3), lifeTime);
-                    string path2_1 = str1 + "error.txt";
-                    File.WriteAllText(Path.Combine(this.MainFolderPath, path2_1), error);
+                    string filePrefix = (((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value + "_LT_").Replace(".", "_").Replace(",", "_");
+                    string shortFileName = filePrefix + "short.txt";
+                    File.WriteAllText(Path.Combine(this.MainFolderPath, shortFileName), shortTerm);
+                    string longFileName = filePrefix + "long.txt";
+                    File.WriteAllText(Path.Combine(this.MainFolderPath, longFileName), longTerm);
+                    string lifeFileName = filePrefix + "life.txt";
+                    File.WriteAllText(Path.Combine(this.MainFolderPath, lifeFileName), lifeTime);
+                    string errorFileName = filePrefix + "error.txt";
+                    File.WriteAllText(Path.Combine(this.MainFolderPath, errorFileName), error);
                 }
                 catch (Exception)
                 {
@@ -536,9 +533,9 @@ namespace MCU_VI.Logic.Service
             byte[] buffer = new byte[count];
             try
             {
-                int num;
-                while ((num = ms.Read(buffer, 0, buffer.Length)) > 0)
-                    cryptoStream.Write(buffer, 0, num);
+                int bytesRead;
+                while ((bytesRead = ms.Read(buffer, 0, buffer.Length)) > 0)
+                    cryptoStream.Write(buffer, 0, bytesRead);
                 ms.Close();
                 ms.Dispose();
             }
@@ -587,9 +584,7 @@ namespace MCU_VI.Logic.Service
                            MSRRemote.Instance.File_Get(length, ref state, ref data, ref remainingLen);
                            if (FileLen == -1)
                                FileLen = (long)remainingLen;
-                           EventHandler<EventArgsProgress> copyLogsProgress = this.CopyLogsProgress;
-                           if (copyLogsProgress != null)
-                               copyLogsProgress((object)this, new EventArgsProgress((byte)(100U - (byte)(remainingLen / (double)FileLen * 100.0))));
+                           this.CopyLogsProgress?.Invoke(this, new EventArgsProgress((byte)(100U - (byte)(remainingLen / (double)FileLen * 100.0))));
                        }
                        if (state == 3)
                        {
@@ -638,41 +633,29 @@ namespace MCU_VI.Logic.Service
                        this.Close(false);
                        try
                        {
-                           string path2 = ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value;
-                           string fileLocation = Path.Combine(directory.FullName, DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + "_" + path2.Replace(".", "_").Replace(",", "_") + "_local_LogFile.log");
+                           string serialNumber = ((OptionString)OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_103, typeof(OptionString))).Value;
+                           string fileLocation = Path.Combine(directory.FullName, DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + "_" + serialNumber.Replace(".", "_").Replace(",", "_") + "_local_LogFile.log");
                            await this.CreateZipFile(fileLocation, false, this.sbShort.ToString(), this.sbLong.ToString(), this.sbLife.ToString(), this.sbError.ToString());
                            this.Open();
-                           EventHandler<EventArgsCopyLog> copyLogsDone1 = this.CopyLogsDone;
-                           if (copyLogsDone1 == null)
-                               return;
-                           copyLogsDone1((object)this, new EventArgsCopyLog(pc6done, pc6FileName, true, fileLocation));
+                           this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, true, fileLocation));
                        }
                        catch (Exception ex)
                        {
                            this.Open();
                            this.Log(Logger.LogLevel.ShortTerm, "error copying log 3: " + ex.Message + ", " + ex.StackTrace);
-                           EventHandler<EventArgsCopyLog> copyLogsDone1 = this.CopyLogsDone;
-                           if (copyLogsDone1 == null)
-                               return;
-                           copyLogsDone1((object)this, new EventArgsCopyLog(pc6done, pc6FileName, false, "3"));
+                           this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, false, "3"));
                        }
                    }
                    else
                    {
                        this.Log(Logger.LogLevel.ShortTerm, "error copying log 4: ");
-                       EventHandler<EventArgsCopyLog> copyLogsDone = this.CopyLogsDone;
-                       if (copyLogsDone == null)
-                           return;
-                       copyLogsDone((object)this, new EventArgsCopyLog(pc6done, pc6FileName, false, "4"));
+                       this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, false, "4"));
                    }
                }
                catch (Exception ex)
                {
                    this.Log(Logger.LogLevel.ShortTerm, "error copying log 3: " + ex.Message + ", " + ex.StackTrace);
-                   EventHandler<EventArgsCopyLog> copyLogsDone = this.CopyLogsDone;
-                   if (copyLogsDone == null)
-                       return;
-                   copyLogsDone((object)this, new EventArgsCopyLog(pc6done, pc6FileName, false, "5"));
+                   this.CopyLogsDone?.Invoke(this, new EventArgsCopyLog(pc6done, pc6FileName, false, "5"));
                }
            });
             return true;
