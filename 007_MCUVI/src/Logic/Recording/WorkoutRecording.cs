@@ -570,10 +570,10 @@ namespace MCU_VI.Logic.Recording
           // The year is matched with Contains, anywhere in the name.
           if (key.Contains(year.ToString()))
           {
-            string str1 = key.Substring(key.IndexOf("\\") + 1);
-            string str2 = str1.Substring(0, str1.IndexOf("\\"));
-            if (!stringList.Contains(str2))
-              stringList.Add(str2);
+            string afterYear = key.Substring(key.IndexOf("\\") + 1);
+            string month = afterYear.Substring(0, afterYear.IndexOf("\\"));
+            if (!stringList.Contains(month))
+              stringList.Add(month);
           }
         }
       }
@@ -766,8 +766,8 @@ namespace MCU_VI.Logic.Recording
             if (this.CurrentCooldown.TimeInStep > 0)
             {
               currentSummValue = this.CurrentCooldown;
-              string str2 = "CD " + TimeValueConverter.FormatTime(RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime) + str + TimeValueConverter.FormatTime(currentSummValue.TimeInStep) + str + RMControl.GetInstance.CurrentWorkoutDistance.GetValue(DistanceValue.DistanceUnitEnum.m).ToString("0000") + str + currentSummValue.MyDistance_m.ToString("0000") + str + currentSummValue.AvgHeartRate.ToString("000") + str + currentSummValue.AvgSpeed.GetValue(SpeedValue.UnitType.ms).ToString("00.00") + str + currentSummValue.AvgSpeed.GetValue(SpeedValue.UnitType.kmh).ToString("00.00") + str + currentSummValue.AvgElevation.GetValue(ElevationValue.ElevationUnitEnum.grade).ToString("00.00") + str + currentSummValue.AvgElevation.GetValue(ElevationValue.ElevationUnitEnum.Percent).ToString("00.00") + Environment.NewLine;
-              this.CurrentWorkoutAllTimeLog.AppendLine(str2);
+              string cooldownLine = "CD " + TimeValueConverter.FormatTime(RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime) + str + TimeValueConverter.FormatTime(currentSummValue.TimeInStep) + str + RMControl.GetInstance.CurrentWorkoutDistance.GetValue(DistanceValue.DistanceUnitEnum.m).ToString("0000") + str + currentSummValue.MyDistance_m.ToString("0000") + str + currentSummValue.AvgHeartRate.ToString("000") + str + currentSummValue.AvgSpeed.GetValue(SpeedValue.UnitType.ms).ToString("00.00") + str + currentSummValue.AvgSpeed.GetValue(SpeedValue.UnitType.kmh).ToString("00.00") + str + currentSummValue.AvgElevation.GetValue(ElevationValue.ElevationUnitEnum.grade).ToString("00.00") + str + currentSummValue.AvgElevation.GetValue(ElevationValue.ElevationUnitEnum.Percent).ToString("00.00") + Environment.NewLine;
+              this.CurrentWorkoutAllTimeLog.AppendLine(cooldownLine);
               this.CurrentCooldown.Reset();
             }
             else
@@ -919,8 +919,8 @@ namespace MCU_VI.Logic.Recording
         return "";
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.AppendLine();
-      string str1 = (OptionsManagement.IsLadderErgometer ? GuiHelper.GetStringLocaleIfNotChinese("Ladder") : (OptionsManagement.IsBicycleErgometer ? GuiHelper.GetStringLocaleIfNotChinese("Bicycle") : GuiHelper.GetStringLocaleIfNotChinese("Treadmill"))) + " " + ((OptionString) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_ModelName_101, typeof (OptionString))).Value + ", " + GuiHelper.GetStringLocaleIfNotChinese("SerialNumber") + ": " + ((OptionString) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_341, typeof (OptionString))).Value;
-      stringBuilder.AppendLine(str1);
+      string machineLine = (OptionsManagement.IsLadderErgometer ? GuiHelper.GetStringLocaleIfNotChinese("Ladder") : (OptionsManagement.IsBicycleErgometer ? GuiHelper.GetStringLocaleIfNotChinese("Bicycle") : GuiHelper.GetStringLocaleIfNotChinese("Treadmill"))) + " " + ((OptionString) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_ModelName_101, typeof (OptionString))).Value + ", " + GuiHelper.GetStringLocaleIfNotChinese("SerialNumber") + ": " + ((OptionString) OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_SerialNumber_341, typeof (OptionString))).Value;
+      stringBuilder.AppendLine(machineLine);
       stringBuilder.AppendLine(GuiHelper.GetStringLocaleIfNotChinese("Date") + ": " + DateTime.Now.ToString("dd.MM.yyyy hh:mm:ss"));
       stringBuilder.AppendLine(GuiHelper.GetStringLocaleIfNotChinese("pExerciseStartTime") + " " + (RMControl.GetInstance.CurrentWorkoutInfo.StartOfRun.HasValue ? RMControl.GetInstance.CurrentWorkoutInfo.StartOfRun.Value.ToString("dd.MM.yyyy hh:mm:ss") : ""));
       string unitString1 = DistanceValue.GetUnitString(DisplayOptionsManagement.GetInstance.CurrentDistanceUnit);
