@@ -141,23 +141,23 @@ internal class Test_UKK
 	/// </summary>
 	public String ToPC6String()
 	{
-		string text = (MyResult500 ? "1" : "0");
-		string text2 = text + ";" + (MyResult1000 ? "1" : "0");
-		string text3 = text2 + ";" + (MyResult1500 ? "1" : "0");
-		string text4 = text3 + ";" + (MyResult2000 ? "1" : "0");
-		string text5 = text4 + ";" + MyTime500.ToString();
-		string text6 = text5 + ";" + MyTime1000.ToString();
-		string text7 = text6 + ";" + MyTime1500.ToString();
-		string text8 = text7 + ";" + MyTime2000.ToString();
-		string text9 = text8 + ";" + (Result500 ? "1" : "0");
-		string text10 = text9 + ";" + (Result1000 ? "1" : "0");
-		string text11 = text10 + ";" + (Result1500 ? "1" : "0");
-		string text12 = text11 + ";" + (Result2000 ? "1" : "0");
-		string text13 = text12 + ";" + Index.ToString(MCU_VI.GUI.Common.GuiHelper.ifo);
-		string text14 = text13 + ";" + HeartRate500.ToString();
-		string text15 = text14 + ";" + HeartRate1000.ToString();
-		string text16 = text15 + ";" + HeartRate1500.ToString();
-		return text16 + ";" + HeartRate2000.ToString();
+		return (MyResult500 ? "1" : "0")
+			+ ";" + (MyResult1000 ? "1" : "0")
+			+ ";" + (MyResult1500 ? "1" : "0")
+			+ ";" + (MyResult2000 ? "1" : "0")
+			+ ";" + MyTime500.ToString()
+			+ ";" + MyTime1000.ToString()
+			+ ";" + MyTime1500.ToString()
+			+ ";" + MyTime2000.ToString()
+			+ ";" + (Result500 ? "1" : "0")
+			+ ";" + (Result1000 ? "1" : "0")
+			+ ";" + (Result1500 ? "1" : "0")
+			+ ";" + (Result2000 ? "1" : "0")
+			+ ";" + Index.ToString(MCU_VI.GUI.Common.GuiHelper.ifo)
+			+ ";" + HeartRate500.ToString()
+			+ ";" + HeartRate1000.ToString()
+			+ ";" + HeartRate1500.ToString()
+			+ ";" + HeartRate2000.ToString();
 	}
 
 	/// <summary>
