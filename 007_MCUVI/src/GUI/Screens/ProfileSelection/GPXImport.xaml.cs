@@ -117,10 +117,10 @@ namespace MCU_VI.GUI.Screens.ProfileSelection
                     }
                 else
                     {
-                    bool cancel;
-                    string file = GuiHelper.SelectFile(".gpx", "gpx files (*.gpx)|*.gpx", out cancel);
+                    bool dialogResultOK;
+                    string file = GuiHelper.SelectFile(".gpx", "gpx files (*.gpx)|*.gpx", out dialogResultOK);
                     // SetFile runs only when the out flag is true and a path came back.
-                    if (cancel && file != null)
+                    if (dialogResultOK && file != null)
                         {
 
                         try

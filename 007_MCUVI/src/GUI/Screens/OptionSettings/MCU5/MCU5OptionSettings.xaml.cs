@@ -1268,10 +1268,10 @@ namespace MCU_VI.GUI.Screens.OptionSettings.MCU5
                 {
                     if (OptionsManagement.GetInstance.IsPC6())
                     {
-                        bool canceled;
+                        bool dialogResultOK;
                         string filter = @"cco files (*.cco)|*.cco";
-                        string resultFilename = GuiHelper.SelectFile(".cco", filter, out canceled);
-                        if (canceled && resultFilename != null)
+                        string resultFilename = GuiHelper.SelectFile(".cco", filter, out dialogResultOK);
+                        if (dialogResultOK && resultFilename != null)
                         {
                             ShowSelectOptionsToLoad(resultFilename);
                         }
