@@ -11,7 +11,7 @@ internal sealed class ByteReader
 	/// <summary>
 	/// Size of a telegram buffer; the largest S7 PDU (960 bytes) and its headers fit in it.
 	/// </summary>
-	internal const int fa = 1024;
+	internal const int TelegramBufferSize = 1024;
 
 	internal static readonly ByteReader Instance = new ByteReader();
 
@@ -23,24 +23,24 @@ internal sealed class ByteReader
 	/// <summary>
 	/// Reads the 16-bit big-endian word at offset.
 	/// </summary>
-	internal static ushort fd(byte[] telegram, int offset){
+	internal static ushort ReadWordBigEndian(byte[] telegram, int offset){
 		return (ushort)(telegram[offset] << 8 | telegram[offset + 1]);
 	}
 
 	/// <summary>
 	/// Writes value as a 16-bit big-endian word at offset.
 	/// </summary>
-	internal static void fd(byte[] telegram, int offset, int value){
+	internal static void WriteWordBigEndian(byte[] telegram, int offset, int value){
 		telegram[offset] = (byte)(value >> 8);
 		telegram[offset + 1] = (byte)value;
 	}
 
 	internal static int ReadWord(int offset, byte[] source){
-		return fd(source, offset);
+		return ReadWordBigEndian(source, offset);
 	}
 
 	internal static uint ReadDWord(int offset, byte[] source){
-		return (uint)fd(source, offset) << 16 | fd(source, offset + 2);
+		return (uint)ReadWordBigEndian(source, offset) << 16 | ReadWordBigEndian(source, offset + 2);
 	}
 
 	/// <summary>

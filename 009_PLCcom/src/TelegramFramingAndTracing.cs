@@ -70,15 +70,15 @@ internal sealed class ResponseParser{
 				headerOffset = 19 + offsetCorrection;
 				break;
 		}
-		dataLength = ByteReader.fd(telegram, 15 + offsetCorrection + ((communicationType == eTypeOfCommunication.PPI) ? -1 : 0));
-		dataOffset = headerOffset + ByteReader.fd(telegram, 13 + offsetCorrection);
+		dataLength = ByteReader.ReadWordBigEndian(telegram, 15 + offsetCorrection + ((communicationType == eTypeOfCommunication.PPI) ? -1 : 0));
+		dataOffset = headerOffset + ByteReader.ReadWordBigEndian(telegram, 13 + offsetCorrection);
 		result = -123;
 		bool emptyResponse = false;
 		if (communicationType == eTypeOfCommunication.TCP || communicationType == eTypeOfCommunication.MPI){
-			result = ByteReader.fd(telegram, protocolOffset + 10);
+			result = ByteReader.ReadWordBigEndian(telegram, protocolOffset + 10);
 		}
 		else if (communicationType == eTypeOfCommunication.PPI && functionCode == FunctionCode.READ_VAR){
-			result = ByteReader.fd(telegram, headerOffset);
+			result = ByteReader.ReadWordBigEndian(telegram, headerOffset);
 		}
 		if (result == 0 || result == -123 || ((functionCode == FunctionCode.ACK || functionCode == FunctionCode.ENABLE_LOOPBACK_TELEGGRAM || functionCode == FunctionCode.COMMAND_FAILED || functionCode == FunctionCode.LED_ACK) && result == 1) || (functionCode == FunctionCode.CLOCK_READ || functionCode == FunctionCode.WRITE_CLOCK || functionCode == FunctionCode.PGSTATUS || functionCode == FunctionCode.PLC_STATUS || functionCode == FunctionCode.READ_VAR)){
 			if (checkFunctionCode){
@@ -100,7 +100,7 @@ internal sealed class ResponseParser{
 							if (telegram[dataOffset] == 255 && dataLength > 4){
 								result = 0;
 								int valueStart = dataOffset + 4;
-								byteCount = ByteReader.fd(telegram, dataOffset + 2);
+								byteCount = ByteReader.ReadWordBigEndian(telegram, dataOffset + 2);
 								if (telegram[dataOffset + 1] == 4){
 									byteCount >>= 3;
 									if (HasBytes(telegram, valueStart, byteCount)){
@@ -149,7 +149,7 @@ internal sealed class ResponseParser{
 							break;
 						case FunctionCode.LED_CN:
 							int blockStart = dataOffset + 4;
-							int blockLength = ByteReader.fd(telegram, dataOffset + 2);
+							int blockLength = ByteReader.ReadWordBigEndian(telegram, dataOffset + 2);
 							if (blockLength > 0 && HasBytes(telegram, blockStart + 2, blockLength)){
 								emptyResponse = telegram[headerOffset + 3] == 0;
 								value = new byte[blockLength];
@@ -234,8 +234,8 @@ internal sealed class ResponseParser{
 					break;
 			}
 			headerOffset = 19 + offsetCorrection;
-			dataLength = ByteReader.fd(telegram, 15 + offsetCorrection + ((communicationType == eTypeOfCommunication.PPI) ? -1 : 0));
-			ushort errorCode = ByteReader.fd(telegram, 17 + offsetCorrection);
+			dataLength = ByteReader.ReadWordBigEndian(telegram, 15 + offsetCorrection + ((communicationType == eTypeOfCommunication.PPI) ? -1 : 0));
+			ushort errorCode = ByteReader.ReadWordBigEndian(telegram, 17 + offsetCorrection);
 			valueStart = 0;
 			byteCount = 0;
 			fillByte = false;
@@ -257,7 +257,7 @@ internal sealed class ResponseParser{
 							}
 						}
 						headerOffset = 19 + offsetCorrection + itemOffset;
-						dataOffset = headerOffset + ByteReader.fd(telegram, 13 + offsetCorrection);
+						dataOffset = headerOffset + ByteReader.ReadWordBigEndian(telegram, 13 + offsetCorrection);
 						if (!HasBytes(telegram, dataOffset, 4)){
 							break;
 						}
@@ -268,7 +268,7 @@ internal sealed class ResponseParser{
 						if (quality.Equals(OperationResult.eQuality.GOOD) && telegram[dataOffset] == 255 && dataLength > 4){
 							readResult.ApplyStatusCode(0);
 							valueStart = dataOffset + 4;
-							byteCount = ByteReader.fd(telegram, dataOffset + 2);
+							byteCount = ByteReader.ReadWordBigEndian(telegram, dataOffset + 2);
 							fillByte = byteCount % 2 != 0;
 							if (telegram[dataOffset + 1] == 4){
 								byteCount >>= 3;
@@ -351,9 +351,9 @@ internal sealed class ResponseParser{
 					break;
 			}
 			headerOffset = 19 + offsetCorrection;
-			ByteReader.fd(telegram, 13 + offsetCorrection);
-			dataLength = ByteReader.fd(telegram, 15 + offsetCorrection + ((communicationType == eTypeOfCommunication.PPI) ? -1 : 0));
-			ushort errorCode = ByteReader.fd(telegram, 17 + offsetCorrection);
+			ByteReader.ReadWordBigEndian(telegram, 13 + offsetCorrection);
+			dataLength = ByteReader.ReadWordBigEndian(telegram, 15 + offsetCorrection + ((communicationType == eTypeOfCommunication.PPI) ? -1 : 0));
+			ushort errorCode = ByteReader.ReadWordBigEndian(telegram, 17 + offsetCorrection);
 			if (errorCode.Equals((ushort)0)){
 				int itemCount = telegram[20 + offsetCorrection];
 				if (itemCount.Equals(requestSet.GetWriteDataRequests().Count)){
@@ -372,7 +372,7 @@ internal sealed class ResponseParser{
 							}
 						}
 						headerOffset = 19 + offsetCorrection + itemIndex;
-						dataOffset = headerOffset + ByteReader.fd(telegram, 13 + offsetCorrection);
+						dataOffset = headerOffset + ByteReader.ReadWordBigEndian(telegram, 13 + offsetCorrection);
 						if (communicationType == eTypeOfCommunication.TCP || communicationType == eTypeOfCommunication.MPI){
 							writeResult.ApplyStatusCode(telegram[dataOffset]);
 						}
@@ -427,7 +427,7 @@ internal sealed class RequestFrameBuilder{
 
 	private int headerOffset = 7;
 
-	private byte[] buffer = new byte[ByteReader.fa];
+	private byte[] buffer = new byte[ByteReader.TelegramBufferSize];
 
 	private byte busAddress = 3;
 
@@ -552,7 +552,7 @@ internal sealed class RequestFrameBuilder{
 				break;
 		}
 		payloadOffset = headerOffset + parameterHeaderLength;
-		buffer = new byte[ByteReader.fa];
+		buffer = new byte[ByteReader.TelegramBufferSize];
 		frameLength = 0;
 		int itemCount = 0;
 		byte itemSize = 1;
@@ -583,7 +583,7 @@ internal sealed class RequestFrameBuilder{
 		}
 		System.Array.Copy(parameters, 0, buffer, payloadOffset, parameters.Length);
 		if (function == 0 || function == -1 || function == 1 || function == 2 || function == 7 || function == 3){
-			ByteReader.fd(buffer, headerOffset + 6, parameters.Length);
+			ByteReader.WriteWordBigEndian(buffer, headerOffset + 6, parameters.Length);
 		}
 		if (itemCount > 0){
 			byte[] dataHeader = new byte[]{
@@ -607,22 +607,22 @@ internal sealed class RequestFrameBuilder{
 				dataHeader = new byte[0];
 			}
 			if (communicationType == eTypeOfCommunication.TCP){
-				ByteReader.fd(buffer, 15, itemCount * itemSize + dataHeader.Length);
+				ByteReader.WriteWordBigEndian(buffer, 15, itemCount * itemSize + dataHeader.Length);
 			}
 			System.Array.Copy(dataHeader, 0, buffer, payloadOffset + parameters.Length, dataHeader.Length);
 			System.Array.Copy(data, 0, buffer, payloadOffset + parameters.Length + dataHeader.Length, itemCount * itemSize);
-			ByteReader.fd(buffer, headerOffset + 8, itemCount * itemSize + dataHeader.Length);
+			ByteReader.WriteWordBigEndian(buffer, headerOffset + 8, itemCount * itemSize + dataHeader.Length);
 			frameLength += dataHeader.Length;
 		}
 		else if (function == 1){
-			ByteReader.fd(buffer, headerOffset + 8, 0);
+			ByteReader.WriteWordBigEndian(buffer, headerOffset + 8, 0);
 		}
 		else if (function == 7){
 			if (communicationType == eTypeOfCommunication.TCP){
 				frameLength += 4;
 			}
-			ByteReader.fd(buffer, headerOffset + 8, 4);
-			ByteReader.fd(buffer, payloadOffset + parameters.Length - 1, 10);
+			ByteReader.WriteWordBigEndian(buffer, headerOffset + 8, 4);
+			ByteReader.WriteWordBigEndian(buffer, payloadOffset + parameters.Length - 1, 10);
 		}
 		if (function == 0){
 			function = 1;
@@ -638,7 +638,7 @@ internal sealed class RequestFrameBuilder{
 				buffer[4] = 2;
 				buffer[5] = 240;
 				buffer[6] = 128;
-				ByteReader.fd(buffer, 11, sequenceNumber);
+				ByteReader.WriteWordBigEndian(buffer, 11, sequenceNumber);
 				if (advanceSequence){
 					AdvanceSequenceNumber(1, 4095);
 				}
@@ -686,7 +686,7 @@ internal sealed class RequestFrameBuilder{
 	}
 
 	internal void BuildSetupRequest(){
-		buffer = new byte[ByteReader.fa];
+		buffer = new byte[ByteReader.TelegramBufferSize];
 		WriteSetupHeader();
 	}
 

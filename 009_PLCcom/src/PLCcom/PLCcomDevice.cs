@@ -172,8 +172,8 @@ namespace PLCcom
                                 return result;
                             // A user-data header is 10 bytes; the error word ends the parameters.
                             int header = communicationType == eTypeOfCommunication.MPI ? 6 : 7;
-                            int data = header + 10 + ByteReader.fd(answer, header + 6);
-                            code = ByteReader.fd(answer, header + 20);
+                            int data = header + 10 + ByteReader.ReadWordBigEndian(answer, header + 6);
+                            code = ByteReader.ReadWordBigEndian(answer, header + 20);
                             if (code == 0)
                             {
                                 code = answer[data];
@@ -208,7 +208,7 @@ namespace PLCcom
 
         /// <summary>
         /// Sends length bytes of frame and returns the answer, in a buffer of at least
-        /// ByteReader.fa bytes laid out as the response parser expects it.
+        /// ByteReader.TelegramBufferSize bytes laid out as the response parser expects it.
         /// </summary>
         internal abstract byte[] Exchange(byte[] frame, int length);
 
@@ -238,7 +238,7 @@ namespace PLCcom
                 frameBuilder.BuildFrame(new byte[] { 0xF0, 0x00, 0x00, 0x01, 0x00, 0x01, 0x01, 0xE0 }, null, 1, false, false, false);
                 byte[] answer = Exchange(frameBuilder.GetBuffer(), frameBuilder.GetFrameLength());
                 int header = communicationType == eTypeOfCommunication.MPI ? 6 : 7;
-                int code = ByteReader.fd(answer, header + 10);
+                int code = ByteReader.ReadWordBigEndian(answer, header + 10);
                 if (code != 0)
                 {
                     CloseTransport();

@@ -103,14 +103,14 @@ namespace PLCcom
                     {
                         short[] values = new short[b.Length / 2];
                         for (int i = 0; i < values.Length; i++)
-                            values[i] = (short)ByteReader.fd(b, i * 2);
+                            values[i] = (short)ByteReader.ReadWordBigEndian(b, i * 2);
                         return values;
                     }
                 case eDataType.WORD:
                     {
                         ushort[] values = new ushort[b.Length / 2];
                         for (int i = 0; i < values.Length; i++)
-                            values[i] = ByteReader.fd(b, i * 2);
+                            values[i] = ByteReader.ReadWordBigEndian(b, i * 2);
                         return values;
                     }
                 case eDataType.DINT:
@@ -177,7 +177,7 @@ namespace PLCcom
                         for (int i = 0; i < values.Length; i++)
                         {
                             int o = i * 12;
-                            values[i] = new DateTime(ByteReader.fd(b, o), b[o + 2], b[o + 3], b[o + 5], b[o + 6], b[o + 7])
+                            values[i] = new DateTime(ByteReader.ReadWordBigEndian(b, o), b[o + 2], b[o + 3], b[o + 5], b[o + 6], b[o + 7])
                                 .AddTicks(ByteReader.ReadDWord(o + 8, b) / 100);
                         }
                         return values;
@@ -211,7 +211,7 @@ namespace PLCcom
                         // Days since 1990-01-01.
                         DateTime[] values = new DateTime[b.Length / 2];
                         for (int i = 0; i < values.Length; i++)
-                            values[i] = new DateTime(1990, 1, 1).AddDays(ByteReader.fd(b, i * 2));
+                            values[i] = new DateTime(1990, 1, 1).AddDays(ByteReader.ReadWordBigEndian(b, i * 2));
                         return values;
                     }
                 case eDataType.STRING:

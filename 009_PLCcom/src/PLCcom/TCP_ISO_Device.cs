@@ -81,9 +81,9 @@ namespace PLCcom
         /// </summary>
         private byte[] Receive()
         {
-            byte[] telegram = new byte[ByteReader.fa];
+            byte[] telegram = new byte[ByteReader.TelegramBufferSize];
             stream.ReadExactly(telegram, 0, 4);
-            int length = ByteReader.fd(telegram, 2);
+            int length = ByteReader.ReadWordBigEndian(telegram, 2);
             if (length < 7 || length > telegram.Length)
                 throw new IOException("invalid TPKT length " + length);
             stream.ReadExactly(telegram, 4, length - 4);

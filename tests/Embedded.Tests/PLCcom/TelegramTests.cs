@@ -69,7 +69,7 @@ namespace Embedded.Tests.PLCcomLibrary
         /// </summary>
         private static byte[] Answer(params byte[] item)
         {
-            byte[] telegram = new byte[ByteReader.fa];
+            byte[] telegram = new byte[ByteReader.TelegramBufferSize];
             byte[] head = { 3, 0, 0, (byte)(21 + item.Length), 2, 0xF0, 0x80, 0x32, 3, 0, 0, 0, 1, 0, 2, 0, (byte)item.Length, 0, 0, 4, 1 };
             head.CopyTo(telegram, 0);
             item.CopyTo(telegram, head.Length);
