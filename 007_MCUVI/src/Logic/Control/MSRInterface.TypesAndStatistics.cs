@@ -540,7 +540,7 @@ namespace MCU_VI.Logic.Control
         {
             get
             {
-                return (int)RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime;
+                return RMControl.GetInstance.CurrentWorkoutInfo.CurrentProfileTime;
             }
             set
             {

@@ -1021,13 +1021,13 @@ namespace MCU_VI.Logic.Service
                     // negated master value in the master's unit without further checks.
                     if (option_0140_MAxSpeedReverse.Value == null || option_0140_MAxSpeedReverse.MinValue == null || option_0140_MAxSpeedReverse.MaxValue == null)
                     {
-                        option_0140_MAxSpeedReverse.Value = new SpeedValue(((SpeedValue)masterOption.Value).Value * (-1.0), ((SpeedValue)masterOption.Value).Unit);
+                        option_0140_MAxSpeedReverse.Value = new SpeedValue(masterOption.Value.Value * (-1.0), masterOption.Value.Unit);
                         return;
                     }
 
-                    if (((SpeedValue)masterOption.Value).Value > 0.0)
+                    if (masterOption.Value.Value > 0.0)
                     {
-                        option_0140_MAxSpeedReverse.Value = new SpeedValue(((SpeedValue)masterOption.Value).Value * (-1.0), ((SpeedValue)masterOption.Value).Unit);
+                        option_0140_MAxSpeedReverse.Value = new SpeedValue(masterOption.Value.Value * (-1.0), masterOption.Value.Unit);
                     }
                     else
                     {
@@ -1073,7 +1073,7 @@ namespace MCU_VI.Logic.Service
                 // attaches its handler before AddOption.
                 option_max_speed_244.ValueChanged += delegate
                 {
-                    if (((OptionSpeed)option_max_speed_244).Value.Value > ((OptionSpeed)GetOption(AvailableOptions.RM_MaxSpeed_142, typeof(OptionSpeed))).Value.Value)
+                    if (option_max_speed_244.Value.Value > ((OptionSpeed)GetOption(AvailableOptions.RM_MaxSpeed_142, typeof(OptionSpeed))).Value.Value)
                     {
                         option_max_speed_244.Value = new SpeedValue(((OptionSpeed)GetOption(AvailableOptions.RM_MaxSpeed_142, typeof(OptionSpeed))).Value.Value);
                     }
@@ -1092,9 +1092,9 @@ namespace MCU_VI.Logic.Service
                 // becomes 15 %.
                 option_max_elevation_222.ValueChanged += delegate
                 {
-                    if (((OptionElevation)option_max_elevation_222).Value == null || ((OptionElevation)option_max_elevation_222).Value.Value > ((OptionElevation)option_max_elevation_222).MaxValue.Value)
+                    if (option_max_elevation_222.Value == null || option_max_elevation_222.Value.Value > option_max_elevation_222.MaxValue.Value)
                     {
-                        ((OptionElevation)option_max_elevation_222).Value = new ElevationValue(((OptionElevation)option_max_elevation_222).MaxValue.Value, ((OptionElevation)option_max_elevation_222).MaxValue.ElevationUnit);
+                        option_max_elevation_222.Value = new ElevationValue(option_max_elevation_222.MaxValue.Value, option_max_elevation_222.MaxValue.ElevationUnit);
                         return;
                     }
                 };
@@ -1103,27 +1103,27 @@ namespace MCU_VI.Logic.Service
                     // A null master zeroes both the value and the maximum.
                     if (e.Option == null)
                     {
-                        ((OptionElevation)option_max_elevation_222).Value = new ElevationValue(0);
-                        ((OptionElevation)option_max_elevation_222).MaxValue = new ElevationValue(0);
+                        option_max_elevation_222.Value = new ElevationValue(0);
+                        option_max_elevation_222.MaxValue = new ElevationValue(0);
                         return;
                     }
 
-                    if (((OptionElevation)option_max_elevation_222).Value == null || ((OptionElevation)option_max_elevation_222).MaxValue == null)
+                    if (option_max_elevation_222.Value == null || option_max_elevation_222.MaxValue == null)
                     {
-                        ((OptionElevation)option_max_elevation_222).Value = ((OptionElevation)e.Option).Value;
-                        ((OptionElevation)option_max_elevation_222).MaxValue = ((OptionElevation)e.Option).MaxValue;
+                        option_max_elevation_222.Value = ((OptionElevation)e.Option).Value;
+                        option_max_elevation_222.MaxValue = ((OptionElevation)e.Option).MaxValue;
                         return;
                     }
 
                     // The value and the maximum are each lowered to the master's value when they
                     // are above it. Neither is ever raised here.
-                    if (((OptionElevation)option_max_elevation_222).Value.Value > ((OptionElevation)e.Option).Value.Value)
+                    if (option_max_elevation_222.Value.Value > ((OptionElevation)e.Option).Value.Value)
                     {
-                        ((OptionElevation)option_max_elevation_222).Value = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
+                        option_max_elevation_222.Value = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
                     }
-                    if (((OptionElevation)option_max_elevation_222).MaxValue.Value > ((OptionElevation)e.Option).Value.Value)
+                    if (option_max_elevation_222.MaxValue.Value > ((OptionElevation)e.Option).Value.Value)
                     {
-                        ((OptionElevation)option_max_elevation_222).MaxValue = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
+                        option_max_elevation_222.MaxValue = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
                     }
                 };
                 AddOption(option_max_elevation_222);
