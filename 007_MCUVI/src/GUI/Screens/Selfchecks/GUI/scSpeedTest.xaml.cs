@@ -306,11 +306,6 @@ namespace MCU_VI.GUI.Screens.SelfChecks.GUI
         }
 
       }
-      else if (MyNumPad.IsVisible && GuiHelper.IsPointInControl(p, MyNumPad, false))
-      {
-        MyNumPad.Press(p);
-        return;
-      }
     }
 
     /// <summary>
