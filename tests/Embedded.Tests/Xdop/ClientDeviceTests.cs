@@ -184,6 +184,13 @@ namespace Embedded.Tests.Xdop
         }
 
         [Fact]
+        public void CallbackRequestWritesWhatItReads()
+        {
+            string request = "*C1s0*I0:ab*I1:cd*Z";
+            Assert.Equal(request, Encoding.ASCII.GetString(MessageFactory.createResponseMessage(Encoding.ASCII.GetBytes(request), -1).GetBytes(false)));
+        }
+
+        [Fact]
         public void ChecksumGuardsEveryFrame()
         {
             byte[] frame = Encoding.ASCII.GetBytes("*A1*Z");

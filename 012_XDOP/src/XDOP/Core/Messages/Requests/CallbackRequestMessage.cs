@@ -181,21 +181,22 @@ namespace XDOP.Core.Messages.Requests
 
         public override byte[] GetBytes(bool sendDefaultIndices)
         {
-            // Arguments are written as "*V" + raw bytes with no index (86 is 'V'), while parsing
-            // expects "*I<index>:"; parsing the output of this method therefore fails at the 'V'.
+            // Each argument is written as "*I<index>:" followed by its raw bytes (73 is 'I'), the
+            // form makeMessage reads.
             List<byte> ret = new List<byte>() { 42 };
             ret.AddRange(System.Text.Encoding.UTF8.GetBytes("C" + CallbackIndex + "s" + MyServiceIndex));
             foreach (Level1Argument arg in MyInArgs)
             {
                 ret.Add(42);
-                ret.Add(86);
+                ret.Add(73);
+                ret.AddRange(Encoding.UTF8.GetBytes(arg.Index + ":"));
                 ret.AddRange(arg.Value.RawValue);
             }
             ret.Add(42);
             ret.Add(90);
 
             return ret.ToArray();
-            //Request is "*C#s#*V...*Z"
+            //Request is "*C#s#*I#:...*Z"
         }
     }
 }
