@@ -191,6 +191,13 @@ namespace Embedded.Tests.Xdop
         }
 
         [Fact]
+        public void CallbackResponseWritesWhatItReads()
+        {
+            string response = "*C1s0*O2:ef*Z";
+            Assert.Equal(response, Encoding.ASCII.GetString(MessageFactory.createRequestMessage(Encoding.ASCII.GetBytes(response), -1).GetBytes(false)));
+        }
+
+        [Fact]
         public void ChecksumGuardsEveryFrame()
         {
             byte[] frame = Encoding.ASCII.GetBytes("*A1*Z");

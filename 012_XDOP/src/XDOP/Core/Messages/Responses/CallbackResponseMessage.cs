@@ -8,8 +8,8 @@ using XDOP.Level1;
 namespace XDOP.Core.Messages.Responses
 {
     /// <summary>
-    /// Response to a callback invocation. It is parsed like ActionResponseMessage: the 'A' header
-    /// and "O" argument tags are expected, even though GetBytes writes a "C" header and "V" tags.
+    /// Response to a callback invocation. It is parsed like ActionResponseMessage, with a 'C'
+    /// header and "O" argument tags, the form GetBytes writes.
     /// </summary>
     public class CallbackResponseMessage : Message
     {
@@ -58,8 +58,8 @@ namespace XDOP.Core.Messages.Responses
         }
 
         /// <summary>
-        /// Same state machine as ActionResponseMessage. Its errors carry the message text but no
-        /// error code, except the argument index error in state 7.
+        /// Same state machine as ActionResponseMessage, with 'C' as the header. Its errors carry
+        /// the message text but no error code, except the argument index error in state 7.
         /// </summary>
         public static IMessage makeMessage(byte[] message)
         {
@@ -88,7 +88,7 @@ namespace XDOP.Core.Messages.Responses
                             if (b == '*' && (message.Length <= i + 1 || message[i + 1] != 'X')) state = 1;
                             break;
                         case 1:
-                            if (b != 'A')
+                            if (b != 'C')
                             {
                                 throw new XDOPException(Encoding.UTF8.GetString(message));
                             }
@@ -217,8 +217,8 @@ namespace XDOP.Core.Messages.Responses
         }
 
         /// <summary>
-        /// The output has no argument indices; "V" values are written in enumeration order. For
-        /// example, callback 2, service 0 with the value "v" gives "*C2s0*Vv*Z".
+        /// Each out argument is written as "*O&lt;index&gt;:" followed by its raw bytes. For
+        /// example, callback 2, service 0 with argument 0 "v" gives "*C2s0*O0:v*Z".
         /// </summary>
         public override byte[] GetBytes(bool sendDefaultIndices)
         {
@@ -227,7 +227,8 @@ namespace XDOP.Core.Messages.Responses
             foreach (Level1Argument outarg in MyOutArgs)
             {
                 result.Add((byte)'*');
-                result.Add((byte)'V');
+                result.Add((byte)'O');
+                result.AddRange(Encoding.UTF8.GetBytes(outarg.Index + ":"));
                 result.AddRange(outarg.Value.RawValue);
             }
             result.Add((byte)'*');
