@@ -197,6 +197,26 @@ namespace Embedded.Tests.Xdop
             Assert.Equal(response, Encoding.ASCII.GetString(MessageFactory.createRequestMessage(Encoding.ASCII.GetBytes(response), -1).GetBytes(false)));
         }
 
+        private class Observer : XDOP.Core.Helper.IObserver
+        {
+            public List<string> Seen = new List<string>();
+            public void Update(string[] args, byte[] bytes) { Seen.Add(args[0]); }
+        }
+
+        [Fact]
+        public void ObserversOfAllTransportsHearATransportWithItsOwnObservers()
+        {
+            XDOP.Core.Helper.Subject subject = new XDOP.Core.Helper.Subject();
+            Observer own = new Observer(), all = new Observer();
+            subject.Attach(own, 9999);
+            subject.Attach(all);
+            subject.Notify(new[] { "test" }, new byte[0], 9999);
+            subject.Detach(own, 9999);
+            subject.Detach(all);
+            Assert.Contains("test", own.Seen);
+            Assert.Contains("test", all.Seen);
+        }
+
         [Fact]
         public void ChecksumGuardsEveryFrame()
         {

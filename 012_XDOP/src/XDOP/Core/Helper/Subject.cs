@@ -121,8 +121,7 @@ namespace XDOP.Core.Helper
                 if (!ObserverArrayLists.Contains(transportIdentifier) && !ObserverArrayLists.Contains("all"))
                     return;
 
-                // An identifier list takes precedence: once it exists, observers under "all" do
-                // not receive this event at all.
+                // Observers of the identifier are notified first, then the observers under "all".
                 if (ObserverArrayLists.Contains(transportIdentifier))
                 {
                     //sends the new event (or event error) to all listeners
@@ -154,7 +153,8 @@ namespace XDOP.Core.Helper
                         }
                     }
                     #endregion
-                } else if (ObserverArrayLists.Contains("all"))
+                }
+                if (ObserverArrayLists.Contains("all"))
                 {   //it is the case for all publisher
                     // Same delivery and removal rules as above, applied to the shared "all" list.
                     foreach (IObserver observer in ((ArrayList)ObserverArrayLists["all"]))
