@@ -218,6 +218,12 @@ namespace Embedded.Tests.Xdop
         }
 
         [Fact]
+        public void FloatHasAFullSystemTypeName()
+        {
+            Assert.Equal(typeof(string), Type.GetType(Level2Argument.GetRealSystemTypeFromString(SimpleType.dt_float)));
+        }
+
+        [Fact]
         public void ChecksumGuardsEveryFrame()
         {
             byte[] frame = Encoding.ASCII.GetBytes("*A1*Z");

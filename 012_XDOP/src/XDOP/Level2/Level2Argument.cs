@@ -288,7 +288,7 @@ namespace XDOP.Level2 {
         case SimpleType.dt_int: return "System.Int64";
         case SimpleType.dt_r4: return "System.Single";
         case SimpleType.dt_r8: return "System.Double";
-        case SimpleType.dt_float: return "String";
+        case SimpleType.dt_float: return "System.String";
         case SimpleType.dt_char: return "System.Char";
         case SimpleType.dt_string: return "System.String";
         case SimpleType.dt_date: return "System.DateTime";
