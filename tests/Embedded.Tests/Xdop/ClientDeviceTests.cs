@@ -184,6 +184,30 @@ namespace Embedded.Tests.Xdop
         }
 
         [Fact]
+        public void CallbacksAreStillAnsweredAfterAHandlerThrows()
+        {
+            TCPTransport transport;
+            using (DescribedDevice device = StartCounter(out transport))
+            {
+                IDevice client = Find(transport);
+                int calls = 0;
+                ManualResetEventSlim second = new ManualResetEventSlim();
+                XDOP.Core.Core.GetInstance.AddCallbackMethod(XDOP.Core.Core.GetInstance.GetTransportId(transport), 0,
+                    (int service, int callback, List<XDOP.Level1.Level1Argument> args, out List<XDOP.Level1.Level1Argument> outArgs) =>
+                    {
+                        outArgs = new List<XDOP.Level1.Level1Argument>();
+                        if (++calls == 1)
+                            throw new InvalidOperationException("handler failed");
+                        second.Set();
+                    });
+                device.SendCallback(0, 0);
+                device.SendCallback(0, 0);
+                Assert.True(second.Wait(5000));
+                client.Dispose();
+            }
+        }
+
+        [Fact]
         public void CallbackRequestWritesWhatItReads()
         {
             string request = "*C1s0*I0:ab*I1:cd*Z";

@@ -350,7 +350,7 @@ namespace XDOP.Core
                     List<XDOP.Level1.Level1Argument> outputArgs;
                     // Exceptions map to error replies: InvalidArgumentException gives 800, no
                     // registered handler gives 602, and CallbackErrorException passes on its own
-                    // code. Any other exception escapes and ends this task.
+                    // code. Any other exception gives 800 too.
                     Core.GetInstance.ProcessCallback(TransportIdentifier, callbackRequest, out outputArgs);
 
                     var responseMessage = new CallbackResponseMessage(callbackRequest.ServiceIndex, callbackRequest.CallbackIndex, outputArgs);
@@ -375,6 +375,14 @@ namespace XDOP.Core
                 catch (CallbackErrorException cbe)
                 {
                     var errResp = new ErrorResponseMessage(callbackRequest.ServiceIndex, cbe.ErrorCode.ToString(), cbe.ErrorMessage, 'C', callbackRequest.CallbackIndex);
+                    resp = errResp.GetBytes(false);
+                }
+                catch (System.Exception)
+                {//InternalError()
+                    var errResp = new ErrorResponseMessage(callbackRequest.ServiceIndex,
+                        "800",
+                        "Implementation error", 'C', callbackRequest.CallbackIndex);
+
                     resp = errResp.GetBytes(false);
                 }
 
