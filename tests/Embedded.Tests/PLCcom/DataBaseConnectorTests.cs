@@ -35,6 +35,39 @@ namespace Embedded.Tests.PLCcomLibrary
             File.Delete(file);
         }
 
+        [Fact]
+        public void UnreachableLogDatabaseDropsBatchAfterOneConnectError()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "log.db");
+            DataBaseConnector connector = new DataBaseConnector(new SqliteConnection("Data Source=" + file), null, "database", true, false);
+            int errors = 0;
+            connector.AddHandler(e => { if (e.getText().Contains("connect the log database")) errors++; });
+            connector.IsRunning = true;
+            for (int i = 0; i < 3; i++)
+                connector.PendingEntries.Add(new Value(DateTime.Now, "server", "DB6." + i, "1", "RAWDATA", "GOOD"));
+
+            connector.SendEntries(connector.PendingEntries);
+
+            Assert.Equal(1, errors);
+            Assert.Empty(connector.PendingEntries);
+        }
+
+        [Fact]
+        public void LogDatabaseReachableAgainMidBatchDoesNotOverrunBuffer()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            DataBaseConnector connector = new DataBaseConnector(new SqliteConnection("Data Source=" + Path.Combine(folder, "log.db")), null, "database", true, false);
+            connector.AddHandler(e => Directory.CreateDirectory(folder));
+            connector.IsRunning = true;
+            for (int i = 0; i < 3; i++)
+                connector.PendingEntries.Add(new Value(DateTime.Now, "server", "DB6." + i, "1", "RAWDATA", "GOOD"));
+
+            connector.SendEntries(connector.PendingEntries);
+
+            Assert.Empty(connector.PendingEntries);
+            Directory.Delete(folder, true);
+        }
+
         private static object Image(SqliteConnection connection)
         {
             using (SqliteCommand command = connection.CreateCommand())

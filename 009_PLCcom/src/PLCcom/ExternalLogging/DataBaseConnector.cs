@@ -194,10 +194,11 @@ namespace PLCcom.ExternalLogging
                                     else
                                     {// bağlanamaz ise valuesu uzaklaştıracağız.
                                         // On a connect failure that is not fatal, a whole batch is
-                                        // marked for removal. The loop then continues, but the
-                                        // connection stays closed, so no insert below runs.
+                                        // marked for removal and the batch loop is left, so no
+                                        // insert runs and the connect is not retried per row.
                                         counter_localInsertsExecTotal = (clusterMaxSize > PendingEntries.Count) ? PendingEntries.Count : clusterMaxSize;
                                         RaiseLog(new LogEntry(DateTime.Now, ConnectorName, ConnectorName + " has a buffer that reaching buffer limit and has to be discarded that has size of: " + counter_localInsertsExecTotal.ToString() + " with plc data being lost...", eLogLevel.Error));
+                                        break;
 
                                     }
                                 }
