@@ -68,6 +68,16 @@ namespace Embedded.Tests.PLCcomLibrary
             Directory.Delete(folder, true);
         }
 
+        [Fact]
+        public void NullLogConnectionGivesImageOnlyConnector()
+        {
+            DataBaseConnector connector = new DataBaseConnector(null, new SqliteConnection("Data Source=:memory:"), "image", true, true);
+
+            Assert.False(connector.GetBatching());
+            Assert.True(connector.GetAutoSave());
+            Assert.Equal(eDBType.SQLite, connector.getDBType());
+        }
+
         private static object Image(SqliteConnection connection)
         {
             using (SqliteCommand command = connection.CreateCommand())

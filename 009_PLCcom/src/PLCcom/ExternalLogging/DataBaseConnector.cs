@@ -44,16 +44,17 @@ namespace PLCcom.ExternalLogging
             #region Tipi kestirme
             // The database kind is guessed from the connection class's full name, in upper case,
             // and the first match wins. A name containing both "ODBC" and "SQLITE", for instance,
-            // is treated as ODBC. Because this reads the log connection, that connection must not
-            // be null even when logging is disabled.
-            if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("ORACLE") > -1) { type_DB = eDBType.Oracle; }
-            else if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("SQLCLIENT") > -1) { type_DB = eDBType.MSSQL; }
-            else if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("MYSQL") > -1) { type_DB = eDBType.MySQL; }
-            else if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("ODBC") > -1) { type_DB = eDBType.ODBC; }
-            else if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("OLEDB") > -1) { type_DB = eDBType.OleDB; }
-            else if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("SQLITE") > -1) { type_DB = eDBType.SQLite; }
-            else if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("POSTGRES") > -1 || DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("NPGSQL") > -1) { type_DB = eDBType.Postgres; }
-            else if (DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("GDS") > -1 || DBConnection_LogArchive.GetType().FullName.ToUpper().IndexOf("FIREBIRD") > -1) { type_DB = eDBType.Firebird; }// Bu noktada GDS sınıf isimleri kullanıyorum, versiyon farkından doğabilecek bir sınıf ismi karışıklığı olmasın diye.
+            // is treated as ODBC. The log connection is read, or the image connection when the log
+            // connection is null; with both null the kind is other.
+            string typeName = (DBConnection_LogArchive ?? DBConnection_ImageArchive)?.GetType().FullName.ToUpper() ?? "";
+            if (typeName.IndexOf("ORACLE") > -1) { type_DB = eDBType.Oracle; }
+            else if (typeName.IndexOf("SQLCLIENT") > -1) { type_DB = eDBType.MSSQL; }
+            else if (typeName.IndexOf("MYSQL") > -1) { type_DB = eDBType.MySQL; }
+            else if (typeName.IndexOf("ODBC") > -1) { type_DB = eDBType.ODBC; }
+            else if (typeName.IndexOf("OLEDB") > -1) { type_DB = eDBType.OleDB; }
+            else if (typeName.IndexOf("SQLITE") > -1) { type_DB = eDBType.SQLite; }
+            else if (typeName.IndexOf("POSTGRES") > -1 || typeName.IndexOf("NPGSQL") > -1) { type_DB = eDBType.Postgres; }
+            else if (typeName.IndexOf("GDS") > -1 || typeName.IndexOf("FIREBIRD") > -1) { type_DB = eDBType.Firebird; }// Bu noktada GDS sınıf isimleri kullanıyorum, versiyon farkından doğabilecek bir sınıf ismi karışıklığı olmasın diye.
             else { type_DB = eDBType.other; }
             // ODBC, OLEDB gibi türler birçok bağlantı şekline karşılık geldiğinden etkin bir parametre adlandırma algoritması düşünülemiyor, onların adlandırmaları otomatize edilmemiştir.
 
@@ -531,8 +532,8 @@ namespace PLCcom.ExternalLogging
         /// <returns></returns>
         public eDBType getDBType()
         {
-            // This is the kind detected from the log connection's class name when the connector
-            // was built.
+            // This is the kind detected from the log connection's class name (or the image
+            // connection's, when the log connection is null) when the connector was built.
             return this.type_DB;
         }
 
