@@ -703,7 +703,10 @@ namespace MCU_VI.GUI.Screens
                 // While a heart-rate profile is running, the screen reopens with the target at the
                 // middle of that step's band, e.g. 140 and 150 give 145; age keeps its last value
                 // in this case.
-                this.CurrentTargetHeartRate = (((RMProfileStepHeartRate)BasicControl.GetInstance.CurrentProfileStep).MinHeartRate + ((RMProfileStepHeartRate)BasicControl.GetInstance.CurrentProfileStep).MaxHeartRate) / 2;
+                if (BasicControl.GetInstance.CurrentProfileStep is BEProfileStepHeartRate)
+                    this.CurrentTargetHeartRate = (((BEProfileStepHeartRate)BasicControl.GetInstance.CurrentProfileStep).MinHeartRate + ((BEProfileStepHeartRate)BasicControl.GetInstance.CurrentProfileStep).MaxHeartRate) / 2;
+                else
+                    this.CurrentTargetHeartRate = (((RMProfileStepHeartRate)BasicControl.GetInstance.CurrentProfileStep).MinHeartRate + ((RMProfileStepHeartRate)BasicControl.GetInstance.CurrentProfileStep).MaxHeartRate) / 2;
             }
             else
             {
