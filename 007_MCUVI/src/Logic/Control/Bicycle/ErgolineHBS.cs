@@ -441,7 +441,7 @@ namespace MCU_VI.Logic.Control.Bicycle
                     MyControlModeChanged = true;
                 }
                 // The event is raised outside the lock, so handlers run without LockControlMode
-                // held.
+                // held, except when called from SetRev, which holds it.
                 if (CurrentControlModeChanged != null)
                     CurrentControlModeChanged(this, new ControlModeChangedEventArgs(MyCurrentControlMode));
             }
@@ -668,6 +668,7 @@ namespace MCU_VI.Logic.Control.Bicycle
 
         public void SetRev(double rev)
         {
+            lock (LockControlMode)
             lock (MyActions)
             {
                 // TargetRPM and Iso mode are set while MyActions is held, so the queued SETREV
