@@ -620,7 +620,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         /// <summary>
         /// Setting the same mode again does nothing. A real change marks MyControlModeChanged, so
         /// the next TargetLoadControl restarts its ramp from the measured value. The event is
-        /// raised outside the lock.
+        /// raised outside the lock, unless the caller (SetRev) holds it.
         /// </summary>
         public HBSControlMode CurrentControlMode
         {
@@ -1051,6 +1051,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         /// </summary>
         public void SetRev(double rev)
         {
+            lock (LockControlMode)
             lock (MyActions)
             {
                 TargetRPM = rev;
