@@ -662,8 +662,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         }
 
         /// <summary>
-        /// A failed chunk is ignored, so the firmware transfer continues without the caller
-        /// learning of it.
+        /// A failed chunk is rethrown, so the caller stops the firmware transfer and reports it.
         /// </summary>
         public void UpdateData(byte[] update)
         {
@@ -675,7 +674,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
