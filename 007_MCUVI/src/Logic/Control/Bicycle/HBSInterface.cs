@@ -359,7 +359,7 @@ namespace MCU_VI.Logic.Control.Bicycle
 
 
         /// <summary>
-        /// Unlike UpdateData, exceptions here reach the caller.
+        /// Exceptions here reach the caller.
         /// </summary>
         public void Reset()
         {
@@ -1017,7 +1017,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         }
         #region UpdateData
         /// <summary>
-        /// Failures are reported only through E154 and are not thrown to the caller.
+        /// Failures raise E154 and are rethrown, so the caller stops the firmware transfer.
         /// </summary>
         public void UpdateData(byte[] update)
         {
@@ -1028,6 +1028,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             catch (Exception ex)
             {
                 ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E154);
+                throw;
             }
         }
 
