@@ -688,7 +688,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -702,7 +702,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
