@@ -359,7 +359,7 @@ namespace MCU_VI.Logic.Control.Bicycle
 
 
         /// <summary>
-        /// Unlike UpdateData, exceptions here reach the caller.
+        /// Exceptions here reach the caller.
         /// </summary>
         public void Reset()
         {
@@ -620,7 +620,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         /// <summary>
         /// Setting the same mode again does nothing. A real change marks MyControlModeChanged, so
         /// the next TargetLoadControl restarts its ramp from the measured value. The event is
-        /// raised outside the lock.
+        /// raised outside the lock, unless the caller (SetRev) holds it.
         /// </summary>
         public HBSControlMode CurrentControlMode
         {
@@ -1017,7 +1017,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         }
         #region UpdateData
         /// <summary>
-        /// Failures are reported only through E154 and are not thrown to the caller.
+        /// Failures raise E154 and are rethrown, so the caller stops the firmware transfer.
         /// </summary>
         public void UpdateData(byte[] update)
         {
@@ -1028,6 +1028,7 @@ namespace MCU_VI.Logic.Control.Bicycle
             catch (Exception ex)
             {
                 ErrorManagement.GetInstance.AddError(ErrorManagement.RunningMachineError.E154);
+                throw;
             }
         }
 
@@ -1051,6 +1052,7 @@ namespace MCU_VI.Logic.Control.Bicycle
         /// </summary>
         public void SetRev(double rev)
         {
+            lock (LockControlMode)
             lock (MyActions)
             {
                 TargetRPM = rev;
