@@ -572,7 +572,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                                 // check for personal PW
                                 if (!PersonalisationSettings.CheckPersonalPassword(PersonalisationSettings.CustomPWEnum.Owner, this.CurrentValueString))
                                 {
-                                    this.GridTryAgain.Visibility = Visibility.Visible;
+                                    this.ShowWrongPassword();
                                     return;
                                 }
                             }
@@ -581,7 +581,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                                 // check for personal PW
                                 if (!PersonalisationSettings.CheckPersonalPassword(PersonalisationSettings.CustomPWEnum.Pertrubation, this.CurrentValueString))
                                 {
-                                    this.GridTryAgain.Visibility = Visibility.Visible;
+                                    this.ShowWrongPassword();
                                     return;
                                 }
                             }
@@ -590,7 +590,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                                 // check for personal PW
                                 if (!PersonalisationSettings.CheckPersonalPassword(PersonalisationSettings.CustomPWEnum.Unlock, this.CurrentValueString))
                                 {
-                                    this.GridTryAgain.Visibility = Visibility.Visible;
+                                    this.ShowWrongPassword();
                                     return;
                                 }
                             }
@@ -601,7 +601,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                     {
                         if (this.CurrentValueString != this.ExpectedPassword)
                         {
-                            this.GridTryAgain.Visibility = Visibility.Visible;
+                            this.ShowWrongPassword();
                             return;
                         }
                     }
@@ -610,7 +610,7 @@ namespace MCU_VI.GUI.Screens.OptionSettings
                         this.CurrentPasswordMode != OptionsManagement.PasswortMode.WifiPW &&
                     this.CurrentValueString != this.ExpectedPassword)
                 {
-                    this.GridTryAgain.Visibility = Visibility.Visible;
+                    this.ShowWrongPassword();
                     return;
                 }
             }
@@ -621,6 +621,21 @@ namespace MCU_VI.GUI.Screens.OptionSettings
             if (this.Apply != null)
             {
                 this.Apply(this, new EventArgs());
+            }
+        }
+
+        /// <summary>
+        /// Show the wrong password overlay; from the third wrong try on, the next try waits for the countdown
+        /// </summary>
+        private void ShowWrongPassword()
+        {
+            this.GridTryAgain.Visibility = Visibility.Visible;
+            this.CountWrongPasswort++;
+            if (this.CountWrongPasswort >= 3)
+            {
+                this.SecondsForNextTry = 30;
+                ClockGenerator.GetInstance.SecondTimer -= this.GetInstance_SecondTimer;
+                ClockGenerator.GetInstance.SecondTimer += this.GetInstance_SecondTimer;
             }
         }
 
