@@ -311,7 +311,7 @@ namespace MCU_VI.GUI.Popups
                 {
                     if(Logic.Service.OptionsManagement.GetInstance.GetOptionSelectionValue(Logic.Service.OptionsManagement.AvailableOptions.Basic_IsParaControl_992) == 2 && Logic.Service.OptionsManagement.GetInstance.IsUT)
                     {
-                        (Logic.Service.OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_IsParaControl_992, typeof(Logic.Service.OptionSelection)) as Logic.Service.OptionSelection).SelectedIndex = 2;
+                        (Logic.Service.OptionsManagement.GetInstance.GetOption(OptionsManagement.AvailableOptions.Basic_IsParaControl_992, typeof(Logic.Service.OptionSelection)) as Logic.Service.OptionSelection).SelectedIndex = 1;
                     }
                     else
                     {
