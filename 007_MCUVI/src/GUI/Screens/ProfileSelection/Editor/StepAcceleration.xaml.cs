@@ -131,9 +131,6 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
         /// <param name="s">Key value of the pressed key</param>
         public void NewKey(string s)
         {
-            // Each key starts from EmptyString, so the previous entry is discarded before the key
-            // is applied; the elevation and HR inputs skip this step.
-            MyModel.CurrentValueString = MyModel.EmptyString;
             MyModel.NewInputKey(s);
             AccelerationValueChanged?.Invoke(this, new EventArgs());
         }

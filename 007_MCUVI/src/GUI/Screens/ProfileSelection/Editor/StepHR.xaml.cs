@@ -121,7 +121,7 @@ namespace MCU_VI.GUI.Screens.ProfileSelection.Editor
         /// <param name="s">Key value of the pressed key</param>
         public void NewKey(string s)
         {
-            // Unlike the acceleration input, CurrentValueString is not cleared before the key is
+            // As in the other step inputs, CurrentValueString is not cleared before the key is
             // passed to the model.
             MyModel.NewInputKey(s);
             HRValueChanged?.Invoke(this, new EventArgs());
