@@ -1107,23 +1107,25 @@ namespace MCU_VI.Logic.Service
                         option_max_elevation_222.MaxValue = new ElevationValue(0);
                         return;
                     }
+                    // The master is the elevator type; its maximum elevation is what the value and the maximum follow.
+                    ElevationValue masterMax = new ElevationValue(ElevationSystem.Instance.GetMaxElevation((ElevationSystem.ElevationSystemEnum)((OptionSelection)e.Option).SelectedIndex), ElevationValue.ElevationUnitEnum.Percent);
 
                     if (option_max_elevation_222.Value == null || option_max_elevation_222.MaxValue == null)
                     {
-                        option_max_elevation_222.Value = ((OptionElevation)e.Option).Value;
-                        option_max_elevation_222.MaxValue = ((OptionElevation)e.Option).MaxValue;
+                        option_max_elevation_222.Value = masterMax;
+                        option_max_elevation_222.MaxValue = masterMax.Copy();
                         return;
                     }
 
                     // The value and the maximum are each lowered to the master's value when they
                     // are above it. Neither is ever raised here.
-                    if (option_max_elevation_222.Value.Value > ((OptionElevation)e.Option).Value.Value)
+                    if (option_max_elevation_222.Value.Value > masterMax.Value)
                     {
-                        option_max_elevation_222.Value = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
+                        option_max_elevation_222.Value = new ElevationValue(masterMax.Value, masterMax.ElevationUnit);
                     }
-                    if (option_max_elevation_222.MaxValue.Value > ((OptionElevation)e.Option).Value.Value)
+                    if (option_max_elevation_222.MaxValue.Value > masterMax.Value)
                     {
-                        option_max_elevation_222.MaxValue = new ElevationValue(((OptionElevation)e.Option).Value.Value, ((OptionElevation)e.Option).Value.ElevationUnit);
+                        option_max_elevation_222.MaxValue = new ElevationValue(masterMax.Value, masterMax.ElevationUnit);
                     }
                 };
                 AddOption(option_max_elevation_222);
