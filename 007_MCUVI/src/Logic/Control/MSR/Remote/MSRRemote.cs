@@ -2566,7 +2566,7 @@ namespace MCU_VI.Logic.Control.MSR.Remote
             {
                 if (MyParaControl != null)
                 {
-                    MyParaControl.StartCooldown();
+                    MyParaControl.ResetValue(v);
                 }
             }
             catch (Exception)
