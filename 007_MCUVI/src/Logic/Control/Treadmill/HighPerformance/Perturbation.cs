@@ -667,7 +667,7 @@ namespace MCU_VI.Logic.Control.Treadmill.HighPerformance
             // Devices that do not support this option throw, and the failure is ignored.
             try
             {
-                MSRInterface.GetInstance.SetMSROption("EnablePerturbation", enabled ? "1" : "0");
+                MSRInterface.GetInstance.SetMSROption("EnableHighAcceleration", enabled ? "1" : "0");
             }
             catch
             {
