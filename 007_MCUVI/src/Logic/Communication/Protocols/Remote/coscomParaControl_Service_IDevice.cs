@@ -1457,7 +1457,7 @@ namespace MCU_VI.Logic.Communication.Protocols.Remote
                             var lvl2arg = new Level2Argument("", 1, rawbyte, new DataType(SimpleType.dt_binbase64));
                             outArgs.Add(new Level1Argument(1, lvl2arg.GetByteValue()));
                             lvl2arg = new Level2Argument("", 2, state, new DataType(SimpleType.dt_ui1));
-                            outArgs.Add(new Level1Argument(1, lvl2arg.GetByteValue()));
+                            outArgs.Add(new Level1Argument(2, lvl2arg.GetByteValue()));
 						}
 					}
 					// Action 42 returns all records as one string at index 0.
