@@ -148,6 +148,7 @@ namespace MCU_VI.Logic.Communication.Protocols.TrainingsServer
             MyLoginTimeStamp = System.DateTime.Now;
 
             // The idle timer runs only when the login happens while the profile is stopped.
+            Mytimer.Stop();
             if(BasicControl.GetInstance.CurrentProfileState == ProfileState.Stopped)
             Mytimer.Start();
 
