@@ -28,18 +28,18 @@ namespace MCU_VI.Logic.Communication.Protocols.TrainingsServer
         /// </summary>
         private TrainingsServerIXTEVIK()
         {
-            NFC.NFC.Instance.NewRFID += Instance_NewRFID;
-
-            NFC.NFC.Instance.IsOpenChanged += Instance_IsOpenChanged;
-            Instance_IsOpenChanged(this, EventArgs.Empty);
-            Instance_NewRFID(this, new NFC.RFIDChangedEventArgs(NFC.NFC.CardTypeEnum.dd, NFC.NFC.Instance.CurrentID));
-
             Mytimer = new System.Timers.Timer();
             Mytimer.Elapsed += Mytimer_Elapsed;
             // 15 min × 60 s × 1000 ms = 900000 ms; AutoReset false makes it one-shot, so it is
             // restarted only by LogIn.
             Mytimer.Interval = 15 * 60 * 1000;
             Mytimer.AutoReset = false;
+
+            NFC.NFC.Instance.NewRFID += Instance_NewRFID;
+
+            NFC.NFC.Instance.IsOpenChanged += Instance_IsOpenChanged;
+            Instance_IsOpenChanged(this, EventArgs.Empty);
+            Instance_NewRFID(this, new NFC.RFIDChangedEventArgs(NFC.NFC.CardTypeEnum.dd, NFC.NFC.Instance.CurrentID));
         }
 
         /// <summary>
