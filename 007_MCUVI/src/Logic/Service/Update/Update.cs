@@ -806,6 +806,7 @@ namespace MCU_VI.Logic.Service.Update
                         {
                             UpdateProgress(this, new UpdateProgressEventArgs(100, "Error!", UpdateProgressEventArgs.UpdateMode.SW, 0, true));
                         }
+                        return;
                     }
 
                     if (UpdateProgress != null)
