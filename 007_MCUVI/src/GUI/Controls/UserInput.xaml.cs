@@ -371,13 +371,13 @@ namespace MCU_VI.GUI.Controls
         }
 
         /// <summary>
-        /// After a reset the placeholder is shown, CurrentValue is 0 rather than null, and the
-        /// entry counts as valid.
+        /// After a reset the placeholder is shown, CurrentValue is null as for no entry, and the
+        /// entry is not shown as wrong.
         /// </summary>
         internal void ResetInput()
         {
             CurrentValueString = EmptyString;
-            CurrentValue = 0;
+            CurrentValue = null;
             IsInitValue = false;
             SetValueIsCorrect(true);
         }
