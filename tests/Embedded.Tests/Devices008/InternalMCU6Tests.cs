@@ -27,7 +27,9 @@ namespace Embedded.Tests.Devices008
                     "  0:X_ArgumentIndex=1\r\n  1:name=acceleration\r\n  2:direction=in\r\n  5:dataType=r4\r\n" +
                     " 0:X_ActionIndex=1\r\n 1:name=GetTotalUpTime\r\n 2:argumentList=\r\n" +
                     "  0:X_ArgumentIndex=0\r\n  1:name=totalUpTime\r\n  2:direction=out\r\n  5:dataType=ui4\r\n" +
-                    "7:variableList=\r\n 0:X_VariableIndex=0\r\n 1:name=Time\r\n 2:dataType=i4\r\n 4:flags=\r\n" },
+                    "7:variableList=\r\n 0:X_VariableIndex=0\r\n 1:name=Time\r\n 2:dataType=i4\r\n 4:flags=\r\n" +
+                    " 0:X_VariableIndex=1\r\n 1:name=RealElevation\r\n 2:dataType=i4\r\n 4:flags=\r\n" +
+                    " 0:X_VariableIndex=2\r\n 1:name=HeartRateBeat\r\n 2:dataType=ui4\r\n 4:flags=\r\n" },
                 out client))
             {
                 string speed = null;
@@ -48,6 +50,12 @@ namespace Embedded.Tests.Devices008
                 uint totalUpTime = 0;
                 control.GetTotalUpTime(ref totalUpTime);
                 Assert.Equal(1234u, totalUpTime);
+
+                // Read with the types their change events pass (int and uint).
+                device.Values[1] = "120";
+                device.Values[2] = "60";
+                Assert.Equal(120u, control.RealElevation);
+                Assert.Equal((ushort)60, control.HeartRateBeat);
 
                 control.Time = 0;
                 Assert.Equal("0", device.Values[0]);

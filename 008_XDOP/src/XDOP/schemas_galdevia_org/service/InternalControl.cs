@@ -1491,9 +1491,8 @@ namespace XDOP.schemas_galdevia_org.service
         {
             get
             {
-                // RealElevation is read here as uint, but the callback casts the pushed value to
-                // int. Both need the service to box the matching type.
-                return (uint)MyService.QueryVariable("RealElevation");
+                // The service boxes RealElevation as int, as the callback reads it.
+                return (uint)(int)MyService.QueryVariable("RealElevation");
             }
         }
         #endregion
@@ -1762,9 +1761,9 @@ namespace XDOP.schemas_galdevia_org.service
         {
             get
             {
-                // This reads HeartRateBeat as ushort, while the subscribe path and the callback
-                // dispatch unbox uint. Each path needs the service to box the type that path uses.
-                return (ushort)MyService.QueryVariable("HeartRateBeat");
+                // The service boxes HeartRateBeat as uint, as the subscribe path and the callback
+                // dispatch unbox it.
+                return (ushort)(uint)MyService.QueryVariable("HeartRateBeat");
             }
         }
         /// <summary>
