@@ -276,7 +276,7 @@ namespace MCU_VI.GUI.Popups
             ErrorPC6Connecting.Text = "";
         }
 
-        public void KeyboardInput(Key key)
+        public void KeyboardInput(Key key, bool isDown = true)
         {
             if (NewIPInput.Visibility == Visibility.Visible) NewIPInput.KeyboardInput(key);
         }

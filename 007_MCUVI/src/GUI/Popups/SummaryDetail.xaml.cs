@@ -271,7 +271,7 @@ namespace MCU_VI.GUI.Popups
 		{
 		}
 
-		public void KeyboardInput(Key key)
+		public void KeyboardInput(Key key, bool isDown = true)
 		{
 		}
 

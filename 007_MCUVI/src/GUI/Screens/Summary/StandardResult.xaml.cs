@@ -171,7 +171,7 @@ namespace MCU_VI.GUI.Screens.Summary
             #endregion MET
         }
 
-        public void KeyboardInput(Key key)
+        public void KeyboardInput(Key key, bool isDown = true)
         {
             // do nothing
         }
